@@ -1,0 +1,8 @@
+namespace prileVex.Order
+{
+    abstract class XTOrder : BaseService
+    {
+    }
+
+
+}

@@ -1,0 +1,8 @@
+namespace prileVex.Helper
+{
+  public struct KeyValue
+  {
+    public string key;
+    public object value;
+  }
+}

@@ -1,0 +1,8 @@
+namespace prileVex.Helper
+{
+  enum FaMoneyHrFkChk
+  {
+    FaMoneyHrFkChk_ApprovalValid = 2,
+    FaMoneyHrFkChk_Valid = 3
+  }
+}

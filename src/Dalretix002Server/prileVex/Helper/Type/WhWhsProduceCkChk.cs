@@ -1,0 +1,8 @@
+namespace prileVex.Helper
+{
+  enum WhWhsProduceCkChk
+  {
+    WhWhsProduceCkChk_ApprovalValid = 2,
+    WhWhsProduceCkChk_Valid = 3
+  }
+}

@@ -1,0 +1,7 @@
+namespace prileVex.Hr
+{
+    //PC的实现
+    class PcExtraIn : ExtraIn
+    {
+    }
+}

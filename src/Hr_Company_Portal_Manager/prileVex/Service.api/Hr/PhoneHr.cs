@@ -1,0 +1,20 @@
+using System.Data.SqlClient;
+using System.Web;
+using System.Security.Cryptography;
+using System.Data.SqlClient;
+
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+using prileVex.Helper;
+
+namespace prileVex.Hr
+{
+    /// <summary>
+    /// 手机模式操作人员
+    /// </summary>
+    class PhoneHr : Hr
+    {        
+        
+    }
+}

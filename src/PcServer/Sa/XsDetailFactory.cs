@@ -1,0 +1,23 @@
+namespace prileVex.Sa
+{
+    class XsDetailFactory
+    {
+        static public XsDetail CreateInstance(string pdClient)
+        {
+            XsDetail xsDetail = null;
+            if (pdClient == "PC")
+            {
+                xsDetail = new PcXsDetail();
+            }
+            else if (pdClient == "PHONE")
+            {
+                xsDetail = new PhoneXsDetail();
+            }
+            else
+            {
+                xsDetail = new PcXsDetail();
+            }
+            return xsDetail;
+        }
+    }
+}

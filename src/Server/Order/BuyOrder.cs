@@ -1,0 +1,11 @@
+namespace prileVex.Order
+{
+    abstract class BuyOrder:BaseService
+    {
+        //构造器
+        protected BuyOrder()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace prileVex.Hr
+{
+    class PhonePost :Post 
+    {
+    }
+}

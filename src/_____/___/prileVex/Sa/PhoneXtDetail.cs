@@ -1,0 +1,9 @@
+using prileVex.Helper;
+
+namespace prileVex.Sa
+{
+    class PhoneXtDetail : XtDetail
+    {
+
+    }
+}

@@ -1,0 +1,6 @@
+namespace prileVex.Hr
+{
+    internal class PhoneReward : Reward
+    {
+    }
+}

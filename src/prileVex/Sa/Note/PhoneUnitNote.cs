@@ -1,0 +1,8 @@
+using System.Web;
+
+namespace prileVex.Sa
+{
+    internal class PhoneUnitNote:UnitNote
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using System.Web;
+using System.Web.Services;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Data.SqlClient;
+using prileVex.Helper;
+
+namespace prileVex.Hr
+{
+  class PcAtt:Att
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using System.Web;
+using System.Web.Services;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Data.SqlClient;
+using prileVex.Helper;
+
+namespace prileVex.Hr
+{
+    class PhoneAtt:Att
+    {
+     
+    }
+}

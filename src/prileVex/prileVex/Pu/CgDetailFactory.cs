@@ -1,0 +1,23 @@
+namespace prileVex.Pu
+{
+    class CgDetailFactory
+    {
+        public static CgDetail CreateInstance(string pdClient)
+        {
+            CgDetail cgDetail = null;
+            if (pdClient == "PC")
+            {
+                cgDetail = new PcCgDetail();
+            }
+            else if (pdClient == "PHONE")
+            { 
+                cgDetail = new PhoneCgDetail(); 
+            }
+            else
+            {
+                cgDetail = new PcCgDetail(); 
+            }
+            return cgDetail;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace prileVex.Pu
+{
+    class PhoneCtDetail : CtDetail
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using Newtonsoft.Json;
+namespace prileVex.Pd
+{
+    class PhoneProcess:Process
+    {
+
+
+    }
+
+
+
+}

@@ -1,0 +1,35 @@
+using System;
+using Newtonsoft.Json.Converters;
+using System.Data.SqlClient;
+using Newtonsoft.Json;
+using prileVex.Helper;
+using prileVex.Request;
+using prileVex.Request.Lwp;
+using prileVex.Sys.Request;
+using prileVex.Sys.Response;
+
+namespace prileVex.Sys
+{
+    class CorpFactory
+    {
+        public static Corp CreateInstance(String pdClient)
+        {
+            Corp result = null;
+            switch (pdClient)
+            {
+                case "PC":
+                    result = new PcCorp();
+                    break;
+                case "Phone":
+                    result = new PhoneCorp();
+                    break;
+                default:
+                    result = new PcCorp();
+                    break;
+            }
+            return result;
+
+        }
+
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using Newtonsoft.Json.Converters;
+using System.Data.SqlClient;
+using Newtonsoft.Json;
+using prileVex.Helper;
+using prileVex.Request;
+using prileVex.Request.Lwp;
+
+namespace prileVex.Sys
+{
+    class SysWorkFactory
+    {
+        public static SysWork CreateInstance(String pdClient)
+        {
+            SysWork result = null;
+            switch (pdClient)
+            {
+                case "PC":
+                    result = new PcSysWork();
+                    break;
+                case "Phone":
+                    result = new PhoneSysWork();
+                    break;
+                default:
+                    result = new PcSysWork();
+                    break;
+            }
+            return result;
+
+        }
+
+    }
+}
