@@ -1,4 +1,3 @@
-using prileVex.CachedService;
 using prileVex.Helper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

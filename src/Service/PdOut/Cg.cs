@@ -1,5 +1,4 @@
 using System.Data.SqlClient;
-using prileVex.Security;
 using Newtonsoft.Json;
 using prileVex;
 using prileVex.Helper;

@@ -6,7 +6,6 @@ using System.Data.SqlClient;
 using System.Web;
 using Newtonsoft.Json;
 using prileVex.Helper;
-using prileVex.Interface;
 
 namespace prileVex.Pd
 { 

@@ -28,13 +28,13 @@ namespace prileVex.Helper
                 Thread.Sleep(1500);
                 if (Global.JournalQueue.Count > 0)
                 {
-                    string path = AppDomain.CurrentDomain.BaseDirectory + @"\Log\prileVex_" + DateTime.Now.ToString("yyyyMMddHH") + ".txt";
+                    string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log", "prileVex_" + DateTime.Now.ToString("yyyyMMddHH") + ".txt");
 
                     try
                     {
                         if (isCreateDir)
                         {
-                            string dirPath = path.Remove(path.LastIndexOf('\\'));
+                            string dirPath = Path.GetDirectoryName(path);
                             if (!Directory.Exists(dirPath))
                             {
                                 Console.WriteLine("创建目录:");

@@ -5,12 +5,12 @@ using Newtonsoft.Json.Linq;
 
 namespace prileVex.Helper
 {
-    class ParshHelper
+    static class ParshHelper
     {
         /// <summary>
         /// 解析Jobject为键值对
         /// </summary>
-        public static Dictionary<string, object> JObjectToDictionaty(string jObjectText)
+        public static Dictionary<string, object> JObjectToDictionaty(this string jObjectText)
         {
             Dictionary<string, object> dic = new Dictionary<string, object>();
             if (string.IsNullOrEmpty(jObjectText))
@@ -31,7 +31,7 @@ namespace prileVex.Helper
         /// <summary>
         /// 生成where条件
         /// </summary>
-        public static string CreateWhereText(Dictionary<string, object> whereDic)
+        public static string CreateWhereText(this Dictionary<string, object> whereDic)
         {
             string whereText = string.Empty;
             while (whereDic.Any())
@@ -51,7 +51,7 @@ namespace prileVex.Helper
         /// <summary>
         /// 生成order条件
         /// </summary>
-        public static string CreateOrderText(Dictionary<string, object> orderDic)
+        public static string CreateOrderText(this Dictionary<string, object> orderDic)
         {
             string OrderText = string.Empty;
             while (orderDic.Any())

@@ -28,7 +28,7 @@ namespace prileVex.Helper
             {
                 _reflectDic = new Dictionary<string, ReflectArgs>();
             }
-            StreamReader sr = new StreamReader(AppDomain.CurrentDomain.BaseDirectory + "\\reflectionInit.txt", Encoding.Default);
+            StreamReader sr = new StreamReader(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "reflectionInit.txt"), Encoding.Default);
             string reflectionXml = sr.ReadToEnd();
             sr.Close();
             reflectionXml = reflectionXml.Replace(" ", "").Replace("\r\n", "");

@@ -643,5 +643,46 @@ namespace prileVex.Pu
 
     internal partial class PcCt : Ct
     {
+        /// <summary>
+        /// 订单明细
+        /// </summary>
+        protected override QueryResponse CtOrderDetail(int corpId, Dictionary<string, object> whereDic, Dictionary<string, object> orderDic)
+        {
+            QueryResponse response = new QueryResponse();
+            if (!whereDic.Keys.Contains("CorpID="))
+            {
+                whereDic.Add("CorpID=", corpId);
+            }
+            string cmdText = string.Format("select * from [PuOrderDetail] {0} {1}", ParshHelper.CreateWhereText(whereDic), ParshHelper.CreateOrderText(orderDic));
+            FileHelper.WriteFile("SQL:" + cmdText);
+            DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
+            response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
+            response.rowCount = dt.Rows.Count;
+            response.columnCount = dt.Columns.Count;
+            response.message = "";
+            response.statusCode = "ok";
+            return response;
+        }
+
+        /// <summary>
+        /// 订单编号对照
+        /// </summary>
+        protected override QueryResponse CtOrderNumMap(int corpId, Dictionary<string, object> whereDic, Dictionary<string, object> orderDic)
+        {
+            QueryResponse response = new QueryResponse();
+            if (!whereDic.Keys.Contains("CorpID="))
+            {
+                whereDic.Add("CorpID=", corpId);
+            }
+            string cmdText = string.Format("select OrderID,OrderNum from [PuOrder] {0} {1}", ParshHelper.CreateWhereText(whereDic), ParshHelper.CreateOrderText(orderDic));
+            FileHelper.WriteFile("SQL:" + cmdText);
+            DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
+            response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
+            response.rowCount = dt.Rows.Count;
+            response.columnCount = dt.Columns.Count;
+            response.message = "";
+            response.statusCode = "ok";
+            return response;
+        }
     }
 }

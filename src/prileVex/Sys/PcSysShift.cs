@@ -1,6 +1,4 @@
 using prileVex.Helper;
-using prileVex.Services;
-using prileVex.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;

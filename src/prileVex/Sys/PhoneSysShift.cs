@@ -1,6 +1,4 @@
 using prileVex.Helper;
-using prileVex.Services;
-using prileVex.Models;
 
 namespace prileVex.Sys
 {

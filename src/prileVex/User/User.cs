@@ -1,6 +1,5 @@
 using System;
 using System.Data.SqlClient;
-using Helper;
 using prileVex.Helper;
 using Newtonsoft.Json;
 

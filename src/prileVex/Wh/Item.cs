@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using prileVex.Helper;
 using System.Data.SqlClient;
-using Helper;
-using prileVex.Acc;
 
 namespace prileVex.Wh
 {

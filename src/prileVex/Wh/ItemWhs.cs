@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using Helper;
 using prileVex.Helper;
 
 namespace prileVex.Wh

@@ -11,6 +11,11 @@ namespace prileVex
     internal abstract class BaseService
     {
         /// <summary>
+        /// 模块未提供的操作的回复
+        /// </summary>
+        protected const string NotOffered = "当前模块不提供该操作！";
+
+        /// <summary>
         /// 分页查询
         /// </summary>
         /// <param name="pageIndex">页面</param>
@@ -19,8 +24,8 @@ namespace prileVex
         /// <param name="whereDic">查询条件</param>
         /// <param name="orderDic">排序条件</param>
         /// <returns></returns>
-        protected abstract PageResponse Page(int pageIndex, int pageSize, int corpId,
-            Dictionary<string, object> whereDic, Dictionary<string, object> orderDic);
+        protected virtual PageResponse Page(int pageIndex, int pageSize, int corpId,
+            Dictionary<string, object> whereDic, Dictionary<string, object> orderDic) { return new PageResponse { message = NotOffered }; }
 
 
         /// <summary>
@@ -29,7 +34,7 @@ namespace prileVex
         /// <param name="recordJson">记录的JSON串</param>
         /// <param name="corpId">公司</param>
         /// <returns></returns>
-        protected abstract EditResponse Add(string recordJson, int corpId);
+        protected virtual EditResponse Add(string recordJson, int corpId) { return new EditResponse { message = NotOffered }; }
 
 
         /// <summary>
@@ -38,7 +43,7 @@ namespace prileVex
         /// <param name="recordJson">记录的JSON串</param>
         /// <param name="corpId">公司</param>
         /// <returns></returns>
-        protected abstract EditResponse Edit(string recordJson, int corpId);
+        protected virtual EditResponse Edit(string recordJson, int corpId) { return new EditResponse { message = NotOffered }; }
 
         /// <summary>
         /// 查询单条记录详情
@@ -46,7 +51,7 @@ namespace prileVex
         /// <param name="whereDic">查询条件</param>
         /// <param name="corpId">公司</param>
         /// <returns></returns>
-        protected abstract ViewResponse View(Dictionary<string, object> whereDic, int corpId);
+        protected virtual ViewResponse View(Dictionary<string, object> whereDic, int corpId) { return new ViewResponse { message = NotOffered }; }
 
         /// <summary>
         /// 删除记录
@@ -54,7 +59,7 @@ namespace prileVex
         /// <param name="recordJson">记录的JSON串</param>
         /// <param name="corpId">公司</param>
         /// <returns></returns>
-        protected abstract EditResponse Delete(string recordJson, int corpId);
+        protected virtual EditResponse Delete(string recordJson, int corpId) { return new EditResponse { message = NotOffered }; }
 
         /// <summary>
         /// 分页查询，返回对象

@@ -4,12 +4,10 @@ using System.Linq;
 using System.Web;
 using System.Data.SqlClient;
 using System.Xml;
-using System.Runtime.Serialization.Formatters.Soap;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json;
 using System.Data;
 using Newtonsoft.Json.Linq;
-using dalretix;
 using prileVex.Helper;
 namespace prileVex.Sys
 {

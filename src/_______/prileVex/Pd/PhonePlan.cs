@@ -3,7 +3,6 @@ using prileVex.Helper;
 using System.Data.SqlClient;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using prileVex.Service;
 
 namespace prileVex.Pd
 {

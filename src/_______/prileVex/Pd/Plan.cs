@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using prileVex.Helper;
-using prileVex.Service;
 using System.Data;
 using System.Data.SqlClient;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System.Runtime.Serialization.Json;
-using prileVex.Storage;
 
 namespace prileVex.Pd
 {

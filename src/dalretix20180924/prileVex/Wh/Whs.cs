@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
-using System.Web.Caching;
 
 using System.Data.SqlClient;
 using System.Data;

@@ -1,5 +1,4 @@
 using prileVex.Helper;
-using prileVex.Stock;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Web;
-using System.Web.Services;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Data;

@@ -1,5 +1,4 @@
 using System.Web;
-using System.Web.Services;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Data.SqlClient;

@@ -1,7 +1,6 @@
 using System;
 using System.Data.SqlClient;
 
-using prileVex.Model;
 
 namespace prileVex.Helper
 {

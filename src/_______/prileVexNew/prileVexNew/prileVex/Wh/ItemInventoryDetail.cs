@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using prileVex.Helper;
-using prileVex.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

@@ -1,6 +1,5 @@
 using System.Data.SqlClient;
 using prileVex.Helper;
-using prileVex.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System.Web;

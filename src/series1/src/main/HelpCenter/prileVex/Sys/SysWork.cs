@@ -6,8 +6,6 @@ using System.Data;
 using System.Data.SqlClient;
 using Newtonsoft.Json;
 using prileVex.Helper;
-using prileVex.Request;
-using prileVex.Request.Lwp;
 
 namespace prileVex.Sys
 {

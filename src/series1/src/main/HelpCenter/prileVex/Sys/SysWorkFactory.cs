@@ -3,8 +3,6 @@ using Newtonsoft.Json.Converters;
 using System.Data.SqlClient;
 using Newtonsoft.Json;
 using prileVex.Helper;
-using prileVex.Request;
-using prileVex.Request.Lwp;
 
 namespace prileVex.Sys
 {

@@ -3,10 +3,6 @@ using Newtonsoft.Json.Converters;
 using System.Data.SqlClient;
 using Newtonsoft.Json;
 using prileVex.Helper;
-using prileVex.Request;
-using prileVex.Request.Lwp;
-using prileVex.Sys.Request;
-using prileVex.Sys.Response;
 
 namespace prileVex.Sys
 {

@@ -1,0 +1,10 @@
+namespace prileVex.Sys
+{
+    class PcSysDept : SysDept
+    {
+    }
+
+    class PhoneSysDept : SysDept
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace prileVex.Wh
+{
+    /// <summary>
+    /// 生产品（WhItem.isProduce）
+    /// </summary>
+    abstract class ItemProduce : BaseService
+    {
+    }
+}

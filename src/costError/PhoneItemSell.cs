@@ -1,0 +1,6 @@
+namespace prileVex.Wh
+{
+    class PhoneItemSell : ItemSell
+    {
+    }
+}

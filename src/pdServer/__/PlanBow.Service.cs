@@ -1,0 +1,9 @@
+namespace prileVex.Pd
+{
+    /// <summary>
+    /// 计划工序
+    /// </summary>
+    abstract class PlanBow : BaseService
+    {
+    }
+}

@@ -1,0 +1,76 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+
+namespace prileVex.Helper
+{
+    /// <summary>
+    /// 数据库访问
+    /// </summary>
+    static class DbHelper
+    {
+        private static T Execute<T>(string connStr, CommandType commandType, string cmdText, SqlParameter[] parameters, Func<SqlCommand, T> action)
+        {
+            using (SqlConnection conn = new SqlConnection(connStr))
+            {
+                conn.Open();
+                using (SqlCommand cmd = new SqlCommand(cmdText, conn))
+                {
+                    cmd.CommandType = commandType;
+                    cmd.Parameters.AddRange(parameters);
+                    return action(cmd);
+                }
+            }
+        }
+
+        public static int ExecuteNonQuery(string connStr, string cmdText, params SqlParameter[] parameters)
+        {
+            return Execute(connStr, CommandType.Text, cmdText, parameters, cmd => cmd.ExecuteNonQuery());
+        }
+
+        public static object ExecuteScalar(string connStr, string cmdText, params SqlParameter[] parameters)
+        {
+            object obj = Execute(connStr, CommandType.Text, cmdText, parameters, cmd => cmd.ExecuteScalar());
+            return obj == DBNull.Value ? null : obj;
+        }
+
+        public static T ExecuteScalar<T>(string connStr, string cmdText, params SqlParameter[] parameters)
+        {
+            object obj = ExecuteScalar(connStr, cmdText, parameters);
+            return obj == null ? default(T) : (T)Convert.ChangeType(obj, typeof(T));
+        }
+
+        public static DataTable ExecuteDataTable(string connStr, string cmdText, params SqlParameter[] parameters)
+        {
+            return ExecuteDataTable(connStr, CommandType.Text, cmdText, parameters);
+        }
+
+        public static DataTable ExecuteDataTable(string connStr, CommandType commandType, string cmdText, params SqlParameter[] parameters)
+        {
+            return Execute(connStr, commandType, cmdText, parameters, cmd =>
+            {
+                DataTable dt = new DataTable();
+                using (SqlDataAdapter sda = new SqlDataAdapter(cmd))
+                {
+                    sda.Fill(dt);
+                }
+                return dt;
+            });
+        }
+
+        public static DataRow ExecuteDataRow(string connStr, string cmdText, params SqlParameter[] parameters)
+        {
+            DataTable dt = ExecuteDataTable(connStr, cmdText, parameters);
+            return dt.Rows.Count > 0 ? dt.Rows[0] : null;
+        }
+
+        /// <summary>
+        /// 表的主键列名
+        /// </summary>
+        public static string GetPrimaryKey(string connStr, string tableName)
+        {
+            string sql = "select COLUMN_NAME from INFORMATION_SCHEMA.KEY_COLUMN_USAGE where TABLE_SCHEMA=database() and TABLE_NAME=@TableName and CONSTRAINT_NAME='PRIMARY'";
+            return ExecuteScalar<string>(connStr, sql, new SqlParameter("@TableName", tableName ?? string.Empty));
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace prileVex.Unit
+{
+    abstract class Driver : BaseService
+    {
+    }
+}
