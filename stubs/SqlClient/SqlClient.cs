@@ -148,6 +148,13 @@ namespace System.Data.SqlClient
             s = Regex.Replace(s, @"^(\s*delete)\s+(?!from\b)(?=\[?\w+\]?(\s|$))", "$1 from ", Opt);
             // update X set A from Y join ... where W -> update Y join ... set A where W
             s = Regex.Replace(s, @"^\s*update\s+\S+\s+set\s+(.*?)\s+from\s+(.*?)\s+where\s+(.*)$", "update $2 set $1 where $3", Opt);
+            // select x,* from T [alias] -> select x,T.* from T [alias]
+            s = Regex.Replace(s, @",\s*\*\s*from\s+(\[?\w+\]?)(\s+(?:as\s+)?(\w+))?", m =>
+            {
+                string alias = m.Groups[3].Value;
+                bool isAlias = alias.Length > 0 && !Regex.IsMatch(alias, @"^(where|order|group|inner|left|right|join|on|having|limit)$", RegexOptions.IgnoreCase);
+                return "," + (isAlias ? alias : m.Groups[1].Value) + ".* from " + m.Groups[1].Value + m.Groups[2].Value;
+            }, Opt);
             // datediff(unit,a,b) -> timestampdiff(unit,a,b)
             s = Regex.Replace(s, @"\bdatediff\s*\(", "timestampdiff(", Opt);
             // isnull(a,b) -> ifnull(a,b)
