@@ -20,8 +20,8 @@ namespace prileVex.Helper
     /// </summary>
     public enum PdClientEnum
     {
-        PC,
-        Phone
+        PC = 1,
+        Phone = 2
     }
 
     public static class RouteHelper

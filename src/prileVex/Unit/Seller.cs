@@ -9,5 +9,13 @@ namespace prileVex.Unit
 {
     abstract class Seller : BaseService
     {
+        /// <summary>
+        /// 作废销售商
+        /// </summary>
+        public DefaultResponse Annul(string requestXml)
+        {
+            EditRequest request = Serializer<EditRequest>.DeserializeFromXml(requestXml);
+            return PcSeller.Annul(request.data, request.corpId);
+        }
     }
 }

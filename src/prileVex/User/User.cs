@@ -7,6 +7,14 @@ namespace prileVex.User
 {
     class User : DPM//User
     {
+        /// <summary>
+        /// 读取公司的用户（请求入口）
+        /// </summary>
+        public DefaultResponse Names(string requestXml)
+        {
+            Request request = Serializer<Request>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "Request"));
+            return GetNames(request.pdClient, request.corpId);
+        }
 
         /// <summary>
         /// 读取数据
