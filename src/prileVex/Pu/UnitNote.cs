@@ -243,7 +243,7 @@ namespace prileVex.Pu
                     whereDic.Add("CorpID=", corpId);
                 }
                 string whereText = ParshHelper.CreateWhereText(whereDic);
-                string sql = string.Format("select top(1) * from [UnitAddr] {0} ", whereText);
+                string sql = string.Format("select top(1) * from [PuUnitNote] {0} ", whereText);
 
                 DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql);
 

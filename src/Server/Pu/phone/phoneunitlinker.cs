@@ -286,7 +286,7 @@ namespace prileVex.Pu
 
 
                 string whereStr = ParshHelper.CreateWhereText(whereDic);
-                string strSql = string.Format(@"select top(1) * from [UnitLinker] {0} ", whereStr);
+                string strSql = string.Format(@"select top(1) * from [PuUnitLinker] {0} ", whereStr);
 
                 DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, strSql);
                 vr.data = JsonConvert.SerializeObject(dt, new DataTableConverter());

@@ -9,7 +9,7 @@ namespace prileVex.Pu
             {
                 cgDetail = new PcCgDetail();
             }
-            else if (pdClient == "PHONE")
+            else if (pdClient == "Phone")
             { 
                 cgDetail = new PhoneCgDetail(); 
             }

@@ -230,7 +230,7 @@ namespace prileVex.Pu
                     whereDic.Add("CorpID=", corpId);
                 }
                 string whereText = ParshHelper.CreateWhereText(whereDic);
-                string cmdText = String.Format("select top(1) * from [UnitAddr] {0} ", whereText);
+                string cmdText = String.Format("select top(1) * from [PuOrderDetail] {0} ", whereText);
                 DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";

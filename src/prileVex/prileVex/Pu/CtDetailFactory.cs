@@ -9,7 +9,7 @@ namespace prileVex.Pu
             {
                 ctDetail = new PcCtDetail();
             }
-            else if (pdClient == "PHONE")
+            else if (pdClient == "Phone")
             {
                 ctDetail = new PhoneCtDetail();
             }
