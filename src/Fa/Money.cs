@@ -1081,10 +1081,10 @@ namespace prileVex.Fa
 
                     if (MoneyType == FA_MONEY_TYPE.FA_MONEY_HRFK || MoneyType == FA_MONEY_TYPE.FA_MONEY_HRSK)
                     {
-                        stateSysBookValue(BookIDValue, -MoneyIn, -MoneyOut, corpId);
+                        stateSysBookValue(BookIDValue, MoneyIn, MoneyOut, corpId);
                     }
 
-                    stateSysAccountValue(AccountIDValue, -MoneyIn, -MoneyOut, corpId);
+                    stateSysAccountValue(AccountIDValue, MoneyIn, MoneyOut, corpId);
 
                 }
 
