@@ -177,5 +177,249 @@ namespace Server.Tests
             Assert.Equal(2, (int)map["FaMoneyCount"]);
             Assert.Equal(0, (int)map["FaVatCount"]);
         }
+        private object Vat(string linkNum, decimal vatIn, decimal vatOut = 0) => new
+        {
+            VatDate = "2026-12-05", VatTagID = 2, LinkNum = linkNum, UnitID = 3, VatNum = "V" + tag, VatIn = vatIn, VatOut = vatOut, UserAdd = "tester", VatAbout = tag
+        };
+
+        private JObject MyVat() => View("FA_VAT_VIEW", $"{{\"VatAbout=\":\"'{tag}'\"}}");
+
+        [Fact]
+        public void VatAddThenPageAndView()
+        {
+            Corp();
+            Ok(Edit("FA_VAT_ADD", Vat("CG" + tag, 17)));
+            var row = (JObject)Assert.Single(Page("FA_VAT_PAGE", $"{{\"VatAbout=\":\"'{tag}'\"}}"));
+            Assert.Equal("V" + tag, (string)row["VatNum"]);
+            Assert.Equal(17m, (decimal)row["VatIn"]);
+            Assert.Equal(3, (int)row["VatChk"]);
+            Assert.Equal((int)row["VatID"], (int)MyVat()["VatID"]);
+            Assert.Equal(new DateTime(2026, 12, 5), (DateTime)MyVat()["VatDate"]);
+        }
+
+        [Fact]
+        public void VatEditAndDelete()
+        {
+            Corp();
+            Ok(Edit("FA_VAT_ADD", Vat("CG" + tag, 17)));
+            var changed = JObject.FromObject(Vat("CG" + tag, 21));
+            changed["VatID"] = (int)MyVat()["VatID"];
+            changed["VatNum"] = "W" + tag;
+            Ok(Edit("FA_VAT_EDIT", changed));
+            var view = MyVat();
+            Assert.Equal(21m, (decimal)view["VatIn"]);
+            Assert.Equal("W" + tag, (string)view["VatNum"]);
+
+            Ok(Edit("FA_VAT_DELETE", new { VatID = (int)view["VatID"] }));
+            Assert.Empty(Page("FA_VAT_PAGE", $"{{\"VatAbout=\":\"'{tag}'\"}}"));
+        }
+
+        [Fact]
+        public void VatAddCpAndEditCp()
+        {
+            Corp();
+            Ok(Edit("FA_VAT_ADDCP", Vat("XS" + tag, 0, 13)));
+            var view = MyVat();
+            Assert.Equal(13m, (decimal)view["VatOut"]);
+            Assert.Equal(0m, (decimal)view["VatIn"]);
+
+            var changed = JObject.FromObject(Vat("XS" + tag, 0, 9));
+            changed["VatID"] = (int)view["VatID"];
+            Ok(Edit("FA_VAT_EDITCP", changed));
+            Assert.Equal(9m, (decimal)MyVat()["VatOut"]);
+        }
+
+        [Fact]
+        public void VatEditStateSetsTheCheckState()
+        {
+            Corp();
+            Ok(Edit("FA_VAT_ADD", Vat("CG" + tag, 5)));
+            Ok(Edit("FA_VAT_EDITSTATE", new { VatNum = "V" + tag, VatChk = 2 }));
+            Assert.Equal(2, (int)MyVat()["VatChk"]);
+            Assert.Equal("error", (string)Edit("FA_VAT_EDITSTATE", new { VatNum = "NO-SUCH-" + tag, VatChk = 2 })["statusCode"]);
+        }
+
+        // ---- the rules ----
+
+        [Fact]
+        public void HrMoneyMovesBookAccountAndOrderFeesAndDeleteReversesThem()
+        {
+            Corp();
+            int book = Book(), account = Account(), saUnit = Unit("SaUnit"), puUnit = Unit("PuUnit");
+            Order("SaOrder", "XS" + tag, saUnit);
+            Order("SaOrder", "XT" + tag, saUnit);
+            Order("PuOrder", "CG" + tag, puUnit);
+
+            // a staff receipt linked to a sales order: book and account in, order FeeIn, customer TotalFeeIn
+            Ok(Edit("FA_MONEY_ADD", HrMoney(HrSk, book, account, 100, "XS" + tag)));
+            // a staff payment linked to a sales return: book and account out, order FeeOut, customer TotalFeeOut
+            Ok(Edit("FA_MONEY_ADD", HrMoney(HrFk, book, account, 40, "XT" + tag)));
+            // a staff payment linked to a purchase order: the purchase order and supplier
+            Ok(Edit("FA_MONEY_ADD", HrMoney(HrFk, book, account, 25, "CG" + tag)));
+            Assert.Equal(new[] { 100m, 65m }, Values("sysBook", $"BookID={book}", "BookIn,BookOut"));
+            Assert.Equal(new[] { 100m, 65m }, Values("sysAccount", $"AccountID={account}", "AccountIn,AccountOut"));
+            Assert.Equal(new[] { 100m, 0m }, Values("SaOrder", $"OrderNum='XS{tag}'", "FeeIn,FeeOut"));
+            Assert.Equal(new[] { 0m, 40m }, Values("SaOrder", $"OrderNum='XT{tag}'", "FeeIn,FeeOut"));
+            Assert.Equal(new[] { 100m, 40m }, Values("SaUnit", $"UnitID={saUnit}", "TotalFeeIn,TotalFeeOut"));
+            Assert.Equal(new[] { 0m, 25m }, Values("PuOrder", $"OrderNum='CG{tag}'", "FeeIn,FeeOut"));
+            Assert.Equal(new[] { 0m, 25m }, Values("PuUnit", $"UnitID={puUnit}", "TotalFeeIn,TotalFeeOut"));
+
+            // an edit moves by the difference
+            var rows = Page("FA_MONEY_PAGE", $"{{\"MoneyAbout=\":\"'{tag}'\"}}");
+            var sk = JObject.FromObject(HrMoney(HrSk, book, account, 130, "XS" + tag));
+            sk["MoneyID"] = rows.First(r => (string)r["LinkNum"] == "XS" + tag)["MoneyID"];
+            Ok(Edit("FA_MONEY_EDIT", sk));
+            var fk = JObject.FromObject(HrMoney(HrFk, book, account, 30, "XT" + tag));
+            fk["MoneyID"] = rows.First(r => (string)r["LinkNum"] == "XT" + tag)["MoneyID"];
+            Ok(Edit("FA_MONEY_EDIT", fk));
+            Assert.Equal(new[] { 130m, 55m }, Values("sysBook", $"BookID={book}", "BookIn,BookOut"));
+            Assert.Equal(new[] { 130m, 55m }, Values("sysAccount", $"AccountID={account}", "AccountIn,AccountOut"));
+            Assert.Equal(new[] { 130m, 30m }, Values("SaUnit", $"UnitID={saUnit}", "TotalFeeIn,TotalFeeOut"));
+
+            // deleting every record brings all back to nothing
+            foreach (var row in rows)
+                Ok(Edit("FA_MONEY_DELETE", new { MoneyID = (int)row["MoneyID"] }));
+            Assert.Equal(new[] { 0m, 0m }, Values("sysBook", $"BookID={book}", "BookIn,BookOut"));
+            Assert.Equal(new[] { 0m, 0m }, Values("sysAccount", $"AccountID={account}", "AccountIn,AccountOut"));
+            Assert.Equal(new[] { 0m, 0m, 0m, 0m }, Values("SaUnit", $"UnitID={saUnit}", "TotalFeeIn,TotalFeeOut,TotalOrderIn,TotalOrderOut"));
+            Assert.Equal(new[] { 0m, 0m }, Values("PuOrder", $"OrderNum='CG{tag}'", "FeeIn,FeeOut"));
+            Assert.Equal(new[] { 0m, 0m }, Values("PuUnit", $"UnitID={puUnit}", "TotalFeeIn,TotalFeeOut"));
+        }
+
+        [Fact]
+        public void UnitMoneyMovesAccountAndOrderPaymentsAndDeleteReversesThem()
+        {
+            Corp();
+            int book = Book(), account = Account(), saUnit = Unit("SaUnit"), puUnit = Unit("PuUnit");
+            Order("SaOrder", "XS" + tag, saUnit);
+            Order("PuOrder", "CG" + tag, puUnit);
+
+            // a customer receipt on a sales order, a supplier payment on a purchase order
+            Ok(Edit("FA_MONEY_ADDUNIT", UnitMoney(UnitSk, saUnit, account, 300, "XS" + tag)));
+            Ok(Edit("FA_MONEY_ADDUNIT", UnitMoney(UnitFk, puUnit, account, 120, "CG" + tag)));
+            Assert.Equal(new[] { 300m, 120m }, Values("sysAccount", $"AccountID={account}", "AccountIn,AccountOut"));
+            Assert.Equal(new[] { 300m, 0m, 0m }, Values("SaOrder", $"OrderNum='XS{tag}'", "PayIn,PayOut,FeeIn"));
+            Assert.Equal(new[] { 300m, 0m }, Values("SaUnit", $"UnitID={saUnit}", "TotalOrderIn,TotalOrderOut"));
+            Assert.Equal(new[] { 0m, 120m }, Values("PuOrder", $"OrderNum='CG{tag}'", "PayIn,PayOut"));
+            Assert.Equal(new[] { 0m, 120m }, Values("PuUnit", $"UnitID={puUnit}", "TotalOrderIn,TotalOrderOut"));
+            var rows = Page("FA_MONEY_PAGE", $"{{\"MoneyAbout=\":\"'{tag}'\"}}");
+            Assert.All(rows, r => Assert.Equal(0, (int)r["BookID"]));
+
+            var fk = JObject.FromObject(UnitMoney(UnitFk, puUnit, account, 100, "CG" + tag));
+            fk["MoneyID"] = rows.First(r => (int)r["MoneyType"] == UnitFk)["MoneyID"];
+            Ok(Edit("FA_MONEY_EDITUNIT", fk));
+            Assert.Equal(new[] { 300m, 100m }, Values("sysAccount", $"AccountID={account}", "AccountIn,AccountOut"));
+            Assert.Equal(new[] { 0m, 100m }, Values("PuUnit", $"UnitID={puUnit}", "TotalOrderIn,TotalOrderOut"));
+
+            foreach (var row in rows)
+                Ok(Edit("FA_MONEY_DELETE", new { MoneyID = (int)row["MoneyID"] }));
+            Assert.Equal(new[] { 0m, 0m }, Values("sysAccount", $"AccountID={account}", "AccountIn,AccountOut"));
+            Assert.Equal(new[] { 0m, 0m }, Values("SaOrder", $"OrderNum='XS{tag}'", "PayIn,PayOut"));
+            Assert.Equal(new[] { 0m, 0m }, Values("SaUnit", $"UnitID={saUnit}", "TotalOrderIn,TotalOrderOut"));
+            Assert.Equal(new[] { 0m, 0m }, Values("PuUnit", $"UnitID={puUnit}", "TotalOrderIn,TotalOrderOut"));
+        }
+
+        [Fact]
+        public void TransferMovesBothAccountsAndDeleteReversesBoth()
+        {
+            Corp();
+            int from = Account(500), to = Account();
+            Ok(Edit("FA_MONEY_ADDZZ", new { AccountOutID = from, AccountInID = to, MoneyDate = "2026-12-03", MoneyAbout = tag, MoneyIn = 70, MoneyType = Zz, UserAdd = "tester" }));
+            Assert.Equal(new[] { 0m, 70m }, Values("sysAccount", $"AccountID={from}", "AccountIn,AccountOut"));
+            Assert.Equal(new[] { 70m, 0m }, Values("sysAccount", $"AccountID={to}", "AccountIn,AccountOut"));
+
+            // editing from the out record moves both accounts by the difference
+            var outRow = Page("FA_MONEY_PAGE", $"{{\"MoneyAbout=\":\"'{tag}'\"}}").First(r => (decimal)r["MoneyOut"] > 0);
+            Ok(Edit("FA_MONEY_EDITZZ", new { MoneyID = (int)outRow["MoneyID"], MoneyNum = (string)outRow["MoneyNum"], AccountOutID = from, AccountInID = to, MoneyDate = "2026-12-03", MoneyAbout = tag, MoneyIn = 0, MoneyOut = 60 }));
+            Assert.Equal(new[] { 0m, 60m }, Values("sysAccount", $"AccountID={from}", "AccountIn,AccountOut"));
+            Assert.Equal(new[] { 60m, 0m }, Values("sysAccount", $"AccountID={to}", "AccountIn,AccountOut"));
+
+            // deleting one side deletes the transfer and gives both accounts back
+            Ok(Edit("FA_MONEY_DELETE", new { MoneyID = (int)outRow["MoneyID"] }));
+            Assert.Empty(Page("FA_MONEY_PAGE", $"{{\"MoneyAbout=\":\"'{tag}'\"}}"));
+            Assert.Equal(new[] { 0m, 0m }, Values("sysAccount", $"AccountID={from}", "AccountIn,AccountOut"));
+            Assert.Equal(new[] { 0m, 0m }, Values("sysAccount", $"AccountID={to}", "AccountIn,AccountOut"));
+        }
+
+        [Fact]
+        public void NegativeBalanceIsRefusedOnlyWhenTheCompanySaysSo()
+        {
+            int corp = Corp(4702, negative: 2);
+            int book = Book(corp), from = Account(50, corp), to = Account(0, corp);
+            string refused = "余额不足";
+            Assert.Contains(refused, (string)Edit("FA_MONEY_ADD", HrMoney(HrFk, book, from, 60), corp)["message"]);
+            Assert.Contains(refused, (string)Edit("FA_MONEY_ADDUNIT", UnitMoney(UnitFk, 0, from, 60), corp)["message"]);
+            Assert.Contains(refused, (string)Edit("FA_MONEY_ADDZZ", new { AccountOutID = from, AccountInID = to, MoneyDate = "2026-12-03", MoneyAbout = tag, MoneyIn = 60, MoneyType = Zz, UserAdd = "t" }, corp)["message"]);
+            Assert.Equal(new[] { 0m, 0m }, Values("sysAccount", $"AccountID={from}", "AccountIn,AccountOut"));
+            Assert.Equal("0", Fx.Sql($"select count(0) from FaMoney where MoneyAbout='{tag}'"));
+
+            // within the balance it passes; a receipt is never checked
+            Ok(Edit("FA_MONEY_ADD", HrMoney(HrFk, book, from, 50), corp));
+            Ok(Edit("FA_MONEY_ADD", HrMoney(HrSk, book, to, 500), corp));
+
+            // allowed: the same payment goes through and the balance goes below zero
+            Corp(corp, negative: 1);
+            Ok(Edit("FA_MONEY_ADD", HrMoney(HrFk, book, from, 60), corp));
+            Assert.Equal(-60m, Values("sysAccount", $"AccountID={from}", "AccountStart+AccountIn-AccountOut")[0]);
+        }
+
+        [Fact]
+        public void CheckStatesComeFromTheCompanysParameters()
+        {
+            // the company's own value goes into the record's check state
+            int corp = Corp(4703, check: 2);
+            Ok(Edit("FA_MONEY_ADD", HrMoney(HrSk, Book(corp), Account(0, corp), 5), corp));
+            Assert.Equal(2, (int)MyMoney(corp)["MoneyChk"]);
+
+            // a company without its own parameter takes the global one and keeps a copy
+            int fresh = 4704 + new Random().Next(1000, 90000);
+            Fx.Sql($"insert into Corp (CorpID) values ({fresh})");
+            Ok(Edit("FA_VAT_ADDCP", Vat("XS" + tag, 0, 3), fresh));
+            Assert.Equal(Fx.Sql("select ParameterValue from sysParameterGlobal where ParameterName='FaVatCpChk'"), Fx.Sql($"select VatChk from FaVat where CorpID={fresh}"));
+            Assert.Equal("1", Fx.Sql($"select count(0) from sysParameter where CorpID={fresh} and ParameterName='FaVatCpChk'"));
+
+            // a check state of 0 refuses every add and writes nothing
+            Corp(corp, check: 0);
+            foreach (var (type, data) in new (string, object)[] {
+                ("FA_MONEY_ADD", HrMoney(HrSk, 0, 0, 1)), ("FA_MONEY_ADD", HrMoney(HrFk, 0, 0, 1)),
+                ("FA_MONEY_ADDUNIT", UnitMoney(UnitSk, 0, 0, 1)), ("FA_MONEY_ADDUNIT", UnitMoney(UnitFk, 0, 0, 1)),
+                ("FA_MONEY_ADDZZ", new { AccountOutID = 0, AccountInID = 0, MoneyDate = "2026-12-03", MoneyAbout = tag, MoneyIn = 1, MoneyType = Zz, UserAdd = "t" }),
+                ("FA_VAT_ADD", Vat("CG" + tag, 1)), ("FA_VAT_ADDCP", Vat("XS" + tag, 0, 1)) })
+            {
+                var reply = Edit(type, data, corp);
+                Assert.Equal("error", (string)reply["statusCode"]);
+                Assert.Contains("没有找到对应状态数据", (string)reply["message"]);
+            }
+            Assert.Equal("1", Fx.Sql($"select count(0) from FaMoney where CorpID={corp} and MoneyAbout='{tag}'"));
+            Assert.Equal("0", Fx.Sql($"select count(0) from FaVat where CorpID={corp} and VatAbout='{tag}'"));
+        }
+
+        [Fact]
+        public void VatMovesTheOrdersTaxAndDeleteReversesIt()
+        {
+            Corp();
+            Order("PuOrder", "CG" + tag, 0);
+            Order("SaOrder", "XS" + tag, 0);
+            // received invoices raise VatIn, issued ones VatOut, on the sales or purchase order by its number
+            Ok(Edit("FA_VAT_ADD", Vat("CG" + tag, 17)));
+            Ok(Edit("FA_VAT_ADDCP", Vat("XS" + tag, 0, 13)));
+            Assert.Equal(new[] { 17m, 0m }, Values("PuOrder", $"OrderNum='CG{tag}'", "VatIn,VatOut"));
+            Assert.Equal(new[] { 0m, 13m }, Values("SaOrder", $"OrderNum='XS{tag}'", "VatIn,VatOut"));
+
+            var rows = Page("FA_VAT_PAGE", $"{{\"VatAbout=\":\"'{tag}'\"}}");
+            var rp = JObject.FromObject(Vat("CG" + tag, 20));
+            rp["VatID"] = rows.First(r => (decimal)r["VatIn"] > 0)["VatID"];
+            Ok(Edit("FA_VAT_EDIT", rp));
+            var cp = JObject.FromObject(Vat("XS" + tag, 0, 10));
+            cp["VatID"] = rows.First(r => (decimal)r["VatOut"] > 0)["VatID"];
+            Ok(Edit("FA_VAT_EDITCP", cp));
+            Assert.Equal(new[] { 20m, 0m }, Values("PuOrder", $"OrderNum='CG{tag}'", "VatIn,VatOut"));
+            Assert.Equal(new[] { 0m, 10m }, Values("SaOrder", $"OrderNum='XS{tag}'", "VatIn,VatOut"));
+
+            foreach (var row in rows)
+                Ok(Edit("FA_VAT_DELETE", new { VatID = (int)row["VatID"] }));
+            Assert.Equal(new[] { 0m, 0m }, Values("PuOrder", $"OrderNum='CG{tag}'", "VatIn,VatOut"));
+            Assert.Equal(new[] { 0m, 0m }, Values("SaOrder", $"OrderNum='XS{tag}'", "VatIn,VatOut"));
+        }
     }
 }
