@@ -76,6 +76,9 @@ namespace Server.Tests
             var view = MyMoney();
             Assert.Equal((int)row["MoneyID"], (int)view["MoneyID"]);
             Assert.Equal(new DateTime(2026, 12, 1), (DateTime)view["MoneyDate"]);
+            // the phone kind answers the same
+            var phone = Client.Call("FA_MONEY_PAGE", "PageRequest", ("pdClient", "Phone"), ("pageIndex", 1), ("pageSize", 10), ("strWhere", $"{{\"MoneyAbout=\":\"'{tag}'\"}}"), ("strOrder", ""));
+            Assert.Equal((int)row["MoneyID"], (int)Assert.Single(Rows(phone))["MoneyID"]);
         }
 
         [Fact]
@@ -195,6 +198,8 @@ namespace Server.Tests
             Assert.Equal(3, (int)row["VatChk"]);
             Assert.Equal((int)row["VatID"], (int)MyVat()["VatID"]);
             Assert.Equal(new DateTime(2026, 12, 5), (DateTime)MyVat()["VatDate"]);
+            var phone = Client.Call("FA_VAT_VIEW", "ViewRequest", ("pdClient", "Phone"), ("strWhere", $"{{\"VatAbout=\":\"'{tag}'\"}}"));
+            Assert.Equal((int)row["VatID"], (int)Assert.Single(Rows(phone))["VatID"]);
         }
 
         [Fact]
