@@ -28,10 +28,10 @@ namespace Server.Tests
 
         private static void Ok(JObject reply) => Assert.True((string)reply["statusCode"] == "ok", (string)reply["message"]);
 
-        /// <summary>The document of this link number, read back through WH_WHS_PAGE.</summary>
-        private JObject Doc(string linkNum)
+        /// <summary>The one document whose column matches, read back through WH_WHS_PAGE.</summary>
+        private JObject Doc(string value, string column = "LinkNum")
         {
-            var reply = Client.Call("WH_WHS_PAGE", "PageRequest", ("pageIndex", 1), ("pageSize", 10), ("strWhere", "{\"LinkNum=\":\"'" + linkNum + "'\"}"));
+            var reply = Client.Call("WH_WHS_PAGE", "PageRequest", ("pageIndex", 1), ("pageSize", 10), ("strWhere", "{\"" + column + "=\":\"'" + value + "'\"}"));
             Ok(reply);
             return (JObject)Assert.Single(Rows(reply));
         }
@@ -40,19 +40,38 @@ namespace Server.Tests
             Rows(Client.Call(type, "PageRequest", ("pageIndex", 1), ("pageSize", 10), ("strWhere", where)));
 
         /// <summary>A purchase order (PuOrder, PuOrderDetail, PuUnit) of one line.</summary>
-        private void PuOrder(int id, string num, int itemId, decimal price)
+        private void PuOrder(int id, string num, int itemId, decimal price) => Order("Pu", id, num, itemId, price);
+
+        /// <summary>A sales order (SaOrder, SaOrderDetail, SaUnit) of one line.</summary>
+        private void SaOrder(int id, string num, int itemId, decimal price) => Order("Sa", id, num, itemId, price);
+
+        private void Order(string p, int id, string num, int itemId, decimal price)
         {
-            Fx.Sql($"delete from PuOrder where OrderID={id}; delete from PuOrderDetail where DetailID={id}; delete from PuUnit where UnitID={id};" +
-                   $"insert into PuOrder (OrderID,OrderNum,UnitID,CorpID) values ({id},'{num}',{id},1);" +
-                   $"insert into PuOrderDetail (DetailID,OrderID,ItemID,DetailPrice,AmountIn,AmountOut,CorpID) values ({id},{id},{itemId},{price},10,10,1);" +
-                   $"insert into PuUnit (UnitID,CorpID) values ({id},1)");
+            Fx.Sql($"delete from {p}Order where OrderID={id}; delete from {p}OrderDetail where DetailID={id}; delete from {p}Unit where UnitID={id};" +
+                   $"insert into {p}Order (OrderID,OrderNum,UnitID,CorpID) values ({id},'{num}',{id},1);" +
+                   $"insert into {p}OrderDetail (DetailID,OrderID,ItemID,DetailPrice,AmountIn,AmountOut,CorpID) values ({id},{id},{itemId},{price},10,10,1);" +
+                   $"insert into {p}Unit (UnitID,CorpID) values ({id},1)");
         }
 
-        private static object Head(string linkNum, string lines, string message) => new Dictionary<string, object>
+        /// <summary>A production plan (PdPlan) of one product with one material line (PdPlanBom).</summary>
+        private void Plan(int id, string num, int itemId, int bomItemId)
+        {
+            Fx.Sql($"delete from PdPlan where PlanID={id}; delete from PdPlanBom where DetailID={id};" +
+                   $"insert into PdPlan (PlanID,PlanNum,ItemID,CorpID) values ({id},'{num}',{itemId},1);" +
+                   $"insert into PdPlanBom (DetailID,PlanID,BomItemID,BomAmount,CorpID) values ({id},{id},{bomItemId},8,1)");
+        }
+
+        private static Dictionary<string, object> Head(string linkNum, string lines, string message) => new Dictionary<string, object>
         {
             ["WhsDate"] = "2026-12-10", ["LinkNum"] = linkNum, ["DriverID"] = 0, ["DriverNum"] = "", ["UserAdd"] = "tester",
-            ["WhsAbout"] = "whdoc", [lines] = JArray.Parse(message)
+            ["WhsAbout"] = "whdoc " + linkNum, ["HrID"] = 7, ["UnitID"] = 0, [lines] = JArray.Parse(message)
         };
+
+        private static Dictionary<string, object> With(Dictionary<string, object> d, params (string k, object v)[] more)
+        {
+            foreach (var (k, v) in more) d[k] = v;
+            return d;
+        }
 
         [Fact]
         public void BuyReceiptAddViewEditDelete()
@@ -76,9 +95,7 @@ namespace Server.Tests
             Assert.Equal(10, (decimal)line["CurAmount"]);
             Assert.Equal(880101, (int)line["DetailID"]);
 
-            var edit = (Dictionary<string, object>)Head("WHD-CG-1", "BuyMessage", $"[{{DetailID:880101,ItemID:880101,WhsDetailID:{line["WhsDetailID"]},AmountIn:6}}]");
-            edit["WhsID"] = whsId;
-            Ok(Edit("WH_WHS_EDITBUYRK", edit));
+            Ok(Edit("WH_WHS_EDITBUYRK", With(Head("WHD-CG-1", "BuyMessage", $"[{{DetailID:880101,ItemID:880101,WhsDetailID:{line["WhsDetailID"]},AmountIn:6}}]"), ("WhsID", whsId))));
             Assert.Equal(11, Stock(880101));
             Assert.Equal(6, Num("select WhsIn from PuOrderDetail where DetailID=880101"));
             Assert.Equal(15, Num("select WhsIn from PuOrder where OrderID=880101"));
@@ -88,6 +105,274 @@ namespace Server.Tests
             Assert.Equal(0, Num("select WhsIn from PuOrderDetail where DetailID=880101"));
             Assert.Equal(0, Num("select WhsIn from PuOrder where OrderID=880101"));
             Assert.Equal("0", Fx.Sql($"select count(*) from WhWhsDetail where WhsID={whsId}"));
+        }
+
+        [Fact]
+        public void BuyIssueAddViewEditDelete()
+        {
+            Param("WhWhsCtCkChk", 4);
+            Item(880201, 20);
+            PuOrder(880201, "WHD-CT-1", 880201, 2m);
+
+            Ok(Edit("WH_WHS_ADDBUYCK", Head("WHD-CT-1", "BuyMessage", "[{DetailID:880201,ItemID:880201,DetailPrice:2,AmountOut:4}]")));
+            JObject doc = Doc("WHD-CT-1");
+            Assert.Equal(4, (int)doc["WhsType"]);
+            Assert.StartsWith("CK", (string)doc["WhsNum"]);
+            int whsId = (int)doc["WhsID"];
+            Assert.Equal(16, Stock(880201));
+            Assert.Equal(4, Num("select WhsOut from PuOrderDetail where DetailID=880201"));
+            Assert.Equal(8, Num("select WhsOut from PuOrder where OrderID=880201"));
+            Assert.Equal(8, Num("select TotalWhsOut from PuUnit where UnitID=880201"));
+
+            JObject line = (JObject)Assert.Single(EditView("WH_WHS_EDITVIEWBUYCK", $"{{\"OrderNum\":\"WHD-CT-1\",\"WhsID\":\"{whsId}\"}}"));
+            Assert.Equal(4, (decimal)line["CurAmount"]);
+
+            Ok(Edit("WH_WHS_EDITBUYCK", With(Head("WHD-CT-1", "BuyMessage", $"[{{DetailID:880201,ItemID:880201,WhsDetailID:{line["WhsDetailID"]},AmountOut:5}}]"), ("WhsID", whsId))));
+            Assert.Equal(15, Stock(880201));
+            Assert.Equal(5, Num("select WhsOut from PuOrderDetail where DetailID=880201"));
+            Assert.Equal(10, Num("select WhsOut from PuOrder where OrderID=880201"));
+            Assert.Equal(10, Num($"select CashOut from WhWhsDetail where WhsID={whsId}"));
+
+            Ok(Edit("WH_WHS_DELETEBUYCK", new { WhsID = whsId, LinkNum = "WHD-CT-1" }));
+            Assert.Equal(20, Stock(880201));
+            Assert.Equal(0, Num("select WhsOut from PuOrderDetail where DetailID=880201"));
+            Assert.Equal(0, Num("select WhsOut from PuOrder where OrderID=880201"));
+            Assert.Equal(0, Num("select TotalWhsOut from PuUnit where UnitID=880201"));
+        }
+
+        [Fact]
+        public void SellIssueAddViewEditDelete()
+        {
+            Param("WhWhsXsCkChk", 4);
+            Item(880301, 20);
+            SaOrder(880301, "WHD-XS-1", 880301, 3m);
+
+            Ok(Edit("WH_WHS_ADDSELLCK", Head("WHD-XS-1", "SellMessage", "[{DetailID:880301,ItemID:880301,DetailPrice:3,AmountOut:5}]")));
+            JObject doc = Doc("WHD-XS-1");
+            Assert.Equal(2, (int)doc["WhsType"]);
+            int whsId = (int)doc["WhsID"];
+            Assert.Equal(15, Stock(880301));
+            Assert.Equal(5, Num("select WhsOut from SaOrderDetail where DetailID=880301"));
+            Assert.Equal(15, Num("select WhsOut from SaOrder where OrderID=880301"));
+            Assert.Equal(15, Num("select TotalWhsOut from SaUnit where UnitID=880301"));
+            Assert.Equal(15, Num($"select CashOut from WhWhsDetail where WhsID={whsId}"));
+
+            JObject line = (JObject)Assert.Single(EditView("WH_WHS_EDITVIEWSELLCK", $"{{\"OrderNum\":\"WHD-XS-1\",\"WhsID\":\"{whsId}\"}}"));
+            Assert.Equal(5, (decimal)line["CurAmount"]);
+            Assert.Equal(5, (decimal)line["WhsOut"]);
+
+            Ok(Edit("WH_WHS_EDITSELLCK", With(Head("WHD-XS-1", "SellMessage", $"[{{DetailID:880301,ItemID:880301,WhsDetailID:{line["WhsDetailID"]},AmountOut:2}}]"), ("WhsID", whsId))));
+            Assert.Equal(18, Stock(880301));
+            Assert.Equal(2, Num("select WhsOut from SaOrderDetail where DetailID=880301"));
+            Assert.Equal(6, Num("select WhsOut from SaOrder where OrderID=880301"));
+
+            Ok(Edit("WH_WHS_DELETESELLCK", new { WhsID = whsId, LinkNum = "WHD-XS-1" }));
+            Assert.Equal(20, Stock(880301));
+            Assert.Equal(0, Num("select WhsOut from SaOrderDetail where DetailID=880301"));
+            Assert.Equal(0, Num("select WhsOut from SaOrder where OrderID=880301"));
+            Assert.Equal(0, Num("select TotalWhsOut from SaUnit where UnitID=880301"));
+        }
+
+        [Fact]
+        public void SellReceiptAddViewEditDelete()
+        {
+            Param("WhWhsXtRkChk", 4);
+            Item(880401, 0);
+            SaOrder(880401, "WHD-XT-1", 880401, 4m);
+
+            Ok(Edit("WH_WHS_ADDSELLRK", Head("WHD-XT-1", "SellMessage", "[{DetailID:880401,ItemID:880401,DetailPrice:4,AmountIn:3}]")));
+            JObject doc = Doc("WHD-XT-1");
+            Assert.Equal(1, (int)doc["WhsType"]);
+            int whsId = (int)doc["WhsID"];
+            Assert.Equal(3, Stock(880401));
+            Assert.Equal(3, Num("select WhsIn from SaOrderDetail where DetailID=880401"));
+            Assert.Equal(12, Num("select WhsIn from SaOrder where OrderID=880401"));
+            Assert.Equal(12, Num("select TotalWhsIn from SaUnit where UnitID=880401"));
+
+            JObject line = (JObject)Assert.Single(EditView("WH_WHS_EDITVIEWSELLRK", $"{{\"OrderNum\":\"WHD-XT-1\",\"WhsID\":\"{whsId}\"}}"));
+            Assert.Equal(3, (decimal)line["CurAmount"]);
+
+            Ok(Edit("WH_WHS_EDITSELLRK", With(Head("WHD-XT-1", "SellMessage", $"[{{DetailID:880401,ItemID:880401,WhsDetailID:{line["WhsDetailID"]},AmountIn:1}}]"), ("WhsID", whsId))));
+            Assert.Equal(1, Stock(880401));
+            Assert.Equal(1, Num("select WhsIn from SaOrderDetail where DetailID=880401"));
+            Assert.Equal(4, Num("select WhsIn from SaOrder where OrderID=880401"));
+
+            Ok(Edit("WH_WHS_DELETESELLRK", new { WhsID = whsId, LinkNum = "WHD-XT-1" }));
+            Assert.Equal(0, Stock(880401));
+            Assert.Equal(0, Num("select WhsIn from SaOrderDetail where DetailID=880401"));
+            Assert.Equal(0, Num("select WhsIn from SaOrder where OrderID=880401"));
+        }
+
+        [Fact]
+        public void ProduceReceiptAddEditDelete()
+        {
+            Param("WhWhsProduceRkChk", 4);
+            Item(880501, 1);
+            Plan(880501, "WHD-PLAN-RK", 880501, 880502);
+            var data = With(Head("WHD-PLAN-RK", "x", "[]"), ("ItemID", 880501), ("PlanID", 880501), ("AmountIn", 6));
+
+            Ok(Edit("WH_WHS_ADDPRODUCERK", data));
+            JObject doc = Doc("WHD-PLAN-RK");
+            Assert.Equal(5, (int)doc["WhsType"]);
+            Assert.Equal(7, (int)doc["HrID"]);
+            int whsId = (int)doc["WhsID"];
+            Assert.Equal(7, Stock(880501));
+            Assert.Equal(6, Num("select PlanIN from PdPlan where PlanID=880501"));
+
+            Ok(Edit("WH_WHS_EDITPRODUCERK", With(data, ("WhsID", whsId), ("AmountIn", 2))));
+            Assert.Equal(3, Stock(880501));
+            Assert.Equal(2, Num("select PlanIN from PdPlan where PlanID=880501"));
+
+            Ok(Edit("WH_WHS_DELETEPRODUCERK", new { WhsID = whsId, LinkNum = "WHD-PLAN-RK" }));
+            Assert.Equal(1, Stock(880501));
+            Assert.Equal(0, Num("select PlanIN from PdPlan where PlanID=880501"));
+            Assert.Equal("0", Fx.Sql($"select count(*) from WhWhs where WhsID={whsId}"));
+        }
+
+        [Fact]
+        public void ProduceIssueAddEditDelete()
+        {
+            Param("WhWhsProduceCkChk", 4);
+            Item(880601, 10);
+            Plan(880601, "WHD-PLAN-CK", 880601, 880602);
+            var data = With(Head("WHD-PLAN-CK", "x", "[]"), ("ItemID", 880601), ("PlanID", 880601), ("AmountOut", 4));
+
+            Ok(Edit("WH_WHS_ADDPRODUCECK", data));
+            JObject doc = Doc("WHD-PLAN-CK");
+            Assert.Equal(6, (int)doc["WhsType"]);
+            int whsId = (int)doc["WhsID"];
+            Assert.Equal(6, Stock(880601));
+            Assert.Equal(4, Num("select PlanOut from PdPlan where PlanID=880601"));
+
+            Ok(Edit("WH_WHS_EDITPRODUCECK", With(data, ("WhsID", whsId), ("AmountOut", 5))));
+            Assert.Equal(5, Stock(880601));
+            Assert.Equal(5, Num("select PlanOut from PdPlan where PlanID=880601"));
+
+            Ok(Edit("WH_WHS_DELETEPRODUCECK", new { WhsID = whsId, LinkNum = "WHD-PLAN-CK" }));
+            Assert.Equal(10, Stock(880601));
+            Assert.Equal(0, Num("select PlanOut from PdPlan where PlanID=880601"));
+        }
+
+        [Fact]
+        public void MaterialIssueAddViewEditDelete()
+        {
+            Param("WhWhsMaterialCkChk", 4);
+            Item(880702, 10);
+            Plan(880701, "WHD-PLAN-MCK", 880701, 880702);
+
+            Ok(Edit("WH_WHS_ADDMATERIALCK", Head("WHD-PLAN-MCK", "BomMessage", "[{PlanBomID:880701,ItemID:880702,AmountOut:3}]")));
+            JObject doc = Doc("WHD-PLAN-MCK");
+            Assert.Equal(8, (int)doc["WhsType"]);
+            int whsId = (int)doc["WhsID"];
+            Assert.Equal(7, Stock(880702));
+            Assert.Equal(3, Num("select BomOut from PdPlanBom where DetailID=880701"));
+
+            JObject line = (JObject)Assert.Single(EditView("WH_WHS_EDITVIEWMATERIALCK", $"{{\"PlanNum\":\"WHD-PLAN-MCK\",\"WhsID\":\"{whsId}\"}}"));
+            Assert.Equal(3, (decimal)line["CurAmount"]);
+            Assert.Equal(8, (decimal)line["BomAmount"]);
+
+            Ok(Edit("WH_WHS_EDITMATERIALCK", With(Head("WHD-PLAN-MCK", "BomMessage", $"[{{BomDetailID:880701,ItemID:880702,WhsDetailID:{line["WhsDetailID"]},AmountOut:8}}]"), ("WhsID", whsId))));
+            Assert.Equal(2, Stock(880702));
+            Assert.Equal(8, Num("select BomOut from PdPlanBom where DetailID=880701"));
+
+            Ok(Edit("WH_WHS_DELETEMATERIALCK", new { WhsID = whsId, LinkNum = "WHD-PLAN-MCK" }));
+            Assert.Equal(10, Stock(880702));
+            Assert.Equal(0, Num("select BomOut from PdPlanBom where DetailID=880701"));
+        }
+
+        [Fact]
+        public void MaterialReceiptAddViewEditDelete()
+        {
+            Param("WhWhsMaterialRkChk", 4);
+            Item(880802, 0);
+            Plan(880801, "WHD-PLAN-MRK", 880801, 880802);
+
+            Ok(Edit("WH_WHS_ADDMATERIALRK", Head("WHD-PLAN-MRK", "BomMessage", "[{PlanBomID:880801,ItemID:880802,AmountIn:2}]")));
+            JObject doc = Doc("WHD-PLAN-MRK");
+            Assert.Equal(7, (int)doc["WhsType"]);
+            int whsId = (int)doc["WhsID"];
+            Assert.Equal(2, Stock(880802));
+            Assert.Equal(2, Num("select BomIn from PdPlanBom where DetailID=880801"));
+
+            JObject line = (JObject)Assert.Single(EditView("WH_WHS_EDITVIEWMATERIALRK", $"{{\"PlanNum\":\"WHD-PLAN-MRK\",\"WhsID\":\"{whsId}\"}}"));
+            Assert.Equal(2, (decimal)line["CurAmount"]);
+
+            Ok(Edit("WH_WHS_EDITMATERIALRK", With(Head("WHD-PLAN-MRK", "BomMessage", $"[{{BomDetailID:880801,ItemID:880802,WhsDetailID:{line["WhsDetailID"]},AmountIn:5}}]"), ("WhsID", whsId))));
+            Assert.Equal(5, Stock(880802));
+            Assert.Equal(5, Num("select BomIn from PdPlanBom where DetailID=880801"));
+
+            Ok(Edit("WH_WHS_DELETEMATERIALRK", new { WhsID = whsId, LinkNum = "WHD-PLAN-MRK" }));
+            Assert.Equal(0, Stock(880802));
+            Assert.Equal(0, Num("select BomIn from PdPlanBom where DetailID=880801"));
+        }
+
+        [Fact]
+        public void LadingIssueAddViewEditDelete()
+        {
+            Param("WhWhsLadingCkChk", 4);
+            Item(880901, 10);
+            Item(880902, 10);
+
+            Ok(Edit("WH_WHS_ADDLADINGCK", Head("", "LadingMessage", "[{ItemID:880901,AmountOut:3},{ItemID:880902,AmountOut:1}]").With("WhsAbout", "whdoc lading ck")));
+            JObject doc = Doc("whdoc lading ck", "WhsAbout");
+            Assert.Equal(10, (int)doc["WhsType"]);
+            int whsId = (int)doc["WhsID"];
+            Assert.Equal(7, Stock(880901));
+            Assert.Equal(9, Stock(880902));
+
+            JArray lines = EditView("WH_WHS_EDITVIEWLADINGCK", $"{{\"WhsID=\":\"{whsId}\"}}");
+            Assert.Equal(2, lines.Count);
+            JObject line = (JObject)lines.Single(l => (int)l["ItemID"] == 880901);
+            Assert.Equal(3, (decimal)line["AmountOut"]);
+            Assert.Equal(7, (decimal)line["StockNow"]);
+
+            Ok(Edit("WH_WHS_EDITLADINGCK", Head("", "LadingMessage", $"[{{ItemID:880901,WhsDetailID:{line["DetailID"]},AmountOut:4}}]").With("WhsID", whsId)));
+            Assert.Equal(6, Stock(880901));
+
+            Ok(Edit("WH_WHS_EDITDELETELADINGCK", new { DetailID = (int)line["DetailID"], ItemID = 880901 }));
+            Assert.Equal(10, Stock(880901));
+            Assert.Single(EditView("WH_WHS_EDITVIEWLADINGCK", $"{{\"WhsID=\":\"{whsId}\"}}"));
+
+            Ok(Edit("WH_WHS_DELETELADINGCK", new { WhsID = whsId }));
+            Assert.Equal(10, Stock(880902));
+            Assert.Equal("0", Fx.Sql($"select count(*) from WhWhsDetail where WhsID={whsId}"));
+        }
+
+        [Fact]
+        public void LadingReceiptAddViewEditDelete()
+        {
+            Param("WhWhsLadingRkChk", 4);
+            Item(881001, 0);
+            Item(881002, 0);
+
+            Ok(Edit("WH_WHS_ADDLADINGRK", Head("", "LadingMessage", "[{ItemID:881001,AmountIn:3},{ItemID:881002,AmountIn:2}]").With("WhsAbout", "whdoc lading rk")));
+            JObject doc = Doc("whdoc lading rk", "WhsAbout");
+            Assert.Equal(9, (int)doc["WhsType"]);
+            int whsId = (int)doc["WhsID"];
+            Assert.Equal(3, Stock(881001));
+
+            JArray lines = EditView("WH_WHS_EDITVIEWLADINGRK", $"{{\"WhsID=\":\"{whsId}\"}}");
+            JObject line = (JObject)lines.Single(l => (int)l["ItemID"] == 881001);
+            Assert.Equal(3, (decimal)line["AmountIn"]);
+
+            Ok(Edit("WH_WHS_EDITLADINGRK", Head("", "LadingMessage", $"[{{ItemID:881001,WhsDetailID:{line["DetailID"]},AmountIn:5}}]").With("WhsID", whsId)));
+            Assert.Equal(5, Stock(881001));
+
+            Ok(Edit("WH_WHS_EDITDELETELADINGRK", new { DetailID = (int)line["DetailID"], ItemID = 881001 }));
+            Assert.Equal(0, Stock(881001));
+
+            Ok(Edit("WH_WHS_DELETELADINGRK", new { WhsID = whsId }));
+            Assert.Equal(0, Stock(881002));
+            Assert.Equal("0", Fx.Sql($"select count(*) from WhWhs where WhsID={whsId}"));
+        }
+    }
+
+    internal static class WhsTestsData
+    {
+        public static Dictionary<string, object> With(this Dictionary<string, object> d, string k, object v)
+        {
+            d[k] = v;
+            return d;
         }
     }
 }
