@@ -365,6 +365,118 @@ namespace Server.Tests
             Assert.Equal(0, Stock(881002));
             Assert.Equal("0", Fx.Sql($"select count(*) from WhWhs where WhsID={whsId}"));
         }
+
+        [Fact]
+        public void IssuesBeyondStockAreRefusedOnlyWhereTheParametersSaySo()
+        {
+            foreach (string p in new[] { "WhWhsXsCkChk", "WhWhsCtCkChk", "WhWhsProduceCkChk", "WhWhsMaterialCkChk", "WhWhsLadingCkChk" }) Param(p, 4);
+            Param("IsNegativeStock", 2);
+            Item(881101, 2);
+            SaOrder(881101, "WHD-NEG-XS", 881101, 1m);
+            PuOrder(881101, "WHD-NEG-CT", 881101, 1m);
+            Plan(881101, "WHD-NEG-PLAN", 881101, 881101);
+            var refused = new (string type, Dictionary<string, object> data)[]
+            {
+                ("WH_WHS_ADDSELLCK", Head("WHD-NEG-XS", "SellMessage", "[{DetailID:881101,ItemID:881101,DetailPrice:1,AmountOut:3}]")),
+                ("WH_WHS_ADDBUYCK", Head("WHD-NEG-CT", "BuyMessage", "[{DetailID:881101,ItemID:881101,DetailPrice:1,AmountOut:3}]")),
+                ("WH_WHS_ADDPRODUCECK", With(Head("WHD-NEG-PLAN", "x", "[]"), ("ItemID", 881101), ("PlanID", 881101), ("AmountOut", 3))),
+                ("WH_WHS_ADDMATERIALCK", Head("WHD-NEG-PLAN", "BomMessage", "[{PlanBomID:881101,ItemID:881101,AmountOut:3}]")),
+                ("WH_WHS_ADDLADINGCK", Head("WHD-NEG-PLAN", "LadingMessage", "[{ItemID:881101,AmountOut:3}]")),
+            };
+            foreach (var (type, data) in refused)
+            {
+                var reply = Edit(type, data);
+                Assert.Equal("error", (string)reply["statusCode"]);
+                Assert.Contains("库存不足", (string)reply["message"]);
+            }
+            Assert.Equal(2, Stock(881101));
+            Assert.Equal("0", Fx.Sql("select count(*) from WhWhs where LinkNum like 'WHD-NEG-%' or WhsAbout like 'whdoc WHD-NEG-%'"));
+
+            // within stock it passes; an edit that would take the stock below zero is refused as well
+            Ok(Edit("WH_WHS_ADDSELLCK", Head("WHD-NEG-XS", "SellMessage", "[{DetailID:881101,ItemID:881101,DetailPrice:1,AmountOut:2}]")));
+            Assert.Equal(0, Stock(881101));
+            int whsId = (int)Doc("WHD-NEG-XS")["WhsID"];
+            string detailId = Fx.Sql($"select DetailID from WhWhsDetail where WhsID={whsId}");
+            var edit = Edit("WH_WHS_EDITSELLCK", With(Head("WHD-NEG-XS", "SellMessage", $"[{{DetailID:881101,ItemID:881101,WhsDetailID:{detailId},AmountOut:3}}]"), ("WhsID", whsId)));
+            Assert.Equal("error", (string)edit["statusCode"]);
+            Assert.Equal(0, Stock(881101));
+
+            // negative stock allowed (1), or the document not yet in effect (check state 2): the issue goes through
+            Param("IsNegativeStock", 1);
+            Ok(Edit("WH_WHS_ADDLADINGCK", Head("", "LadingMessage", "[{ItemID:881101,AmountOut:3}]")));
+            Assert.Equal(-3, Stock(881101));
+            Param("IsNegativeStock", 2);
+            Param("WhWhsLadingCkChk", 2);
+            Ok(Edit("WH_WHS_ADDLADINGCK", Head("", "LadingMessage", "[{ItemID:881101,AmountOut:1}]")));
+            Assert.Equal(-4, Stock(881101));
+
+            // a company without a valid IsNegativeStock value is refused
+            Param("IsNegativeStock", 0);
+            var none = Edit("WH_WHS_ADDSELLCK", Head("WHD-NEG-XS", "SellMessage", "[{DetailID:881101,ItemID:881101,DetailPrice:1,AmountOut:1}]"));
+            Assert.Equal("error", (string)none["statusCode"]);
+            Assert.Contains("负库存", (string)none["message"]);
+            Param("IsNegativeStock", 1);
+        }
+
+        [Fact]
+        public void DocumentCheckStateComesFromTheParametersAndEditChkChangesIt()
+        {
+            Item(881201, 0);
+            PuOrder(881201, "WHD-CHK-1", 881201, 1m);
+            PuOrder(881202, "WHD-CHK-2", 881201, 1m);
+            PuOrder(881203, "WHD-CHK-3", 881201, 1m);
+            string line(int id) => $"[{{DetailID:{id},ItemID:881201,DetailPrice:1,AmountIn:1}}]";
+
+            Param("WhWhsCgRkChk", 0);
+            var refused = Edit("WH_WHS_ADDBUYRK", Head("WHD-CHK-1", "BuyMessage", line(881201)));
+            Assert.Equal("error", (string)refused["statusCode"]);
+            Assert.Equal(0, Stock(881201));
+
+            Param("WhWhsCgRkChk", 2);
+            Ok(Edit("WH_WHS_ADDBUYRK", Head("WHD-CHK-2", "BuyMessage", line(881202))));
+            JObject doc = Doc("WHD-CHK-2");
+            Assert.Equal(2, (int)doc["WhsChk"]);
+
+            // no value of the company's own: the global default is used and copied to the company
+            Fx.Sql("delete from sysParameter where ParameterName='WhWhsCgRkChk' and CorpID=1");
+            Ok(Edit("WH_WHS_ADDBUYRK", Head("WHD-CHK-3", "BuyMessage", line(881203))));
+            Assert.Equal(4, (int)Doc("WHD-CHK-3")["WhsChk"]);
+            Assert.Equal("4", Fx.Sql("select ParameterValue from sysParameter where ParameterName='WhWhsCgRkChk' and CorpID=1"));
+            Assert.NotEqual((string)doc["WhsNum"], (string)Doc("WHD-CHK-3")["WhsNum"]);
+
+            Ok(Edit("WH_WHS_EDITCHK", new { WhsID = (int)doc["WhsID"], WhsChk = 3 }));
+            var view = Client.Call("WH_WHS_VIEW", "ViewRequest", ("strWhere", $"{{\"WhsID=\":\"{doc["WhsID"]}\"}}"));
+            Ok(view);
+            Assert.Equal(3, (int)Rows(view)[0]["WhsChk"]);
+            Assert.Equal("error", (string)Edit("WH_WHS_EDITCHK", new { WhsID = 99999999, WhsChk = 3 })["statusCode"]);
+        }
+
+        [Fact]
+        public void DocumentLinesPageViewAndDeleteAndTheRecordDelete()
+        {
+            Param("WhWhsLadingRkChk", 4);
+            Item(881301, 0);
+            Item(881302, 0);
+            Ok(Edit("WH_WHS_ADDLADINGRK", Head("", "LadingMessage", "[{ItemID:881301,AmountIn:3},{ItemID:881302,AmountIn:4}]").With("WhsAbout", "whdoc lines")));
+            int whsId = (int)Doc("whdoc lines", "WhsAbout")["WhsID"];
+
+            var page = Client.Call("WH_WHSDETAIL_PAGE", "PageRequest", ("pageIndex", 1), ("pageSize", 10), ("strWhere", $"{{\"WhsID=\":\"{whsId}\"}}"));
+            Ok(page);
+            Assert.Equal(2, (int)page["rowCount"]);
+            JObject first = (JObject)Rows(page).Single(r => (int)r["ItemID"] == 881301);
+            Assert.Equal(3, (decimal)first["AmountIn"]);
+
+            var view = Client.Call("WH_WHSDETAIL_VIEW", "ViewRequest", ("strWhere", $"{{\"DetailID=\":\"{first["DetailID"]}\"}}"));
+            Ok(view);
+            Assert.Equal(881301, (int)Rows(view)[0]["ItemID"]);
+
+            Ok(Client.Call("WH_WHSDETAIL_DELETE", "EditRequest", ("data", $"{{\"DetailID\":\"{first["DetailID"]}\"}}")));
+            Assert.Equal("1", Fx.Sql($"select count(*) from WhWhsDetail where WhsID={whsId}"));
+
+            Ok(Edit("WH_WHS_DELETE", new { WhsID = whsId }));
+            Assert.Equal("0", Fx.Sql($"select count(*) from WhWhs where WhsID={whsId}"));
+            Assert.Equal("0", Fx.Sql($"select count(*) from WhWhsDetail where WhsID={whsId}"));
+        }
     }
 
     internal static class WhsTestsData
