@@ -351,7 +351,7 @@ namespace prileVex.Pd
                         {
                             SqlParameter[] pm3 =
                         {
-                            new SqlParameter("@PieceDate", AcceptDate),
+                            new SqlParameter("@PieceDate", AcceptDate.Date),
                             new SqlParameter("@PieceIn",PieceIn),
                             new SqlParameter("@PieceBad",PieceBad),
                             new SqlParameter("@PiecePriceIn",PiecePriceIn),

@@ -12,6 +12,10 @@ namespace prileVex.Pd
 {
     abstract class Process:BaseService
     {
+        /// <summary>加工单 1，外发单（Oem）2</summary>
+        protected virtual int processType { get { return 1; } }
+        /// <summary>新增时的状态参数：PdProcessChk，外发单 PdOemChk</summary>
+        protected virtual string chkName { get { return "PdProcessChk"; } }
 
 
         protected override PageResponse Page(int pageIndex, int pageSize, int corpId, Dictionary<string, object> whereDic, Dictionary<string, object> orderDic)
@@ -32,7 +36,7 @@ namespace prileVex.Pd
             }
             if (!whereDic.Keys.Contains("ProcessType="))
             {
-                whereDic.Add("[ProcessType]=", 1);
+                whereDic.Add("[ProcessType]=", processType);
             }
             string strWhere = ParshHelper.CreateWhereText(whereDic);
             string strOrder = ParshHelper.CreateOrderText(orderDic);
@@ -183,7 +187,7 @@ namespace prileVex.Pd
                 ProcessNum = PlanNum + "-" + ProcessNum;
 
 
-                int ProcessChk = SysParameterChk.getSysParameterChk("PdProcessChk", corpId);
+                int ProcessChk = SysParameterChk.getSysParameterChk(chkName, corpId);
                 if (ProcessChk == 0)
                 {
                     response.message = "新增失败，没有找到对应状态数据";
@@ -192,7 +196,7 @@ namespace prileVex.Pd
                     return response;
                 }
 
-                int ProcessType = 1;
+                int ProcessType = processType;
                 FileHelper.WriteFile("进入新增状态");
                 DateTime iDateAdd = System.DateTime.Now;
                 DateTime iDateMod = iDateAdd;
@@ -211,7 +215,7 @@ namespace prileVex.Pd
                 countParas[6] = new SqlParameter("@ProcessBad", ProcessBad);
                 countParas[7] = new SqlParameter("@WorkID", WorkID);
                 countParas[8] = new SqlParameter("@DeptID", DeptID);
-                countParas[9] = new SqlParameter("@UnitID", Convert.ToInt32(0));
+                countParas[9] = new SqlParameter("@UnitID", Convert.ToInt32(dicRecord.ContainsKey("UnitID") ? dicRecord["UnitID"] : 0));
                 countParas[10] = new SqlParameter("@ItemID", ItemID);
 
                 countParas[11] = new SqlParameter("@PlanNum", PlanNum);
