@@ -232,7 +232,7 @@ namespace prileVex.Sa
                     whereDic.Add("CorpID=", corpId);
                 }
                 string whereText = ParshHelper.CreateWhereText(whereDic);
-                string sql = string.Format("select top(1) * from [UnitAddr] {0} ", whereText);
+                string sql = string.Format("select top(1) * from [SaUnitAddr] {0} ", whereText);
                 var dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql);
                 res.data = JsonConvert.SerializeObject(dt, new Newtonsoft.Json.Converters.DataTableConverter());
                 res.message = "";

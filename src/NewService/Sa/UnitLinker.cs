@@ -273,7 +273,7 @@ namespace prileVex.Sa
                     whereDic.Add("CorpID=", corpId);
                 }
                 string whereText = ParshHelper.CreateWhereText(whereDic);
-                string sql = string.Format("select top(1) * from [UnitLinker] {0} ", whereText);
+                string sql = string.Format("select top(1) * from [SaUnitLinker] {0} ", whereText);
                 var dt= DbHelper.ExecuteDataTable(Global.ConnStr, sql);
                 res.data = JsonConvert.SerializeObject(dt, new Newtonsoft.Json.Converters.DataTableConverter());
                 res.message = "";

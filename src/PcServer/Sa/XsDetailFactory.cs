@@ -9,7 +9,7 @@ namespace prileVex.Sa
             {
                 xsDetail = new PcXsDetail();
             }
-            else if (pdClient == "PHONE")
+            else if (pdClient == "Phone")
             {
                 xsDetail = new PhoneXsDetail();
             }

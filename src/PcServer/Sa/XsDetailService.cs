@@ -253,7 +253,7 @@ namespace prileVex.Sa
                     whereDic.Add("CorpID=", corpId);
                 }
                 string whereText = ParshHelper.CreateWhereText(whereDic);
-                string cmdText = string.Format("select top(1) * from [UnitAddr] {0} ", whereText);
+                string cmdText = string.Format("select top(1) * from [SaOrderDetail] {0} ", whereText);
                 DataTable dt = prileVex.Helper.DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = string.Empty;
@@ -461,7 +461,7 @@ namespace prileVex.Sa
                     whereDic.Add("CorpID=", corpId);
                 }
                 string whereText = ParshHelper.CreateWhereText(whereDic);
-                string cmdText = string.Format("select top(1) * from [UnitAddr] {0} ", whereText);
+                string cmdText = string.Format("select top(1) * from [SaOrderDetail] {0} ", whereText);
                 DataTable dt = prileVex.Helper.DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = string.Empty;

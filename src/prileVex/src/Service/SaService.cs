@@ -584,7 +584,7 @@ namespace prileVex.Sa
                 if (DbHelper.ExecuteNonQuery(Global.ConnStr, cmdText, cmdParams) >= 1)
                 {
                     //减去库存
-                    SaState.stateSaUnitOrder(UnitID, OrderIn, OrderOut, corpId);
+                    SaState.stateSaUnitOrder(UnitID, -OrderIn, -OrderOut, corpId);
 
 
 
@@ -891,7 +891,7 @@ namespace prileVex.Sa
             {
                 xtDetail = new PcXtDetail();
             }
-            else if (pdClient == "PHONE")
+            else if (pdClient == "Phone")
             {
                 xtDetail = new PhoneXtDetail();
             }

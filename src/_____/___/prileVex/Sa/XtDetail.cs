@@ -299,7 +299,7 @@ namespace prileVex.Sa
                 string whereText = ParshHelper.CreateWhereText(whereDic);
 
 
-                string sql = string.Format("select top(1) * from [UnitAddr] {0} ", whereText);
+                string sql = string.Format("select top(1) * from [SaOrderDetail] {0} ", whereText);
 
                 DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql);
 
