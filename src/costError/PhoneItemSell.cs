@@ -2,5 +2,9 @@ namespace prileVex.Wh
 {
     class PhoneItemSell : ItemSell
     {
+        public PhoneItemSell()
+        {
+            pdClient = "Phone";
+        }
     }
 }

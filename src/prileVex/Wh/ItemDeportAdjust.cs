@@ -6,28 +6,40 @@ using System.Data;
 
 namespace prileVex.Wh
 {
+    class ItemDeportAdjustFactory
+    {
+        public static ItemDeportAdjust CreateInstance(string pdClient) { return new ItemDeportAdjust(); }
+    }
     class ItemDeportAdjust : DPM//ItemDeportAdjust
     {
-        public static ListResponse List(string pdClient, int rowStart, int rowEnd, int corpId, string filter = "", string sortBy = "")
+        // 请求入口（ReflectionHelper按方法名查找）
+        public ListResponse List(string requestXml) { ListRequest r = Serializer<ListRequest>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "ListRequest")); return List(r.pdClient, r.rowStart, r.rowEnd, r.corpId, ParshHelper.CreateWhereText(ParshHelper.JObjectToDictionaty(r.strWhere)), ParshHelper.CreateOrderText(ParshHelper.JObjectToDictionaty(r.strOrder))); }
+        public PageResponse Page(string requestXml) { PageRequest r = Serializer<PageRequest>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "PageRequest")); return Page(r.pdClient, r.pageIndex, r.pageSize, r.corpId, ParshHelper.CreateWhereText(ParshHelper.JObjectToDictionaty(r.strWhere)), ParshHelper.CreateOrderText(ParshHelper.JObjectToDictionaty(r.strOrder))); }
+        public ViewResponse View(string requestXml) { ViewRequest r = Serializer<ViewRequest>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "ViewRequest")); return View(r.pdClient, ParshHelper.CreateWhereText(ParshHelper.JObjectToDictionaty(r.strWhere)), r.corpId); }
+        public EditResponse Add(string requestXml) { EditRequest r = Serializer<EditRequest>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "EditRequest")); return Add(r.pdClient, r.data, r.corpId); }
+        public EditResponse Edit(string requestXml) { EditRequest r = Serializer<EditRequest>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "EditRequest")); return Edit(r.pdClient, r.data, r.corpId); }
+        public EditResponse Delete(string requestXml) { EditRequest r = Serializer<EditRequest>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "EditRequest")); return Delete(r.pdClient, r.data, r.corpId); }
+
+        internal static ListResponse List(string pdClient, int rowStart, int rowEnd, int corpId, string filter = "", string sortBy = "")
         {
 
             return (getList(pdClient, "procItem_ItemDeportAdjust_List", rowStart, rowEnd, corpId, filter, sortBy));
         }
 
-        public static PageResponse Page(string pdClient, int pageIndex, int pageSize, int corpId, string filter = "", string sortBy = "")
+        internal static PageResponse Page(string pdClient, int pageIndex, int pageSize, int corpId, string filter = "", string sortBy = "")
         {
             return (getPage(pdClient, "procItem_ItemDeportAdjust_Page", pageIndex, pageSize, corpId, filter, sortBy));
         }
 
 
-        public static ViewResponse View(string pdClient, string factor, int corpId)
+        internal static ViewResponse View(string pdClient, string factor, int corpId)
         {
 
             return (getView(pdClient, "procItem_ItemDeportAdjust_View", factor, corpId));
         }
 
 
-        public static EditResponse Edit(string pdClient, string RecordJson, int CorpId)
+        internal static EditResponse Edit(string pdClient, string RecordJson, int CorpId)
         {
 
             EditResponse editResponse = new EditResponse();
@@ -100,7 +112,7 @@ namespace prileVex.Wh
         }
 
 
-        public static EditResponse Add(string pdClient, string RecordJson, int CorpId)
+        internal static EditResponse Add(string pdClient, string RecordJson, int CorpId)
         {
 
             EditResponse editResponse = new EditResponse();
@@ -175,7 +187,7 @@ namespace prileVex.Wh
 
 
 
-        public static EditResponse Delete(string pdClient, string RecordJson, int CorpId)
+        internal static EditResponse Delete(string pdClient, string RecordJson, int CorpId)
         {
             EditResponse editResponse = new EditResponse();
 

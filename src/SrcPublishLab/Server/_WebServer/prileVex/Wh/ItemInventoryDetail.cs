@@ -94,7 +94,7 @@ namespace prileVex.Wh
             cmdParams[0] = new SqlParameter("@RowStart", startRow);
             cmdParams[1] = new SqlParameter("@RowEnd", endRow);
 
-            cmdText = string.Format("select iDetailID,itemID,InventoryID,InventoryStock   from (select row_number() over ({0}) as row_num,* from [WhItemInventoryDetail] {1}  ) t where row_num  between @RowStart and  @RowEnd", orderText, whereText);
+            cmdText = string.Format("select DetailID,itemID,InventoryID,InventoryStock   from (select row_number() over ({0}) as row_num,* from [WhItemInventoryDetail] {1}  ) t where row_num  between @RowStart and  @RowEnd", orderText, whereText);
             System.Diagnostics.Debug.WriteLine("----------------[ItemInventoryDetail] 分页  SQL --------------------");
             System.Diagnostics.Debug.WriteLine(cmdText);
             try
@@ -176,7 +176,7 @@ namespace prileVex.Wh
             try
             {
 
-                int iDetailID = Convert.ToInt32(dic["iDetailID"]);
+                int DetailID = Convert.ToInt32(dic["DetailID"]);
 
                 float InventoryStock = Convert.ToSingle(dic["InventoryStock"]);
 
@@ -185,9 +185,9 @@ namespace prileVex.Wh
 
                 SqlParameter[] cmdParams = new SqlParameter[] {								
 								new SqlParameter("@InventoryStock", InventoryStock),								
-								new SqlParameter("@iDetailID", iDetailID),
+								new SqlParameter("@DetailID", DetailID),
 								new SqlParameter("@CorpID", corpId)};
-                string cmdText = "update [WhItemInventoryDetail]  set InventoryStock=@InventoryStock  where  iDetailID=@iDetailID and CorpID=@CorpID ";
+                string cmdText = "update [WhItemInventoryDetail]  set InventoryStock=@InventoryStock  where  DetailID=@DetailID and CorpID=@CorpID ";
 
                 int r = DbHelper.ExecuteNonQuery(Global.ConnStr, cmdText, cmdParams);
 
@@ -256,13 +256,13 @@ namespace prileVex.Wh
             Dictionary<string, object> dic = ParshHelper.JObjectToDictionaty(recordJson);
             try
             {
-                int iDetailID = Convert.ToInt32(dic["iDetailID"]);
+                int DetailID = Convert.ToInt32(dic["DetailID"]);
 
                 SqlParameter[] cmdParams = new SqlParameter[]{
-                new SqlParameter("@iDetailID", iDetailID),
+                new SqlParameter("@DetailID", DetailID),
                 new SqlParameter("@CorpID", corpId)};
 
-                string strsql = "delete  from [WhItemInventoryDetail]   where iDetailID=@iDetailID and CorpID=@CorpID ";
+                string strsql = "delete  from [WhItemInventoryDetail]   where DetailID=@DetailID and CorpID=@CorpID ";
 
                 if (DbHelper.ExecuteNonQuery(Global.ConnStr, strsql, cmdParams) >= 0)
                 {
