@@ -127,6 +127,12 @@ alter table sysParameterGlobal add column if not exists ParameterName nvarchar(5
 alter table sysParameterGlobal add column if not exists ParameterTitle nvarchar(100);
 alter table sysParameterGlobal add column if not exists ParameterValue nvarchar(200);
 
+-- the state a new tool loan starts in (ItemLend.Add reads it through SysParameterChk; 2 = lent, as a loan
+-- whose returns are all taken back becomes again)
+insert into sysParameterGlobal (ParameterName, ParameterTitle, ParameterValue)
+select 'WhWhsToolCkChk', '工具借出状态', '2' from dual
+where not exists (select 1 from sysParameterGlobal where ParameterName = 'WhWhsToolCkChk');
+
 create table if not exists PuOrderDetail (DetailID int auto_increment primary key);
 alter table PuOrderDetail add column if not exists ItemID int default 0;
 alter table PuOrderDetail add column if not exists CorpID int default 0;

@@ -179,7 +179,6 @@ namespace Server.Tests
         [Fact]
         public void LoanAndItsReturn()
         {
-            Fx.Sql("insert into sysParameter (ParameterName,ParameterValue,CorpID) select 'WhWhsToolCkChk','2',1 from dual where not exists (select 1 from sysParameter where ParameterName='WhWhsToolCkChk' and CorpID=1)");
             int tool = NewItem(Uid(), "isTool=1", 5);
             var lend = new { ItemID = tool, LendDate = "2026-04-01", HrID = 7, LendAmount = 3, LendAbout = "drill" };
             Ok(Edit("WH_ITEMLEND_ADD", lend));
