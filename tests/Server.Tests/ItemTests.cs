@@ -91,7 +91,7 @@ namespace Server.Tests
             string name = Uid(), bought = Uid();
             var rec = new { ItemName = name, ItemCode = name, SellTagID = 2, SellPrice = 12.5, StockMinSell = 1, StockMaxSell = 9, StockStartSell = 3, StockTypeSell = 0, UserAdd = "t" };
             Ok(Edit("WH_ITEMSELL_ADD", rec));
-            Assert.Equal("error", (string)Edit("WH_ITEMSELL_ADD", rec)["statusCode"]); // already a sell item
+            Assert.Equal("物品名称或编码已存在", (string)Edit("WH_ITEMSELL_ADD", rec)["message"]); // already a sell item
             var row = Assert.Single(Rows(Page("WH_ITEMSELL_PAGE", $"{{\"ItemName=\":\"'{name}'\"}}")));
             Assert.Equal(12.5m, (decimal)row["SellPrice"]);
             Assert.Equal(3m, (decimal)row["StockNow"]);
@@ -208,7 +208,9 @@ namespace Server.Tests
             string name = Uid();
             var rec = new { ItemName = name, ItemCode = name, ItemPer = "pcs", StockStart = 6, StockMin = 1, StockMax = 20, StockType = 0, UserAdd = "t" };
             Ok(Edit("WH_ITEMDEPORT_ADD", rec));
-            Assert.Equal("error", (string)Edit("WH_ITEMDEPORT_ADD", rec)["statusCode"]);
+            var again = Edit("WH_ITEMDEPORT_ADD", rec);
+            Assert.Equal("error", (string)again["statusCode"]);
+            Assert.Equal("物品名称或编码已存在", (string)again["message"]);
             string where = $"{{\"ItemName=\":\"'{name}'\"}}";
             var page = Page("WH_ITEMDEPORT_PAGE", where);
             Assert.Equal(1, (int)page["rowCount"]);
@@ -239,7 +241,9 @@ namespace Server.Tests
         [Fact]
         public void AdjustAndCountRefuseRecordsTheyAreNotGiven()
         {
-            Assert.Equal("error", (string)Edit("WH_ITEMDEPORTADJUST_ADD", new { ItemID = 1 })["statusCode"]);
+            var add = Edit("WH_ITEMDEPORTADJUST_ADD", new { ItemID = 1 });
+            Assert.Equal("error", (string)add["statusCode"]);
+            Assert.Equal("调整来自盘点，不能直接新增", (string)add["message"]);
             Assert.Equal("error", (string)Edit("WH_ITEMDEPORTCOUNT_EDIT", new { UnitID = 1 })["statusCode"]);
             Assert.Equal("error", (string)Edit("WH_ITEMDEPORTCOUNT_DELETE", new { ItemID = 1 })["statusCode"]);
         }
