@@ -20,7 +20,7 @@ alter table PdPlan add column if not exists iDateMod datetime;
 alter table PdPlan add column if not exists CorpID int;
 
 -- a plan's materials, copied from the item's bill of materials
-create table if not exists PdPlanBom (BomID int auto_increment primary key);
+create table if not exists PdPlanBom (DetailID int auto_increment primary key);
 alter table PdPlanBom add column if not exists PlanID int default 0;
 alter table PdPlanBom add column if not exists BomItemID int default 0;
 alter table PdPlanBom add column if not exists BomAmount decimal(18,4) default 0;

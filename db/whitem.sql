@@ -137,7 +137,7 @@ create table if not exists PuOrderDetail (DetailID int auto_increment primary ke
 alter table PuOrderDetail add column if not exists ItemID int default 0;
 alter table PuOrderDetail add column if not exists CorpID int default 0;
 
-create table if not exists PdPlanBom (BomID int auto_increment primary key);
+create table if not exists PdPlanBom (DetailID int auto_increment primary key);
 alter table PdPlanBom add column if not exists BomItemID int default 0;
 alter table PdPlanBom add column if not exists CorpID int default 0;
 
