@@ -92,7 +92,7 @@ namespace prileVex.Hr
                     whereDic.Add("CorpID=", corpId);
                 }
                 string whereStr = ParshHelper.CreateWhereText(whereDic);
-                string sqlTxt = string.Format("select top(1) * from [HrAtt] {0} ", whereStr);
+                string sqlTxt = string.Format("select top(1) * from [HrExtra] {0} ", whereStr);
                 DataTable calogeryTb = DbHelper.ExecuteDataTable(Global.ConnStr, sqlTxt);
                 viewResponse.data = JsonConvert.SerializeObject(calogeryTb, new DataTableConverter());
                 viewResponse.message = "";

@@ -209,10 +209,10 @@ namespace prileVex.Hr
                     //从包含图像数据的指定流创建 Image。
                     Image returnImage = Image.FromStream(stream);
 
-                    string pro_img_path = System.Environment.CurrentDirectory + "\\" + Convert.ToString(corpId) + "\\hrstaff";
+                    string pro_img_path = Path.Combine(System.Environment.CurrentDirectory, Convert.ToString(corpId), "hrstaff");
                     DirectoryInfo target = new DirectoryInfo(pro_img_path);
                     target.Create();
-                    string fileName = pro_img_path + "\\" + HrPhoto;// fileName is a string variable and holds path of the file with the name.
+                    string fileName = Path.Combine(pro_img_path, HrPhoto);// fileName is a string variable and holds path of the file with the name.
 
                     returnImage.Save(fileName);
                 }
@@ -394,10 +394,10 @@ namespace prileVex.Hr
                     //从包含图像数据的指定流创建 Image。
                     Image returnImage = Image.FromStream(stream);
 
-                    string pro_img_path = System.Environment.CurrentDirectory + "\\" + Convert.ToString(corpId) + "\\hrstaff";
+                    string pro_img_path = Path.Combine(System.Environment.CurrentDirectory, Convert.ToString(corpId), "hrstaff");
                     DirectoryInfo target = new DirectoryInfo(pro_img_path);
                     target.Create();
-                    string fileName = pro_img_path + "\\" + HrPhoto;// fileName is a string variable and holds path of the file with the name.
+                    string fileName = Path.Combine(pro_img_path, HrPhoto);// fileName is a string variable and holds path of the file with the name.
 
                     returnImage.Save(fileName);
 
@@ -413,9 +413,9 @@ namespace prileVex.Hr
                     if (HrPhoto != oldHrPhoto)
                     {
                         //先更新图片名
-                        string pro_img_path = System.Environment.CurrentDirectory + "\\" + Convert.ToString(corpId) + "\\hrstaff";
-                        string old_fileName = pro_img_path + "\\" + oldHrPhoto;// fileName is a string variable and holds path of the file with the name.
-                        string new_fileName = pro_img_path + "\\" + HrPhoto;
+                        string pro_img_path = Path.Combine(System.Environment.CurrentDirectory, Convert.ToString(corpId), "hrstaff");
+                        string old_fileName = Path.Combine(pro_img_path, oldHrPhoto);// fileName is a string variable and holds path of the file with the name.
+                        string new_fileName = Path.Combine(pro_img_path, HrPhoto);
                         if (File.Exists(old_fileName))
                         {
 
@@ -518,10 +518,10 @@ namespace prileVex.Hr
                 }
                 //delete old stored photo file
 
-                string pro_img_path = System.Environment.CurrentDirectory + "\\" + Convert.ToString(corpId) + "\\hrstaff";
+                string pro_img_path = Path.Combine(System.Environment.CurrentDirectory, Convert.ToString(corpId), "hrstaff");
                 DirectoryInfo targetFile = new DirectoryInfo(pro_img_path);
                 targetFile.Create();
-                string fileName = pro_img_path + "\\" + HrPhoto;// fileName is a string variable and holds path of the file with the name.
+                string fileName = Path.Combine(pro_img_path, HrPhoto);// fileName is a string variable and holds path of the file with the name.
                 if (File.Exists(fileName))
                 {
                     File.Delete(fileName);
@@ -639,7 +639,7 @@ namespace prileVex.Hr
 
                 var PicName = Convert.ToString(whereDic["PicName"]);
                 string dd = System.Environment.CurrentDirectory;
-                string path = dd + "\\" + Convert.ToString(corpId) + "\\hrstaff\\" + PicName;
+                string path = Path.Combine(dd, Convert.ToString(corpId), "hrstaff", PicName);
                 Console.WriteLine("path:" + path);
                 if (File.Exists(path))
                 {

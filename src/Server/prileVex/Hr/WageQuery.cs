@@ -164,7 +164,7 @@ namespace prileVex.Hr
                 para[12] = new SqlParameter("@iDateMod",DateTime.Now);
                 para[13] = new SqlParameter("@HrID", whereDic["HrID"]);
                 para[14] = new SqlParameter("@CorpID", corpId);
-                string strSql = @"update[HrWage] set iYear=@iYear,iMonth=@iMonth,WageDay=@WageDay,WageBase=@WageBase,WagePiece=@WagePiece,WageOvertime=@WageOvertime,WageAgent=@WageAgent,WageAward=@WageAward,WagePunish=@WagePunish,WageTotal=@WageTotal,WagePaid=@WagePaid,iDateMod=@iDateMod where    WageID=@WageID ";
+                string strSql = @"update[HrWage] set iYear=@iYear,iMonth=@iMonth,WageDay=@WageDay,WageBase=@WageBase,WagePiece=@WagePiece,WageOvertime=@WageOvertime,WageAgent=@WageAgent,WageAward=@WageAward,WagePunish=@WagePunish,WageTotal=@WageTotal,WagePaid=@WagePaid,iDateMod=@iDateMod where    WageID=@WageID and CorpID=@CorpID ";
                 if (DbHelper.ExecuteNonQuery(Global.ConnStr, strSql, para) >= 1)
                 {
                     editResponse.message = "";

@@ -247,7 +247,7 @@ namespace prileVex.Hr
                         if ((MoneyIn > 0 && reMoneyIn > 0) || (MoneyOut > 0 && reMoneyOut > 0))
                         {
                             string model = "edit";//代表修改
-                            if (MoneyIn == reMoneyIn && MoneyIn > 0)
+                            if (MoneyIn > 0 && reMoneyIn > 0)
                             {
                                 model = "edit_in";//代表修改薪酬单
                             }
@@ -349,7 +349,7 @@ namespace prileVex.Hr
                 }
                 string whereText = ParshHelper.CreateWhereText(whereDic);
 
-                string cmdText = string.Format("select  HrID,PieceAbout,PiecePriceIn,PieceIn,PiecePriceBad,PieceBad from [PdPiece] {0} ", whereText);
+                string cmdText = string.Format("select top(1) * from [HrReward] {0} ", whereText);
                 FileHelper.WriteFile("进入VIEW状态 cmdText=" + cmdText);
                 DataTable dt =DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
                 vr.data =JsonConvert.SerializeObject(dt, new DataTableConverter());

@@ -118,7 +118,7 @@ namespace prileVex.Hr
                     whereDic.Add("CorpID=", corpId);
                 }
                 string strWhereAnd = ParshHelper.CreateWhereText(whereDic);
-                string sqlSelect = string.Format(@"select top(1) * from [HrAtt] {0} ",
+                string sqlSelect = string.Format(@"select top(1) * from [HrExtra] {0} ",
                     strWhereAnd);
                 DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sqlSelect);
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
