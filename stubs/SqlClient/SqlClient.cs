@@ -39,7 +39,10 @@ namespace System.Data.SqlClient
 
         internal MySqlParameter ToMySql()
         {
-            var p = new MySqlParameter(ParameterName, Value ?? DBNull.Value) { Direction = Direction };
+            object value = Value;
+            // a date the code passes on as text the way .NET prints one ("G"): SQL Server converts it, MariaDB stores a zero date
+            if (value is string text && DateTime.TryParseExact(text, "G", Globalization.CultureInfo.CurrentCulture, Globalization.DateTimeStyles.None, out DateTime date)) value = date;
+            var p = new MySqlParameter(ParameterName, value ?? DBNull.Value) { Direction = Direction };
             if (SqlDbType == Data.SqlDbType.Int) p.MySqlDbType = MySqlDbType.Int32;
             else if (SqlDbType == Data.SqlDbType.BigInt) p.MySqlDbType = MySqlDbType.Int64;
             else if (SqlDbType == Data.SqlDbType.Money) p.MySqlDbType = MySqlDbType.Decimal;
