@@ -25,6 +25,21 @@ namespace Server.Tests
             if (value != null) Fx.Sql($"insert into sysParameter (ParameterName,ParameterTitle,ParameterValue,CorpID) values ('{name}','{name}',{value},{corp})");
         }
 
+        /// <summary>Runs the action with the global default of the parameter set to value (null: none), then puts the old one back.</summary>
+        private void WithGlobal(string name, int? value, Action action)
+        {
+            Fx.Sql($"update sysParameterGlobal set ParameterName='{name}~' where ParameterName='{name}'");
+            try
+            {
+                if (value != null) Fx.Sql($"insert into sysParameterGlobal (ParameterName,ParameterTitle,ParameterValue) values ('{name}','{name}',{value})");
+                action();
+            }
+            finally
+            {
+                Fx.Sql($"delete from sysParameterGlobal where ParameterName='{name}'; update sysParameterGlobal set ParameterName='{name}' where ParameterName='{name}~'");
+            }
+        }
+
         private static JObject Staff(string name, object extra = null)
         {
             var o = JObject.FromObject(new
@@ -77,24 +92,16 @@ namespace Server.Tests
             string name = "chk" + U();
             // no parameter for the company nor a global one: refused
             Param("HrStaffChk", null, 2);
-            Fx.Sql("delete from sysParameterGlobal where ParameterName='HrStaffChk'");
             var company2 = new (string, object)[] { ("pstId", 3), ("loginCode", "LC-0003"), ("corpId", 2) };
-            var reply = Edit("HR_HR_ADD", Staff(name), company2);
+            JObject reply = null;
+            WithGlobal("HrStaffChk", null, () => reply = Edit("HR_HR_ADD", Staff(name), company2));
             Assert.Equal("error", (string)reply["statusCode"]);
             Assert.Contains("没有找到对应状态数据", (string)reply["message"]);
             // the global default is copied for the company and used
-            Fx.Sql("insert into sysParameterGlobal (ParameterName,ParameterTitle,ParameterValue) values ('HrStaffChk','HrStaffChk',2)");
-            try
-            {
-                reply = Edit("HR_HR_ADD", Staff(name), company2);
-                Assert.Equal("ok", (string)reply["statusCode"]);
-                Assert.Equal("2", Fx.Sql($"select HrChk from HrStaff where HrID={reply["message"]} and CorpID=2"));
-                Assert.Equal("2", Fx.Sql("select ParameterValue from sysParameter where ParameterName='HrStaffChk' and CorpID=2"));
-            }
-            finally
-            {
-                Fx.Sql("delete from sysParameterGlobal where ParameterName='HrStaffChk'");
-            }
+            WithGlobal("HrStaffChk", 2, () => reply = Edit("HR_HR_ADD", Staff(name), company2));
+            Assert.Equal("ok", (string)reply["statusCode"]);
+            Assert.Equal("2", Fx.Sql($"select HrChk from HrStaff where HrID={reply["message"]} and CorpID=2"));
+            Assert.Equal("2", Fx.Sql("select ParameterValue from sysParameter where ParameterName='HrStaffChk' and CorpID=2"));
             // a check by another company changes nothing; by its own it does
             int id = int.Parse((string)reply["message"]);
             Assert.Equal("error", (string)Edit("HR_HR_EDITCHK", new { HrID = id, HrChk = 3 })["statusCode"]);
@@ -116,8 +123,14 @@ namespace Server.Tests
             Assert.Equal("ok", (string)reply["statusCode"]);
             byte[] png = Convert.FromBase64String((string)reply["data"]);
             Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4));
-            reply = Client.Call("HR_HR_PICTURE", "ViewRequest", ("strWhere", J(new { PicName = "none" + name + ".png" })));
-            Assert.Equal("error", (string)reply["statusCode"]);
+            // a new photo name without new image data renames the stored photo; deleting the staff removes it
+            int id = int.Parse((string)add["message"]);
+            Assert.Equal("ok", (string)Edit("HR_HR_EDIT", Staff(name, new { HrID = id, HrPhoto = name + "b.png" }))["statusCode"]);
+            string Picture(string pic) => (string)Client.Call("HR_HR_PICTURE", "ViewRequest", ("strWhere", J(new { PicName = pic })))["statusCode"];
+            Assert.Equal("error", Picture(name + ".png"));
+            Assert.Equal("ok", Picture(name + "b.png"));
+            Assert.Equal("ok", (string)Edit("HR_HR_DELETE", new { HrID = id, HrPhoto = name + "b.png" })["statusCode"]);
+            Assert.Equal("error", Picture(name + "b.png"));
         }
 
         [Fact]
@@ -222,8 +235,8 @@ namespace Server.Tests
         {
             int hr = AddStaff("after" + U());
             Param("IsExtraOutAfterExtraIn", null);
-            Fx.Sql("delete from sysParameterGlobal where ParameterName='IsExtraOutAfterExtraIn'");
-            Assert.Contains("没有找到允许先调休后加班状态数据", (string)Edit("HR_EXTRAOUT_ADD", ExtraOut(hr, 4, 4, 0))["message"]);
+            WithGlobal("IsExtraOutAfterExtraIn", null, () =>
+                Assert.Contains("没有找到允许先调休后加班状态数据", (string)Edit("HR_EXTRAOUT_ADD", ExtraOut(hr, 4, 4, 0))["message"]));
 
             Param("IsExtraOutAfterExtraIn", 2);
             Assert.Contains("不允许超出可调休工时", (string)Edit("HR_EXTRAOUT_ADD", ExtraOut(hr, 4, 4, 0))["message"]);
