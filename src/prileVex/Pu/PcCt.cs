@@ -648,20 +648,7 @@ namespace prileVex.Pu
         /// </summary>
         protected override QueryResponse CtOrderDetail(int corpId, Dictionary<string, object> whereDic, Dictionary<string, object> orderDic)
         {
-            QueryResponse response = new QueryResponse();
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
-            string cmdText = string.Format("select * from [PuOrderDetail] {0} {1}", ParshHelper.CreateWhereText(whereDic), ParshHelper.CreateOrderText(orderDic));
-            FileHelper.WriteFile("SQL:" + cmdText);
-            DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
-            response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
-            response.rowCount = dt.Rows.Count;
-            response.columnCount = dt.Columns.Count;
-            response.message = "";
-            response.statusCode = "ok";
-            return response;
+            return Query("select * from [PuOrderDetail] {0} {1}", corpId, whereDic, orderDic);
         }
 
         /// <summary>
@@ -669,20 +656,7 @@ namespace prileVex.Pu
         /// </summary>
         protected override QueryResponse CtOrderNumMap(int corpId, Dictionary<string, object> whereDic, Dictionary<string, object> orderDic)
         {
-            QueryResponse response = new QueryResponse();
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
-            string cmdText = string.Format("select OrderID,OrderNum from [PuOrder] {0} {1}", ParshHelper.CreateWhereText(whereDic), ParshHelper.CreateOrderText(orderDic));
-            FileHelper.WriteFile("SQL:" + cmdText);
-            DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
-            response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
-            response.rowCount = dt.Rows.Count;
-            response.columnCount = dt.Columns.Count;
-            response.message = "";
-            response.statusCode = "ok";
-            return response;
+            return Query("select OrderID,OrderNum from [PuOrder] {0} {1}", corpId, whereDic, orderDic);
         }
     }
 }

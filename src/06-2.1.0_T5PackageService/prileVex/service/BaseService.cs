@@ -2,6 +2,8 @@ using prileVex.Helper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
+using System.Data;
+using System.Linq;
 
 namespace prileVex
 {
@@ -14,6 +16,27 @@ namespace prileVex
         /// 模块未提供的操作的回复
         /// </summary>
         protected const string NotOffered = "当前模块不提供该操作！";
+
+        /// <summary>
+        /// 按条件查询全部记录（cmdFormat中{0}为where，{1}为order by）
+        /// </summary>
+        protected static QueryResponse Query(string cmdFormat, int corpId, Dictionary<string, object> whereDic, Dictionary<string, object> orderDic)
+        {
+            QueryResponse response = new QueryResponse();
+            if (!whereDic.Keys.Contains("CorpID="))
+            {
+                whereDic.Add("CorpID=", corpId);
+            }
+            string cmdText = string.Format(cmdFormat, ParshHelper.CreateWhereText(whereDic), ParshHelper.CreateOrderText(orderDic));
+            FileHelper.WriteFile("SQL:" + cmdText);
+            DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
+            response.data = JsonConvert.SerializeObject(dt, new Newtonsoft.Json.Converters.DataTableConverter());
+            response.rowCount = dt.Rows.Count;
+            response.columnCount = dt.Columns.Count;
+            response.message = "";
+            response.statusCode = "ok";
+            return response;
+        }
 
         /// <summary>
         /// 分页查询
