@@ -42,6 +42,8 @@ namespace prileVex.Wh
     {
         #region 重载基类方法
 
+        protected virtual string Kind { get { return "Lading"; } }
+
         protected override PageResponse Page(int pageIndex, int pageSize, int corpId, Dictionary<string, object> whereDic, Dictionary<string, object> orderDic)
         {
             PageResponse pageResponse = new PageResponse();
@@ -60,9 +62,9 @@ namespace prileVex.Wh
             {
                 whereDic.Add("Annul=", 0);
             }
-            if (!whereDic.Keys.Contains("isLading"))
+            if (!whereDic.Keys.Contains("is" + Kind))
             {
-                whereDic.Add("isLading=", 1);
+                whereDic.Add("is" + Kind + "=", 1);
             }
             if (!whereDic.Keys.Contains("ItemChk>"))
             {
@@ -129,17 +131,17 @@ namespace prileVex.Wh
             {
                 FileHelper.WriteFile("新增开始");
                 int ItemID = Convert.ToInt32(record["ItemID"]);
-                int LadingTagID = Convert.ToInt32(record["LadingTagID"]);
+                int LadingTagID = Convert.ToInt32(record[Kind + "TagID"]);
                 FileHelper.WriteFile("进入更新状态");
                 SqlParameter[] paras = new SqlParameter[]{
                 new SqlParameter("@ItemID",ItemID),
-                new SqlParameter("@LadingTagID",LadingTagID),
+                new SqlParameter("@" + Kind + "TagID",LadingTagID),
                 new SqlParameter("@iDateMod",DateTime.Now),
-                 new SqlParameter("@isLading",true),
+                 new SqlParameter("@is" + Kind,true),
                 new SqlParameter("@CorpID",corpId)
                 };
 
-                string sql = "update [WhItem]  set LadingTagID=@LadingTagID,isLading=@isLading, iDateMod=@iDateMod where  ItemID=@ItemID and CorpID=@CorpID ";
+                string sql = "update [WhItem]  set " + Kind + "TagID=@" + Kind + "TagID,is" + Kind + "=@is" + Kind + ", iDateMod=@iDateMod where  ItemID=@ItemID and CorpID=@CorpID ";
                 int rsCount = DbHelper.ExecuteNonQuery(Global.ConnStr, sql, paras);
 
                 SqlParameter[] paras2 = new SqlParameter[]{
@@ -177,18 +179,18 @@ namespace prileVex.Wh
             try
             {      
                 int ItemID = Convert.ToInt32(record["ItemID"]);
-                int LadingTagID = Convert.ToInt32(record["LadingTagID"]);
+                int LadingTagID = Convert.ToInt32(record[Kind + "TagID"]);
                
                 FileHelper.WriteFile("进入更新状态");                    
 
                 SqlParameter[] paras = new SqlParameter[]{
                 new SqlParameter("@ItemID",ItemID),
-                new SqlParameter("@LadingTagID",LadingTagID),
+                new SqlParameter("@" + Kind + "TagID",LadingTagID),
                 new SqlParameter("@iDateMod",DateTime.Now),
                 new SqlParameter("@CorpID",corpId)
                 };
 
-                string sql = "update [WhItem]  set LadingTagID=@LadingTagID,iDateMod=@iDateMod where  ItemID=@ItemID and CorpID=@CorpID ";
+                string sql = "update [WhItem]  set " + Kind + "TagID=@" + Kind + "TagID,iDateMod=@iDateMod where  ItemID=@ItemID and CorpID=@CorpID ";
                 int rsCount = DbHelper.ExecuteNonQuery(Global.ConnStr, sql, paras);
 
                 SqlParameter[] paras2 = new SqlParameter[]{
@@ -263,7 +265,7 @@ namespace prileVex.Wh
 
                 //检测物品是否发生业务往来
                  string sql = "select ItemID  from [WhItem] where ItemID=@ItemID and CorpID=@CorpID and "+
-                 " ( isSell=1 or isTool=1 or isBuy=1 or isMaterial=1 or isAssets=1 or isProduce=1)   " ;
+                 " ( " + string.Join(" or ", new string[] { "isSell", "isTool", "isBuy", "isMaterial", "isAssets", "isProduce", "isLading" }.Where(k => k != "is" + Kind).Select(k => k + "=1")) + ")   " ;
 
                  if (DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, paras) == 0)
                  {
@@ -276,7 +278,7 @@ namespace prileVex.Wh
                  else
                  {
                      //发生过业务往来的，只取消提货属性
-                      sql = "update [WhItem]  set isLading=0,iDateMod=Getdate() " +
+                      sql = "update [WhItem]  set is" + Kind + "=0,iDateMod=Getdate() " +
                          "where ItemID=@ItemID and CorpID=@CorpID ";
                      DbHelper.ExecuteNonQuery(Global.ConnStr, sql, paras);
                      FileHelper.WriteFile("更新属性完成");
