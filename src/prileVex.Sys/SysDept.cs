@@ -306,7 +306,7 @@ namespace prileVex.Sys
 
 
                 string sqlStr = string.Format("select MAX(iOrderID) from [sysDepot] where CorpID={0} ", corpId);
-                string maxnum = DbHelper.ExecuteScalar(Global.ConnStr, sqlStr).ToString();
+                string maxnum = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, sqlStr));
 
 
                 int iOrderID = 1;

@@ -39,7 +39,10 @@ namespace System.Data.SqlClient
 
         internal MySqlParameter ToMySql()
         {
-            var p = new MySqlParameter(ParameterName, Value ?? DBNull.Value) { Direction = Direction };
+            // SQL Server converts the strings 'True'/'False' into a bit column; MariaDB would store 0
+            object value = Value is string b && (b.Equals("True", StringComparison.OrdinalIgnoreCase) || b.Equals("False", StringComparison.OrdinalIgnoreCase))
+                ? (object)(b.Equals("True", StringComparison.OrdinalIgnoreCase) ? 1 : 0) : Value;
+            var p = new MySqlParameter(ParameterName, value ?? DBNull.Value) { Direction = Direction };
             if (SqlDbType == Data.SqlDbType.Int) p.MySqlDbType = MySqlDbType.Int32;
             else if (SqlDbType == Data.SqlDbType.BigInt) p.MySqlDbType = MySqlDbType.Int64;
             else if (SqlDbType == Data.SqlDbType.Money) p.MySqlDbType = MySqlDbType.Decimal;

@@ -317,7 +317,7 @@ namespace prileVex.Sys
                 //求iOrderID的值=max(iOrderID)+1
 
                 string sqlSearch = string.Format("select MAX(iOrderID) from [sysBook] where CorpID={0} ", corpId);
-                string iOrderIDText = DbHelper.ExecuteScalar(Global.ConnStr, sqlSearch).ToString();
+                string iOrderIDText = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, sqlSearch));
                 int iOrderID = 1;
                 if (iOrderIDText != "")
                 {

@@ -393,7 +393,7 @@ namespace prileVex.Sys
 
                 //设置iorder
                 string getIorderSql = string.Format("select MAX(iOrderID) from [sysAccount] where CorpID={0} ", corpId);
-                string maxiOrder = DbHelper.ExecuteScalar(Global.ConnStr, getIorderSql).ToString();
+                string maxiOrder = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, getIorderSql));
                 int iOrderID = 1;
                 if (maxiOrder != "")
                 {

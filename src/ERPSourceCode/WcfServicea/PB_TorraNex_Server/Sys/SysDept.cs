@@ -47,7 +47,7 @@ namespace prileVex.Sys
                         new SqlParameter("@OrderIDA", orderIDa) ,
                         new SqlParameter("@Deleted", false)};
                     sql = "Select MAX(OrderIDB) FROM [sysDept] WHERE OrderIDB<@OrderIDB and CorpID=@CorpID and Deleted=@Deleted and OrderIDA=@OrderIDA";
-                    String orderIDB_small = DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp_2).ToString();
+                    String orderIDB_small = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp_2));
 
                     if (orderIDB_small == "" || Convert.ToInt32(orderIDB_small) == 0)
                     {
@@ -89,7 +89,7 @@ namespace prileVex.Sys
                         new SqlParameter("@OrderIDA", orderIDa),
                         new SqlParameter("@Deleted", false)};
                     sql = "Select MAX(OrderIDA) FROM [sysDept] WHERE OrderIDA<@OrderIDA and CorpID=@CorpID and Deleted=@Deleted ";
-                    String orderIDa_small = DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp_2).ToString();
+                    String orderIDa_small = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp_2));
                     if (orderIDa_small == "")
                     {
                         result.message = "同级已为顶部，不允许再往上移";
@@ -188,7 +188,7 @@ namespace prileVex.Sys
                         new SqlParameter("@Deleted", false)};
 
                     sql = "Select MIN(OrderIDB) FROM [sysDept] WHERE OrderIDB>@OrderIDB and CorpID=@CorpID and OrderIDA=@OrderIDA and Deleted=@Deleted ";
-                    String orderIDB_big = DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp_2).ToString();
+                    String orderIDB_big = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp_2));
 
                     FileHelper.WriteFile("对象等于:" + orderIDB_big);
 
@@ -231,7 +231,7 @@ namespace prileVex.Sys
                         new SqlParameter("@Deleted", false)};
 
                     sql = "Select MIN(OrderIDA) FROM [sysDept] WHERE OrderIDA>@OrderIDA and CorpID=@CorpID and Deleted=@Deleted ";
-                    String orderIDa_big = DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp_2).ToString();
+                    String orderIDa_big = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp_2));
                     if (orderIDa_big == "")
                     {
                         result.message = "同级已为底部，不允许再往下移";
@@ -408,7 +408,7 @@ namespace prileVex.Sys
                 {
                     SqlParameter[] sqlp = new SqlParameter[] { new SqlParameter("@CorpID", corpId) };
                     string sql = "select MAX(OrderIDA) from [sysDept] where  CorpID=@CorpID ";
-                    String OrderIDA_str = DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp).ToString();
+                    String OrderIDA_str = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp));
                     int orderIDa = 1;
                     if (OrderIDA_str != "")
                     {
@@ -470,7 +470,7 @@ namespace prileVex.Sys
                     string sql_1 = "select MAX(OrderIDB) from [sysDept] where ParentID=@ParentID and CorpID=@CorpID ";
                     object _orderIDB = DbHelper.ExecuteScalar(Global.ConnStr, sql_1, sqlp_1);
                     int orderIDb = 1;
-                    if (_orderIDB.ToString() != "")
+                    if (Convert.ToString(_orderIDB) != "")
                     {
                         orderIDb += Convert.ToInt32(_orderIDB);
                     }
@@ -551,7 +551,7 @@ namespace prileVex.Sys
                 FileHelper.WriteFile("获得PlanBows, PlanBoms");
 
 
-                Boolean annul_Old = Convert.ToBoolean(row["Annul"].ToString());
+                Boolean annul_Old = Convert.ToBoolean(row["Annul"]);
                 int _ParentId = Convert.ToInt32(row["ParentID"].ToString());
 
                 if (annul_Old != annul)
@@ -645,7 +645,7 @@ namespace prileVex.Sys
                         if (parentID <= 0 && _ParentId > 0)
                         {                         
                             sql = "select MAX(OrderIDA) from [sysDept] where  CorpID=@CorpID ";
-                            String OrderIDA_str = DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp_11).ToString();
+                            String OrderIDA_str = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp_11));
                             int orderIDa = 1;
                             if (OrderIDA_str != "")
                             {
@@ -689,7 +689,7 @@ namespace prileVex.Sys
                             sql = "select MAX(OrderIDB) from [sysDept] where ParentID=@DeptID and CorpID=@CorpID ";
                             object _orderIDB = DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp_1);
                             int orderIDb = 1;
-                            if (_orderIDB.ToString() != "")
+                            if (Convert.ToString(_orderIDB) != "")
                             {
                                 orderIDb += Convert.ToInt32(_orderIDB);
                             }

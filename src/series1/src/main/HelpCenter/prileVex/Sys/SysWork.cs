@@ -311,7 +311,7 @@ namespace prileVex.Sys
                 }
                 //计算iOrderID 
                 string maxIorderIDSql = string.Format("select MAX(iOrderID) from [sysWork] where CorpID={0} ", corpId);
-                string iOrderID_str = DbHelper.ExecuteScalar(Global.ConnStr, maxIorderIDSql).ToString();
+                string iOrderID_str = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, maxIorderIDSql));
                 int iOrderID = 1;
                 if (iOrderID_str != "")
                 {

@@ -1,0 +1,169 @@
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Server.Tests
+{
+    /// <summary>Sys: the settings jobs (departments, depots, areas, books, accounts, shifts, works, wage
+    /// structure, tags, parameters, print templates, the company and its users).</summary>
+    public class SysTests : ServerTest
+    {
+        public SysTests(ServerFixture fixture) : base(fixture) { }
+
+        private JObject Add(string module, object record, int corpId = 1) =>
+            Client.Call($"SYS_{module}_ADD", "EditRequest", ("corpId", corpId), ("data", JObject.FromObject(record).ToString()));
+
+        private JObject Edit(string module, object record, int corpId = 1) =>
+            Client.Call($"SYS_{module}_EDIT", "EditRequest", ("corpId", corpId), ("data", JObject.FromObject(record).ToString()));
+
+        private JObject Delete(string module, object record, int corpId = 1) =>
+            Client.Call($"SYS_{module}_DELETE", "EditRequest", ("corpId", corpId), ("data", JObject.FromObject(record).ToString()));
+
+        private JArray Page(string module, object where, int corpId = 1) =>
+            Rows(Client.Call($"SYS_{module}_PAGE", "PageRequest", ("corpId", corpId), ("pageIndex", 1), ("pageSize", 50), ("strWhere", JObject.FromObject(where).ToString())));
+
+        private JObject View(string module, object where, int corpId = 1) =>
+            Client.Call($"SYS_{module}_VIEW", "ViewRequest", ("corpId", corpId), ("strWhere", JObject.FromObject(where).ToString()));
+
+        private JObject Move(string module, string dir, object where, int corpId) =>
+            Client.Call($"SYS_{module}_{dir}", "ViewRequest", ("corpId", corpId), ("strWhere", JObject.FromObject(where).ToString()));
+
+        private static int Id(JObject reply)
+        {
+            Ok(reply);
+            return int.Parse((string)reply["message"]);
+        }
+
+        private static void Ok(JObject reply) => Assert.True((string)reply["statusCode"] == "ok", (string)reply["message"]);
+
+        private static void Error(JObject reply, string message)
+        {
+            Assert.Equal("error", (string)reply["statusCode"]);
+            Assert.Contains(message, (string)reply["message"]);
+        }
+
+        /// <summary>Names of the page rows in their order.</summary>
+        private static string Names(JArray rows, string column) => string.Join(",", rows.Select(r => (string)r[column]));
+
+        // ---- records of each module: Add, Page, View, Edit, Delete ----
+
+        [Fact]
+        public void DeptRecords()
+        {
+            int top = Id(Add("SYSDEPT", new { ParentDeptID = 0, DeptName = "SysT-Dept" }));
+            int sub = Id(Add("SYSDEPT", new { ParentDeptID = top, DeptName = "SysT-Dept-Sub" }));
+            JArray rows = Page("SYSDEPT", new Dictionary<string, string> { ["DeptName like "] = "'SysT-Dept%'" });
+            Assert.Equal("SysT-Dept,SysT-Dept-Sub", Names(rows, "DeptName"));
+            Assert.Equal(top, (int)rows[1]["ParentID"]);
+            Assert.Equal((int)rows[0]["OrderIDA"], (int)rows[1]["OrderIDA"]);
+
+            Ok(Edit("SYSDEPT", new { DeptID = sub, DeptName = "SysT-Dept-Sub2", Annul = false, ParentID = top }));
+            Assert.Equal("SysT-Dept-Sub2", (string)Rows(View("SYSDEPT", new Dictionary<string, string> { ["DeptID="] = sub.ToString() }))[0]["DeptName"]);
+            Error(Delete("SYSDEPT", new { DeptID = top }), "子继承");
+            Ok(Delete("SYSDEPT", new { DeptID = sub }));
+            Assert.Single(Page("SYSDEPT", new Dictionary<string, string> { ["DeptName like "] = "'SysT-Dept%'" }));
+        }
+
+        [Fact]
+        public void DepotRecords()
+        {
+            int id = Id(Add("SYSDEPOT", new { DepotName = "SysT-Depot", DepotLinker = "Li", DepotTel = "123", DepotAddress = "Road 1" }));
+            Assert.Equal("Li", (string)Page("SYSDEPOT", new Dictionary<string, string> { ["DepotID="] = id.ToString() })[0]["DepotLinker"]);
+            Ok(Edit("SYSDEPOT", new { DepotID = id, DepotName = "SysT-Depot2", DepotLinker = "Wang", DepotTel = "456", DepotAddress = "Road 2", Annul = false }));
+            JObject row = (JObject)Rows(View("SYSDEPOT", new Dictionary<string, string> { ["DepotID="] = id.ToString() }))[0];
+            Assert.Equal("SysT-Depot2", (string)row["DepotName"]);
+            Assert.Equal("Road 2", (string)row["DepotAddress"]);
+            Ok(Delete("SYSDEPOT", new { DepotID = id }));
+            Assert.Empty(Page("SYSDEPOT", new Dictionary<string, string> { ["DepotID="] = id.ToString() }));
+        }
+
+        [Fact]
+        public void AreaRecords()
+        {
+            int top = Id(Add("SYSAREA", new { AreaName = "SysT-Area", ParentPath = "", ParentID = 0 }));
+            int sub = Id(Add("SYSAREA", new { AreaName = "SysT-Area-Sub", ParentPath = "SysT-Area", ParentID = top }));
+            JArray rows = Page("SYSAREA", new Dictionary<string, string> { ["AreaName like "] = "'SysT-Area%'" });
+            Assert.Equal("SysT-Area,SysT-Area-Sub", Names(rows, "AreaName"));
+            Assert.Equal(top, (int)rows[1]["ParentID"]);
+            Ok(Edit("SYSAREA", new { AreaID = sub, AreaName = "SysT-Area-Sub2", ParentPath = "SysT-Area", ParentID = top, Annul = false }));
+            Assert.Equal("SysT-Area-Sub2", (string)Rows(View("SYSAREA", new Dictionary<string, string> { ["AreaID="] = sub.ToString() }))[0]["AreaName"]);
+            Ok(Delete("SYSAREA", new { AreaID = sub }));
+            Assert.Equal("SysT-Area", Names(Page("SYSAREA", new Dictionary<string, string> { ["AreaName like "] = "'SysT-Area%'" }), "AreaName"));
+        }
+
+        [Fact]
+        public void BookRecords()
+        {
+            int id = Id(Add("SYSBOOK", new { BookName = "SysT-Book", OpenIn = true, OpenOut = false }));
+            Assert.True((bool)Page("SYSBOOK", new Dictionary<string, string> { ["BookID="] = id.ToString() })[0]["OpenIn"]);
+            Ok(Edit("SYSBOOK", new { BookID = id, BookName = "SysT-Book2", OpenIn = false, OpenOut = true, Annul = false }));
+            JObject row = (JObject)Rows(View("SYSBOOK", new Dictionary<string, string> { ["BookID="] = id.ToString() }))[0];
+            Assert.Equal("SysT-Book2", (string)row["BookName"]);
+            Assert.True((bool)row["OpenOut"]);
+            Ok(Delete("SYSBOOK", new { BookID = id }));
+            Assert.Empty(Page("SYSBOOK", new Dictionary<string, string> { ["BookID="] = id.ToString() }));
+        }
+
+        [Fact]
+        public void AccountRecords()
+        {
+            int id = Id(Add("SYSACCOUNT", new { AccountName = "SysT-Account", AccountStart = 100 }));
+            Assert.Equal(100m, (decimal)Page("SYSACCOUNT", new Dictionary<string, string> { ["AccountID="] = id.ToString() })[0]["AccountStart"]);
+            Ok(Edit("SYSACCOUNT", new { AccountID = id, AccountName = "SysT-Account2", Annul = false, AccountStart = 50 }));
+            JObject row = (JObject)Rows(View("SYSACCOUNT", new Dictionary<string, string> { ["AccountID="] = id.ToString() }))[0];
+            Assert.Equal("SysT-Account2", (string)row["AccountName"]);
+            Assert.Equal(50m, (decimal)row["AccountStart"]);
+            Ok(Delete("SYSACCOUNT", new { AccountID = id }));
+            Assert.Empty(Page("SYSACCOUNT", new Dictionary<string, string> { ["AccountID="] = id.ToString() }));
+        }
+
+        [Fact]
+        public void ShiftRecords()
+        {
+            int id = Id(Add("SYSSHIFT", new { ShiftName = "SysT-Shift", ShiftStart = "08:00", ShiftEnd = "17:00" }));
+            Assert.Equal("08:00", (string)Page("SYSSHIFT", new Dictionary<string, string> { ["ShiftID="] = id.ToString() })[0]["ShiftStart"]);
+            Ok(Edit("SYSSHIFT", new { ShiftID = id, ShiftName = "SysT-Shift2", ShiftStart = "09:00", ShiftEnd = "18:00", Annul = false }));
+            JObject row = (JObject)Rows(View("SYSSHIFT", new Dictionary<string, string> { ["ShiftID="] = id.ToString() }))[0];
+            Assert.Equal("SysT-Shift2", (string)row["ShiftName"]);
+            Assert.Equal("18:00", (string)row["ShiftEnd"]);
+            Ok(Delete("SYSSHIFT", new { ShiftID = id }));
+            Assert.Empty(Page("SYSSHIFT", new Dictionary<string, string> { ["ShiftID="] = id.ToString() }));
+        }
+
+        [Fact]
+        public void WorkRecords()
+        {
+            int id = Id(Add("SYSWORK", new { WorkName = "SysT-Work", UnitID = 3, DeptID = 4, WorkPriceIn = 1.5, WorkPriceBad = 0.5 }));
+            Assert.Equal(1.5m, (decimal)Page("SYSWORK", new Dictionary<string, string> { ["WorkID="] = id.ToString() })[0]["WorkPriceIn"]);
+            Ok(Edit("SYSWORK", new { WorkID = id, WorkName = "SysT-Work2", UnitID = 3, DeptID = 5, WorkPriceIn = 2, WorkPriceBad = 1, Annul = false }));
+            JObject row = (JObject)Page("SYSWORK", new Dictionary<string, string> { ["WorkID="] = id.ToString() })[0]; // SysWork offers no View
+            Assert.Equal("SysT-Work2", (string)row["WorkName"]);
+            Assert.Equal(5, (int)row["DeptID"]);
+            Ok(Delete("SYSWORK", new { WorkID = id }));
+            Assert.Empty(Page("SYSWORK", new Dictionary<string, string> { ["WorkID="] = id.ToString() }));
+        }
+
+        [Fact]
+        public void WageStruRecords()
+        {
+            int id = Id(Add("SYSWAGESTRU", new { StruType = 1, StruName = "SysT-Stru" }));
+            Assert.Equal("SysT-Stru", (string)Page("SYSWAGESTRU", new Dictionary<string, string> { ["StruID="] = id.ToString() })[0]["StruName"]);
+            Ok(Edit("SYSWAGESTRU", new { StruID = id, StruType = 1, StruName = "SysT-Stru2", Annul = false }));
+            Assert.Equal("SysT-Stru2", (string)Rows(View("SYSWAGESTRU", new Dictionary<string, string> { ["StruID="] = id.ToString() }))[0]["StruName"]);
+            Ok(Delete("SYSWAGESTRU", new { StruID = id }));
+            Assert.Empty(Page("SYSWAGESTRU", new Dictionary<string, string> { ["StruID="] = id.ToString() }));
+        }
+
+        [Fact]
+        public void ExtraTagRecords()
+        {
+            int id = Id(Add("SYSEXTRATAG", new { TagType = 1, TagName = "SysT-Tag", TagRatio = 1.5 }));
+            Assert.Equal(1.5m, (decimal)Page("SYSEXTRATAG", new Dictionary<string, string> { ["TagID="] = id.ToString() })[0]["TagRatio"]);
+            Ok(Edit("SYSEXTRATAG", new { TagID = id, TagType = 1, TagName = "SysT-Tag2", TagRatio = 2, Annul = false }));
+            JObject row = (JObject)Rows(View("SYSEXTRATAG", new Dictionary<string, string> { ["TagID="] = id.ToString() }))[0];
+            Assert.Equal("SysT-Tag2", (string)row["TagName"]);
+            Assert.Equal(2m, (decimal)row["TagRatio"]);
+            Ok(Delete("SYSEXTRATAG", new { TagID = id }));
+            Assert.Empty(Page("SYSEXTRATAG", new Dictionary<string, string> { ["TagID="] = id.ToString() }));
+        }
+    }
+}
