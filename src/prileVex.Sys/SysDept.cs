@@ -39,7 +39,7 @@ namespace prileVex.Sys
                         new SqlParameter("@Deleted",false)
                         };
                 strSql = "Select MAX(iOrderID) FROM [sysDepot] WHERE iOrderID<@iOrderID and CorpID=@CorpID and Deleted=@Deleted ";
-                int another = DbHelper.ExecuteScalar<int>(Global.ConnStr, strSql, parameters2);
+                int another = Convert.ToInt32(DbHelper.ExecuteScalar(Global.ConnStr, strSql, parameters2) ?? DBNull.Value);
 
                 SqlParameter[] parameters3 = new SqlParameter[]{
 						new SqlParameter("@CorpID",corpId),
@@ -126,7 +126,7 @@ namespace prileVex.Sys
                         new SqlParameter("@Deleted",false)
                         };
                 strSql = "Select MIN(iOrderID) FROM [sysDepot] WHERE iOrderID>@iOrderID and CorpID=@CorpID and Deleted=@Deleted";
-                int another = DbHelper.ExecuteScalar<int>(Global.ConnStr, strSql, parameters2);
+                int another = Convert.ToInt32(DbHelper.ExecuteScalar(Global.ConnStr, strSql, parameters2) ?? DBNull.Value);
 
                 SqlParameter[] parameters3 = new SqlParameter[]{
 						new SqlParameter("@CorpID",corpId),

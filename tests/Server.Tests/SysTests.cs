@@ -165,5 +165,45 @@ namespace Server.Tests
             Ok(Delete("SYSEXTRATAG", new { TagID = id }));
             Assert.Empty(Page("SYSEXTRATAG", new Dictionary<string, string> { ["TagID="] = id.ToString() }));
         }
+
+        // ---- Up/Down: a swap with the neighbour; refused at the top and at the bottom of the order ----
+
+        [Theory]
+        [InlineData("SYSDEPT", "DeptID", "DeptName", 9101)]
+        [InlineData("SYSDEPOT", "DepotID", "DepotName", 9102)]
+        [InlineData("SYSAREA", "AreaID", "AreaName", 9103)]
+        [InlineData("SYSBOOK", "BookID", "BookName", 9104)]
+        [InlineData("SYSACCOUNT", "AccountID", "AccountName", 9105)]
+        [InlineData("SYSSHIFT", "ShiftID", "ShiftName", 9106)]
+        [InlineData("SYSWORK", "WorkID", "WorkName", 9107)]
+        [InlineData("SYSWAGESTRU", "StruID", "StruName", 9108)]
+        [InlineData("SYSEXTRATAG", "TagID", "TagName", 9109)]
+        public void UpAndDownSwapWithTheNeighbourAndStopAtTheEnds(string module, string idColumn, string nameColumn, int corp)
+        {
+            object Record(string name) => module switch
+            {
+                "SYSDEPT" => new { ParentDeptID = 0, DeptName = name },
+                "SYSDEPOT" => new { DepotName = name, DepotLinker = "", DepotTel = "", DepotAddress = "" },
+                "SYSAREA" => new { AreaName = name, ParentPath = "", ParentID = 0 },
+                "SYSBOOK" => new { BookName = name, OpenIn = true, OpenOut = true },
+                "SYSACCOUNT" => new { AccountName = name, AccountStart = 0 },
+                "SYSSHIFT" => new { ShiftName = name, ShiftStart = "08:00", ShiftEnd = "17:00" },
+                "SYSWORK" => new { WorkName = name, UnitID = 0, DeptID = 0, WorkPriceIn = 1, WorkPriceBad = 0 },
+                "SYSWAGESTRU" => new { StruType = 2, StruName = name },
+                _ => new { TagType = 2, TagName = name, TagRatio = 1 },
+            };
+            int[] ids = new[] { "A", "B", "C" }.Select(n => Id(Add(module, Record("SysT-" + n), corp))).ToArray();
+            object At(int id) => new Dictionary<string, object> { [idColumn] = id, ["StruType"] = 2, ["TagType"] = 2 };
+            string Order() => Names(Page(module, new { }, corp), nameColumn);
+
+            Ok(Move(module, "UP", At(ids[2]), corp));
+            Assert.Equal("SysT-A,SysT-C,SysT-B", Order());
+            Ok(Move(module, "DOWN", At(ids[0]), corp));
+            Assert.Equal("SysT-C,SysT-A,SysT-B", Order());
+
+            Assert.Equal("error", (string)Move(module, "UP", At(ids[2]), corp)["statusCode"]);
+            Assert.Equal("error", (string)Move(module, "DOWN", At(ids[1]), corp)["statusCode"]);
+            Assert.Equal("SysT-C,SysT-A,SysT-B", Order());
+        }
     }
 }

@@ -67,7 +67,7 @@ namespace prileVex.Sys
                     new SqlParameter("@Deleted",  false) 
                        };
                 sqlSearch = "Select MAX(iOrderID) FROM [sysBook] WHERE iOrderID<@iOrderID and CorpID=@CorpID and Deleted=@Deleted ";
-                int upOrderID = DbHelper.ExecuteScalar<Int32>(Global.ConnStr, sqlSearch, searchPara);
+                int upOrderID = Convert.ToInt32(DbHelper.ExecuteScalar(Global.ConnStr, sqlSearch, searchPara) ?? DBNull.Value);
 
                 //上一条记录题目ID
                 searchPara = new SqlParameter[] { 
@@ -159,7 +159,7 @@ namespace prileVex.Sys
                          
                          };
                 sqlSearch = "Select MIN(iOrderID) FROM [sysBook] WHERE iOrderID>@iOrderID and CorpID=@CorpID and Deleted=@Deleted";
-                int downOrderID = DbHelper.ExecuteScalar<Int32>(Global.ConnStr, sqlSearch, searchPara);
+                int downOrderID = Convert.ToInt32(DbHelper.ExecuteScalar(Global.ConnStr, sqlSearch, searchPara) ?? DBNull.Value);
                 //下一条记录题目ID
                 searchPara = new SqlParameter[] { 
                        new SqlParameter("@CorpID",  corpId) ,

@@ -58,7 +58,7 @@ namespace prileVex.Sys
                      new SqlParameter("@Deleted", false)
                 };
                 getIorderSql = "Select MAX(iOrderID) FROM [sysAccount] WHERE iOrderID<@iOrderID and CorpID=@CorpID and Deleted=@Deleted ";
-                int preIOrderID = DbHelper.ExecuteScalar<int>(Global.ConnStr, getIorderSql, parameterup);
+                int preIOrderID = Convert.ToInt32(DbHelper.ExecuteScalar(Global.ConnStr, getIorderSql, parameterup) ?? DBNull.Value);
 
                 //获取上一条的编号
                 SqlParameter[] parameterpreup = new SqlParameter[]{
@@ -168,7 +168,7 @@ namespace prileVex.Sys
                      new SqlParameter("@Deleted", false)
                 };
                 getIorderSql = "Select MIN(iOrderID) FROM [sysAccount] WHERE iOrderID>@iOrderID and CorpID=@CorpID and Deleted=@Deleted";
-                int DNIOrderID = DbHelper.ExecuteScalar<int>(Global.ConnStr, getIorderSql, parameterdown);
+                int DNIOrderID = Convert.ToInt32(DbHelper.ExecuteScalar(Global.ConnStr, getIorderSql, parameterdown) ?? DBNull.Value);
 
                 //获取下一条的编号
                 SqlParameter[] parameterpredown = new SqlParameter[]
