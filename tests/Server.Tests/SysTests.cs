@@ -205,5 +205,105 @@ namespace Server.Tests
             Assert.Equal("error", (string)Move(module, "DOWN", At(ids[1]), corp)["statusCode"]);
             Assert.Equal("SysT-C,SysT-A,SysT-B", Order());
         }
+
+        // ---- parameters, print templates, the company and its users ----
+
+        [Fact]
+        public void ParameterPageCopiesTheGlobalDefaultsThenEditAndView()
+        {
+            Fx.Sql("insert into sysParameterGlobal (ParameterName,ParameterTitle,ParameterValue) values ('SysTParam','SysT parameter',1)");
+            JArray rows = Page("SYSPARAMETER", new Dictionary<string, string> { ["ParameterName="] = "'SysTParam'" });
+            Assert.Single(rows);
+            Assert.Equal(1, (int)rows[0]["ParameterValue"]);
+            int id = (int)rows[0]["ParameterID"];
+
+            Ok(Edit("SYSPARAMETER", new { ParameterID = id, ParameterValue = 0 }));
+            Assert.Equal(0, (int)Rows(View("SYSPARAMETER", new Dictionary<string, string> { ["ParameterID="] = id.ToString() }))[0]["ParameterValue"]);
+            Assert.Single(Page("SYSPARAMETER", new Dictionary<string, string> { ["ParameterName="] = "'SysTParam'" })); // copied once
+            Error(Edit("SYSPARAMETER", new { ParameterID = id, ParameterValue = 1 }, corpId: 2), "数据更新出错"); // another company's row
+        }
+
+        [Fact]
+        public void PrintPageAndParameterViewEdit()
+        {
+            Fx.Sql("insert into SysPrint (PrintName,PrintCode,PrintHeader,PrintFooter,iDateAdd,CorpID) values ('SysT-Print','SysTP','head','foot',now(),1)");
+            JObject row = (JObject)Page("SYSPRINT", new Dictionary<string, string> { ["PrintCode="] = "'SysTP'" })[0];
+            Assert.Equal("SysT-Print", (string)row["PrintName"]);
+            Assert.Equal("foot", (string)row["PrintFooter"]);
+
+            // the print screen's View and Edit work on the company's parameters (as the code writes them)
+            Fx.Sql("insert into sysParameter (ParameterName,ParameterTitle,ParameterValue,iDateAdd,iDateMod,CorpID) values ('SysTPrintParam','t',0,now(),now(),1)");
+            int id = int.Parse(Fx.Sql("select ParameterID from sysParameter where ParameterName='SysTPrintParam'"));
+            Ok(Client.Call("SYS_SYSPRINT_EDIT", "EditRequest", ("data", JObject.FromObject(new { ParameterID = id, ParameterValue = 3 }).ToString())));
+            Assert.Equal(3, (int)Rows(View("SYSPRINT", new Dictionary<string, string> { ["ParameterID="] = id.ToString() }))[0]["ParameterValue"]);
+        }
+
+        [Fact]
+        public void PrintModelIsSavedPerCompanyAndReadIntoTheEditorFrame()
+        {
+            Directory.CreateDirectory(Path.Combine(Environment.CurrentDirectory, "printModel"));
+            File.WriteAllText(Path.Combine(Environment.CurrentDirectory, "printModel", "print_editor.html"), "<html><div>=ReplaceText</div></html>");
+            File.WriteAllText(Path.Combine(Environment.CurrentDirectory, "printModel", "SysTShared.html"), "<p>shared</p>");
+
+            Ok(Client.Call("SYS_SYSPRINT_SETPRINTMODEL", "EditRequest", ("data", JObject.FromObject(new { ModelName = "SysTOwn.html", ModelData = "<p>own</p>" }).ToString())));
+            Assert.True(File.Exists(Path.Combine(Environment.CurrentDirectory, "1", "printModel", "SysTOwn.html")));
+
+            JObject Get(string name) => Client.Call("SYS_SYSPRINT_GETPRINTMODEL", "ViewRequest", ("strWhere", JObject.FromObject(new { ModelName = name }).ToString()));
+            Assert.Equal("<html>\uFEFF<p>own</p>\r\n</html>", (string)Get("SysTOwn.html")["data"]); // saved with the UTF-8 mark
+            Assert.Equal("<html><p>shared</p></html>", (string)Get("SysTShared.html")["data"]); // the common model when the company has none
+            Error(Get("SysTMissing.html"), "模板读取错误");
+        }
+
+        [Fact]
+        public void CorpEditSavesTheLogoThenViewPictureAndNumberMap()
+        {
+            Fx.Sql("insert ignore into Corp (CorpID) values (1)");
+            using var bitmap = new System.Drawing.Bitmap(4, 3);
+            using var png = new MemoryStream();
+            bitmap.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+
+            Ok(Client.Call("SYS_CORP_EDIT", "EditRequest", ("data", JObject.FromObject(new { ImageData = Convert.ToBase64String(png.ToArray()), CorpTel = "0571-1", CorpFax = "0571-2", CorpAddress = "SysT Road" }).ToString())));
+            JObject corp = (JObject)Rows(Client.Call("SYS_CORP_VIEW", "ViewRequest", ("strWhere", "{}")))[0];
+            Assert.Equal("SysT Road", (string)corp["CorpAddress"]);
+            Assert.Equal("0571-2", (string)corp["CorpFax"]);
+
+            JObject picture = Client.Call("SYS_CORP_PICTURE", "ViewRequest", ("strWhere", JObject.FromObject(new { PicName = "1.png" }).ToString()));
+            Ok(picture);
+            using (var saved = System.Drawing.Image.FromStream(new MemoryStream(Convert.FromBase64String((string)picture["data"]))))
+                Assert.Equal((4, 3), (saved.Width, saved.Height));
+
+            int parameters = int.Parse(Fx.Sql("select count(0) from sysParameter where CorpID=1"));
+            JObject map = JObject.Parse((string)Client.Call("SYS_CORP_NUMBERMAP", "ViewRequest", ("strWhere", "{}"))["data"]);
+            Assert.Equal(parameters, (int)map["ParameterCount"]);
+
+            Error(Client.Call("SYS_CORP_EDIT", "EditRequest", ("corpId", 9199), ("data", JObject.FromObject(new { ImageData = "", CorpTel = "", CorpFax = "", CorpAddress = "" }).ToString())), "编辑出错"); // no such company
+        }
+
+        [Theory]
+        [InlineData("PC")]
+        [InlineData("Phone")]
+        public void CompanyUsersRecordsAndBindUserName(string client)
+        {
+            string num = "SysT-" + client;
+            object User(string name, string mobile) => new { hrNum = num, HrName = name, DeptID = 1, HrSex = 1, HrMobile = mobile, HrAddress = "a", HrDuty = "d", ShiftID = 0, HrAtt = 0, HrChk = 0, HrStart = "2024-01-01", HrFormat = "2024-04-01", HrEnd = "2030-01-01", HrPhoto = "" };
+            JObject Call(string job, string root, params (string, object)[] fields) => Client.Call("SYS_HR_" + job, root, fields.Append(("pdClient", client)).ToArray());
+            string Json(object o) => JObject.FromObject(o).ToString();
+
+            Ok(Call("ADD", "EditRequest", ("data", Json(User(num + "-Name", "111")))));
+            JArray rows = Rows(Call("PAGE", "PageRequest", ("pageIndex", 1), ("pageSize", 10), ("strWhere", Json(new Dictionary<string, string> { ["hrNum="] = $"'{num}'" }))));
+            Assert.Single(rows);
+            Assert.Equal("111", (string)rows[0]["HrMobile"]);
+            int hrId = (int)rows[0]["HrID"];
+
+            Ok(Call("ADD", "EditRequest", ("data", Json(User(num + "-Name", "222"))))); // the same number again updates that user
+            Ok(Call("EDIT", "EditRequest", ("data", Json(User(num + "-Name2", "333")))));
+            Ok(Call("BINDUSERNAME", "EditRequest", ("data", Json(new { UserName = num + "-login", HrID = hrId }))));
+            JObject row = (JObject)Rows(Call("VIEW", "ViewRequest", ("strWhere", Json(new Dictionary<string, string> { ["HrID="] = hrId.ToString() }))))[0];
+            Assert.Equal((num + "-Name2", "333", num + "-login"), ((string)row["HrName"], (string)row["HrMobile"], (string)row["UserName"]));
+
+            Ok(Call("DELETE", "EditRequest", ("data", Json(new { HrID = hrId }))));
+            Assert.Empty(Rows(Call("PAGE", "PageRequest", ("pageIndex", 1), ("pageSize", 10), ("strWhere", Json(new Dictionary<string, string> { ["hrNum="] = $"'{num}'" })))));
+            Error(Call("DELETE", "EditRequest", ("data", Json(new { HrID = hrId }))), "删除失败");
+        }
     }
 }

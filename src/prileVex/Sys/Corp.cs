@@ -57,7 +57,7 @@ namespace prileVex.Sys
 
                 string imagePath = Convert.ToString(whereDic["PicName"]);
                 string path = System.Environment.CurrentDirectory;
-                path = path + "\\" + Convert.ToString(corpId) + "\\" + imagePath;
+                path = path + "/" + Convert.ToString(corpId) + "/" + imagePath;
                 FileHelper.WriteFile("path:" + path);
                 if (System.IO.File.Exists(path))
                 {
@@ -152,10 +152,10 @@ namespace prileVex.Sys
                     ms.Write(bb, 0, bb.Length);
                     Image img = System.Drawing.Image.FromStream(ms);
                     string path = System.Environment.CurrentDirectory;
-                    path = path + "\\" + Convert.ToString(corpId);
+                    path = path + "/" + Convert.ToString(corpId);
                     DirectoryInfo   td=new DirectoryInfo(path);
 			        td.Create();  
-                    path = path + "\\" + Convert.ToString(corpId) + ".png";
+                    path = path + "/" + Convert.ToString(corpId) + ".png";
                     FileHelper.WriteFile("path:" + path);
                     img.Save(path);
                 }

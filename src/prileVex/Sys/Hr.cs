@@ -181,7 +181,7 @@ namespace prileVex.Sys
                                        new SqlParameter("@CorpID",corpId),          
                                        new SqlParameter("@hrNum",HrNum)                                          
                                    };
-                string cmdText = "select ItemID  from [HrStaff] where hrNum=@hrNum and CorpID=@CorpID ";
+                string cmdText = "select HrID  from [HrStaff] where hrNum=@hrNum and CorpID=@CorpID ";
                 if (DbHelper.ExecuteScalar(Global.ConnStr, cmdText, parameterTest) == null)
                 {
                     //生成新记录

@@ -194,7 +194,7 @@ namespace prileVex.Sys
                 string ModelName = Convert.ToString(whereDic["ModelName"]);
                 //读取编辑器模板
                 string MainPath = System.Environment.CurrentDirectory;
-                string ModelPath = MainPath + "\\printModel\\print_editor.html";
+                string ModelPath = MainPath + "/printModel/print_editor.html";
                 string modeltwo;
                 if (File.Exists(ModelPath))
                 {
@@ -214,7 +214,7 @@ namespace prileVex.Sys
                     return viewResponse;
                 }
                 //读取模板内容
-                string corpModelPath = MainPath + "\\" + Convert.ToString(corpId) + "\\printModel\\" + ModelName;
+                string corpModelPath = MainPath + "/" + Convert.ToString(corpId) + "/printModel/" + ModelName;
                                 FileHelper.WriteFile("path:" + corpModelPath);
                 if (File.Exists(corpModelPath))
                 {
@@ -232,7 +232,7 @@ namespace prileVex.Sys
                 }
                 else
                 {
-                    string corpModelPath2 = MainPath + "\\printModel\\" + ModelName;
+                    string corpModelPath2 = MainPath + "/printModel/" + ModelName;
                     if (File.Exists(corpModelPath2))
                     {
                         FileStream fs = File.OpenRead(corpModelPath2); //OpenRead
@@ -287,10 +287,10 @@ namespace prileVex.Sys
                 string ModelData = Convert.ToString(whereDic["ModelData"]); 
                 if (ModelData != "")
                 {
-                    string MainPath = System.Environment.CurrentDirectory + "\\" + Convert.ToString(corpId) + "\\printModel"; 
+                    string MainPath = System.Environment.CurrentDirectory + "/" + Convert.ToString(corpId) + "/printModel"; 
                     DirectoryInfo directoryinfo = new DirectoryInfo(MainPath);
                     directoryinfo.Create();
-                    string ModelPath = MainPath + "\\" + ModelName; 
+                    string ModelPath = MainPath + "/" + ModelName; 
                     if (File.Exists(ModelPath))
                     {
                         FileHelper.WriteFile("删除文件");

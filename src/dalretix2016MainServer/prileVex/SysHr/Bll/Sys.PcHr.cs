@@ -25,7 +25,7 @@ namespace prileVex.Sys
             {
                 whereDic.Add("CorpID=", corpId);
             }
-            if (!whereDic.Keys.Contains("Annul"))
+            if (!whereDic.Keys.Contains("Annul="))
             {
                 whereDic.Add("Annul=", 0);
             }
@@ -111,7 +111,7 @@ namespace prileVex.Sys
                 SqlParameter[] sql = new SqlParameter[2];
                 sql[0] = new SqlParameter("@CorpID", corpId);
                 sql[1] = new SqlParameter("@hrNum", hrNum);
-                string sqlCmd = "select ItemID  from [HrStaff] where hrNum=@hrNum and CorpID=@CorpID ";
+                string sqlCmd = "select HrID  from [HrStaff] where hrNum=@hrNum and CorpID=@CorpID ";
                 if (DbHelper.ExecuteScalar(Global.ConnStr, sqlCmd,sql) == null)//如果不存在就插入新纪录
                 {
                     float rew = 0; int num2 = 0;
@@ -153,7 +153,7 @@ namespace prileVex.Sys
                         + " ,@HrChk,@HrReward,@HrFaultA,@HrFaultB,@HrFaultC,@HrMentA,@HrMentB,@HrMentC "
                         + " ,@iType,@Annul "
                         + " )";
-                    int result = DbHelper.ExecuteNonQuery(Global.ConnStr, sqlCmd, param);
+                    int result = DbHelper.ExecuteNonQuery(Global.ConnStr, sqlCmd, param.Where(p => p != null).ToArray());
                     FileHelper.WriteFile("新增完成=" + result);
                      if (result >= 1)//如果插入成功
                      {
