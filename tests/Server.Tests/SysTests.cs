@@ -166,33 +166,72 @@ namespace Server.Tests
             Assert.Empty(Page("SYSEXTRATAG", new Dictionary<string, string> { ["TagID="] = id.ToString() }));
         }
 
-        // ---- Up/Down: a swap with the neighbour; refused at the top and at the bottom of the order ----
-
-        [Theory]
-        [InlineData("SYSDEPT", "DeptID", "DeptName", 9101)]
-        [InlineData("SYSDEPOT", "DepotID", "DepotName", 9102)]
-        [InlineData("SYSAREA", "AreaID", "AreaName", 9103)]
-        [InlineData("SYSBOOK", "BookID", "BookName", 9104)]
-        [InlineData("SYSACCOUNT", "AccountID", "AccountName", 9105)]
-        [InlineData("SYSSHIFT", "ShiftID", "ShiftName", 9106)]
-        [InlineData("SYSWORK", "WorkID", "WorkName", 9107)]
-        [InlineData("SYSWAGESTRU", "StruID", "StruName", 9108)]
-        [InlineData("SYSEXTRATAG", "TagID", "TagName", 9109)]
-        public void UpAndDownSwapWithTheNeighbourAndStopAtTheEnds(string module, string idColumn, string nameColumn, int corp)
+        /// <summary>A record of the module, as its Add and Edit read it (type 2 for the typed modules).</summary>
+        private static Dictionary<string, object> Record(string module, string name, string idColumn = null, int id = 0)
         {
-            object Record(string name) => module switch
+            JObject r = JObject.FromObject(module switch
             {
-                "SYSDEPT" => new { ParentDeptID = 0, DeptName = name },
+                "SYSDEPT" => new { ParentDeptID = 0, ParentID = 0, DeptName = name },
                 "SYSDEPOT" => new { DepotName = name, DepotLinker = "", DepotTel = "", DepotAddress = "" },
                 "SYSAREA" => new { AreaName = name, ParentPath = "", ParentID = 0 },
                 "SYSBOOK" => new { BookName = name, OpenIn = true, OpenOut = true },
                 "SYSACCOUNT" => new { AccountName = name, AccountStart = 0 },
                 "SYSSHIFT" => new { ShiftName = name, ShiftStart = "08:00", ShiftEnd = "17:00" },
-                "SYSWORK" => new { WorkName = name, UnitID = 0, DeptID = 0, WorkPriceIn = 1, WorkPriceBad = 0 },
+                "SYSWORK" => (object)new { WorkName = name, UnitID = 0, DeptID = 0, WorkPriceIn = 1, WorkPriceBad = 0 },
                 "SYSWAGESTRU" => new { StruType = 2, StruName = name },
                 _ => new { TagType = 2, TagName = name, TagRatio = 1 },
-            };
-            int[] ids = new[] { "A", "B", "C" }.Select(n => Id(Add(module, Record("SysT-" + n), corp))).ToArray();
+            });
+            var record = r.Properties().ToDictionary(p => p.Name, p => (object)p.Value);
+            record["Annul"] = false;
+            if (idColumn != null) record[idColumn] = id;
+            return record;
+        }
+
+        public static TheoryData<string, string, string, int> Modules => new()
+        {
+            { "SYSDEPT", "DeptID", "DeptName", 9101 },
+            { "SYSDEPOT", "DepotID", "DepotName", 9102 },
+            { "SYSAREA", "AreaID", "AreaName", 9103 },
+            { "SYSBOOK", "BookID", "BookName", 9104 },
+            { "SYSACCOUNT", "AccountID", "AccountName", 9105 },
+            { "SYSSHIFT", "ShiftID", "ShiftName", 9106 },
+            { "SYSWORK", "WorkID", "WorkName", 9107 },
+            { "SYSWAGESTRU", "StruID", "StruName", 9108 },
+            { "SYSEXTRATAG", "TagID", "TagName", 9109 },
+        };
+
+        [Theory]
+        [MemberData(nameof(Modules))]
+        public void DuplicateNamesAreRefusedOnAddAndEdit(string module, string idColumn, string nameColumn, int corp)
+        {
+            corp += 100; // a company of its own
+            int first = Id(Add(module, Record(module, "SysT-Dup"), corp));
+            Assert.Equal("error", (string)Add(module, Record(module, "SysT-Dup"), corp)["statusCode"]);
+            int other = Id(Add(module, Record(module, "SysT-Other"), corp));
+            Assert.Equal("error", (string)Edit(module, Record(module, "SysT-Dup", idColumn, other), corp)["statusCode"]);
+            Ok(Edit(module, Record(module, "SysT-Dup", idColumn, first), corp)); // its own name is no duplicate
+            Assert.Equal("SysT-Dup,SysT-Other", Names(Page(module, new { }, corp), nameColumn));
+            Ok(Delete(module, new Dictionary<string, object> { [idColumn] = first }, corp));
+            Id(Add(module, Record(module, "SysT-Dup"), corp)); // a deleted record's name is free again
+        }
+
+        [Theory]
+        [MemberData(nameof(Modules))]
+        public void EditOrDeleteOfAMissingRecordIsRefused(string module, string idColumn, string nameColumn, int corp)
+        {
+            Assert.Equal("error", (string)Edit(module, Record(module, "SysT-Missing", idColumn, 987654), corp)["statusCode"]);
+            if (module != "SYSDEPT" && module != "SYSAREA") // these two delete without looking at what was deleted
+                Assert.Equal("error", (string)Delete(module, new Dictionary<string, object> { [idColumn] = 987654 }, corp)["statusCode"]);
+            Assert.Empty(Page(module, new { }, corp + 200));
+        }
+
+        // ---- Up/Down: a swap with the neighbour; refused at the top and at the bottom of the order ----
+
+        [Theory]
+        [MemberData(nameof(Modules))]
+        public void UpAndDownSwapWithTheNeighbourAndStopAtTheEnds(string module, string idColumn, string nameColumn, int corp)
+        {
+            int[] ids = new[] { "A", "B", "C" }.Select(n => Id(Add(module, Record(module, "SysT-" + n), corp))).ToArray();
             object At(int id) => new Dictionary<string, object> { [idColumn] = id, ["StruType"] = 2, ["TagType"] = 2 };
             string Order() => Names(Page(module, new { }, corp), nameColumn);
 
