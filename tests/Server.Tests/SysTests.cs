@@ -213,6 +213,12 @@ namespace Server.Tests
             Assert.Equal("SysT-Dup,SysT-Other", Names(Page(module, new { }, corp), nameColumn));
             Ok(Delete(module, new Dictionary<string, object> { [idColumn] = first }, corp));
             Id(Add(module, Record(module, "SysT-Dup"), corp)); // a deleted record's name is free again
+            if (module == "SYSWAGESTRU" || module == "SYSEXTRATAG")
+            {
+                var otherType = Record(module, "SysT-Dup");
+                otherType[module == "SYSWAGESTRU" ? "StruType" : "TagType"] = 3;
+                Id(Add(module, otherType, corp)); // names are unique within their type only
+            }
         }
 
         [Theory]
@@ -243,6 +249,33 @@ namespace Server.Tests
             Assert.Equal("error", (string)Move(module, "UP", At(ids[2]), corp)["statusCode"]);
             Assert.Equal("error", (string)Move(module, "DOWN", At(ids[1]), corp)["statusCode"]);
             Assert.Equal("SysT-C,SysT-A,SysT-B", Order());
+        }
+
+        [Theory]
+        [InlineData("SYSDEPT", "DeptID", "DeptName", 9131)]
+        [InlineData("SYSAREA", "AreaID", "AreaName", 9132)]
+        public void UpAndDownOfASubLevelStayUnderItsParent(string module, string idColumn, string nameColumn, int corp)
+        {
+            int parent = Id(Add(module, Record(module, "SysT-P"), corp));
+            int NewChild(string name)
+            {
+                var child = Record(module, name);
+                child["ParentDeptID"] = child["ParentID"] = parent;
+                child["ParentPath"] = "SysT-P";
+                return Id(Add(module, child, corp));
+            }
+            int x = NewChild("SysT-X"), y = NewChild("SysT-Y");
+            Id(Add(module, Record(module, "SysT-Q"), corp));
+            string Order() => Names(Page(module, new { }, corp), nameColumn);
+            Assert.Equal("SysT-P,SysT-X,SysT-Y,SysT-Q", Order());
+
+            Ok(Move(module, "UP", new Dictionary<string, object> { [idColumn] = y }, corp));
+            Assert.Equal("SysT-P,SysT-Y,SysT-X,SysT-Q", Order());
+            Error(Move(module, "UP", new Dictionary<string, object> { [idColumn] = y }, corp), "同级已为顶部");
+            Error(Move(module, "DOWN", new Dictionary<string, object> { [idColumn] = x }, corp), "同级已为底部");
+            Error(Move(module, "UP", new Dictionary<string, object> { [idColumn] = parent }, corp), "同级已为顶部");
+            Ok(Move(module, "DOWN", new Dictionary<string, object> { [idColumn] = parent }, corp)); // the parent moves with its children
+            Assert.Equal("SysT-Q,SysT-P,SysT-Y,SysT-X", Order());
         }
 
         // ---- parameters, print templates, the company and its users ----
