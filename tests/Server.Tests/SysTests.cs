@@ -278,6 +278,27 @@ namespace Server.Tests
             Assert.Equal("SysT-Q,SysT-P,SysT-Y,SysT-X", Order());
         }
 
+        [Fact]
+        public void DeptParentChangesKeepTheTwoLevels()
+        {
+            const int corp = 9133;
+            int p = Id(Add("SYSDEPT", new { ParentDeptID = 0, DeptName = "SysT-P" }, corp));
+            int c = Id(Add("SYSDEPT", new { ParentDeptID = p, DeptName = "SysT-C" }, corp));
+            int q = Id(Add("SYSDEPT", new { ParentDeptID = 0, DeptName = "SysT-Q" }, corp));
+            string Order() => Names(Page("SYSDEPT", new { }, corp), "DeptName");
+
+            Error(Edit("SYSDEPT", new { DeptID = p, DeptName = "SysT-P", Annul = false, ParentID = q }, corp), "不允许再次设置父部门");
+            Ok(Edit("SYSDEPT", new { DeptID = c, DeptName = "SysT-C", Annul = false, ParentID = 0 }, corp)); // to the top level, last
+            Assert.Equal("SysT-P,SysT-Q,SysT-C", Order());
+            Ok(Move("SYSDEPT", "UP", new { DeptID = c }, corp));
+            Assert.Equal("SysT-P,SysT-C,SysT-Q", Order());
+            Ok(Edit("SYSDEPT", new { DeptID = q, DeptName = "SysT-Q", Annul = false, ParentID = p }, corp)); // under P, after its children
+            Assert.Equal("SysT-P,SysT-Q,SysT-C", Order());
+
+            Ok(Edit("SYSDEPT", new { DeptID = p, DeptName = "SysT-P", Annul = true, ParentID = 0 }, corp)); // annulling a parent annuls its children
+            Assert.Equal("1", Fx.Sql($"select min(Annul) from sysDept where DeptID in ({p},{q})"));
+        }
+
         // ---- parameters, print templates, the company and its users ----
 
         [Fact]

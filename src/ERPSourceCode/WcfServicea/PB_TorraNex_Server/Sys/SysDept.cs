@@ -662,7 +662,7 @@ namespace prileVex.Sys
                             new SqlParameter("@CorpID", corpId)
                         };
 
-                            sql = "update [sysDept]  set Annul=@Annul,ParentID=@ParentID,OrderIDA=@OrderIDA,DeptName=@DeptName,iDateMod=@iDateMod  where  DeptID=@DeptID and CorpID=@CorpID ";
+                            sql = "update [sysDept]  set Annul=@Annul,ParentID=@ParentID,OrderIDA=@OrderIDA,OrderIDB=0,DeptName=@DeptName,iDateMod=@iDateMod  where  DeptID=@DeptID and CorpID=@CorpID ";
                             DbHelper.ExecuteNonQuery(Global.ConnStr, sql, sqlpa);
 
                             response.statusCode = "ok";
