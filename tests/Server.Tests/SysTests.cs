@@ -101,6 +101,10 @@ namespace Server.Tests
             Assert.True((bool)row["OpenOut"]);
             Ok(Delete("SYSBOOK", new { BookID = id }));
             Assert.Empty(Page("SYSBOOK", new Dictionary<string, string> { ["BookID="] = id.ToString() }));
+
+            int used = Id(Add("SYSBOOK", new { BookName = "SysT-Book-Used", OpenIn = true, OpenOut = true }, corpId: 9134));
+            Fx.Sql($"insert into FaMoney (BookID,CorpID) values ({used},9134)");
+            Error(Delete("SYSBOOK", new { BookID = used }, corpId: 9134), "存在相关的财务收支记录"); // a book with money records stays
         }
 
         [Fact]
@@ -395,7 +399,7 @@ namespace Server.Tests
             Assert.Equal((num + "-Name2", "333", num + "-login"), ((string)row["HrName"], (string)row["HrMobile"], (string)row["UserName"]));
 
             Ok(Call("DELETE", "EditRequest", ("data", Json(new { HrID = hrId }))));
-            Assert.Empty(Rows(Call("PAGE", "PageRequest", ("pageIndex", 1), ("pageSize", 10), ("strWhere", Json(new Dictionary<string, string> { ["hrNum="] = $"'{num}'" })))));
+            Assert.Empty(Rows(Call("PAGE", "PageRequest", ("pageIndex", 1), ("pageSize", 10), ("strWhere", Json(new Dictionary<string, string> { ["hrNum="] = $"'{num}'", ["Annul="] = "0" })))));
             Error(Call("DELETE", "EditRequest", ("data", Json(new { HrID = hrId }))), "删除失败");
         }
     }
