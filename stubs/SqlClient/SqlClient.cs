@@ -42,6 +42,9 @@ namespace System.Data.SqlClient
             object value = Value;
             // a date the code passes on as text the way .NET prints one ("G"): SQL Server converts it, MariaDB stores a zero date
             if (value is string text && DateTime.TryParseExact(text, "G", Globalization.CultureInfo.CurrentCulture, Globalization.DateTimeStyles.None, out DateTime date)) value = date;
+            // SQL Server converts the strings 'True'/'False' into a bit column; MariaDB would store 0
+            if (value is string b && (b.Equals("True", StringComparison.OrdinalIgnoreCase) || b.Equals("False", StringComparison.OrdinalIgnoreCase)))
+                value = b.Equals("True", StringComparison.OrdinalIgnoreCase) ? 1 : 0;
             var p = new MySqlParameter(ParameterName, value ?? DBNull.Value) { Direction = Direction };
             if (SqlDbType == Data.SqlDbType.Int) p.MySqlDbType = MySqlDbType.Int32;
             else if (SqlDbType == Data.SqlDbType.BigInt) p.MySqlDbType = MySqlDbType.Int64;
