@@ -39,7 +39,7 @@ namespace prileVex.Sys
                         new SqlParameter("@Deleted",false)
                         };
                 strSql = "Select MAX(iOrderID) FROM [sysDepot] WHERE iOrderID<@iOrderID and CorpID=@CorpID and Deleted=@Deleted ";
-                int another = Convert.ToInt32(DbHelper.ExecuteScalar(Global.ConnStr, strSql, parameters2) ?? DBNull.Value);
+                int another = DbHelper.ExecuteScalar<int>(Global.ConnStr, strSql, parameters2);
 
                 SqlParameter[] parameters3 = new SqlParameter[]{
 						new SqlParameter("@CorpID",corpId),
@@ -126,7 +126,7 @@ namespace prileVex.Sys
                         new SqlParameter("@Deleted",false)
                         };
                 strSql = "Select MIN(iOrderID) FROM [sysDepot] WHERE iOrderID>@iOrderID and CorpID=@CorpID and Deleted=@Deleted";
-                int another = Convert.ToInt32(DbHelper.ExecuteScalar(Global.ConnStr, strSql, parameters2) ?? DBNull.Value);
+                int another = DbHelper.ExecuteScalar<int>(Global.ConnStr, strSql, parameters2);
 
                 SqlParameter[] parameters3 = new SqlParameter[]{
 						new SqlParameter("@CorpID",corpId),
@@ -306,7 +306,7 @@ namespace prileVex.Sys
 
 
                 string sqlStr = string.Format("select MAX(iOrderID) from [sysDepot] where CorpID={0} ", corpId);
-                string maxnum = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, sqlStr));
+                string maxnum = DbHelper.ExecuteScalar(Global.ConnStr, sqlStr).ToString();
 
 
                 int iOrderID = 1;

@@ -28,12 +28,17 @@ namespace prileVex.Helper
             return Execute(connStr, CommandType.Text, cmdText, parameters, cmd => cmd.ExecuteNonQuery());
         }
 
+        /// <summary>
+        /// 第一行第一列：无记录为null，值为NULL时为DBNull
+        /// </summary>
         public static object ExecuteScalar(string connStr, string cmdText, params SqlParameter[] parameters)
         {
-            object obj = Execute(connStr, CommandType.Text, cmdText, parameters, cmd => cmd.ExecuteScalar());
-            return obj == DBNull.Value ? null : obj;
+            return Execute(connStr, CommandType.Text, cmdText, parameters, cmd => cmd.ExecuteScalar());
         }
 
+        /// <summary>
+        /// 第一行第一列转为T：无记录为default(T)，值为NULL时抛出异常
+        /// </summary>
         public static T ExecuteScalar<T>(string connStr, string cmdText, params SqlParameter[] parameters)
         {
             object obj = ExecuteScalar(connStr, cmdText, parameters);

@@ -74,7 +74,7 @@ namespace prileVex.Sys
 
 
                     cmdText = @"Select MAX(OrderIDC) FROM [sysArea] WHERE OrderIDC<@OrderIDC and CorpID=@CorpID and Deleted=@Deleted and OrderIDA=@OrderIDA and OrderIDB=@OrderIDB";
-                    var val = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, cmdText, @params));
+                    var val = DbHelper.ExecuteScalar(Global.ConnStr, cmdText, @params).ToString();
                     if (val == "" || Convert.ToInt32(val) == 0)
                     {
 
@@ -126,7 +126,7 @@ namespace prileVex.Sys
                     };
 
                     cmdText = @"Select MAX(OrderIDB) FROM [sysArea] WHERE OrderIDB<@OrderIDB and CorpID=@CorpID and Deleted=@Deleted and OrderIDA=@OrderIDA";
-                    var val = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, cmdText, @params));
+                    var val = DbHelper.ExecuteScalar(Global.ConnStr, cmdText, @params).ToString();
                     if (val == "" || Convert.ToInt32(val) == 0)
                     {
                         response.message = "同级已为顶部，不允许再往上移";
@@ -179,7 +179,7 @@ namespace prileVex.Sys
                     new SqlParameter ("@Deleted", false)
                     };
                     cmdText = @"Select MAX(OrderIDA) FROM [sysArea] WHERE OrderIDA<@OrderIDA and CorpID=@CorpID and Deleted=@Deleted ";
-                    var val = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, cmdText, @params));
+                    var val = DbHelper.ExecuteScalar(Global.ConnStr, cmdText, @params).ToString();
                     if (val == "")
                     {
                         response.message = "同级已为顶部，不允许再往上移";
@@ -297,7 +297,7 @@ namespace prileVex.Sys
                     new SqlParameter ("@Deleted", false)
                     };
                     cmdText = @"Select MIN(OrderIDC) FROM [sysArea] WHERE OrderIDC>@OrderIDC and CorpID=@CorpID and OrderIDA=@OrderIDA and OrderIDB=@OrderIDB and Deleted=@Deleted ";
-                    var val = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, cmdText, @params));
+                    var val = DbHelper.ExecuteScalar(Global.ConnStr, cmdText, @params).ToString();
                     FileHelper.WriteFile("对象等于:" + val);
                     if (val == "")
                     {
@@ -345,7 +345,7 @@ namespace prileVex.Sys
                     new SqlParameter ("@Deleted", false)
                     };
                     cmdText = @"Select MIN(OrderIDB) FROM [sysArea] WHERE OrderIDB>@OrderIDB and CorpID=@CorpID and OrderIDA=@OrderIDA and Deleted=@Deleted ";
-                    var val = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, cmdText, @params));
+                    var val = DbHelper.ExecuteScalar(Global.ConnStr, cmdText, @params).ToString();
                     FileHelper.WriteFile("对象等于:" + val);
                     if (val == "")
                     {
@@ -395,7 +395,7 @@ namespace prileVex.Sys
                     new SqlParameter ("@Deleted", false)
                     };
                     cmdText = @"Select MIN(OrderIDA) FROM [sysArea] WHERE OrderIDA>@OrderIDA and CorpID=@CorpID and Deleted=@Deleted ";
-                    var val = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, cmdText, @params));
+                    var val = DbHelper.ExecuteScalar(Global.ConnStr, cmdText, @params).ToString();
                     if (val == "")
                     {
                         response.message = "同级已为底部，不允许再往下移";
@@ -920,7 +920,7 @@ namespace prileVex.Sys
                         "select count(0) from [sysArea] where ParentID={0} and CorpID={1} ",
                         areaId, corpId);
 
-                var rs = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, cmdText));
+                var rs = DbHelper.ExecuteScalar(Global.ConnStr, cmdText).ToString();
                 if (rs == "")
                 {
                     response.message = "异常错误!";
@@ -985,7 +985,7 @@ namespace prileVex.Sys
                         corpId);
                 var objMax1 = DbHelper.ExecuteScalar(Global.ConnStr, cmdText);
                 int onAX1;
-                if (Convert.ToString(objMax1) == "") { onAX1 = 1; } else { onAX1 = Convert.ToInt32(objMax1) + 1; };
+                if (objMax1.ToString() == "") { onAX1 = 1; } else { onAX1 = Convert.ToInt32(objMax1) + 1; };
                 ordera = onAX1;
                 orderb = 0;
                 orderc = 0;

@@ -67,7 +67,7 @@ namespace prileVex.Sys
                     new SqlParameter("@Deleted",  false) 
                        };
                 sqlSearch = "Select MAX(iOrderID) FROM [sysBook] WHERE iOrderID<@iOrderID and CorpID=@CorpID and Deleted=@Deleted ";
-                int upOrderID = Convert.ToInt32(DbHelper.ExecuteScalar(Global.ConnStr, sqlSearch, searchPara) ?? DBNull.Value);
+                int upOrderID = DbHelper.ExecuteScalar<Int32>(Global.ConnStr, sqlSearch, searchPara);
 
                 //上一条记录题目ID
                 searchPara = new SqlParameter[] { 
@@ -159,7 +159,7 @@ namespace prileVex.Sys
                          
                          };
                 sqlSearch = "Select MIN(iOrderID) FROM [sysBook] WHERE iOrderID>@iOrderID and CorpID=@CorpID and Deleted=@Deleted";
-                int downOrderID = Convert.ToInt32(DbHelper.ExecuteScalar(Global.ConnStr, sqlSearch, searchPara) ?? DBNull.Value);
+                int downOrderID = DbHelper.ExecuteScalar<Int32>(Global.ConnStr, sqlSearch, searchPara);
                 //下一条记录题目ID
                 searchPara = new SqlParameter[] { 
                        new SqlParameter("@CorpID",  corpId) ,
@@ -317,7 +317,7 @@ namespace prileVex.Sys
                 //求iOrderID的值=max(iOrderID)+1
 
                 string sqlSearch = string.Format("select MAX(iOrderID) from [sysBook] where CorpID={0} ", corpId);
-                string iOrderIDText = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, sqlSearch));
+                string iOrderIDText = DbHelper.ExecuteScalar(Global.ConnStr, sqlSearch).ToString();
                 int iOrderID = 1;
                 if (iOrderIDText != "")
                 {

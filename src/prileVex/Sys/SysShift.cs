@@ -45,7 +45,7 @@ namespace prileVex.Sys
                 };
                 //第二步，找到上一个的带有iOrderID的数据项并获取对应iOrderID
                 sql = "Select MAX(iOrderID) FROM [sysShift] WHERE iOrderID<@iOrderID and CorpID=@CorpID and Deleted=@Deleted " ;
-                int pd = Convert.ToInt32(DbHelper.ExecuteScalar(Global.ConnStr, sql, spArr1) ?? DBNull.Value);
+                int pd = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, spArr1);
                 SqlParameter[] spArr2 = new SqlParameter[2]
                 {
                     new SqlParameter("@CorpID",corpId),
@@ -144,7 +144,7 @@ namespace prileVex.Sys
                 };
                 //第二步，找到下一个的带有iOrderID的数据项并获取对应iOrderID
                 sql = "Select MIN(iOrderID) FROM [sysShift] WHERE iOrderID>@iOrderID and CorpID=@CorpID and Deleted=@Deleted";
-                int pd = Convert.ToInt32(DbHelper.ExecuteScalar(Global.ConnStr, sql, spArr1) ?? DBNull.Value);
+                int pd = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, spArr1);
                 SqlParameter[] spArr2 = new SqlParameter[2]
                 {
                     new SqlParameter("@CorpID",corpId),

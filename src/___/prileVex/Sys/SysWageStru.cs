@@ -53,7 +53,7 @@ namespace prileVex.Sys
                     new SqlParameter("@StruType", struType)
                 };
                 sql = "Select MAX(iOrderID) FROM [sysWageStru] WHERE iOrderID<@iOrderID and CorpID=@CorpID and Deleted=@Deleted and StruType=@StruType";
-                String temp3 = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, sql, pars3));
+                String temp3 = DbHelper.ExecuteScalar(Global.ConnStr, sql, pars3).ToString();
 
 
                 if (temp3 == "")
@@ -189,7 +189,7 @@ namespace prileVex.Sys
                     new SqlParameter("@StruType", struType)
                 };
                 sql = "Select MIN(iOrderID) FROM [sysWageStru] WHERE iOrderID>@iOrderID and CorpID=@CorpID and Deleted=@Deleted and StruType=@StruType";
-                String temp3 = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, sql, pars3));
+                String temp3 = DbHelper.ExecuteScalar(Global.ConnStr, sql, pars3).ToString();
                 FileHelper.WriteFile("对象等于:" + temp3);
 
                 if (temp3 == "")
@@ -411,7 +411,7 @@ namespace prileVex.Sys
 
                 String sqlForIOrderID = String.Format("select MAX(iOrderID) from [sysWageStru] where  StruType={0} and CorpID={1} ", struType, corpId);
 
-                String iStr = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, sqlForIOrderID));
+                String iStr = DbHelper.ExecuteScalar(Global.ConnStr, sqlForIOrderID).ToString();
 
 
                 int i = 1;

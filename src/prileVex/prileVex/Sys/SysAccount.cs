@@ -58,7 +58,7 @@ namespace prileVex.Sys
                      new SqlParameter("@Deleted", false)
                 };
                 getIorderSql = "Select MAX(iOrderID) FROM [sysAccount] WHERE iOrderID<@iOrderID and CorpID=@CorpID and Deleted=@Deleted ";
-                int preIOrderID = Convert.ToInt32(DbHelper.ExecuteScalar(Global.ConnStr, getIorderSql, parameterup) ?? DBNull.Value);
+                int preIOrderID = DbHelper.ExecuteScalar<int>(Global.ConnStr, getIorderSql, parameterup);
 
                 //获取上一条的编号
                 SqlParameter[] parameterpreup = new SqlParameter[]{
@@ -168,7 +168,7 @@ namespace prileVex.Sys
                      new SqlParameter("@Deleted", false)
                 };
                 getIorderSql = "Select MIN(iOrderID) FROM [sysAccount] WHERE iOrderID>@iOrderID and CorpID=@CorpID and Deleted=@Deleted";
-                int DNIOrderID = Convert.ToInt32(DbHelper.ExecuteScalar(Global.ConnStr, getIorderSql, parameterdown) ?? DBNull.Value);
+                int DNIOrderID = DbHelper.ExecuteScalar<int>(Global.ConnStr, getIorderSql, parameterdown);
 
                 //获取下一条的编号
                 SqlParameter[] parameterpredown = new SqlParameter[]
@@ -393,7 +393,7 @@ namespace prileVex.Sys
 
                 //设置iorder
                 string getIorderSql = string.Format("select MAX(iOrderID) from [sysAccount] where CorpID={0} ", corpId);
-                string maxiOrder = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, getIorderSql));
+                string maxiOrder = DbHelper.ExecuteScalar(Global.ConnStr, getIorderSql).ToString();
                 int iOrderID = 1;
                 if (maxiOrder != "")
                 {

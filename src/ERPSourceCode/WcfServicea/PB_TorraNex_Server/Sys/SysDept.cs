@@ -47,7 +47,7 @@ namespace prileVex.Sys
                         new SqlParameter("@OrderIDA", orderIDa) ,
                         new SqlParameter("@Deleted", false)};
                     sql = "Select MAX(OrderIDB) FROM [sysDept] WHERE OrderIDB<@OrderIDB and CorpID=@CorpID and Deleted=@Deleted and OrderIDA=@OrderIDA";
-                    String orderIDB_small = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp_2));
+                    String orderIDB_small = DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp_2).ToString();
 
                     if (orderIDB_small == "" || Convert.ToInt32(orderIDB_small) == 0)
                     {
@@ -89,7 +89,7 @@ namespace prileVex.Sys
                         new SqlParameter("@OrderIDA", orderIDa),
                         new SqlParameter("@Deleted", false)};
                     sql = "Select MAX(OrderIDA) FROM [sysDept] WHERE OrderIDA<@OrderIDA and CorpID=@CorpID and Deleted=@Deleted ";
-                    String orderIDa_small = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp_2));
+                    String orderIDa_small = DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp_2).ToString();
                     if (orderIDa_small == "")
                     {
                         result.message = "同级已为顶部，不允许再往上移";
@@ -188,7 +188,7 @@ namespace prileVex.Sys
                         new SqlParameter("@Deleted", false)};
 
                     sql = "Select MIN(OrderIDB) FROM [sysDept] WHERE OrderIDB>@OrderIDB and CorpID=@CorpID and OrderIDA=@OrderIDA and Deleted=@Deleted ";
-                    String orderIDB_big = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp_2));
+                    String orderIDB_big = DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp_2).ToString();
 
                     FileHelper.WriteFile("对象等于:" + orderIDB_big);
 
@@ -231,7 +231,7 @@ namespace prileVex.Sys
                         new SqlParameter("@Deleted", false)};
 
                     sql = "Select MIN(OrderIDA) FROM [sysDept] WHERE OrderIDA>@OrderIDA and CorpID=@CorpID and Deleted=@Deleted ";
-                    String orderIDa_big = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp_2));
+                    String orderIDa_big = DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp_2).ToString();
                     if (orderIDa_big == "")
                     {
                         result.message = "同级已为底部，不允许再往下移";
@@ -408,7 +408,7 @@ namespace prileVex.Sys
                 {
                     SqlParameter[] sqlp = new SqlParameter[] { new SqlParameter("@CorpID", corpId) };
                     string sql = "select MAX(OrderIDA) from [sysDept] where  CorpID=@CorpID ";
-                    String OrderIDA_str = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp));
+                    String OrderIDA_str = DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp).ToString();
                     int orderIDa = 1;
                     if (OrderIDA_str != "")
                     {
@@ -645,7 +645,7 @@ namespace prileVex.Sys
                         if (parentID <= 0 && _ParentId > 0)
                         {                         
                             sql = "select MAX(OrderIDA) from [sysDept] where  CorpID=@CorpID ";
-                            String OrderIDA_str = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp_11));
+                            String OrderIDA_str = DbHelper.ExecuteScalar(Global.ConnStr, sql, sqlp_11).ToString();
                             int orderIDa = 1;
                             if (OrderIDA_str != "")
                             {

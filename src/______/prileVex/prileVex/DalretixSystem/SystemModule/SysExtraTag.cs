@@ -58,7 +58,7 @@ namespace prileVex.Sys
                                 new SqlParameter("@TagType", TagType)
                 };
                 cmdText = "Select MAX(iOrderID) FROM [sysExtraTag] WHERE iOrderID<@iOrderID and CorpID=@CorpID and Deleted=@Deleted and TagType=@TagType";
-                string temp = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, cmdText, sqlParamsa));
+                string temp = DbHelper.ExecuteScalar(Global.ConnStr, cmdText, sqlParamsa).ToString();
                 if (temp == "")
                 {
                     response.message = "同级已为顶部，不允许再往上移";
@@ -175,7 +175,7 @@ namespace prileVex.Sys
                                 new SqlParameter("@TagType", TagType)
                 };
                 cmdText = "Select MIN(iOrderID) FROM [sysExtraTag] WHERE iOrderID>@iOrderID and CorpID=@CorpID and Deleted=@Deleted and TagType=@TagType";
-                string temp = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, cmdText, sqlParamsa));
+                string temp = DbHelper.ExecuteScalar(Global.ConnStr, cmdText, sqlParamsa).ToString();
                 if (temp == "")
                 {
                     response.message = "同级已为底部，不允许再往下移";
@@ -400,7 +400,7 @@ namespace prileVex.Sys
 
                 //获取iOrderId
                 string strWhere = string.Format("select MAX(iOrderID) from [sysExtraTag] where TagType={0} and CorpID={1}  ", TagType, corpId);
-                string temp = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, strWhere));
+                string temp = DbHelper.ExecuteScalar(Global.ConnStr, strWhere).ToString();
                 int iOrderID = 1;
                 if (temp != "")
                 {

@@ -53,7 +53,7 @@ namespace prileVex.Sys
                           };
                 //找小的那个
                 sql = "Select MAX(iOrderID) FROM [sysWork] WHERE iOrderID<@iOrderID and CorpID=@CorpID and Deleted=@Deleted ";
-                int id = Convert.ToInt32(DbHelper.ExecuteScalar(Global.ConnStr, sql, paras) ?? DBNull.Value);
+                int id = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, paras);
 
 
                 SqlParameter[] paras3 = new SqlParameter[] 
@@ -154,7 +154,7 @@ namespace prileVex.Sys
                           };
                 //找到那个iOrderID最小但又比操作对象大的
                 sql = "Select MIN(iOrderID) FROM [sysWork] WHERE iOrderID>@iOrderID and CorpID=@CorpID and Deleted=@Deleted";
-                int id = Convert.ToInt32(DbHelper.ExecuteScalar(Global.ConnStr, sql, paras) ?? DBNull.Value);
+                int id = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, paras);
 
 
                 SqlParameter[] paras3 = new SqlParameter[] 
@@ -311,7 +311,7 @@ namespace prileVex.Sys
                 }
                 //计算iOrderID 
                 string maxIorderIDSql = string.Format("select MAX(iOrderID) from [sysWork] where CorpID={0} ", corpId);
-                string iOrderID_str = Convert.ToString(DbHelper.ExecuteScalar(Global.ConnStr, maxIorderIDSql));
+                string iOrderID_str = DbHelper.ExecuteScalar(Global.ConnStr, maxIorderIDSql).ToString();
                 int iOrderID = 1;
                 if (iOrderID_str != "")
                 {
