@@ -138,6 +138,6 @@ alter table FaVat add column if not exists UnitID int;
 alter table FaVat add column if not exists CorpID int;
 
 -- Default check states of new customers, sales orders and sales returns (SysParameterChk copies them per company).
-insert into sysParameterGlobal (ParameterName,ParameterTitle,ParameterValue) select 'SaUnitChk','客户审核','1' from dual where not exists (select 1 from sysParameterGlobal where ParameterName='SaUnitChk');
-insert into sysParameterGlobal (ParameterName,ParameterTitle,ParameterValue) select 'SaXsChk','销售订单审核','1' from dual where not exists (select 1 from sysParameterGlobal where ParameterName='SaXsChk');
-insert into sysParameterGlobal (ParameterName,ParameterTitle,ParameterValue) select 'SaXtChk','销售退货审核','1' from dual where not exists (select 1 from sysParameterGlobal where ParameterName='SaXtChk');
+insert into sysParameterGlobal (ParameterName,ParameterTitle,ParameterValue) select 'SaUnitChk','客户审核','2' from dual where not exists (select 1 from sysParameterGlobal where ParameterName='SaUnitChk');
+insert into sysParameterGlobal (ParameterName,ParameterTitle,ParameterValue) select 'SaXsChk','销售订单审核','2' from dual where not exists (select 1 from sysParameterGlobal where ParameterName='SaXsChk');
+insert into sysParameterGlobal (ParameterName,ParameterTitle,ParameterValue) select 'SaXtChk','销售退货审核','2' from dual where not exists (select 1 from sysParameterGlobal where ParameterName='SaXtChk');

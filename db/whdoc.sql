@@ -123,19 +123,19 @@ create table if not exists sysParameterGlobal (ParameterID int auto_increment pr
 alter table sysParameterGlobal add column if not exists ParameterName nvarchar(50);
 alter table sysParameterGlobal add column if not exists ParameterTitle nvarchar(100);
 alter table sysParameterGlobal add column if not exists ParameterValue int default 0;
--- Defaults of the document check states (WhWhs*Chk, WhsChk: 1 off, 2 waiting, 3 in progress, 4 checked) and of
+-- Defaults of the document check states (WhWhs*Chk, WhsChk: 2 to be approved, 3 valid) and of
 -- IsNegativeStock (1 allowed, 2 refused) that SysParameterChk copies to a company on first use.
 insert into sysParameterGlobal (ParameterName,ParameterTitle,ParameterValue)
 select n, t, v from (
-  select 'WhWhsCgRkChk' n, 'purchase receipt check state' t, 4 v union all
-  select 'WhWhsCtCkChk', 'purchase return issue check state', 4 union all
-  select 'WhWhsXsCkChk', 'sales issue check state', 4 union all
-  select 'WhWhsXtRkChk', 'sales return receipt check state', 4 union all
-  select 'WhWhsProduceRkChk', 'production receipt check state', 4 union all
-  select 'WhWhsProduceCkChk', 'production issue check state', 4 union all
-  select 'WhWhsMaterialRkChk', 'material return receipt check state', 4 union all
-  select 'WhWhsMaterialCkChk', 'material issue check state', 4 union all
-  select 'WhWhsLadingRkChk', 'lading receipt check state', 4 union all
-  select 'WhWhsLadingCkChk', 'lading issue check state', 4 union all
+  select 'WhWhsCgRkChk' n, 'purchase receipt check state' t, 3 v union all
+  select 'WhWhsCtCkChk', 'purchase return issue check state', 3 union all
+  select 'WhWhsXsCkChk', 'sales issue check state', 3 union all
+  select 'WhWhsXtRkChk', 'sales return receipt check state', 3 union all
+  select 'WhWhsProduceRkChk', 'production receipt check state', 3 union all
+  select 'WhWhsProduceCkChk', 'production issue check state', 3 union all
+  select 'WhWhsMaterialRkChk', 'material return receipt check state', 3 union all
+  select 'WhWhsMaterialCkChk', 'material issue check state', 3 union all
+  select 'WhWhsLadingRkChk', 'lading receipt check state', 3 union all
+  select 'WhWhsLadingCkChk', 'lading issue check state', 3 union all
   select 'IsNegativeStock', 'negative stock: 1 allowed, 2 refused', 1
 ) d where not exists (select 1 from sysParameterGlobal g where g.ParameterName = d.n);

@@ -83,7 +83,7 @@ namespace Server.Tests
             var row = Page("SA_UNIT_PAGE", "UnitName=", $"'{name}'").Single();
             Assert.Equal(id, (int)row["UnitID"]);
             Assert.Equal("Boss", (string)row["UnitBoss"]);
-            Assert.Equal(1, (int)row["UnitChk"]);
+            Assert.Equal(2, (int)row["UnitChk"]);
             Assert.Equal(0m, (decimal)row["TotalOrderIn"]);
 
             var data = JObject.FromObject(UnitData(name + "x", "Chief"));
@@ -195,7 +195,7 @@ namespace Server.Tests
             Assert.Equal(id, (int)row["OrderID"]);
             Assert.Equal(300m, (decimal)row["OrderIn"]);
             Assert.Equal(1, (int)row["OrderType"]);
-            Assert.Equal(1, (int)row["OrderChk"]);
+            Assert.Equal(2, (int)row["OrderChk"]);
             Assert.Equal(num, (string)View("SA_XS_VIEW", "OrderID=", id)["OrderNum"]);
 
             int line = (int)Page("SA_XSDETAIL_PAGE", "OrderID=", id).First(r => (int)r["ItemID"] == 11)["DetailID"];
@@ -368,12 +368,12 @@ namespace Server.Tests
 
                     Fx.Sql($"delete from sysParameter where CorpID=2 and ParameterName='{param}'");
                     Assert.Equal("ok", (string)Add()["statusCode"]);
-                    Assert.Equal("1", Chk());
-                    Assert.Equal("1", Fx.Sql($"select ParameterValue from sysParameter where CorpID=2 and ParameterName='{param}'"));
-
-                    Fx.Sql($"update sysParameter set ParameterValue='2' where CorpID=2 and ParameterName='{param}'");
-                    Assert.Equal("ok", (string)Add()["statusCode"]);
                     Assert.Equal("2", Chk());
+                    Assert.Equal("2", Fx.Sql($"select ParameterValue from sysParameter where CorpID=2 and ParameterName='{param}'"));
+
+                    Fx.Sql($"update sysParameter set ParameterValue='3' where CorpID=2 and ParameterName='{param}'");
+                    Assert.Equal("ok", (string)Add()["statusCode"]);
+                    Assert.Equal("3", Chk());
 
                     Fx.Sql($"update sysParameter set ParameterValue='0' where CorpID=2 and ParameterName='{param}'");
                     string count = Fx.Sql("select (select count(0) from SaUnit) + (select count(0) from SaOrder)");

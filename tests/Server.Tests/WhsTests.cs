@@ -440,8 +440,8 @@ namespace Server.Tests
             // no value of the company's own: the global default is used and copied to the company
             Fx.Sql("delete from sysParameter where ParameterName='WhWhsCgRkChk' and CorpID=1");
             Ok(Edit("WH_WHS_ADDBUYRK", Head("WHD-CHK-3", "BuyMessage", line(881203))));
-            Assert.Equal(4, (int)Doc("WHD-CHK-3")["WhsChk"]);
-            Assert.Equal("4", Fx.Sql("select ParameterValue from sysParameter where ParameterName='WhWhsCgRkChk' and CorpID=1"));
+            Assert.Equal(3, (int)Doc("WHD-CHK-3")["WhsChk"]);
+            Assert.Equal("3", Fx.Sql("select ParameterValue from sysParameter where ParameterName='WhWhsCgRkChk' and CorpID=1"));
             Assert.NotEqual((string)doc["WhsNum"], (string)Doc("WHD-CHK-3")["WhsNum"]);
 
             Ok(Edit("WH_WHS_EDITCHK", new { WhsID = (int)doc["WhsID"], WhsChk = 3 }));
