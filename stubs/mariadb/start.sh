@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Stand-in for the SQL Server that the program talks to: starts Debian's MariaDB with its own data
 # folder (.db/ at the repo root), on 127.0.0.1 and the DbPort of App.config, with sql_mode=MSSQL and
-# lower_case_table_names=1, then loads db/schema.sql (and any other db/*.sql) into a fresh database.
+# lower_case_table_names=1, then loads db/schema.sql into a fresh database.
 # Usage: stubs/mariadb/start.sh [database]   (default: the database named in App.config)
 set -euo pipefail
 root="$(cd "$(dirname "$0")/../.." && pwd)"
@@ -27,6 +27,5 @@ if ! mariadb-admin --protocol=tcp -h127.0.0.1 -P"$port" -uroot ping >/dev/null 2
 fi
 
 client -e "drop database if exists \`$db\`; create database \`$db\`;"
-{ cat "$root/db/schema.sql"; for f in "$root"/db/*.sql; do [ "$f" = "$root/db/schema.sql" ] || cat "$f"; done; } |
-  client "$db"
+client "$db" < "$root/db/schema.sql"
 echo "MariaDB on 127.0.0.1:$port, database $db loaded"
