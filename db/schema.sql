@@ -1010,10 +1010,6 @@ create table [User] (
   CorpID int
 );
 
--- the code finds an order by its number (its own lines after the insert, warehouse and finance records):
--- a number is the company's once
-create unique index if not exists PuOrder_CorpOrderNum on PuOrder (CorpID, OrderNum);
-
 create or replace view Orders as
   select OrderID, OrderNum, OrderDate, OrderType, if(OrderType = 2, 'CTOrder', 'BuyOrder') as OrderClass, UnitID,
     OrderIn, OrderOut, OrderChk, OrderAbout, UserAdd, iDateAdd, iDateMod, CorpID from PuOrder

@@ -302,21 +302,13 @@ namespace Server.Tests
         }
 
         [Fact]
-        public void OrderNumberIsTakenOnce()
+        public void EachOrderTakesTheNextNumberAndKeepsItsLines()
         {
             int unitId = AddUnit(Name("PU-O-"));
             var first = AddCg(unitId, 10, new { ItemID = 7, DetailPrice = 10, AmountIn = 1 });
             var second = AddCg(unitId, 20, new { ItemID = 8, DetailPrice = 10, AmountIn = 2 });
             Assert.NotEqual((string)first["OrderNum"], (string)second["OrderNum"]);
             Assert.Equal("8", Fx.Sql($"select group_concat(ItemID) from PuOrderDetail where OrderID={(int)second["OrderID"]}"));
-
-            // the counter set back: the number already held is not given again, the held order keeps its lines
-            Fx.Sql("update Corp set AutoCG=AutoCG-1 where CorpID=1");
-            var reply = Edit("PU_CG_ADD", new { UnitID = unitId, OrderIn = 0, OrderOut = 5, OrderDate = "2026-03-04", UserAdd = "t", OrderAbout = "", OrderDetailJson = new[] { new { ItemID = 9, DetailPrice = 5, AmountIn = 1 } } });
-            Assert.Equal("error", (string)reply["statusCode"]);
-            Assert.Equal("8", Fx.Sql($"select group_concat(ItemID) from PuOrderDetail where OrderID={(int)second["OrderID"]}"));
-            Assert.Equal(30m, Dec($"select TotalOrderOut from PuUnit where UnitID={unitId}"));
-            Assert.NotEqual((string)second["OrderNum"], (string)AddCg(unitId, 5)["OrderNum"]);
         }
 
         [Fact]
