@@ -8,17 +8,67 @@ namespace prileVex.Wh
 {
     class ItemDeportAdjustFactory
     {
-        public static ItemDeportAdjust CreateInstance(string pdClient) { return new ItemDeportAdjust(); }
+        public static ItemDeportAdjust CreateInstance(string pdClient)
+        {
+            return new ItemDeportAdjust();
+        }
     }
+
     class ItemDeportAdjust : DPM//ItemDeportAdjust
     {
-        // 请求入口（ReflectionHelper按方法名查找）
-        public ListResponse List(string requestXml) { ListRequest r = Serializer<ListRequest>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "ListRequest")); return List(r.pdClient, r.rowStart, r.rowEnd, r.corpId, ParshHelper.CreateWhereText(ParshHelper.JObjectToDictionaty(r.strWhere)), ParshHelper.CreateOrderText(ParshHelper.JObjectToDictionaty(r.strOrder))); }
-        public PageResponse Page(string requestXml) { PageRequest r = Serializer<PageRequest>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "PageRequest")); return Page(r.pdClient, r.pageIndex, r.pageSize, r.corpId, ParshHelper.CreateWhereText(ParshHelper.JObjectToDictionaty(r.strWhere)), ParshHelper.CreateOrderText(ParshHelper.JObjectToDictionaty(r.strOrder))); }
-        public ViewResponse View(string requestXml) { ViewRequest r = Serializer<ViewRequest>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "ViewRequest")); return View(r.pdClient, ParshHelper.CreateWhereText(ParshHelper.JObjectToDictionaty(r.strWhere)), r.corpId); }
-        public EditResponse Add(string requestXml) { EditRequest r = Serializer<EditRequest>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "EditRequest")); return Add(r.pdClient, r.data, r.corpId); }
-        public EditResponse Edit(string requestXml) { EditRequest r = Serializer<EditRequest>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "EditRequest")); return Edit(r.pdClient, r.data, r.corpId); }
-        public EditResponse Delete(string requestXml) { EditRequest r = Serializer<EditRequest>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "EditRequest")); return Delete(r.pdClient, r.data, r.corpId); }
+        /// <summary>
+        /// 列表（请求入口）
+        /// </summary>
+        public ListResponse List(string requestXml)
+        {
+            ListRequest request = Serializer<ListRequest>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "ListRequest"));
+            return List(request.pdClient, request.rowStart, request.rowEnd, request.corpId, ParshHelper.CreateWhereText(ParshHelper.JObjectToDictionaty(request.strWhere)), ParshHelper.CreateOrderText(ParshHelper.JObjectToDictionaty(request.strOrder)));
+        }
+
+        /// <summary>
+        /// 分页（请求入口）
+        /// </summary>
+        public PageResponse Page(string requestXml)
+        {
+            PageRequest request = Serializer<PageRequest>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "PageRequest"));
+            return Page(request.pdClient, request.pageIndex, request.pageSize, request.corpId, ParshHelper.CreateWhereText(ParshHelper.JObjectToDictionaty(request.strWhere)), ParshHelper.CreateOrderText(ParshHelper.JObjectToDictionaty(request.strOrder)));
+        }
+
+        /// <summary>
+        /// 查看（请求入口）
+        /// </summary>
+        public ViewResponse View(string requestXml)
+        {
+            ViewRequest request = Serializer<ViewRequest>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "ViewRequest"));
+            return View(request.pdClient, ParshHelper.CreateWhereText(ParshHelper.JObjectToDictionaty(request.strWhere)), request.corpId);
+        }
+
+        /// <summary>
+        /// 新增（请求入口）
+        /// </summary>
+        public EditResponse Add(string requestXml)
+        {
+            EditRequest request = Serializer<EditRequest>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "EditRequest"));
+            return Add(request.pdClient, request.data, request.corpId);
+        }
+
+        /// <summary>
+        /// 修改（请求入口）
+        /// </summary>
+        public EditResponse Edit(string requestXml)
+        {
+            EditRequest request = Serializer<EditRequest>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "EditRequest"));
+            return Edit(request.pdClient, request.data, request.corpId);
+        }
+
+        /// <summary>
+        /// 删除（请求入口）
+        /// </summary>
+        public EditResponse Delete(string requestXml)
+        {
+            EditRequest request = Serializer<EditRequest>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "EditRequest"));
+            return Delete(request.pdClient, request.data, request.corpId);
+        }
 
         internal static ListResponse List(string pdClient, int rowStart, int rowEnd, int corpId, string filter = "", string sortBy = "")
         {
