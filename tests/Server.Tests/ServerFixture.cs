@@ -37,10 +37,19 @@ namespace Server.Tests
             new Thread(() => AsynchronousSocketListener.StartListening(Port)) { IsBackground = true }.Start();
             for (int i = 0; i < 100; i++)
             {
-                try { using (new TcpClient(Host, Port)) { return; } }
+                try { using (new TcpClient(Host, Port)) { } WaitForClients(c => c == 0); return; }
                 catch (SocketException) { Thread.Sleep(100); }
             }
             throw new Exception("server did not start");
+        }
+
+        /// <summary>
+        /// Waits until the listener's client list meets the condition: the listener changes the list without a
+        /// lock, so one client's connect is never let overlap another's close.
+        /// </summary>
+        public static void WaitForClients(Func<int, bool> condition)
+        {
+            for (int i = 0; i < 200 && !condition(Global.ClientList.Count); i++) Thread.Sleep(25);
         }
 
         public static string Host => Dns.GetHostEntry(Dns.GetHostName()).AddressList.First(a => a.AddressFamily == AddressFamily.InterNetwork).ToString();
@@ -87,10 +96,13 @@ namespace Server.Tests
         private readonly Socket socket;
         private readonly List<byte> buffer = new List<byte>();
 
+        private readonly int clientsBefore = Global.ClientList.Count;
+
         public TestClient(ServerFixture fixture)
         {
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp) { ReceiveTimeout = 30000 };
             socket.Connect(ServerFixture.Host, fixture.Port);
+            ServerFixture.WaitForClients(c => c > clientsBefore);
         }
 
         public static byte[] Frame(string iden, string body)
@@ -153,7 +165,12 @@ namespace Server.Tests
         /// <summary>Sends one request of the given root (PageRequest, EditRequest, ...) and returns its reply.</summary>
         public JObject Call(string type, string root, params (string name, object value)[] fields) => Send(type, Xml(root, fields));
 
-        public void Dispose() => socket.Close();
+        public void Dispose()
+        {
+            socket.Shutdown(SocketShutdown.Both);
+            socket.Close();
+            ServerFixture.WaitForClients(c => c <= clientsBefore);
+        }
     }
 
     /// <summary>Base of the tests: one server for all, a client per test.</summary>
