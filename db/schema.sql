@@ -1436,5 +1436,11 @@ insert into sysParameterGlobal (ParameterName, ParameterTitle, ParameterValue)
 select 'WhWhsToolCkChk', '工具借出状态', '2' from dual
 where not exists (select 1 from sysParameterGlobal where ParameterName = 'WhWhsToolCkChk');
 
+-- new staff start "waiting for audit" (HrStaffChk = 2); time off may be taken before the overtime that pays
+-- for it (IsExtraOutAfterExtraIn = 1, IsExtraOutAfterExtraIn_Valid)
+insert into sysParameterGlobal (ParameterName,ParameterTitle,ParameterValue) select 'HrStaffChk','员工审核','2' from dual where not exists (select 1 from sysParameterGlobal where ParameterName='HrStaffChk');
+
+insert into sysParameterGlobal (ParameterName,ParameterTitle,ParameterValue) select 'IsExtraOutAfterExtraIn','允许先调休后加班','1' from dual where not exists (select 1 from sysParameterGlobal where ParameterName='IsExtraOutAfterExtraIn');
+
 -- the companies of the sign-in stand-in's users: their documents are numbered from their Corp row
 insert into Corp (CorpID) values (1), (2);

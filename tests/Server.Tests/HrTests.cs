@@ -54,10 +54,9 @@ namespace Server.Tests
             return o;
         }
 
-        /// <summary>Adds a staff record of company 1 (check state 3) and returns its HrID.</summary>
+        /// <summary>Adds a staff record of company 1 (the default check state) and returns its HrID.</summary>
         private int AddStaff(string name, object extra = null)
         {
-            Param("HrStaffChk", 3);
             var reply = Edit("HR_HR_ADD", Staff(name, extra));
             Assert.Equal("ok", (string)reply["statusCode"]);
             return int.Parse((string)reply["message"]);
@@ -72,7 +71,7 @@ namespace Server.Tests
             int id = AddStaff(name);
             var row = Page("HR_HR_PAGE", new Dictionary<string, string> { ["HrName="] = $"'{name}'" }).Single();
             Assert.Equal(id, (int)row["HrID"]);
-            Assert.Equal(3, (int)row["HrChk"]);
+            Assert.Equal(2, (int)row["HrChk"]);
             Assert.Equal("clerk", (string)View("HR_HR_VIEW", new Dictionary<string, string> { ["HrID="] = id.ToString() })["HrDuty"]);
 
             var edited = Staff(name, new { HrID = id, HrDuty = "chief" });
@@ -84,6 +83,19 @@ namespace Server.Tests
 
             Assert.Equal("ok", (string)Edit("HR_HR_DELETE", new { HrID = id, HrPhoto = "" })["statusCode"]);
             Assert.Empty(Page("HR_HR_PAGE", new Dictionary<string, string> { ["HrName="] = $"'{name}'" }));
+        }
+
+        [Fact]
+        public void ANewCompanyAddsStaffAndTakesTimeOffWithTheSchemasDefaults()
+        {
+            var corp = ("corpId", (object)90);   // never used: no parameter of its own yet
+            var reply = Edit("HR_HR_ADD", Staff("new" + U()), corp);
+            Assert.True((string)reply["statusCode"] == "ok", (string)reply["message"]);
+            int hr = int.Parse((string)reply["message"]);
+            Assert.Equal("2", Fx.Sql($"select HrChk from HrStaff where HrID={hr}"));
+            reply = Edit("HR_EXTRAOUT_ADD", ExtraOut(hr, 4, 4, 0), corp);
+            Assert.True((string)reply["statusCode"] == "ok", (string)reply["message"]);
+            Assert.Equal("4.0000", Fx.Sql($"select HrExtraOut from HrStaff where HrID={hr}"));
         }
 
         [Fact]
@@ -116,7 +128,6 @@ namespace Server.Tests
         public void PictureGivesBackTheSavedStaffPhoto()
         {
             string name = "pic" + U();
-            Param("HrStaffChk", 3);
             var add = Edit("HR_HR_ADD", Staff(name, new { HrPhoto = name + ".png", ImageData = Png1x1 }));
             Assert.True((string)add["statusCode"] == "ok", (string)add["message"]);
             var reply = Client.Call("HR_HR_PICTURE", "ViewRequest", ("strWhere", J(new { PicName = name + ".png" })));
@@ -213,7 +224,6 @@ namespace Server.Tests
         [Fact]
         public void OvertimeOutRecords()
         {
-            Param("IsExtraOutAfterExtraIn", 1);
             int hr = AddStaff("eout" + U());
             Assert.Equal("ok", (string)Edit("HR_EXTRAOUT_ADD", ExtraOut(hr, 4, 4, 0))["statusCode"]);
             var row = Page("HR_EXTRAOUT_PAGE", new Dictionary<string, string> { ["HrID="] = hr.ToString() }).Single();
@@ -251,7 +261,7 @@ namespace Server.Tests
             edit["ExtraHolsOut"] = 8;
             Assert.Equal("ok", (string)Edit("HR_EXTRAOUT_EDIT", edit)["statusCode"]);
 
-            Param("IsExtraOutAfterExtraIn", 1);
+            Param("IsExtraOutAfterExtraIn", null);   // the company takes the default again: allowed
             Assert.Equal("ok", (string)Edit("HR_EXTRAOUT_ADD", ExtraOut(hr, 4, 4, 0))["statusCode"]);
             Assert.Equal("8.0000\t12.0000", Fx.Sql($"select HrExtraIn,HrExtraOut from HrStaff where HrID={hr}"));
         }
@@ -260,7 +270,6 @@ namespace Server.Tests
         public void WageTotalsFollowOvertimeAndRewards()
         {
             int hr = AddStaff("wt" + U());
-            Param("IsExtraOutAfterExtraIn", 1);
             Edit("HR_EXTRAIN_ADD", ExtraIn(hr, 3, 0, 100));
             Edit("HR_EXTRAOUT_ADD", ExtraOut(hr, 2, 0, 30));
             Assert.Equal("100.0000\t30.0000\t100.0000\t70.0000", Wage(hr, "WageExtraIn,WageExtraOut,WageTotal,WagePaid"));
