@@ -132,7 +132,7 @@ namespace Server.Tests
         public void PlanBowRecords()
         {
             Item(970500);
-            var (id, _) = AddPlan(970500);
+            var (id, num) = AddPlan(970500);
             var reply = Client.Call("PD_PLANBOW_ADD", "EditRequest", Data(new { PlanID = id, WorkID = 970509, DeptID = 6, UnitID = 0, BowPriceIn = 3, BowPriceBad = 1, BowAmount = 40 }));
             Assert.Equal("ok", (string)reply["statusCode"]);
             var rows = Page("PD_PLANBOW_PAGE", new Dictionary<string, object> { ["PlanID="] = id });
@@ -149,6 +149,12 @@ namespace Server.Tests
             var row = Assert.Single(View("PD_PLANBOW_VIEW", new Dictionary<string, object> { ["BowID="] = bowId }));
             Assert.Equal(45m, (decimal)row["BowAmount"]);
             Assert.Equal(9, (int)row["UnitID"]);
+
+            // acceptances of a process on the added step count on it
+            Client.Call("PD_PROCESS_ADD", "EditRequest", Data(new { PlanNum = num, ItemID = 970500, WorkID = 970509, DeptID = 7, UnitID = 9, ProcessPriceIn = 4, ProcessPriceBad = 2, ProcessAmount = 45 }));
+            Assert.Equal("ok", (string)AddAccept(ProcessNum(num, 1), "2026-03-10", 8, 2)["statusCode"]);
+            row = Assert.Single(View("PD_PLANBOW_VIEW", new Dictionary<string, object> { ["BowID="] = bowId }));
+            Assert.Equal("8 2", $"{(decimal)row["BowIn"]:0} {(decimal)row["BowBad"]:0}");
 
             reply = Client.Call("PD_PLANBOW_DELETE", "EditRequest", Data(new { BowID = bowId }));
             Assert.Equal("ok", (string)reply["statusCode"]);

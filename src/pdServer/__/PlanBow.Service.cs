@@ -112,6 +112,8 @@ namespace prileVex.Pd
                 }
 
                 DateTime iDateAdd = DateTime.Now;
+                float ZeroBowIn = 0;
+                float ZeroBowBad = 0;
                 SqlParameter[] paras1 = {
                                             new SqlParameter("@PlanID", PlanID),
                                             new SqlParameter("@WorkID", WorkID),
@@ -120,8 +122,8 @@ namespace prileVex.Pd
                                             new SqlParameter("@BowPriceIn", BowPriceIn),
                                             new SqlParameter("@BowPriceBad", BowPriceBad),
                                             new SqlParameter("@BowAmount", BowAmount),
-                                            new SqlParameter("@BowIn", 0),
-                                            new SqlParameter("@BowBad", 0),
+                                            new SqlParameter("@BowIn", ZeroBowIn),
+                                            new SqlParameter("@BowBad", ZeroBowBad),
                                             new SqlParameter("@iDateAdd", iDateAdd), new SqlParameter("@iDateMod", iDateAdd),
                                             new SqlParameter("@CorpID", corpId)
                                         };
