@@ -407,14 +407,22 @@ namespace Server.Tests
         {
             int unit = NewUnit();
             var (xs, _) = NewXs(unit);
-            decimal XsIn() => Sql1($"select OrderIn from SaOrder where OrderID={xs}");
-            Edit("SA_XSDETAIL_ADD", new { UnitID = unit, ItemID = 14, OrderID = xs, DetailPrice = 5, AmountOut = 4 });
-            Assert.Equal(320m, XsIn());
-            int line = (int)Page("SA_XSDETAIL_PAGE", "OrderID=", xs).First(r => (int)r["ItemID"] == 14)["DetailID"];
-            Edit("SA_XSDETAIL_EDIT", new { DetailID = line, DetailPrice = 6, AmountOut = 5 });
-            Assert.Equal(330m, XsIn());
-            Edit("SA_XSDETAIL_DELETE", new { DetailID = line });
-            Assert.Equal(300m, XsIn());
+            // the order's and the customer's totals stay the sum of the lines, for the PC and the phone kind
+            void Totals(decimal sum)
+            {
+                Assert.Equal(sum, Sql1($"select sum(DetailPrice*AmountOut) from SaOrderDetail where OrderID={xs}"));
+                Assert.Equal((sum, sum), (Sql1($"select OrderIn from SaOrder where OrderID={xs}"), UnitTotals(unit).Item1));
+            }
+            foreach (string kind in new[] { "PC", "Phone" })
+            {
+                Edit("SA_XSDETAIL_ADD", new { UnitID = unit, ItemID = 14, OrderID = xs, DetailPrice = 5, AmountOut = 4 }, ("pdClient", kind));
+                Totals(320m);
+                int line = (int)Page("SA_XSDETAIL_PAGE", "OrderID=", xs).First(r => (int)r["ItemID"] == 14)["DetailID"];
+                Edit("SA_XSDETAIL_EDIT", new { DetailID = line, DetailPrice = 6, AmountOut = 5 }, ("pdClient", kind));
+                Totals(330m);
+                Edit("SA_XSDETAIL_DELETE", new { DetailID = line }, ("pdClient", kind));
+                Totals(300m);
+            }
             Assert.Equal((300m, 0m), UnitTotals(unit));
 
             int xt = NewXt(unit);

@@ -172,6 +172,7 @@ namespace prileVex.Sa
                 FileHelper.WriteFile("新增完成=" + i_effRows);
                 if (i_effRows >= 1)
                 {
+                    SaState.stateSaOrder(orderID, unitID, Convert.ToSingle(detailPrice) * Convert.ToSingle(amountOut), 0, corpId);
                     response.message = string.Empty;
                     response.statusCode = "ok";
 
@@ -200,6 +201,7 @@ namespace prileVex.Sa
                 int detailID = Convert.ToInt32(recordDic["DetailID"]);
                 string detailPrice = Convert.ToString(recordDic["DetailPrice"]);
                 string amountOut = Convert.ToString(recordDic["AmountOut"]);
+                DataRow dr = DbHelper.ExecuteDataRow(Global.ConnStr, string.Format("select DetailPrice,AmountOut,OrderID,UnitID from [SaOrderDetail] where DetailID={0} and CorpID={1}", detailID, corpId));
 
                 DateTime currTime = DateTime.Now;
                 SqlParameter[] paras = new SqlParameter[] 
@@ -215,6 +217,7 @@ namespace prileVex.Sa
                 FileHelper.WriteFile("更新完成=" + i_effRows);
                 if (i_effRows >= 1)
                 {   //执行更新
+                    SaState.stateSaOrder(Convert.ToInt32(dr["OrderID"]), Convert.ToInt32(dr["UnitID"]), Convert.ToSingle(detailPrice) * Convert.ToSingle(amountOut) - Convert.ToSingle(dr["DetailPrice"]) * Convert.ToSingle(dr["AmountOut"]), 0, corpId);
                     paras = new SqlParameter[]
                     {
                         new SqlParameter("@DetailID", detailID),
