@@ -1444,3 +1444,11 @@ insert into sysParameterGlobal (ParameterName,ParameterTitle,ParameterValue) sel
 
 -- the companies of the sign-in stand-in's users: their documents are numbered from their Corp row
 insert into Corp (CorpID) values (1), (2);
+
+-- the tables a client syncs (GETSYNTABLELIST): one row per company for each table whose changes the code marks
+insert into synModule (TableName, ServerTime, CorpID)
+select t.TableName, now(), c.CorpID from Corp c cross join (
+  select 'HrStaff' TableName union all select 'PuUnit' union all select 'SaUnit' union all select 'WhItem' union all
+  select 'sysAccount' union all select 'sysArea' union all select 'sysBook' union all select 'sysDepot' union all
+  select 'sysDept' union all select 'sysExtraTag' union all select 'sysShift' union all select 'sysWageStru' union all
+  select 'sysWork') t;

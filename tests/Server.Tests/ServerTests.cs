@@ -82,21 +82,30 @@ namespace Server.Tests
         [Fact]
         public void SynTableListGivesTablesChangedSinceTheClientTime()
         {
-            Fx.Sql("delete from synModule; insert into synModule (TableName,ServerTime,CorpID) values ('sysDept','2020-01-01',1),('sysArea','2030-01-01',1),('sysBook','2030-01-01',2)");
-            var all = Rows(Client.Call("GETSYNTABLELIST", "Request", ("data", "{\"clientTime\":\"\"}")));
-            Assert.Equal(2, all.Count);
-            var changed = Rows(Client.Call("GETSYNTABLELIST", "Request", ("data", "{\"clientTime\":\"2025-01-01\"}")));
-            Assert.Equal("sysArea", (string)Assert.Single(changed)["TableName"]);
+            // the schema lists the company's synced tables from the start
+            Assert.Equal(13, Rows(Client.Call("GETSYNTABLELIST", "Request", ("data", "{\"clientTime\":\"\"}"))).Count);
+
+            // a depot added after the client's last sync: only its table is listed, and SYN_TABLE gives it
+            string clientTime = Fx.Sql("select now()"), name = "Syn-" + Guid.NewGuid().ToString("N")[..8];
+            Thread.Sleep(1100);
+            var added = Client.Call("SYS_SYSDEPOT_ADD", "EditRequest", ("data", "{\"DepotName\":\"" + name + "\",\"DepotLinker\":\"\",\"DepotTel\":\"\",\"DepotAddress\":\"\"}"));
+            Assert.Equal("ok", (string)added["statusCode"]);
+            var changed = Rows(Client.Call("GETSYNTABLELIST", "Request", ("data", "{\"clientTime\":\"" + clientTime + "\"}")));
+            Assert.Equal("sysDepot", (string)Assert.Single(changed)["TableName"]);
+            var reply = Client.Call("SYN_TABLE", "SynTableRequest", ("tableName", "sysDepot"), ("clientTime", clientTime));
+            Assert.Equal("DepotID", (string)reply["primaryKey"]);
+            Assert.Equal(name, (string)Assert.Single(Rows(reply))["DepotName"]);
         }
 
         [Fact]
-        public void SynTableGivesTheCompanysRowsAndPrimaryKey()
+        public void SynTableGivesTheCompanysRowsOnly()
         {
-            Fx.Sql("delete from synModule; insert into synModule (TableName,ServerTime,CorpID) values ('sysDept','2020-01-01',1),('sysBook','2020-01-01',2)");
             var reply = Client.Call("SYN_TABLE", "SynTableRequest", ("tableName", "synModule"));
             Assert.Equal("ok", (string)reply["statusCode"]);
             Assert.Equal("ModuleID", (string)reply["primaryKey"]);
-            Assert.Equal("sysDept", (string)Assert.Single(Rows(reply))["TableName"]);
+            var rows = Rows(reply);
+            Assert.Equal(13, rows.Count);
+            Assert.All(rows, r => Assert.Equal(1, (int)r["CorpID"]));
         }
 
         [Fact]
