@@ -3,7 +3,7 @@
 -- a new company starts with. Loaded into a fresh database by stubs/mariadb/start.sh.
 
 -- T-SQL's getdate()
-create function getdate() returns datetime not deterministic no sql return now();
+create function getdate() returns datetime(3) not deterministic no sql return now(3);
 
 -- clients logged in to the server and whether they must sync
 create table syncClient (
@@ -18,7 +18,7 @@ create table syncClient (
 create table synModule (
   ModuleID int auto_increment primary key,
   TableName varchar(64),
-  ServerTime datetime,
+  ServerTime datetime(3),
   CorpID int
 );
 
@@ -33,8 +33,8 @@ create table sysBook (
   Annul tinyint(1) default 0,
   CorpID int,
   iOrderID int default 0,
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   Deleted tinyint(1) default 0
 );
 
@@ -47,8 +47,8 @@ create table sysAccount (
   AccountOut decimal(18,4) default 0,
   iOrderID int default 0,
   Annul tinyint(1) default 0,
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int,
   Deleted tinyint(1) default 0
 );
@@ -78,8 +78,8 @@ create table sysParameter (
   ParameterName nvarchar(50),
   ParameterTitle nvarchar(100),
   ParameterValue int default 0,
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int
 );
 
@@ -101,8 +101,8 @@ create table sysDept (
   isClass tinyint(1) default 0,
   Annul tinyint(1) default 0,
   CorpID int,
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   Deleted tinyint(1) default 0
 );
 
@@ -115,8 +115,8 @@ create table sysDepot (
   DepotAddress nvarchar(100),
   Annul tinyint(1) default 0,
   iOrderID int default 0,
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int,
   Deleted tinyint(1) default 0
 );
@@ -132,8 +132,8 @@ create table sysArea (
   OrderIDC int default 0,
   isClass tinyint(1) default 0,
   Annul tinyint(1) default 0,
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int,
   Deleted tinyint(1) default 0
 );
@@ -149,8 +149,8 @@ create table sysShift (
   Annul tinyint(1) default 0,
   CorpID int,
   iOrderID int default 0,
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   Deleted tinyint(1) default 0
 );
 
@@ -165,8 +165,8 @@ create table sysWork (
   iOrderID int default 0,
   Annul tinyint(1) default 0,
   CorpID int,
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   Deleted tinyint(1) default 0
 );
 
@@ -178,8 +178,8 @@ create table sysWageStru (
   Annul tinyint(1) default 0,
   CorpID int,
   iOrderID int default 0,
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   Deleted tinyint(1) default 0
 );
 
@@ -190,8 +190,8 @@ create table sysExtraTag (
   TagName nvarchar(50),
   TagRatio decimal(18,4) default 0,
   iOrderID int default 0,
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   Annul tinyint(1) default 0,
   Deleted tinyint(1) default 0,
   CorpID int
@@ -204,7 +204,7 @@ create table SysPrint (
   PrintCode nvarchar(50),
   PrintHeader text,
   PrintFooter text,
-  iDateAdd datetime,
+  iDateAdd datetime(3),
   CorpID int
 );
 
@@ -219,12 +219,12 @@ create table HrStaff (
   HrDuty nvarchar(50),
   ShiftID int,
   HrAtt tinyint(1) default 0,
-  HrStart datetime,
+  HrStart datetime(3),
   HrChk int default 0,
   StaffType int default 0,
-  HrFormat datetime,
-  HrEnd datetime,
-  HrBirthday datetime,
+  HrFormat datetime(3),
+  HrEnd datetime(3),
+  HrBirthday datetime(3),
   HrMarry int default 0,
   HrEdu nvarchar(50),
   HrBelief nvarchar(50),
@@ -253,8 +253,8 @@ create table HrStaff (
   iType int default 0,
   Annul tinyint(1) default 0,
   Deleted tinyint(1) default 0,
-  iDateAdd datetime,
-  iDateMod datetime
+  iDateAdd datetime(3),
+  iDateMod datetime(3)
 );
 
 -- labour contracts (Lab)
@@ -262,14 +262,14 @@ create table HrStaffLab (
   LabID int auto_increment primary key,
   LabTagID int,
   LabNum nvarchar(30),
-  LabStart datetime,
-  LabEnd datetime,
+  LabStart datetime(3),
+  LabEnd datetime(3),
   LabAbout nvarchar(200),
   HrID int,
   DeptID int,
   CorpID int,
-  iDateAdd datetime,
-  iDateMod datetime
+  iDateAdd datetime(3),
+  iDateMod datetime(3)
 );
 
 -- staff contacts (Linker)
@@ -286,21 +286,21 @@ create table HrStaffLinker (
   HrID int,
   DeptID int,
   CorpID int,
-  iDateAdd datetime,
-  iDateMod datetime
+  iDateAdd datetime(3),
+  iDateMod datetime(3)
 );
 
 -- post changes (Post)
 create table HrStaffPost (
   PostID int auto_increment primary key,
-  PostDate datetime,
+  PostDate datetime(3),
   DeptID int,
   HrDuty nvarchar(50),
   PostAbout nvarchar(200),
   HrID int,
   CorpID int,
-  iDateAdd datetime,
-  iDateMod datetime
+  iDateAdd datetime(3),
+  iDateMod datetime(3)
 );
 
 -- insurance (Sos)
@@ -308,26 +308,26 @@ create table HrStaffSos (
   SosID int auto_increment primary key,
   SosTagID int,
   SosNum nvarchar(30),
-  SosStart datetime,
-  SosEnd datetime,
+  SosStart datetime(3),
+  SosEnd datetime(3),
   SosAbout nvarchar(200),
   HrID int,
   DeptID int,
   CorpID int,
-  iDateAdd datetime,
-  iDateMod datetime
+  iDateAdd datetime(3),
+  iDateMod datetime(3)
 );
 
 -- attendance (Att); adds to the month's HrWage row
 create table HrAtt (
   AttID int auto_increment primary key,
-  AttDate datetime,
+  AttDate datetime(3),
   AttType int default 0,
   ShiftID int,
-  ShiftStart datetime,
-  ShiftEnd datetime,
-  AttStart datetime,
-  AttEnd datetime,
+  ShiftStart datetime(3),
+  ShiftEnd datetime(3),
+  AttStart datetime(3),
+  AttEnd datetime(3),
   iStart int default 0,
   iEnd int default 0,
   iEditStart int default 0,
@@ -340,17 +340,17 @@ create table HrAtt (
   HrID int,
   DeptID int,
   CorpID int,
-  iDateAdd datetime,
-  iDateMod datetime
+  iDateAdd datetime(3),
+  iDateMod datetime(3)
 );
 
 -- overtime in (ExtraType 1, ExtraIn) and out (ExtraType 2, ExtraOut)
 create table HrExtra (
   ExtraID int auto_increment primary key,
-  ExtraDate datetime,
+  ExtraDate datetime(3),
   ExtraType int default 0,
-  ExtraStart datetime,
-  ExtraEnd datetime,
+  ExtraStart datetime(3),
+  ExtraEnd datetime(3),
   ExtraTagID int,
   ExtraHour decimal(18,4) default 0,
   ExtraHolsIn decimal(18,4) default 0,
@@ -363,14 +363,14 @@ create table HrExtra (
   DeptID int,
   CorpID int,
   UserAdd nvarchar(10),
-  iDateAdd datetime,
-  iDateMod datetime
+  iDateAdd datetime(3),
+  iDateMod datetime(3)
 );
 
 -- rewards and penalties (Reward)
 create table HrReward (
   RewardID int auto_increment primary key,
-  RewardDate datetime,
+  RewardDate datetime(3),
   StruType int default 0,
   StruID int,
   MoneyIn decimal(18,4) default 0,
@@ -386,8 +386,8 @@ create table HrReward (
   DeptID int,
   CorpID int,
   UserAdd nvarchar(10),
-  iDateAdd datetime,
-  iDateMod datetime
+  iDateAdd datetime(3),
+  iDateMod datetime(3)
 );
 
 -- one row per staff and month (Wage; kept up by Att, ExtraIn, ExtraOut, Reward via NewHrWage)
@@ -427,14 +427,14 @@ create table HrWage (
   HrID int,
   DeptID int,
   CorpID int,
-  iDateAdd datetime,
-  iDateMod datetime
+  iDateAdd datetime(3),
+  iDateMod datetime(3)
 );
 
 -- purchase orders (OrderType 1, Pu.Cg) and purchase returns (OrderType 2, Pu.Ct)
 create table PuOrder (
   OrderID int auto_increment primary key,
-  OrderDate datetime,
+  OrderDate datetime(3),
   OrderType int default 1,
   OrderNum nvarchar(50),
   OrderChk int default 0,
@@ -453,8 +453,8 @@ create table PuOrder (
   VatIn decimal(18,4) default 0,
   VatOut decimal(18,4) default 0,
   UserAdd nvarchar(50),
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int
 );
 
@@ -482,8 +482,8 @@ create table PuUnit (
   TotalFeeIn decimal(18,4) default 0,
   TotalFeeOut decimal(18,4) default 0,
   UserAdd nvarchar(50),
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int
 );
 
@@ -496,8 +496,8 @@ create table PuUnitAddr (
   Address nvarchar(200),
   AddrAbout nvarchar(200),
   AddrTel nvarchar(30),
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int
 );
 
@@ -514,8 +514,8 @@ create table PuUnitLinker (
   LinkerEmail nvarchar(50),
   LinkerQQ nvarchar(30),
   LinkerAbout nvarchar(200),
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int
 );
 
@@ -523,12 +523,12 @@ create table PuUnitLinker (
 create table PuUnitNote (
   NoteID int auto_increment primary key,
   UnitID int default 0,
-  NoteDate datetime,
+  NoteDate datetime(3),
   NoteTitle nvarchar(50),
   NoteChk int default 0,
   NoteAbout nvarchar(200),
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int
 );
 
@@ -543,14 +543,14 @@ create table PuOrderDetail (
   AmountOut decimal(18,4) default 0,
   WhsIn decimal(18,4) default 0,
   WhsOut decimal(18,4) default 0,
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int
 );
 
 create table SaOrder (
   OrderID int auto_increment primary key,
-  OrderDate datetime,
+  OrderDate datetime(3),
   OrderType int default 1,
   OrderNum nvarchar(50),
   OrderChk int default 0,
@@ -558,8 +558,8 @@ create table SaOrder (
   UnitID int default 0,
   HrID int default 0,
   Locked tinyint(1) default 0,
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   UserAdd nvarchar(50),
   CorpID int,
   OrderIn decimal(18,4) default 0,
@@ -572,7 +572,7 @@ create table SaOrder (
   WhsOut decimal(18,4) default 0,
   VatIn decimal(18,4) default 0,
   VatOut decimal(18,4) default 0
-);
+) auto_increment=1000000000; -- sales orders are numbered far from purchase orders: [Orders] holds one row per OrderID
 
 create table SaUnit (
   UnitID int auto_increment primary key,
@@ -590,8 +590,8 @@ create table SaUnit (
   UnitChk int default 0,
   Annul tinyint(1) default 0,
   UserAdd nvarchar(10),
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int,
   Deleted tinyint(1) default 0,
   TotalOrderIn decimal(18,4) default 0,
@@ -610,8 +610,8 @@ create table SaUnitAddr (
   AddrLinker nvarchar(50),
   AddrTel nvarchar(30),
   AddrAbout nvarchar(200),
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int
 );
 
@@ -627,20 +627,20 @@ create table SaUnitLinker (
   LinkerEmail nvarchar(50),
   LinkerQQ nvarchar(30),
   LinkerAbout nvarchar(200),
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int
 );
 
 create table SaUnitNote (
   NoteID int auto_increment primary key,
   UnitID int,
-  NoteDate datetime,
+  NoteDate datetime(3),
   NoteTitle nvarchar(50),
   NoteChk int default 0,
   NoteAbout nvarchar(200),
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int
 );
 
@@ -654,8 +654,8 @@ create table SaOrderDetail (
   AmountOut decimal(18,4) default 0,
   WhsIn decimal(18,4) default 0,
   WhsOut decimal(18,4) default 0,
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int
 );
 
@@ -697,10 +697,10 @@ create table WhItem (
   ProduceTagID int default 0,
   LadingTagID int default 0,
   ItemInventory int default 0,
-  ItemInventoryDate datetime,
+  ItemInventoryDate datetime(3),
   UserAdd nvarchar(50),
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   ProduceBoms int default 0,
   ProduceBows int default 0
 );
@@ -712,8 +712,8 @@ create table WhItemBom (
   BomAmount decimal(18,4) default 0,
   isLimit tinyint(1) default 0,
   CorpID int,
-  iDateAdd datetime,
-  iDateMod datetime
+  iDateAdd datetime(3),
+  iDateMod datetime(3)
 );
 
 create table WhItemBow (
@@ -725,20 +725,20 @@ create table WhItemBow (
   BowPriceIn decimal(18,4) default 0,
   BowPriceBad decimal(18,4) default 0,
   CorpID int,
-  iDateAdd datetime,
-  iDateMod datetime
+  iDateAdd datetime(3),
+  iDateMod datetime(3)
 );
 
 create table WhItemInventory (
   InventoryID int auto_increment primary key,
   InventoryNum nvarchar(50),
-  InventoryDate datetime,
+  InventoryDate datetime(3),
   DepotID int default 0,
   InventoryChk int default 0,
   InventoryAbout nvarchar(200),
   CorpID int default 0,
-  iDateAdd datetime,
-  iDateMod datetime
+  iDateAdd datetime(3),
+  iDateMod datetime(3)
 );
 
 create table WhItemInventoryDetail (
@@ -748,16 +748,16 @@ create table WhItemInventoryDetail (
   InventoryStock decimal(18,4) default 0,
   isInventory tinyint(1) default 0,
   CorpID int default 0,
-  iDateMod datetime
+  iDateMod datetime(3)
 );
 
 create table WhLend (
   LendID int auto_increment primary key,
-  LendDate datetime,
+  LendDate datetime(3),
   LendAbout nvarchar(200),
   LendAmount decimal(18,4) default 0,
   BackAmount decimal(18,4) default 0,
-  BackDate datetime,
+  BackDate datetime(3),
   LendChk int default 0,
   HrID int default 0,
   ItemID int default 0,
@@ -768,25 +768,25 @@ create table WhLend (
   UserCheck nvarchar(50),
   UserReView nvarchar(50),
   CorpID int default 0,
-  iDateAdd datetime,
-  iDateMod datetime
+  iDateAdd datetime(3),
+  iDateMod datetime(3)
 );
 
 create table WhLendBack (
   BackID int auto_increment primary key,
   LendID int default 0,
   ItemID int default 0,
-  BackDate datetime,
+  BackDate datetime(3),
   BackType int default 0,
   BackAmount decimal(18,4) default 0,
   CorpID int default 0,
-  iDateAdd datetime,
-  iDateMod datetime
+  iDateAdd datetime(3),
+  iDateMod datetime(3)
 );
 
 create table WhWhs (
   WhsID int auto_increment primary key,
-  WhsDate datetime,
+  WhsDate datetime(3),
   WhsNum nvarchar(50),
   WhsChk int default 0,
   WhsType int default 0,
@@ -801,8 +801,8 @@ create table WhWhs (
   HrID int default 0,
   Locked tinyint(1) default 0,
   LinkNum nvarchar(50),
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   UserAdd nvarchar(10),
   CorpID int
 );
@@ -816,8 +816,8 @@ create table WhWhsDetail (
   Price decimal(18,4) default 0,
   CashIn decimal(18,4) default 0,
   CashOut decimal(18,4) default 0,
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int
 );
 
@@ -825,8 +825,8 @@ create table WhWhsDetail (
 create table PdPlan (
   PlanID int auto_increment primary key,
   PlanNum nvarchar(50),
-  PlanStart datetime,
-  PlanEnd datetime,
+  PlanStart datetime(3),
+  PlanEnd datetime(3),
   PlanOrder decimal(18,4) default 0,
   PlanIn decimal(18,4) default 0,
   PlanOut decimal(18,4) default 0,
@@ -837,8 +837,8 @@ create table PdPlan (
   PlanProcessNum int default 0,
   ItemID int default 0,
   UserAdd nvarchar(50),
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int
 );
 
@@ -851,8 +851,8 @@ create table PdPlanBom (
   isLimit tinyint(1) default 0,
   BomIn decimal(18,4) default 0,
   BomOut decimal(18,4) default 0,
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int
 );
 
@@ -869,8 +869,8 @@ create table PdPlanBow (
   BowAmount decimal(18,4) default 0,
   BowIn decimal(18,4) default 0,
   BowBad decimal(18,4) default 0,
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int
 );
 
@@ -890,15 +890,15 @@ create table PdProcess (
   ItemID int default 0,
   PlanNum nvarchar(50),
   ProcessChk int default 0,
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int
 );
 
 -- acceptances of a process (one per process and day)
 create table PdAccept (
   AcceptID int auto_increment primary key,
-  AcceptDate datetime,
+  AcceptDate datetime(3),
   AcceptIn decimal(18,4) default 0,
   AcceptBad decimal(18,4) default 0,
   AcceptAbout nvarchar(200),
@@ -907,15 +907,15 @@ create table PdAccept (
   ProcessNum nvarchar(50),
   WorkID int default 0,
   UserAdd nvarchar(50),
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int
 );
 
 -- piece work of the staff within an acceptance
 create table PdPiece (
   PieceID int auto_increment primary key,
-  PieceDate datetime,
+  PieceDate datetime(3),
   PieceIn decimal(18,4) default 0,
   PieceBad decimal(18,4) default 0,
   PiecePriceIn decimal(18,4) default 0,
@@ -927,8 +927,8 @@ create table PdPiece (
   WorkID int default 0,
   HrID int default 0,
   UserAdd nvarchar(50),
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int
 );
 
@@ -937,7 +937,7 @@ create table FaMoney (
   MoneyID int auto_increment primary key,
   MoneyNum nvarchar(50),
   MoneyType int default 0,
-  MoneyDate datetime,
+  MoneyDate datetime(3),
   BookID int default 0,
   AccountID int default 0,
   PayTagID int default 0,
@@ -950,8 +950,8 @@ create table FaMoney (
   UnitID int default 0,
   Locked tinyint(1) default 0,
   UserAdd nvarchar(50),
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int
 );
 
@@ -959,7 +959,7 @@ create table FaMoney (
 create table FaVat (
   VatID int auto_increment primary key,
   VatNum nvarchar(50),
-  VatDate datetime,
+  VatDate datetime(3),
   VatTagID int default 0,
   VatIn decimal(18,4) default 0,
   VatOut decimal(18,4) default 0,
@@ -969,8 +969,8 @@ create table FaVat (
   UnitID int default 0,
   Locked tinyint(1) default 0,
   UserAdd nvarchar(50),
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int
 );
 
@@ -999,8 +999,8 @@ create table Unit (
   DriverItem text,
   Annul tinyint(1) default 0,
   UserAdd nvarchar(50),
-  iDateAdd datetime,
-  iDateMod datetime,
+  iDateAdd datetime(3),
+  iDateMod datetime(3),
   CorpID int
 );
 
@@ -1064,7 +1064,7 @@ begin
     insert into [Unit] (UnitType, SellerName, UserAdd, SellerOwner, SellerLinker, SellerTel, SellerFax, SellerItem, FactoryAddress,
       FactoryContact, OfficeAddress, OfficeContact, UnitRank, SellerCredit, Note, Annul, iDateAdd, iDateMod, CorpID)
     values ('Seller', SellerName, UserAdd, SellerOwner, SellerLinker, SellerTel, SellerFax, SellerItem, FactoryAddress,
-      FactoryContact, OfficeAddress, OfficeContact, UnitRank, SellerCredit, Note, 0, now(), now(), CorpId);
+      FactoryContact, OfficeAddress, OfficeContact, UnitRank, SellerCredit, Note, 0, now(3), now(3), CorpId);
   end if;
 end $$
 
@@ -1075,14 +1075,14 @@ create procedure procUnit_Seller_Update(in UnitId int, in SellerName nvarchar(50
   update [Unit] u set u.SellerName = SellerName, u.SellerOwner = SellerOwner, u.SellerLinker = SellerLinker, u.SellerTel = SellerTel,
     u.SellerFax = SellerFax, u.SellerItem = SellerItem, u.FactoryAddress = FactoryAddress, u.FactoryContact = FactoryContact,
     u.OfficeAddress = OfficeAddress, u.OfficeContact = OfficeContact, u.UnitRank = UnitRank, u.SellerCredit = SellerCredit,
-    u.Note = Note, u.iDateMod = now()
+    u.Note = Note, u.iDateMod = now(3)
   where u.UnitID = UnitId and u.CorpID = CorpId and u.UnitType = 'Seller' $$
 
 create procedure procUnit_Seller_Delete(in UnitId int, in CorpId int, in pdClient int)
   delete from [Unit] where [Unit].UnitID = UnitId and [Unit].CorpID = CorpId and [Unit].UnitType = 'Seller' $$
 
 create procedure procUnit_Seller_Annul(in CorpId int, in UnitId int, in pdClient int)
-  update [Unit] u set u.Annul = 1, u.iDateMod = now() where u.UnitID = UnitId and u.CorpID = CorpId and u.UnitType = 'Seller' and u.Annul = 0 $$
+  update [Unit] u set u.Annul = 1, u.iDateMod = now(3) where u.UnitID = UnitId and u.CorpID = CorpId and u.UnitType = 'Seller' and u.Annul = 0 $$
 
 create procedure procUnit_Driver_Page(in pageIndex int, in pageSize int, in strWhere text, in StrOrder text, in pdClient int, out rowCount bigint, out columnCount bigint)
   call procPage('Unit', 'UnitType=''Driver'' and Annul=0', strWhere, StrOrder, pageIndex, pageSize, rowCount, columnCount) $$
@@ -1096,7 +1096,7 @@ begin
     set Msg = '司机名称已存在！';
   else
     insert into [Unit] (UnitType, DriverName, UserAdd, DriverAddress, DriverLinker, DriverTel, DriverFax, DriverItem, Note, Annul, iDateAdd, iDateMod, CorpID)
-    values ('Driver', DriverName, UserAdd, DriverAddress, DriverLinker, DriverTel, DriverFax, DriverItem, Note, 0, now(), now(), CorpId);
+    values ('Driver', DriverName, UserAdd, DriverAddress, DriverLinker, DriverTel, DriverFax, DriverItem, Note, 0, now(3), now(3), CorpId);
   end if;
 end $$
 
@@ -1104,14 +1104,14 @@ create procedure procUnit_Driver_Update(in UnitId int, in DriverName nvarchar(50
   in DriverAddress nvarchar(500), in DriverTel nvarchar(50), in DriverFax nvarchar(50), in DriverItem text, in Note text,
   in CorpId int, in pdClient int)
   update [Unit] u set u.DriverName = DriverName, u.DriverLinker = DriverLinker, u.DriverAddress = DriverAddress,
-    u.DriverTel = DriverTel, u.DriverFax = DriverFax, u.DriverItem = DriverItem, u.Note = Note, u.iDateMod = now()
+    u.DriverTel = DriverTel, u.DriverFax = DriverFax, u.DriverItem = DriverItem, u.Note = Note, u.iDateMod = now(3)
   where u.UnitID = UnitId and u.CorpID = CorpId and u.UnitType = 'Driver' $$
 
 create procedure procUnit_Driver_Delete(in UnitId int, in CorpId int, in pdClient int)
   delete from [Unit] where [Unit].UnitID = UnitId and [Unit].CorpID = CorpId and [Unit].UnitType = 'Driver' $$
 
 create procedure procUnit_Driver_Annul(in CorpId int, in UnitId int, in pdClient int)
-  update [Unit] u set u.Annul = 1, u.iDateMod = now() where u.UnitID = UnitId and u.CorpID = CorpId and u.UnitType = 'Driver' and u.Annul = 0 $$
+  update [Unit] u set u.Annul = 1, u.iDateMod = now(3) where u.UnitID = UnitId and u.CorpID = CorpId and u.UnitType = 'Driver' and u.Annul = 0 $$
 
 create procedure procItem_Run(in Cols text, in Src text, in Cond text, in SortBy text, in DefOrder text,
   in RowFrom int, in RowCnt int, in ColCount int, out rowCount int, out columnCount int)
@@ -1242,7 +1242,7 @@ begin
     insert into WhItem (ItemName, ItemCode, ItemPer, StockStart, StockNow, StockMin, StockMax, StockType, ItemChk,
       UserAdd, CorpID, iDateAdd, iDateMod)
     values (ItemName, ItemCode, ItemPer, StockStart, StockStart, StockMin, StockMax, StockType, 2,
-      UserAdd, CorpId, now(), now());
+      UserAdd, CorpId, now(3), now(3));
   end if;
 end $$
 
@@ -1251,13 +1251,13 @@ create procedure procItem_ItemDeport_Update(in ItemId int, in ItemName nvarchar(
   in pdClient int)
 begin
   update WhItem w set w.ItemName = ItemName, w.ItemCode = ItemCode, w.ItemPer = ItemPer, w.StockMin = StockMin,
-    w.StockMax = StockMax, w.StockType = StockType, w.iDateMod = now()
+    w.StockMax = StockMax, w.StockType = StockType, w.iDateMod = now(3)
   where w.ItemID = ItemId and w.CorpID = CorpId and w.Deleted = 0;
 end $$
 
 create procedure procItem_ItemDeport_Delete(in ItemId int, in CorpId int, in pdClient int)
 begin
-  update WhItem w set w.Deleted = 1, w.iDateMod = now() where w.ItemID = ItemId and w.CorpID = CorpId and w.Deleted = 0;
+  update WhItem w set w.Deleted = 1, w.iDateMod = now(3) where w.ItemID = ItemId and w.CorpID = CorpId and w.Deleted = 0;
 end $$
 
 create procedure procItem_ItemDeportAdjust_Add(in CorpId int, in pdClient int, out Msg nvarchar(200))
@@ -1293,13 +1293,13 @@ begin
     insert into WhItem (ItemName, ItemCode, isSell, SellTagID, SellPrice, StockMinSell, StockMaxSell,
       StockStartSell, StockTypeSell, StockStart, StockNow, ItemChk, UserAdd, CorpID, iDateAdd, iDateMod)
     values (ItemName, ItemCode, 1, SellTagID, SellPrice, StockMinSell, StockMaxSell,
-      StockStartSell, StockTypeSell, StockStartSell, StockStartSell, 2, UserAdd, CorpId, now(), now());
+      StockStartSell, StockTypeSell, StockStartSell, StockStartSell, 2, UserAdd, CorpId, now(3), now(3));
   elseif isKind = 1 then
     set Msg = '物品名称或编码已存在';
   else
     update WhItem w set w.isSell = 1, w.SellTagID = SellTagID, w.SellPrice = SellPrice,
       w.StockMinSell = StockMinSell, w.StockMaxSell = StockMaxSell, w.StockStartSell = StockStartSell,
-      w.StockTypeSell = StockTypeSell, w.iDateMod = now()
+      w.StockTypeSell = StockTypeSell, w.iDateMod = now(3)
     where w.ItemID = id;
   end if;
 end $$
@@ -1310,7 +1310,7 @@ create procedure procSell_Item_Update(in ItemId int, in ItemName nvarchar(50), i
 begin
   update WhItem w set w.ItemName = ItemName, w.ItemCode = ItemCode, w.SellTagID = SellTagID,
     w.SellPrice = SellPrice, w.StockMinSell = StockMinSell, w.StockMaxSell = StockMaxSell,
-    w.StockTypeSell = StockTypeSell, w.iDateMod = now()
+    w.StockTypeSell = StockTypeSell, w.iDateMod = now(3)
   where w.ItemID = ItemId and w.CorpID = CorpId and w.isSell = 1 and w.Deleted = 0;
 end $$
 
@@ -1318,9 +1318,9 @@ create procedure procSell_Item_Delete(in ItemId int, in CorpId int, in pdClient 
 begin
   if exists (select 1 from WhItem w where w.ItemID = ItemId and w.CorpID = CorpId and
       (w.isBuy + w.isSell + w.isProduce + w.isMaterial + w.isLading + w.isTool + w.isAssets - w.isSell) > 0) then
-    update WhItem w set w.isSell = 0, w.iDateMod = now() where w.ItemID = ItemId and w.CorpID = CorpId and w.isSell = 1;
+    update WhItem w set w.isSell = 0, w.iDateMod = now(3) where w.ItemID = ItemId and w.CorpID = CorpId and w.isSell = 1;
   else
-    update WhItem w set w.Deleted = 1, w.iDateMod = now() where w.ItemID = ItemId and w.CorpID = CorpId and w.Deleted = 0;
+    update WhItem w set w.Deleted = 1, w.iDateMod = now(3) where w.ItemID = ItemId and w.CorpID = CorpId and w.Deleted = 0;
   end if;
 end $$
 
@@ -1339,13 +1339,13 @@ begin
     insert into WhItem (ItemName, ItemCode, isBuy, BuyTagID, BuyPrice, StockMinBuy, StockMaxBuy,
       StockStartBuy, StockTypeBuy, StockStart, StockNow, ItemChk, UserAdd, CorpID, iDateAdd, iDateMod)
     values (ItemName, ItemCode, 1, BuyTagID, BuyPrice, StockMinBuy, StockMaxBuy,
-      StockStartBuy, StockTypeBuy, StockStartBuy, StockStartBuy, 2, UserAdd, CorpId, now(), now());
+      StockStartBuy, StockTypeBuy, StockStartBuy, StockStartBuy, 2, UserAdd, CorpId, now(3), now(3));
   elseif isKind = 1 then
     set Msg = '物品名称或编码已存在';
   else
     update WhItem w set w.isBuy = 1, w.BuyTagID = BuyTagID, w.BuyPrice = BuyPrice,
       w.StockMinBuy = StockMinBuy, w.StockMaxBuy = StockMaxBuy, w.StockStartBuy = StockStartBuy,
-      w.StockTypeBuy = StockTypeBuy, w.iDateMod = now()
+      w.StockTypeBuy = StockTypeBuy, w.iDateMod = now(3)
     where w.ItemID = id;
   end if;
 end $$
@@ -1356,7 +1356,7 @@ create procedure procBuy_Item_Update(in ItemId int, in ItemName nvarchar(50), in
 begin
   update WhItem w set w.ItemName = ItemName, w.ItemCode = ItemCode, w.BuyTagID = BuyTagID,
     w.BuyPrice = BuyPrice, w.StockMinBuy = StockMinBuy, w.StockMaxBuy = StockMaxBuy,
-    w.StockTypeBuy = StockTypeBuy, w.iDateMod = now()
+    w.StockTypeBuy = StockTypeBuy, w.iDateMod = now(3)
   where w.ItemID = ItemId and w.CorpID = CorpId and w.isBuy = 1 and w.Deleted = 0;
 end $$
 
@@ -1364,9 +1364,9 @@ create procedure procBuy_Item_Delete(in ItemId int, in CorpId int, in pdClient i
 begin
   if exists (select 1 from WhItem w where w.ItemID = ItemId and w.CorpID = CorpId and
       (w.isBuy + w.isSell + w.isProduce + w.isMaterial + w.isLading + w.isTool + w.isAssets - w.isBuy) > 0) then
-    update WhItem w set w.isBuy = 0, w.iDateMod = now() where w.ItemID = ItemId and w.CorpID = CorpId and w.isBuy = 1;
+    update WhItem w set w.isBuy = 0, w.iDateMod = now(3) where w.ItemID = ItemId and w.CorpID = CorpId and w.isBuy = 1;
   else
-    update WhItem w set w.Deleted = 1, w.iDateMod = now() where w.ItemID = ItemId and w.CorpID = CorpId and w.Deleted = 0;
+    update WhItem w set w.Deleted = 1, w.iDateMod = now(3) where w.ItemID = ItemId and w.CorpID = CorpId and w.Deleted = 0;
   end if;
 end $$
 
@@ -1447,7 +1447,7 @@ insert into Corp (CorpID) values (1), (2);
 
 -- the tables a client syncs (GETSYNTABLELIST): one row per company for each table whose changes the code marks
 insert into synModule (TableName, ServerTime, CorpID)
-select t.TableName, now(), c.CorpID from Corp c cross join (
+select t.TableName, now(3), c.CorpID from Corp c cross join (
   select 'HrStaff' TableName union all select 'PuUnit' union all select 'SaUnit' union all select 'WhItem' union all
   select 'sysAccount' union all select 'sysArea' union all select 'sysBook' union all select 'sysDepot' union all
   select 'sysDept' union all select 'sysExtraTag' union all select 'sysShift' union all select 'sysWageStru' union all

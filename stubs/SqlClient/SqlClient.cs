@@ -167,6 +167,8 @@ namespace System.Data.SqlClient
             s = Regex.Replace(s, @"\bisnull\s*\(", "ifnull(", Opt);
             // @@identity -> last_insert_id()
             s = Regex.Replace(s, @"@@identity", "last_insert_id()", Opt);
+            // information_schema.X -> this database's rows of it, as SQL Server's catalogue is
+            s = Regex.Replace(s, @"\binformation_schema\.(\w+)", "(select * from information_schema.$1 where TABLE_SCHEMA=database()) [$1]", Opt);
             return s;
         }
     }

@@ -352,7 +352,7 @@ namespace Server.Tests
             Assert.Equal(num, (string)View("HR_LAB_VIEW", new Dictionary<string, string> { ["LabID="] = id.ToString() })["LabNum"]);
             var edit = JObject.FromObject(Lab(num + "b")); edit["LabID"] = id; edit["LabEnd"] = "2028-06-30T00:00:00"; // as the replies give dates
             Assert.Equal("ok", (string)Edit("HR_LAB_EDIT", edit)["statusCode"]);
-            Assert.Equal(num + "b\t2028-06-30 00:00:00", Fx.Sql($"select LabNum,LabEnd from HrStaffLab where LabID={id}"));
+            Assert.Equal(num + "b\t2028-06-30 00:00:00.000", Fx.Sql($"select LabNum,LabEnd from HrStaffLab where LabID={id}"));
             Assert.Equal("ok", (string)Edit("HR_LAB_DELETE", new { LabID = id })["statusCode"]);
             Assert.Empty(Page("HR_LAB_PAGE", new Dictionary<string, string> { ["HrID="] = hr.ToString() }));
         }

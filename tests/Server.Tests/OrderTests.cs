@@ -1,3 +1,4 @@
+using prileVex;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -45,6 +46,26 @@ namespace Server.Tests
             Assert.Equal("OT-B1", (string)Assert.Single(Rows(reply))["OrderNum"]);
             reply = Client.Call(type + "_VIEW", "ViewRequest", ("strWhere", Where("OT-X9")));
             Assert.Empty(Rows(reply));
+        }
+
+        [Fact]
+        public void SalesOrderViewByOrderIdShowsTheSalesOrderOnAFreshDatabase()
+        {
+            // the first purchase and the first sales order of a database fresh from the schema
+            string fresh = Fx.Database + "_fresh", conn = Global.ConnStr;
+            ServerFixture.Run("bash", Path.Combine(ServerFixture.Root, "stubs/mariadb/start.sh") + " " + fresh);
+            Fx.Sql($"insert into {fresh}.PuOrder (OrderNum,OrderType,CorpID) values ('OT-FB',1,1); insert into {fresh}.SaOrder (OrderNum,OrderType,CorpID) values ('OT-FS',1,1)");
+            Global.ConnStr = conn.Replace("Database=" + Fx.Database, "Database=" + fresh);
+            try
+            {
+                var reply = Client.Call("ORDER_SELLORDER_VIEW", "ViewRequest", ("strWhere", "{\"OrderID=\":" + Fx.Sql($"select OrderID from {fresh}.SaOrder") + "}"));
+                Assert.Equal("OT-FS", (string)Assert.Single(Rows(reply))["OrderNum"]);
+            }
+            finally
+            {
+                Global.ConnStr = conn;
+                Fx.Sql($"drop database {fresh}");
+            }
         }
 
         [Fact]

@@ -60,7 +60,7 @@ namespace Server.Tests
             return Run("mariadb", $"--protocol=tcp -h127.0.0.1 -P{dbPort} -uroot -N -B {Database} -e \"{sql.Replace("\"", "\\\"")}\"").Trim();
         }
 
-        private static string Run(string file, string args)
+        internal static string Run(string file, string args)
         {
             using Process p = Process.Start(new ProcessStartInfo(file, args) { RedirectStandardOutput = true, RedirectStandardError = true });
             string output = p.StandardOutput.ReadToEnd();

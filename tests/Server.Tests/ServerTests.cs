@@ -80,6 +80,24 @@ namespace Server.Tests
         }
 
         [Fact]
+        public void TableStructReadsThisDatabasesCatalogueOnly()
+        {
+            Fx.Sql("create database if not exists prilevex_other; create table if not exists prilevex_other.sysDepot (DepotName nvarchar(50) primary key, Extra int)");
+            try
+            {
+                string xml = (string)Client.Call("TABLESTRUCT", "StructRequest", ("tableName", "sysDepot"))["data"];
+                Assert.Equal(Fx.Sql("select count(0) from information_schema.columns where table_schema=database() and table_name='sysDepot'"),
+                    System.Text.RegularExpressions.Regex.Matches(xml, "<COLUMN_NAME>").Count.ToString());
+                Assert.Matches("<COLUMN_NAME>DepotID</COLUMN_NAME>(.|\\n)*?<PrimaryKey>true</PrimaryKey>", xml);
+                Assert.DoesNotContain("Extra", xml);
+            }
+            finally
+            {
+                Fx.Sql("drop database prilevex_other");
+            }
+        }
+
+        [Fact]
         public void SynTableListGivesTablesChangedSinceTheClientTime()
         {
             // the schema lists the company's synced tables from the start

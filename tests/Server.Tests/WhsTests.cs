@@ -74,6 +74,18 @@ namespace Server.Tests
         }
 
         [Fact]
+        public void DocumentsSavedInOneSecondPageNewestFirst()
+        {
+            Item(880901, 0);
+            PuOrder(880901, "WHD-MS-1", 880901, 1m);
+            for (int i = 0; i < 2; i++)
+                Ok(Edit("WH_WHS_ADDBUYRK", Head("WHD-MS-1", "BuyMessage", "[{DetailID:880901,ItemID:880901,DetailPrice:1,AmountIn:1}]")));
+            Assert.Equal("2", Fx.Sql("select count(distinct iDateAdd) from WhWhs where LinkNum='WHD-MS-1'"));   // milliseconds kept
+            JToken Page(int index) => Assert.Single(Rows(Client.Call("WH_WHS_PAGE", "PageRequest", ("pageIndex", index), ("pageSize", 1), ("strWhere", "{\"LinkNum=\":\"'WHD-MS-1'\"}"))))["WhsID"];
+            Assert.Equal(Fx.Sql("select WhsID from WhWhs where LinkNum='WHD-MS-1' order by WhsID desc"), Page(1) + "\n" + Page(2));
+        }
+
+        [Fact]
         public void BuyReceiptAddViewEditDelete()
         {
             Param("WhWhsCgRkChk", 4);

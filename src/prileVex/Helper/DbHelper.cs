@@ -74,7 +74,7 @@ namespace prileVex.Helper
         /// </summary>
         public static string GetPrimaryKey(string connStr, string tableName)
         {
-            string sql = "select COLUMN_NAME from INFORMATION_SCHEMA.KEY_COLUMN_USAGE where TABLE_SCHEMA=database() and TABLE_NAME=@TableName and CONSTRAINT_NAME='PRIMARY'";
+            string sql = "select COLUMN_NAME from INFORMATION_SCHEMA.KEY_COLUMN_USAGE where TABLE_NAME=@TableName";
             return ExecuteScalar<string>(connStr, sql, new SqlParameter("@TableName", tableName ?? string.Empty));
         }
     }
