@@ -37,19 +37,10 @@ namespace Server.Tests
             new Thread(() => AsynchronousSocketListener.StartListening(Port)) { IsBackground = true }.Start();
             for (int i = 0; i < 100; i++)
             {
-                try { using (new TcpClient(Host, Port)) { } WaitForClients(c => c == 0); return; }
+                try { using (new TcpClient(Host, Port)) { } return; }
                 catch (SocketException) { Thread.Sleep(100); }
             }
             throw new Exception("server did not start");
-        }
-
-        /// <summary>
-        /// Waits until the listener's client list meets the condition: the listener changes the list without a
-        /// lock, so one client's connect is never let overlap another's close.
-        /// </summary>
-        public static void WaitForClients(Func<int, bool> condition)
-        {
-            for (int i = 0; i < 200 && !condition(Global.ClientList.Count); i++) Thread.Sleep(25);
         }
 
         public static string Host => Dns.GetHostEntry(Dns.GetHostName()).AddressList.First(a => a.AddressFamily == AddressFamily.InterNetwork).ToString();
@@ -96,13 +87,10 @@ namespace Server.Tests
         private readonly Socket socket;
         private readonly List<byte> buffer = new List<byte>();
 
-        private readonly int clientsBefore = Global.ClientList.Count;
-
         public TestClient(ServerFixture fixture)
         {
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp) { ReceiveTimeout = 30000 };
             socket.Connect(ServerFixture.Host, fixture.Port);
-            ServerFixture.WaitForClients(c => c > clientsBefore);
         }
 
         public static byte[] Frame(string iden, string body)
@@ -138,9 +126,9 @@ namespace Server.Tests
         }
 
         /// <summary>Sends a request and returns every reply frame up to its own (or readError).</summary>
-        public List<(string iden, string body)> SendAll(string type, string xml)
+        public List<(string iden, string body)> SendAll(string type, string xml, string tag = "Tag12345")
         {
-            string iden = type + "Tag12345";
+            string iden = type + tag;
             socket.Send(Frame(iden, xml));
             var replies = new List<(string, string)>();
             while (true)
@@ -169,7 +157,6 @@ namespace Server.Tests
         {
             socket.Shutdown(SocketShutdown.Both);
             socket.Close();
-            ServerFixture.WaitForClients(c => c <= clientsBefore);
         }
     }
 

@@ -144,6 +144,34 @@ namespace Server.Tests
         }
 
         [Fact]
+        public void ClientsSendingAtOnceEachGetTheirOwnReply()
+        {
+            // the first calls of a type at once, as after a start: the type's cache is emptied before each round
+            var cache = (System.Collections.IDictionary)typeof(ReflectionHelper).GetField("_reflectObjectDic", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            for (int round = 0; round < 3; round++)
+            {
+                cache.Clear();
+                var clients = Enumerable.Range(0, 16).Select(_ => new TestClient(Fx)).ToList();
+                var replies = new (string iden, string body)[clients.Count];
+                using var start = new Barrier(clients.Count);
+                var threads = clients.Select((c, i) => new Thread(() =>
+                {
+                    start.SignalAndWait();
+                    replies[i] = c.SendAll("SYS_SYSDEPT_PAGE", TestClient.Xml("PageRequest", ("pageIndex", 1), ("pageSize", 5)), $"Tag{i:D5}").Last();
+                    c.Dispose();
+                })).ToList();
+                threads.ForEach(t => t.Start());
+                threads.ForEach(t => t.Join());
+                foreach (var (i, (iden, body)) in replies.Select((r, i) => (i, r)))
+                {
+                    Assert.Equal($"SYS_SYSDEPT_PAGETag{i:D5}", iden);
+                    Assert.Equal("ok", (string)Newtonsoft.Json.Linq.JObject.Parse(body)["statusCode"]);
+                }
+            }
+            Assert.Equal("ok", (string)Client.Call("SYS_SYSDEPT_PAGE", "PageRequest", ("pageIndex", 1), ("pageSize", 5))["statusCode"]);
+        }
+
+        [Fact]
         public void UnknownRequestTypeGetsTheEmptyResponse()
         {
             var reply = Client.Call("NO_SUCH_TYPE", "Request");

@@ -54,7 +54,7 @@ namespace prileVex.Helper
         public static Object ExcuteService(string iden, string requestXml)
         {
             Object response = new Response();
-            Init();
+            lock (_reflectObjectDic) Init();
             Request request = Serializer<Request>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "Request"));
             if (_reflectDic.Keys.Contains(iden))
             {
@@ -89,7 +89,7 @@ namespace prileVex.Helper
                         factoryMethod = factoryMethod,
                         objMethod = method
                     };
-                    _reflectObjectDic.Add(iden, reflectBuffer);
+                    lock (_reflectObjectDic) _reflectObjectDic[iden] = reflectBuffer;
                 }
             }
             else

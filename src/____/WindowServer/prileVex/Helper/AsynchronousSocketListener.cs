@@ -120,7 +120,7 @@ namespace prileVex.Helper
                 string tag = OperateHelper.GetRandCode(8);
                 state.clientTag = tag;
                 c.clientTag = tag;
-                Global.ClientList.Add(c);
+                lock (Global.ClientList) Global.ClientList.Add(c);
             }
             catch (Exception p)
             {
@@ -298,12 +298,7 @@ namespace prileVex.Helper
 
 
                     }
-                    handler.Shutdown(SocketShutdown.Both);
-                    handler.Close();
-
-
-
-
+                    lock (Global.ClientList)
                     for (int i = 0; i < Global.ClientList.Count; i++)
                     {
                         if (Global.ClientList[i].clientTag == state.clientTag)
@@ -312,6 +307,8 @@ namespace prileVex.Helper
                             break;
                         }
                     }
+                    handler.Shutdown(SocketShutdown.Both);
+                    handler.Close();
                 }
             }
             catch (Exception ex)
@@ -333,6 +330,7 @@ namespace prileVex.Helper
                 handler.Shutdown(SocketShutdown.Both);
                 handler.Close();
 
+                lock (Global.ClientList)
                 for (int i = 0; i < Global.ClientList.Count; i++)
                 {
                     if (Global.ClientList[i].clientTag == state.clientTag)
@@ -388,6 +386,7 @@ namespace prileVex.Helper
             //长连接时使用-连接验证
             if (type == "UPDATE_CUSTOMER_STATE")
             {
+                lock (Global.ClientList)
                 for (int i = 0; i < Global.ClientList.Count; i++)
                 {
                     if (Global.ClientList[i].clientTag == state.clientTag)
