@@ -1196,12 +1196,6 @@ begin
   call procItem_Run('DepotID,ItemID,ItemName,ItemCode,ItemPer,AmountIn,AmountOut,StockAmount', concat('(select w.DepotID,d.ItemID,i.ItemName,i.ItemCode,i.ItemPer,sum(d.AmountIn) as AmountIn,sum(d.AmountOut) as AmountOut,sum(d.AmountIn)-sum(d.AmountOut) as StockAmount from WhWhsDetail d join WhWhs w on w.WhsID=d.WhsID join WhItem i on i.ItemID=d.ItemID where d.CorpID=', CorpId, ' group by w.DepotID,d.ItemID,i.ItemName,i.ItemCode,i.ItemPer) t where 1=1'), `Condition`, '', 'order by DepotID, ItemID', 0, 1, 8, @procItem_rows, @procItem_cols);
 end $$
 
-create procedure procSell_Commodity_List(in rowStart int, in CorpId int, in rowEnd int, in `Condition` text, in SortBy text,
-  in pdClient varchar(20), out rowCount int, out columnCount int)
-begin
-  call procItem_Run('ItemID,ItemName,ItemCode,ItemPer,SellTagID,SellPrice,StockNow,StockStartSell,StockMinSell,StockMaxSell,StockTypeSell,ItemChk', concat('WhItem where isSell=1 and Deleted=0 and Annul=0 and CorpID=', CorpId), `Condition`, SortBy, 'order by ItemID desc', greatest(rowStart, 1) - 1, rowEnd - greatest(rowStart, 1) + 1, 12, rowCount, columnCount);
-end $$
-
 create procedure procSell_Commodity_Page(in pageIndex int, in CorpId int, in pageSize int, in `Condition` text, in SortBy text,
   in pdClient varchar(20), out rowCount int, out columnCount int)
 begin
@@ -1211,23 +1205,6 @@ end $$
 create procedure procSell_Commodity_View(in `Condition` text, in CorpId int, in pdClient varchar(20))
 begin
   call procItem_Run('ItemID,ItemName,ItemCode,ItemPer,SellTagID,SellPrice,StockNow,StockStartSell,StockMinSell,StockMaxSell,StockTypeSell,ItemChk', concat('WhItem where isSell=1 and Deleted=0 and Annul=0 and CorpID=', CorpId), `Condition`, '', 'order by ItemID desc', 0, 1, 12, @procItem_rows, @procItem_cols);
-end $$
-
-create procedure procBuy_Item_List(in rowStart int, in CorpId int, in rowEnd int, in `Condition` text, in SortBy text,
-  in pdClient varchar(20), out rowCount int, out columnCount int)
-begin
-  call procItem_Run('ItemID,ItemName,ItemCode,ItemPer,BuyTagID,BuyPrice,StockNow,StockStartBuy,StockMinBuy,StockMaxBuy,StockTypeBuy,ItemChk', concat('WhItem where isBuy=1 and Deleted=0 and Annul=0 and CorpID=', CorpId), `Condition`, SortBy, 'order by ItemID desc', greatest(rowStart, 1) - 1, rowEnd - greatest(rowStart, 1) + 1, 12, rowCount, columnCount);
-end $$
-
-create procedure procBuy_Item_Page(in pageIndex int, in CorpId int, in pageSize int, in `Condition` text, in SortBy text,
-  in pdClient varchar(20), out rowCount int, out columnCount int)
-begin
-  call procItem_Run('ItemID,ItemName,ItemCode,ItemPer,BuyTagID,BuyPrice,StockNow,StockStartBuy,StockMinBuy,StockMaxBuy,StockTypeBuy,ItemChk', concat('WhItem where isBuy=1 and Deleted=0 and Annul=0 and CorpID=', CorpId), `Condition`, SortBy, 'order by ItemID desc', (greatest(pageIndex, 1) - 1) * pageSize, pageSize, 12, rowCount, columnCount);
-end $$
-
-create procedure procBuy_Item_View(in `Condition` text, in CorpId int, in pdClient varchar(20))
-begin
-  call procItem_Run('ItemID,ItemName,ItemCode,ItemPer,BuyTagID,BuyPrice,StockNow,StockStartBuy,StockMinBuy,StockMaxBuy,StockTypeBuy,ItemChk', concat('WhItem where isBuy=1 and Deleted=0 and Annul=0 and CorpID=', CorpId), `Condition`, '', 'order by ItemID desc', 0, 1, 12, @procItem_rows, @procItem_cols);
 end $$
 
 create procedure procItem_ItemDeport_Add(in ItemName nvarchar(50), in ItemCode nvarchar(50), in ItemPer nvarchar(20),
@@ -1258,24 +1235,6 @@ end $$
 create procedure procItem_ItemDeport_Delete(in ItemId int, in CorpId int, in pdClient int)
 begin
   update WhItem w set w.Deleted = 1, w.iDateMod = now(3) where w.ItemID = ItemId and w.CorpID = CorpId and w.Deleted = 0;
-end $$
-
-create procedure procItem_ItemDeportAdjust_Add(in CorpId int, in pdClient int, out Msg nvarchar(200))
-begin
-  set Msg = '调整来自盘点，不能直接新增';
-end $$
-
-create procedure procItem_ItemDeportAdjust_Update(in UnitId int, in CorpId int, in pdClient int)
-begin
-end $$
-
-create procedure procItem_ItemDeportCount_Add(in CorpId int, in pdClient int, out Msg nvarchar(200))
-begin
-  set Msg = '盘点数量来自盘点单，不能直接新增';
-end $$
-
-create procedure procItem_ItemDeportCount_Update(in UnitId int, in CorpId int, in pdClient int)
-begin
 end $$
 
 create procedure procSell_Item_Add(in ItemName nvarchar(50), in ItemCode nvarchar(50), in SellTagID int,
@@ -1319,52 +1278,6 @@ begin
   if exists (select 1 from WhItem w where w.ItemID = ItemId and w.CorpID = CorpId and
       (w.isBuy + w.isSell + w.isProduce + w.isMaterial + w.isLading + w.isTool + w.isAssets - w.isSell) > 0) then
     update WhItem w set w.isSell = 0, w.iDateMod = now(3) where w.ItemID = ItemId and w.CorpID = CorpId and w.isSell = 1;
-  else
-    update WhItem w set w.Deleted = 1, w.iDateMod = now(3) where w.ItemID = ItemId and w.CorpID = CorpId and w.Deleted = 0;
-  end if;
-end $$
-
-create procedure procBuy_Item_Add(in ItemName nvarchar(50), in ItemCode nvarchar(50), in BuyTagID int,
-  in BuyPrice decimal(18,4), in StockMinBuy decimal(18,4), in StockMaxBuy decimal(18,4),
-  in StockStartBuy decimal(18,4), in StockTypeBuy int, in UserAdd nvarchar(50), in CorpId int, in pdClient int,
-  out Msg nvarchar(200))
-begin
-  declare id int default null;
-  declare isKind int default 0;
-  set Msg = '';
-  set id = (select w.ItemID from WhItem w where w.CorpID = CorpId and w.Deleted = 0
-    and (w.ItemName = ItemName or (ifnull(ItemCode, '') <> '' and w.ItemCode = ItemCode)) order by w.ItemID limit 1);
-  set isKind = (select w.isBuy from WhItem w where w.ItemID = id);
-  if id is null then
-    insert into WhItem (ItemName, ItemCode, isBuy, BuyTagID, BuyPrice, StockMinBuy, StockMaxBuy,
-      StockStartBuy, StockTypeBuy, StockStart, StockNow, ItemChk, UserAdd, CorpID, iDateAdd, iDateMod)
-    values (ItemName, ItemCode, 1, BuyTagID, BuyPrice, StockMinBuy, StockMaxBuy,
-      StockStartBuy, StockTypeBuy, StockStartBuy, StockStartBuy, 2, UserAdd, CorpId, now(3), now(3));
-  elseif isKind = 1 then
-    set Msg = '物品名称或编码已存在';
-  else
-    update WhItem w set w.isBuy = 1, w.BuyTagID = BuyTagID, w.BuyPrice = BuyPrice,
-      w.StockMinBuy = StockMinBuy, w.StockMaxBuy = StockMaxBuy, w.StockStartBuy = StockStartBuy,
-      w.StockTypeBuy = StockTypeBuy, w.iDateMod = now(3)
-    where w.ItemID = id;
-  end if;
-end $$
-
-create procedure procBuy_Item_Update(in ItemId int, in ItemName nvarchar(50), in ItemCode nvarchar(50), in BuyTagID int,
-  in BuyPrice decimal(18,4), in StockMinBuy decimal(18,4), in StockMaxBuy decimal(18,4),
-  in StockTypeBuy int, in CorpId int, in pdClient int)
-begin
-  update WhItem w set w.ItemName = ItemName, w.ItemCode = ItemCode, w.BuyTagID = BuyTagID,
-    w.BuyPrice = BuyPrice, w.StockMinBuy = StockMinBuy, w.StockMaxBuy = StockMaxBuy,
-    w.StockTypeBuy = StockTypeBuy, w.iDateMod = now(3)
-  where w.ItemID = ItemId and w.CorpID = CorpId and w.isBuy = 1 and w.Deleted = 0;
-end $$
-
-create procedure procBuy_Item_Delete(in ItemId int, in CorpId int, in pdClient int)
-begin
-  if exists (select 1 from WhItem w where w.ItemID = ItemId and w.CorpID = CorpId and
-      (w.isBuy + w.isSell + w.isProduce + w.isMaterial + w.isLading + w.isTool + w.isAssets - w.isBuy) > 0) then
-    update WhItem w set w.isBuy = 0, w.iDateMod = now(3) where w.ItemID = ItemId and w.CorpID = CorpId and w.isBuy = 1;
   else
     update WhItem w set w.Deleted = 1, w.iDateMod = now(3) where w.ItemID = ItemId and w.CorpID = CorpId and w.Deleted = 0;
   end if;

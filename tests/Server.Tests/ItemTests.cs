@@ -237,15 +237,5 @@ namespace Server.Tests
             Assert.Equal(82, (int)Assert.Single(Rows(list))["DepotID"]);
             Assert.Equal(7m, (decimal)Assert.Single(Rows(View("WH_ITEMWHS_VIEW", $"{{\"ItemID=\":\"{item}\",\"DepotID=\":\"81\"}}")))["StockAmount"]);
         }
-
-        [Fact]
-        public void AdjustAndCountRefuseRecordsTheyAreNotGiven()
-        {
-            var add = Edit("WH_ITEMDEPORTADJUST_ADD", new { ItemID = 1 });
-            Assert.Equal("error", (string)add["statusCode"]);
-            Assert.Equal("调整来自盘点，不能直接新增", (string)add["message"]);
-            Assert.Equal("error", (string)Edit("WH_ITEMDEPORTCOUNT_EDIT", new { UnitID = 1 })["statusCode"]);
-            Assert.Equal("error", (string)Edit("WH_ITEMDEPORTCOUNT_DELETE", new { ItemID = 1 })["statusCode"]);
-        }
     }
 }

@@ -314,7 +314,7 @@ namespace prileVex.Sys
 
                 string sql = string.Format("select MAX(iOrderID) from [sysShift] where CorpID={0} ", corpId);
                 object s = DbHelper.ExecuteScalar(Global.ConnStr, sql);
-                string orderID = Convert.ToString(s);//上一条已经增加的orderID,需要使用该ID。
+                string orderID = s.ToString();//上一条已经增加的orderID,需要使用该ID。
                 int n = 1;
                 if (orderID != "")
                 {

@@ -43,33 +43,6 @@ namespace prileVex.Wh
             return View(request.pdClient, ParshHelper.CreateWhereText(ParshHelper.JObjectToDictionaty(request.strWhere)), request.corpId);
         }
 
-        /// <summary>
-        /// 新增（请求入口）
-        /// </summary>
-        public EditResponse Add(string requestXml)
-        {
-            EditRequest request = Serializer<EditRequest>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "EditRequest"));
-            return Add(request.pdClient, request.data, request.corpId);
-        }
-
-        /// <summary>
-        /// 修改（请求入口）
-        /// </summary>
-        public EditResponse Edit(string requestXml)
-        {
-            EditRequest request = Serializer<EditRequest>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "EditRequest"));
-            return Edit(request.pdClient, request.data, request.corpId);
-        }
-
-        /// <summary>
-        /// 删除（请求入口）
-        /// </summary>
-        public EditResponse Delete(string requestXml)
-        {
-            EditRequest request = Serializer<EditRequest>.DeserializeFromXml(XMLHelper.ReplaceRootName(requestXml, "EditRequest"));
-            return Delete(request.pdClient, request.data, request.corpId);
-        }
-
         internal static ListResponse List(string pdClient, int rowStart, int rowEnd, int corpId, string filter = "", string sortBy = "")
         {
 
@@ -89,7 +62,7 @@ namespace prileVex.Wh
         }
 
 
-        internal static EditResponse Edit(string pdClient, string RecordJson, int CorpId)
+        public static EditResponse Edit(string pdClient, string RecordJson, int CorpId)
         {
 
             EditResponse editResponse = new EditResponse();
@@ -162,7 +135,7 @@ namespace prileVex.Wh
         }
 
 
-        internal static EditResponse Add(string pdClient, string RecordJson, int CorpId)
+        public static EditResponse Add(string pdClient, string RecordJson, int CorpId)
         {
 
             EditResponse editResponse = new EditResponse();
@@ -211,7 +184,7 @@ namespace prileVex.Wh
                         else
 
                         {
-                            editResponse.message = sqlComm.Parameters["@Msg"].Value.ToString();
+                            editResponse.message = sqlComm.Parameters["Msg"].Value.ToString();
                             if (editResponse.message == string.Empty)
                             {
                                 editResponse.message = "没有任何行受影响";
@@ -237,7 +210,7 @@ namespace prileVex.Wh
 
 
 
-        internal static EditResponse Delete(string pdClient, string RecordJson, int CorpId)
+        public static EditResponse Delete(string pdClient, string RecordJson, int CorpId)
         {
             EditResponse editResponse = new EditResponse();
 
