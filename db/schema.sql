@@ -600,7 +600,7 @@ create table SaUnit (
   TotalWhsOut decimal(18,4) default 0,
   TotalFeeIn decimal(18,4) default 0,
   TotalFeeOut decimal(18,4) default 0
-);
+) auto_increment=1000000000; -- customers are numbered far from suppliers: [FaMoney], [FaVat] and [WhWhs] hold both kinds' UnitID
 
 create table SaUnitAddr (
   AddrID int auto_increment primary key,

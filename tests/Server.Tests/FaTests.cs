@@ -325,6 +325,22 @@ namespace Server.Tests
         }
 
         [Fact]
+        public void UnitMoneyOfOneKindNeverBlocksDeletingAUnitOfTheOtherKind()
+        {
+            Corp();
+            int account = Account();
+            foreach (var (paid, other, type, delete) in new[] { ("PuUnit", "SaUnit", UnitFk, "SA_UNIT_DELETE"), ("SaUnit", "PuUnit", UnitSk, "PU_UNIT_DELETE") })
+            {
+                int unit = Unit(paid);
+                Ok(Edit("FA_MONEY_ADDUNIT", UnitMoney(type, unit, account, 10)));
+                // units of the other kind are added up to this one's id, as a client adding units would, where the ids can meet
+                int free = Unit(other);
+                while (free < unit && unit - free < 1000) free = Unit(other);
+                Ok(Edit(delete, new { UnitID = free }));
+            }
+        }
+
+        [Fact]
         public void TransferMovesBothAccountsAndDeleteReversesBoth()
         {
             Corp();
