@@ -329,14 +329,17 @@ namespace Server.Tests
         {
             Corp();
             int account = Account();
-            foreach (var (paid, other, type, delete) in new[] { ("PuUnit", "SaUnit", UnitFk, "SA_UNIT_DELETE"), ("SaUnit", "PuUnit", UnitSk, "PU_UNIT_DELETE") })
+            // a unit added as a client adds it: "PU" or "SA", answering its id
+            int Add(string kind) => int.Parse((string)Edit(kind + "_UNIT_ADD", new { UnitName = tag + Guid.NewGuid().ToString("N").Substring(0, 8), UnitBoss = "Boss", AreaID = 3,
+                UnitAddress = "Addr", UnitSite = "site", UnitTaxNum = "TX", UnitBank = "Bank", UnitBankNum = "BN", UnitAbout = "", HrID = 4, PuUnitTagID = 5, SaUnitTagID = 5, UserAdd = "tester" })["message"]);
+            foreach (var (paid, other, type) in new[] { ("PU", "SA", UnitFk), ("SA", "PU", UnitSk) })
             {
-                int unit = Unit(paid);
+                int unit = Add(paid);
                 Ok(Edit("FA_MONEY_ADDUNIT", UnitMoney(type, unit, account, 10)));
-                // units of the other kind are added up to this one's id, as a client adding units would, where the ids can meet
-                int free = Unit(other);
-                while (free < unit && unit - free < 1000) free = Unit(other);
-                Ok(Edit(delete, new { UnitID = free }));
+                // units of the other kind are added up to this one's id, where the ids can meet
+                int free = Add(other);
+                while (free < unit && unit - free < 1000) free = Add(other);
+                Ok(Edit(other + "_UNIT_DELETE", new { UnitID = free }));
             }
         }
 
