@@ -172,6 +172,21 @@ namespace Server.Tests
         }
 
         [Fact]
+        public void ThreadsLoggingAtOnceNeverBreakTheJournal()
+        {
+            // each request's callback logs through FileHelper.WriteFile on its own thread, while the journal thread writes the queue out
+            Exception error = null;
+            var threads = Enumerable.Range(0, 32).Select(_ => new Thread(() =>
+            {
+                try { for (int i = 0; i < 20000; i++) FileHelper.WriteFile(""); }
+                catch (Exception e) { error = e; }
+            })).ToList();
+            threads.ForEach(t => t.Start());
+            threads.ForEach(t => t.Join());
+            Assert.Null(error);
+        }
+
+        [Fact]
         public void UnknownRequestTypeGetsTheEmptyResponse()
         {
             var reply = Client.Call("NO_SUCH_TYPE", "Request");

@@ -14,7 +14,7 @@ namespace prileVex.Helper
         public static void WriteFile(string content)
         {
             Console.WriteLine(content);
-            Global.JournalQueue.Enqueue(content);
+            lock (Global.JournalQueue) Global.JournalQueue.Enqueue(content);
         }
 
         /// <summary>
@@ -49,7 +49,8 @@ namespace prileVex.Helper
                         while (count > 0)
                         {
                             count--;
-                            string content = Global.JournalQueue.Dequeue();
+                            string content;
+                            lock (Global.JournalQueue) content = Global.JournalQueue.Dequeue();
                             writer.WriteLine(DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\r\n" + content + "\r\n\r\n");
                         }
                         writer.Close();
