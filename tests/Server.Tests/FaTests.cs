@@ -334,11 +334,11 @@ namespace Server.Tests
                 UnitAddress = "Addr", UnitSite = "site", UnitTaxNum = "TX", UnitBank = "Bank", UnitBankNum = "BN", UnitAbout = "", HrID = 4, PuUnitTagID = 5, SaUnitTagID = 5, UserAdd = "tester" })["message"]);
             foreach (var (paid, other, type) in new[] { ("PU", "SA", UnitFk), ("SA", "PU", UnitSk) })
             {
-                int unit = Add(paid);
-                Ok(Edit("FA_MONEY_ADDUNIT", UnitMoney(type, unit, account, 10)));
-                // units of the other kind are added up to this one's id, where the ids can meet
-                int free = Add(other);
+                // units of the kind that is behind are added up to the other's id, where the ids can meet
+                int unit = Add(paid), free = Add(other);
+                while (unit < free && free - unit < 1000) unit = Add(paid);
                 while (free < unit && unit - free < 1000) free = Add(other);
+                Ok(Edit("FA_MONEY_ADDUNIT", UnitMoney(type, unit, account, 10)));
                 Ok(Edit(other + "_UNIT_DELETE", new { UnitID = free }));
             }
         }
