@@ -21,7 +21,17 @@ namespace System.Data.SqlClient
         public SqlConnection(string connectionString) { Inner = new MySqlConnection(connectionString); }
         public ConnectionState State => Inner.State;
         public void Open() { SqlCommand.Wrap(() => { Inner.Open(); return 0; }); }
+        public SqlTransaction BeginTransaction() => new SqlTransaction(SqlCommand.Wrap(() => Inner.BeginTransaction()));
         public void Close() => Inner.Close();
+        public void Dispose() => Inner.Dispose();
+    }
+
+    public sealed class SqlTransaction : IDisposable
+    {
+        internal readonly MySqlTransaction Inner;
+        internal SqlTransaction(MySqlTransaction transaction) { Inner = transaction; }
+        public void Commit() => SqlCommand.Wrap(() => { Inner.Commit(); return 0; });
+        public void Rollback() => SqlCommand.Wrap(() => { Inner.Rollback(); return 0; });
         public void Dispose() => Inner.Dispose();
     }
 
@@ -75,6 +85,8 @@ namespace System.Data.SqlClient
         public SqlCommand() { }
         public SqlCommand(string cmdText) { CommandText = cmdText; }
         public SqlCommand(string cmdText, SqlConnection connection) { CommandText = cmdText; Connection = connection; }
+        public SqlCommand(string cmdText, SqlConnection connection, SqlTransaction transaction) : this(cmdText, connection) { Transaction = transaction; }
+        public SqlTransaction Transaction { get; set; }
         public string CommandText { get; set; }
         public SqlConnection Connection { get; set; }
         public CommandType CommandType { get; set; } = CommandType.Text;
@@ -89,7 +101,7 @@ namespace System.Data.SqlClient
         internal T Run<T>(Func<MySqlCommand, T> action)
         {
             var pairs = new List<KeyValuePair<SqlParameter, MySqlParameter>>();
-            var cmd = new MySqlCommand(CommandType == CommandType.StoredProcedure ? CommandText : Rewrite(CommandText), Connection.Inner)
+            var cmd = new MySqlCommand(CommandType == CommandType.StoredProcedure ? CommandText : Rewrite(CommandText), Connection.Inner, Transaction?.Inner)
             { CommandType = CommandType };
             foreach (SqlParameter p in Parameters)
             {
@@ -161,6 +173,16 @@ namespace System.Data.SqlClient
                 bool isAlias = alias.Length > 0 && !Regex.IsMatch(alias, @"^(where|order|group|inner|left|right|join|on|having|limit)$", RegexOptions.IgnoreCase);
                 return "," + (isAlias ? alias : m.Groups[1].Value) + ".* from " + m.Groups[1].Value + m.Groups[2].Value;
             }, Opt);
+            // update T set A output deleted.C where W -> keep each old C in a variable, then select the output
+            Match output = Regex.Match(s, @"^\s*update\s+(\S+)\s+set\s+(.*?)\s+output\s+(.*?)\s+where\s+(.*)$", Opt);
+            if (output.Success)
+            {
+                var columns = new List<string>();
+                foreach (Match c in Regex.Matches(output.Groups[3].Value, @"\bdeleted\.(\w+)", Opt)) columns.Add(c.Groups[1].Value);
+                string keep = string.Join("", columns.ConvertAll(c => c + "=(@deleted_" + c + ":=" + c + "),"));
+                s = string.Join("", columns.ConvertAll(c => "set @deleted_" + c + ":=null;")) + "update " + output.Groups[1].Value + " set " + keep +
+                    output.Groups[2].Value + " where " + output.Groups[4].Value + ";select " + Regex.Replace(output.Groups[3].Value, @"\bdeleted\.", "@deleted_", Opt);
+            }
             // datediff(unit,a,b) -> timestampdiff(unit,a,b)
             s = Regex.Replace(s, @"\bdatediff\s*\(", "timestampdiff(", Opt);
             // isnull(a,b) -> ifnull(a,b)
@@ -168,7 +190,8 @@ namespace System.Data.SqlClient
             // @@identity -> last_insert_id()
             s = Regex.Replace(s, @"@@identity", "last_insert_id()", Opt);
             // information_schema.X -> this database's rows of it, as SQL Server's catalogue is
-            s = Regex.Replace(s, @"\binformation_schema\.(\w+)", "(select * from information_schema.$1 where TABLE_SCHEMA=database()) [$1]", Opt);
+            s = Regex.Replace(s, @"\binformation_schema\.(\w+)(\s+(?!where\b|join\b|inner\b|left\b|order\b)(\w+))?", m => "(select * from information_schema." +
+                m.Groups[1].Value + " where TABLE_SCHEMA=database()) [" + (m.Groups[3].Success ? m.Groups[3].Value : m.Groups[1].Value) + "]", Opt);
             return s;
         }
     }
