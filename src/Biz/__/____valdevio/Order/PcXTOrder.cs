@@ -35,7 +35,7 @@ namespace prileVex.Order
 					new SqlParameter("@pageSize", pageSize),
                     new SqlParameter("@strWhere",strWhere),
                     new SqlParameter("@StrOrder",strOrder),
-                    new SqlParameter("@pdClient",(int)Helper.PdClientEnum.Phone),
+                    new SqlParameter("@pdClient",(int)Helper.PdClientEnum.PC),
                     new SqlParameter("@rowCount",SqlDbType.BigInt),
                     new SqlParameter("@columnCount",SqlDbType.BigInt)
             };
