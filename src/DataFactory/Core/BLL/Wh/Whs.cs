@@ -97,12 +97,9 @@ namespace prileVex.Wh
                 {
                     new SqlParameter("@CorpID",corpId)
                 };
-                string sqlChk_ChkDictionary = "select AutoCK from [Corp] where CorpId=@CorpId";
+                string sqlChk_ChkDictionary = "update [Corp] set AutoCK=AutoCK+1 output deleted.AutoCK where CorpId=@CorpId";
                 int WhWhsXsCkId = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlChk_ChkDictionary, parameters_ChkDictionary);
 
-                sqlChk_ChkDictionary = string.Format(@"update [Corp] set AutoCK={0} where  CorpID=@CorpID",
-                           (WhWhsXsCkId + 1));
-                DbHelper.ExecuteNonQuery(Global.ConnStr, sqlChk_ChkDictionary, parameters_ChkDictionary);
 
                 string maxskey = Convert.ToString(WhWhsXsCkId + 1);
                 maxskey = "000000" + maxskey;
