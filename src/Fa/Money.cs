@@ -1240,7 +1240,7 @@ namespace prileVex.Fa
                     float AccountOut = Convert.ToSingle(dr["AccountOut"].ToString());
                     string AccountName = Convert.ToString(dr["AccountName"].ToString());
                     if (
-                        MoneyValue
+                        MoneyValueAnother
                         >
                         (AccountStart + AccountIn - AccountOut)
                        )
