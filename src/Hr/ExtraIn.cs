@@ -18,10 +18,7 @@ namespace prileVex.Hr
         protected override PageResponse Page(int pageIndex, int pageSize, int corpId, Dictionary<string, Object> whereDic, Dictionary<string, Object> orderDic)
         {
             PageResponse pageResponse = new PageResponse();
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("[HrExtra].CorpID=", corpId);
-            }
+            whereDic["[HrExtra].CorpID="] = corpId;
             //标记查询加班
             if (!whereDic.Keys.Contains("ExtraType="))
             {
@@ -87,10 +84,7 @@ namespace prileVex.Hr
             try
             {
                 //设置数据权限
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string whereStr = ParshHelper.CreateWhereText(whereDic);
                 string sqlTxt = string.Format("select top(1) * from [HrExtra] {0} ", whereStr);
                 DataTable calogeryTb = DbHelper.ExecuteDataTable(Global.ConnStr, sqlTxt);
@@ -270,15 +264,15 @@ namespace prileVex.Hr
                     if (extraHolsIn > 0)
                     {
                         //按补加金额
-                        if (oldExtraMoneyIn > 0)
+                        if (oldExtraHolsIn <= 0)
                         {
-                            stateHrstaff_hrWage(hrId, deptId, extraDate, -oldExtraHour, extraMoneyIn - oldExtraMoneyIn, corpId);
+                            stateHrstaff_hrWage(hrId, deptId, extraDate, -oldExtraHour, -oldExtraMoneyIn, corpId);
                         }
                         stateHrstaff_hrExtra(hrId, extraHolsIn - oldExtraHolsIn, corpId);
                     }
                     else
                     {
-                        if (oldExtraMoneyIn <= 0)//若是补加班 ，再次修改数据不再变动Hrstaff_HrExtraIn
+                        if (oldExtraHolsIn > 0)//若是补加班 ，再次修改数据不再变动Hrstaff_HrExtraIn
                         {
                             //统计加班
                             stateHrstaff_hrWage(hrId, deptId, extraDate, extraHour, extraMoneyIn, corpId);
