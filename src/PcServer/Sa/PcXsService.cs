@@ -30,10 +30,8 @@ namespace prileVex.Sa
             FileHelper.WriteFile("SaOrder 销售、销退选择器 分页");
             PageResponse response = new PageResponse();
             //Add CorpID Condition
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("[CorpID]=", corpId);
-            }
+            whereDic.Remove("CorpID=");
+            whereDic["[CorpID]="] = corpId;
 
             string whereText = ParshHelper.CreateWhereText(whereDic);
             string orderText = ParshHelper.CreateOrderText(orderDic);
