@@ -21,10 +21,8 @@ namespace prileVex.Hr
             try
             {
                 
-                if (whereDic.Keys.Contains("CorpID=") == false)
-                {
-                    whereDic.Add("[HrStaffSos].CorpID=", corpId);
-                }
+                whereDic.Remove("CorpID=");
+                whereDic["[HrStaffSos].CorpID="] = corpId;
                 string where = ParshHelper.CreateWhereText(whereDic);
                 string order = ParshHelper.CreateOrderText(orderDic);
                 if (order == string.Empty)
@@ -86,10 +84,7 @@ namespace prileVex.Hr
             try
             {
                
-                if (whereDic.Keys.Contains("CorpID=") == false)
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string where = ParshHelper.CreateWhereText(whereDic);
 
                 string sqlText = string.Format("select top(1) * from [HrStaffSos] {0} ", where);
