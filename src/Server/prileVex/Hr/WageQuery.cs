@@ -21,10 +21,7 @@ namespace prileVex.Hr
                 beginIndex = 1;
             }
             int endIndex = beginIndex + pageSize - 1;
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("[HrWage].CorpID=", corpId);
-            }
+            whereDic["[HrWage].CorpID="] = corpId;
 
             string strWhere = ParshHelper.CreateWhereText(whereDic);
             string strOrder = ParshHelper.CreateOrderText(orderDic);
@@ -77,10 +74,7 @@ namespace prileVex.Hr
             ViewResponse viewResponse = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string strWhere = ParshHelper.CreateWhereText(whereDic);
                 string sql = string.Format(@"select top(1) * from [HrWage] {0} ", strWhere);
                 DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql);
