@@ -191,7 +191,7 @@ namespace prileVex.Sys
             ViewResponse viewResponse = new ViewResponse();
             try
             {
-                string ModelName = Convert.ToString(whereDic["ModelName"]);
+                string ModelName = Path.GetFileName(Convert.ToString(whereDic["ModelName"]));
                 //读取编辑器模板
                 string MainPath = System.Environment.CurrentDirectory;
                 string ModelPath = MainPath + "/printModel/print_editor.html";
@@ -283,7 +283,7 @@ namespace prileVex.Sys
             Dictionary<string, object> whereDic = ParshHelper.JObjectToDictionaty(recordJson);
             try
             { 
-                string ModelName = Convert.ToString(whereDic["ModelName"]);
+                string ModelName = Path.GetFileName(Convert.ToString(whereDic["ModelName"]));
                 string ModelData = Convert.ToString(whereDic["ModelData"]); 
                 if (ModelData != "")
                 {
