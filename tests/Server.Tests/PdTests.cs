@@ -323,6 +323,15 @@ namespace Server.Tests
             reply = Client.Call("PD_PLAN_DELETE", "EditRequest", Data(new { PlanID = planId, PlanNum = num }));
             Assert.Equal("error", (string)reply["statusCode"]);
             Assert.Equal("1", Fx.Sql($"select count(0) from PdPlan where PlanID={planId}"));
+
+            // an acceptance whose piece can't be read is not kept, so it is not refused as a repeat later
+            reply = Client.Call("PD_ACCEPT_ADD", "EditRequest", Data(new
+            {
+                ProcessID = int.Parse(ProcessID(pnum)), ProcessNum = pnum, AcceptDate = "2026-03-12", AcceptIn = 4, AcceptBad = 0, AcceptAbout = "", UserAdd = "pd",
+                PdPieceJson = new[] { new { HrID = "x" } }
+            }));
+            Assert.Equal("error", (string)reply["statusCode"]);
+            Assert.Equal("0", Fx.Sql($"select count(0) from PdAccept where ProcessNum='{pnum}' and AcceptDate='2026-03-12'"));
         }
 
         [Fact]

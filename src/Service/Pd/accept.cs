@@ -4,6 +4,7 @@ using System.Linq;
 using System.Web;
 using System.Data;
 using System.Data.SqlClient;
+using System.Transactions;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
 using prileVex.Helper;
@@ -205,6 +206,8 @@ namespace prileVex.Pd
                         new SqlParameter("@UserAdd",UserAdd),
                         new SqlParameter("@CorpID",corpId)
                     };
+                    using (TransactionScope scope = new TransactionScope())
+                    {
                      cmdText = "insert into [PdAccept] (AcceptDate,AcceptIn,AcceptBad,AcceptAbout,ItemID,PlanNum,ProcessNum,WorkID,iDateAdd,iDateMod,UserAdd,CorpID)";
                     cmdText += " values(@AcceptDate,@AcceptIn,@AcceptBad,@AcceptAbout,@ItemID,@PlanNum,@ProcessNum,@WorkID,@iDateAdd,@iDateMod,@UserAdd,@CorpID)";
                     DbHelper.ExecuteNonQuery(Global.ConnStr, cmdText, parameters2);
@@ -246,6 +249,8 @@ namespace prileVex.Pd
                         }
                     }
                     changedPdProcess(ProcessNum, AcceptIn, AcceptBad, corpId);
+                    scope.Complete();
+                    }
                     response.message = "";
                     response.statusCode = "ok";
                 }
@@ -329,6 +334,8 @@ namespace prileVex.Pd
                    };
                 cmdText = "update [PdAccept] set AcceptIn=@AcceptIn,AcceptBad=@AcceptBad,AcceptAbout=@AcceptAbout,iDateMod=@iDateMod where AcceptID=@AcceptID and CorpID=@CorpID";
 
+                using (TransactionScope scope = new TransactionScope())
+                {
                 if (DbHelper.ExecuteNonQuery(Global.ConnStr, cmdText, parameters) >= 1)
                 {
                     JArray PdPiecelist;                                                           //解析明细的JSON格式
@@ -394,6 +401,7 @@ namespace prileVex.Pd
                         }
                     }
                     changedPdProcess(ProcessNum, AcceptIn - AcceptIn1, AcceptBad - AcceptBad1, corpId);
+                    scope.Complete();
                     response.message = "";
                     response.statusCode = "ok";
                 }
@@ -401,6 +409,7 @@ namespace prileVex.Pd
                 {
                     response.message = "编辑失败，数据错误";
                     response.statusCode = "error";
+                }
                 }
 
             }
