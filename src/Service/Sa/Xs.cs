@@ -284,10 +284,8 @@ namespace prileVex.Sa
                 //修改订单编号AutoXS
                 SqlParameter[] prams = { new SqlParameter("@CorpID", corpId) };
                     //获取auto订单号
-                string cmdText = "select AutoXS from [Corp] where CorpId=@CorpId";
+                string cmdText = "update [Corp] set AutoXS=isnull(AutoXS,0)+1 output isnull(deleted.AutoXS,0) where CorpID=@CorpID";
                 int count = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, prams);
-                 cmdText = string.Format("update [Corp] set AutoXS={0} where  CorpID=@CorpID",(count+1));
-                DbHelper.ExecuteNonQuery(Global.ConnStr, cmdText, prams);
 
                 string autoStr = Convert.ToString(count + 1);
                 for(int i=autoStr.Length;i<5;i++)
@@ -352,7 +350,7 @@ namespace prileVex.Sa
                    //OrderDetail
                  
                    JArray array=(JArray)JsonConvert.DeserializeObject(OrderDetailJson);
-                   int recordLength=array.Count;
+                   int recordLength=array == null ? 0 : array.Count;
                    for(int i=0;i<recordLength;i++)
                    {
                        //多个商品
