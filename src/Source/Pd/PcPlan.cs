@@ -113,7 +113,7 @@ namespace prileVex.Pd
                
                 SqlParameter[] countParas = new SqlParameter[1];
                 countParas[0] = new SqlParameter("@CorpID", corpId);
-                string countSql = "select count(0)  from [PdPlanBow] where CorpID=@CorpID   ";
+                string countSql = "select count(0)  FROM [PdPlan] INNER JOIN [PdPlanBow] ON [PdPlan].PlanID=[PdPlanBow].PlanID where [PdPlan].CorpID=@CorpID and [PdPlan].PlanChk=2 ";
                 int row_count = 0;
               row_count= DbHelper.ExecuteScalar<int>(Global.ConnStr, countSql, countParas);
                 FileHelper.WriteFile("row_count===="+row_count+" RowIndex:"+rowStart+" pageSize:"+pageSize);
