@@ -33,10 +33,11 @@ namespace prileVex.Hr
                 var sqlParams = new SqlParameter[]{
                  new SqlParameter("@UserName",UserName),
                  new SqlParameter("@HrID",HrID) ,
+                 new SqlParameter("@CorpID",corpId) ,
                 new SqlParameter("@iDateMod", DateTime.Now)            
             };
 
-                string strSql = "update [HrStaff] set UserName=@UserName,iDateMod=@iDateMod  where HrID=@HrID";
+                string strSql = "update [HrStaff] set UserName=@UserName,iDateMod=@iDateMod  where HrID=@HrID and CorpID=@CorpID";
 
                 var result = DbHelper.ExecuteNonQuery(Global.ConnStr, strSql, sqlParams);
 
@@ -212,7 +213,7 @@ namespace prileVex.Hr
                     string pro_img_path = Path.Combine(System.Environment.CurrentDirectory, Convert.ToString(corpId), "hrstaff");
                     DirectoryInfo target = new DirectoryInfo(pro_img_path);
                     target.Create();
-                    string fileName = Path.Combine(pro_img_path, HrPhoto);// fileName is a string variable and holds path of the file with the name.
+                    string fileName = Path.Combine(pro_img_path, Path.GetFileName(HrPhoto));// fileName is a string variable and holds path of the file with the name.
 
                     returnImage.Save(fileName);
                 }
@@ -397,7 +398,7 @@ namespace prileVex.Hr
                     string pro_img_path = Path.Combine(System.Environment.CurrentDirectory, Convert.ToString(corpId), "hrstaff");
                     DirectoryInfo target = new DirectoryInfo(pro_img_path);
                     target.Create();
-                    string fileName = Path.Combine(pro_img_path, HrPhoto);// fileName is a string variable and holds path of the file with the name.
+                    string fileName = Path.Combine(pro_img_path, Path.GetFileName(HrPhoto));// fileName is a string variable and holds path of the file with the name.
 
                     returnImage.Save(fileName);
 
@@ -414,8 +415,8 @@ namespace prileVex.Hr
                     {
                         //先更新图片名
                         string pro_img_path = Path.Combine(System.Environment.CurrentDirectory, Convert.ToString(corpId), "hrstaff");
-                        string old_fileName = Path.Combine(pro_img_path, oldHrPhoto);// fileName is a string variable and holds path of the file with the name.
-                        string new_fileName = Path.Combine(pro_img_path, HrPhoto);
+                        string old_fileName = Path.Combine(pro_img_path, Path.GetFileName(oldHrPhoto));// fileName is a string variable and holds path of the file with the name.
+                        string new_fileName = Path.Combine(pro_img_path, Path.GetFileName(HrPhoto));
                         if (File.Exists(old_fileName))
                         {
 
@@ -521,8 +522,10 @@ namespace prileVex.Hr
                 string pro_img_path = Path.Combine(System.Environment.CurrentDirectory, Convert.ToString(corpId), "hrstaff");
                 DirectoryInfo targetFile = new DirectoryInfo(pro_img_path);
                 targetFile.Create();
-                string fileName = Path.Combine(pro_img_path, HrPhoto);// fileName is a string variable and holds path of the file with the name.
-                if (File.Exists(fileName))
+                var photoParams = new SqlParameter[] { new SqlParameter("@HrID", HrID), new SqlParameter("@CorpID", corpId) };
+                var storedPhoto = DbHelper.ExecuteScalar<string>(Global.ConnStr, "select HrPhoto from [HrStaff] where HrID=@HrID AND CorpID=@CorpID", photoParams);
+                string fileName = Path.Combine(pro_img_path, Path.GetFileName(HrPhoto));// fileName is a string variable and holds path of the file with the name.
+                if (result >= 1 && HrPhoto == storedPhoto && File.Exists(fileName))
                 {
                     File.Delete(fileName);
                 }
@@ -639,7 +642,7 @@ namespace prileVex.Hr
 
                 var PicName = Convert.ToString(whereDic["PicName"]);
                 string dd = System.Environment.CurrentDirectory;
-                string path = Path.Combine(dd, Convert.ToString(corpId), "hrstaff", PicName);
+                string path = Path.Combine(dd, Convert.ToString(corpId), "hrstaff", Path.GetFileName(PicName));
                 Console.WriteLine("path:" + path);
                 if (File.Exists(path))
                 {
