@@ -41,11 +41,11 @@ namespace prileVex.Wh
             {
                 whereDic.Add("CorpID=", corpId);
             }
-            if (!whereDic.Keys.Contains("Annul"))
+            if (!whereDic.Keys.Contains("Annul") && !whereDic.Keys.Contains("Annul="))
             {
                 whereDic.Add("Annul=", 0);
             }
-            if (!whereDic.Keys.Contains("isBuy"))
+            if (!whereDic.Keys.Contains("isBuy") && !whereDic.Keys.Contains("isBuy="))
             {
                 whereDic.Add("isBuy=", 1);
             }
@@ -53,7 +53,7 @@ namespace prileVex.Wh
             {
                 whereDic.Add("ItemChk>", string.Format("{0}", 1));
             }
-            if (!whereDic.Keys.Contains("Deleted"))
+            if (!whereDic.Keys.Contains("Deleted") && !whereDic.Keys.Contains("Deleted="))
             {
                 whereDic.Add("Deleted=", 0);
             }
