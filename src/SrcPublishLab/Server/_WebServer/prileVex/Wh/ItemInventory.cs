@@ -319,7 +319,7 @@ namespace prileVex.Wh
                     int InventoryId = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdTextSyn2, cmdPa2);
 
                     JArray IL = (JArray)JsonConvert.DeserializeObject(jsonList);
-                    int j = IL.Count;
+                    int j = IL != null ? IL.Count : 0;
                     for (int i = 0; i < j; i++)
                     {
                         int itemId = Convert.ToInt32(IL[i]["ItemID"].ToString());
