@@ -118,6 +118,12 @@ namespace prileVex.Wh
                     FileHelper.WriteFile("编辑出库 =" + LadingMessage);
                     JArray jsonArra = (JArray)JsonConvert.DeserializeObject(LadingMessage);
                     int length = jsonArra.Count;
+                    using (SqlConnection conn = new SqlConnection(Global.ConnStr))
+                    {
+                        conn.Open();
+                        SqlTransaction tran = conn.BeginTransaction();
+                        try
+                        {
                     for (int i = 0; i < length; i++)
                     {
                         //物资出库数量  新出库数量
@@ -129,7 +135,7 @@ namespace prileVex.Wh
                         int detailID = Convert.ToInt32((jsonArra[i]["WhsDetailID"]).ToString());
                         //要编辑 的入库记录的原出库数量
                         sqlStr = string.Format("select AmountOut from [WhWhsDetail] where DetailID={0} and CorpID={1}", detailID, corpId);
-                        float ordAmountOut = DbHelper.ExecuteScalar<float>(Global.ConnStr, sqlStr);
+                        float ordAmountOut = TranScalarFloat(conn, tran, sqlStr);
 
 
                         float iamountOut = whsOut - ordAmountOut;
@@ -141,7 +147,7 @@ namespace prileVex.Wh
                                                   new SqlParameter("@CorpID",corpId)
                                     };
                         sqlStr = @"update [WhWhsDetail]  set AmountOut=@AmountOut where DetailID=@DetailID and CorpID=@CorpID";
-                        DbHelper.ExecuteNonQuery(Global.ConnStr, sqlStr, para);
+                        TranNonQuery(conn, tran, sqlStr, para);
                         #endregion
 
                         #region 库存
@@ -151,11 +157,19 @@ namespace prileVex.Wh
                                                   new SqlParameter("@CorpID",corpId)
                                     };
                         sqlStr = @"update [WhItem] set StockNow=StockNow-@StockNow,iDateMod=@iDateMod where ItemID=@ItemID and CorpID=@CorpID ";
-                        DbHelper.ExecuteNonQuery(Global.ConnStr, sqlStr, para);
+                        TranNonQuery(conn, tran, sqlStr, para);
                         #endregion
 
 
 
+                    }
+                            tran.Commit();
+                        }
+                        catch
+                        {
+                            tran.Rollback();
+                            throw;
+                        }
                     }
                     response.message = "";
                     response.statusCode = "ok";
@@ -171,6 +185,24 @@ namespace prileVex.Wh
             return response;
         }
 
+
+        private static float TranScalarFloat(SqlConnection conn, SqlTransaction tran, string sql)
+        {
+            using (SqlCommand cmd = new SqlCommand(sql, conn, tran))
+            {
+                object obj = cmd.ExecuteScalar();
+                return (obj == null || obj == DBNull.Value) ? 0f : Convert.ToSingle(obj);
+            }
+        }
+
+        private static int TranNonQuery(SqlConnection conn, SqlTransaction tran, string sql, SqlParameter[] para)
+        {
+            using (SqlCommand cmd = new SqlCommand(sql, conn, tran))
+            {
+                cmd.Parameters.AddRange(para);
+                return cmd.ExecuteNonQuery();
+            }
+        }
 
         /// <summary>
         /// 入库编辑 单据
@@ -244,6 +276,12 @@ namespace prileVex.Wh
                     FileHelper.WriteFile("编辑入库 =" + LadingMessage);
                     JArray jsonArra = (JArray)JsonConvert.DeserializeObject(LadingMessage);
                     int length = jsonArra.Count;
+                    using (SqlConnection conn = new SqlConnection(Global.ConnStr))
+                    {
+                        conn.Open();
+                        SqlTransaction tran = conn.BeginTransaction();
+                        try
+                        {
                     for (int i = 0; i < length; i++)
                     {
                         //物资入库数量  新入库数量
@@ -255,7 +293,7 @@ namespace prileVex.Wh
                         int detailID = Convert.ToInt32((jsonArra[i]["WhsDetailID"]).ToString());
                         //要编辑 的入库记录的原入库数量
                         sqlStr = string.Format("select AmountIn from [WhWhsDetail] where DetailID={0} and CorpID={1}", detailID, corpId);
-                        float ordAmountIn = DbHelper.ExecuteScalar<float>(Global.ConnStr, sqlStr);
+                        float ordAmountIn = TranScalarFloat(conn, tran, sqlStr);
 
 
                         float iamountIn = whsin - ordAmountIn;
@@ -267,7 +305,7 @@ namespace prileVex.Wh
                                                   new SqlParameter("@CorpID",corpId)
                                     };
                         sqlStr = @"update [WhWhsDetail]  set AmountIn=@AmountIn where DetailID=@DetailID and CorpID=@CorpID";
-                        DbHelper.ExecuteNonQuery(Global.ConnStr, sqlStr, para);
+                        TranNonQuery(conn, tran, sqlStr, para);
                         #endregion
 
                         #region 库存
@@ -277,11 +315,19 @@ namespace prileVex.Wh
                                                   new SqlParameter("@CorpID",corpId)
                                     };
                         sqlStr = @"update [WhItem] set StockNow=StockNow+@StockNow,iDateMod=@iDateMod where ItemID=@ItemID and CorpID=@CorpID ";
-                        DbHelper.ExecuteNonQuery(Global.ConnStr, sqlStr, para);
+                        TranNonQuery(conn, tran, sqlStr, para);
                         #endregion
 
 
 
+                    }
+                            tran.Commit();
+                        }
+                        catch
+                        {
+                            tran.Rollback();
+                            throw;
+                        }
                     }
                     response.message = "";
                     response.statusCode = "ok";
