@@ -146,6 +146,11 @@ namespace prileVex.Helper
                     }
 
                     int size = state.rdata.Count;
+                    if (size < 5)
+                    {
+                        handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, new AsyncCallback(ReadCallback), state);
+                        return;
+                    }
                     byte[] flag = new byte[5] { state.rdata[size - 5], state.rdata[size - 4], state.rdata[size - 3], state.rdata[size - 2], state.rdata[size - 1] };
 
                     string re = Encoding.Default.GetString(flag);
@@ -315,6 +320,8 @@ namespace prileVex.Helper
             {
                 FileHelper.WriteFile("读信息异常：" + ex.ToString());
                 //客户端关闭时
+                try
+                {
                 SqlParameter[] parameters ={
 			   		 new SqlParameter("@ClientIP",Convert.ToString(handler.RemoteEndPoint))};
 
@@ -327,7 +334,18 @@ namespace prileVex.Helper
 
 
                 }
-                handler.Shutdown(SocketShutdown.Both);
+                }
+                catch (Exception dbEx)
+                {
+                    FileHelper.WriteFile("读信息异常：" + dbEx.ToString());
+                }
+                try
+                {
+                    handler.Shutdown(SocketShutdown.Both);
+                }
+                catch (Exception)
+                {
+                }
                 handler.Close();
 
                 lock (Global.ClientList)
