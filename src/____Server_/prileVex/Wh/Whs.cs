@@ -449,9 +449,8 @@ namespace prileVex.Wh
    
                         };
                 strSql = "delete  from [WhWhsDetail]   where DetailID=@DetailID and CorpID=@CorpID ";
-                 DbHelper.ExecuteScalar<int>(Global.ConnStr, strSql, paras);
                 int row = DbHelper.ExecuteNonQuery(Global.ConnStr, strSql, paras);
-                if (row >= 0)
+                if (row >= 1)
                 {
                     //---------已删除增加对应物料库存
                     paras = new SqlParameter[] { 
@@ -504,9 +503,8 @@ namespace prileVex.Wh
    
                         };
                 strSql = "delete  from [WhWhsDetail]   where DetailID=@DetailID and CorpID=@CorpID ";
-                 DbHelper.ExecuteScalar<int>(Global.ConnStr, strSql, paras);
                 int row = DbHelper.ExecuteNonQuery(Global.ConnStr, strSql, paras);
-                if (row >= 0)
+                if (row >= 1)
                 {
                     //---------已删除减少对应物料库存
                     paras = new SqlParameter[] { 
