@@ -267,7 +267,7 @@ namespace prileVex.Sys
             {
                 start = 1;
             }
-            int end = start + pageSize - 1;//结束记录数  
+            int end = pageSize <= 0 ? int.MaxValue : start + pageSize - 1;//结束记录数  
 
             //自动添加“CorpID=”和“Deleted=”查询条件
             if (!whereDic.Keys.Contains("CorpID="))
@@ -531,10 +531,11 @@ namespace prileVex.Sys
                             new SqlParameter("@TagType", TagType), 
                             new SqlParameter("@TagName", TagName), 
                             new SqlParameter("@Annul", Annul),
-                            new SqlParameter("@iDateMod", currentTime)
+                            new SqlParameter("@iDateMod", currentTime),
+                            new SqlParameter("@CorpID", corpId)
                     };
 
-                    strWhere = "update [sysExtraTag] set TagRatio=@TagRatio,TagType=@TagType,TagName=@TagName,Annul=@Annul,iDateMod=@iDateMod where TagID=@TagID ";
+                    strWhere = "update [sysExtraTag] set TagRatio=@TagRatio,TagType=@TagType,TagName=@TagName,Annul=@Annul,iDateMod=@iDateMod where TagID=@TagID and CorpID=@CorpID ";
                     int tmp = DbHelper.ExecuteNonQuery(Global.ConnStr, strWhere, sqlParams);
                     if (tmp >= 1)
                     {
