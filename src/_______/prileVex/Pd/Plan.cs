@@ -150,12 +150,9 @@ namespace prileVex.Pd
 
                 SqlParameter[] paras = new SqlParameter[1];
                 paras[0] = new SqlParameter("@CorpID", corpId);
-                String cmdText = @"select AutoSC from Corp where CorpId=@CorpId";
+                String cmdText = @"update Corp set AutoSC=isnull(AutoSC,0)+1 output isnull(deleted.AutoSC,0) where CorpId=@CorpId";
                 int orderNumber = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, paras);
 
-                SqlParameter[] parasAuto = { new SqlParameter("@AutoSC", orderNumber + 1), new SqlParameter("@CorpID", corpId) };
-                cmdText = @"update [Corp] set AutoSC=@AutoSC where  CorpID=@CorpID";
-                DbHelper.ExecuteNonQuery(Global.ConnStr, cmdText, parasAuto);
 
                 string str = Convert.ToString(orderNumber + 1);
                 for (int i = str.Length; i < 5; i++)
