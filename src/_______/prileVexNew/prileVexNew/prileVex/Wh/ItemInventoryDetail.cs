@@ -208,7 +208,7 @@ namespace prileVex.Wh
                     whereDic.Add("CorpID=", corpId);
                 }
                 string whereText = ParshHelper.CreateWhereText(whereDic);
-                string sql = string.Format("select top(1) * from [UnitAddr] {0} ", whereText);
+                string sql = string.Format("select top(1) * from [WhItemInventoryDetail] {0} ", whereText);
 
                 DataTable dtResult = DbHelper.ExecuteDataTable(Global.ConnStr, sql, new SqlParameter[0]);
                 viewResponse.data = JsonConvert.SerializeObject(dtResult, new DataTableConverter());
