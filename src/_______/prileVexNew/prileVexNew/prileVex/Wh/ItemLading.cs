@@ -58,7 +58,7 @@ namespace prileVex.Wh
             {
                 whereDic.Add("CorpID=", corpId);
             }
-            if (!whereDic.Keys.Contains("Annul"))
+            if (!whereDic.Keys.Contains("Annul="))
             {
                 whereDic.Add("Annul=", 0);
             }
@@ -70,7 +70,7 @@ namespace prileVex.Wh
             {
                 whereDic.Add("ItemChk>", string.Format("{0}", 1));
             }
-            if (!whereDic.Keys.Contains("Deleted"))
+            if (!whereDic.Keys.Contains("Deleted="))
             {
                 whereDic.Add("Deleted=", 0);
             }
