@@ -200,7 +200,7 @@ namespace prileVex.Hr
                     return er;
                 }
                 string cmdText;
-                cmdText = "select StruType,MoneyIn,MoneyOut,HrMentA,HrMentB,HrMentC,HrFaultA,HrFaultB,HrFaultC from [HrReward] where RewardID=@RewardID and CorpID=@CorpID";
+                cmdText = "select StruType,MoneyIn,MoneyOut,HrID,DeptID,RewardDate,HrMentA,HrMentB,HrMentC,HrFaultA,HrFaultB,HrFaultC from [HrReward] where RewardID=@RewardID and CorpID=@CorpID";
                 SqlParameter[] selectSps = new SqlParameter[] { 
                                                                 new SqlParameter("@RewardID", RewardID), 
                                                                 new SqlParameter("@CorpID", corpId) 
@@ -240,6 +240,9 @@ namespace prileVex.Hr
                 if (DbHelper.ExecuteNonQuery(Global.ConnStr, cmdText, sps) >= 1)
                 {
 
+                    HrID = Convert.ToInt32(dr["HrID"].ToString());
+                    DeptID = Convert.ToInt32(dr["DeptID"].ToString());
+                    RewardDate = Convert.ToDateTime(dr["RewardDate"].ToString());
                     stateHrStaff_Reward(HrID, HrMentA - reHrMentA, HrMentB - reHrMentB, HrMentC - reHrMentC, HrFaultA - reHrFaultA, HrFaultB - reHrFaultB, HrFaultC - reHrFaultC, corpId);//奖惩人员
                     //薪酬其他处理
                     if (StruType == reStruType)
