@@ -56,7 +56,7 @@ namespace prileVex.Wh
                  }
                  int rowStart = pageSize * (pageIndex - 1) + 1;
                  if (pageIndex <= 0) rowStart = 1;
-                 int rowEnd = rowStart + pageSize - 1;
+                 int rowEnd = pageIndex <= 0 ? totalCount : rowStart + pageSize - 1;
 
 
                  SqlParameter[] parms = new SqlParameter[]{ 
