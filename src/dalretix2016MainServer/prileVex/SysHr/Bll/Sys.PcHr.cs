@@ -157,10 +157,10 @@ namespace prileVex.Sys
                     FileHelper.WriteFile("新增完成=" + result);
                      if (result >= 1)//如果插入成功
                      {
-                        sqlCmd = "select HrID from [HrStaff] where CorpID=@CorpID  and HrName=@HrName and Deleted=0";
+                        sqlCmd = "select HrID from [HrStaff] where CorpID=@CorpID  and hrNum=@hrNum";
                         SqlParameter[] idParam = new SqlParameter[2];
                         idParam[0] = new SqlParameter("@CorpID", corpId);
-                        idParam[1] = new SqlParameter("@HrName", hrNam);
+                        idParam[1] = new SqlParameter("@hrNum", hrNum);
                         int iid = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlCmd, idParam);
                         response.message = Convert.ToString(iid);
                         response.statusCode = RouteHelper.ApiStatusCode.ok;
