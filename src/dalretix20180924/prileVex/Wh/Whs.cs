@@ -87,10 +87,8 @@ namespace prileVex.Wh
 
                 
                 SqlParameter[] parameters1 = { new SqlParameter("@CorpID",corpId) };
-                string sqlStr1 = "select AutoCK from [Corp] where CorpId=@CorpId";
+                string sqlStr1 = "update [Corp] set AutoCK=AutoCK+1 output deleted.AutoCK where CorpId=@CorpId";
                 int AutoCK = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlStr1, parameters1);
-                sqlStr1 = string.Format("update [Corp] set AutoCK={0} where  CorpID=@CorpID", AutoCK + 1);
-                DbHelper.ExecuteNonQuery(Global.ConnStr, sqlStr1, parameters1);
 
                 string WhsNumCh = Convert.ToString(AutoCK + 1);
                 WhsNumCh = "000000" + WhsNumCh;
@@ -295,10 +293,8 @@ namespace prileVex.Wh
                 }
 
                 SqlParameter[] parameters1 = { new SqlParameter("@CorpID",corpId) };
-                string sqlStr1 = "select AutoCK from [Corp] where CorpId=@CorpId";
+                string sqlStr1 = "update [Corp] set AutoCK=AutoCK+1 output deleted.AutoCK where CorpId=@CorpId";
                 int AutoCK = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlStr1, parameters1);
-                sqlStr1 = string.Format("update [Corp] set AutoCK={0} where  CorpID=@CorpID", AutoCK + 1);
-                DbHelper.ExecuteNonQuery(Global.ConnStr, sqlStr1, parameters1);
 
                 string WhsNumCh = Convert.ToString(AutoCK + 1);
                 WhsNumCh = "000000" + WhsNumCh;
@@ -436,10 +432,8 @@ namespace prileVex.Wh
 
 
                 SqlParameter[] parameters1 = { new SqlParameter("@CorpID", corpId) };
-                string sqlStr1 = "select AutoRK from [Corp] where CorpId=@CorpId";
+                string sqlStr1 = "update [Corp] set AutoRK=AutoRK+1 output deleted.AutoRK where CorpId=@CorpId";
                 int AutoCK = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlStr1, parameters1);
-                sqlStr1 = string.Format("update [Corp] set AutoRK={0} where  CorpID=@CorpID", AutoCK + 1);
-                DbHelper.ExecuteNonQuery(Global.ConnStr, sqlStr1, parameters1);
 
                 string WhsNumCh = Convert.ToString(AutoCK + 1);
                 WhsNumCh = "000000" + WhsNumCh;
