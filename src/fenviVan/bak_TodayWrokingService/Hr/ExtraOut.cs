@@ -377,15 +377,15 @@ namespace prileVex.Hr
                     //若更新的转调休=0，则更新Wage表，否则更新staff表
                     if (0 < ExtraHolsOut)
                     {
-                        if (0 < oldExtraMoneyOut)
+                        if (0 >= oldExtraHolsOut)
                         {
-                            stateHrstaff_hrWage(HrID, DeptID, oldExtraDate, -oldExtraHour, ExtraMoneyOut - oldExtraMoneyOut, corpId);
+                            stateHrstaff_hrWage(HrID, DeptID, oldExtraDate, -oldExtraHour, -oldExtraMoneyOut, corpId);
                         }
                         stateHrstaff_hrExtra(HrID, ExtraHolsOut - oldExtraHolsOut, corpId);
                     }
                     else
                     {
-                        if (0 >= oldExtraMoneyOut)
+                        if (0 < oldExtraHolsOut)
                         {
                             stateHrstaff_hrWage(HrID, DeptID, oldExtraDate, ExtraHour, ExtraMoneyOut, corpId);
                             stateHrstaff_hrExtra(HrID, -oldExtraHolsOut, corpId);
