@@ -17,10 +17,7 @@ namespace prileVex.Pd
         protected override PageResponse Page(int pageIndex, int pageSize, int corpId, Dictionary<string, object> whereDic, Dictionary<string, object> orderDic)
         {
             PageResponse response = new PageResponse();
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             string whereText = ParshHelper.CreateWhereText(whereDic);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
@@ -68,10 +65,7 @@ namespace prileVex.Pd
             ViewResponse response = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string cmdText = string.Format("select top(1) * from [PdPlanBow] {0} ", ParshHelper.CreateWhereText(whereDic));
                 DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
