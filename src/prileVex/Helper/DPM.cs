@@ -262,6 +262,7 @@ namespace prileVex.Helper
                 }
                 catch (SqlException ex)
                 {
+                    conn.Close();
                     throw new Exception(ex.Message);
                 }
             }
