@@ -74,7 +74,7 @@ namespace prileVex.Helper
         /// </summary>
         public static string GetPrimaryKey(string connStr, string tableName)
         {
-            string sql = "select COLUMN_NAME from INFORMATION_SCHEMA.KEY_COLUMN_USAGE where TABLE_NAME=@TableName";
+            string sql = "select k.COLUMN_NAME from INFORMATION_SCHEMA.KEY_COLUMN_USAGE k join INFORMATION_SCHEMA.TABLE_CONSTRAINTS t on k.CONSTRAINT_SCHEMA=t.CONSTRAINT_SCHEMA and k.CONSTRAINT_NAME=t.CONSTRAINT_NAME where t.CONSTRAINT_TYPE='PRIMARY KEY' and k.TABLE_NAME=@TableName order by k.ORDINAL_POSITION";
             return ExecuteScalar<string>(connStr, sql, new SqlParameter("@TableName", tableName ?? string.Empty));
         }
     }
