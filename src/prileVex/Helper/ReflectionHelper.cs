@@ -59,9 +59,12 @@ namespace prileVex.Helper
             if (_reflectDic.Keys.Contains(iden))
             {
                 FileHelper.WriteFile("iden;  " + iden + "  pdClient:  " + request.pdClient + " reqquestXml:" + requestXml);
-                if (_reflectObjectDic.Keys.Contains(iden))
+                ReflectBuffer cachedBuffer;
+                bool isCached;
+                lock (_reflectObjectDic) isCached = _reflectObjectDic.TryGetValue(iden, out cachedBuffer);
+                if (isCached)
                 {
-                    ReflectBuffer reflectBuffer = _reflectObjectDic[iden];
+                    ReflectBuffer reflectBuffer = cachedBuffer;
                     object factoryObj = reflectBuffer.factoryObj;
                     MethodInfo factoryMethod = reflectBuffer.factoryMethod;
                     MethodInfo ObjMethod = reflectBuffer.objMethod;
@@ -94,7 +97,7 @@ namespace prileVex.Helper
             }
             else
             {
-                _reflectObjectDic.Remove(iden);
+                lock (_reflectObjectDic) _reflectObjectDic.Remove(iden);
                 FileHelper.WriteFile("not contains " + iden);
             }
             return response;
