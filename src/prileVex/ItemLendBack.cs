@@ -117,7 +117,14 @@ namespace prileVex.Wh
                 };
                 string cmdText = "insert into [WhLendBack] (BackDate,LendID,ItemID,BackType,BackAmount,idateAdd,idateMod,CorpID) values(@BackDate,@LendID,@ItemID,@BackType,@BackAmount,@idateAdd,@idateMod,@CorpID)";
 
-                int count = DbHelper.ExecuteNonQuery(Global.ConnStr, cmdText, parameters1);
+                using (SqlConnection conn = new SqlConnection(Global.ConnStr))
+                {
+                conn.Open();
+                using (SqlTransaction tran = conn.BeginTransaction())
+                {
+                SqlCommand cmd = new SqlCommand(cmdText, conn, tran);
+                cmd.Parameters.AddRange(parameters1);
+                int count = cmd.ExecuteNonQuery();
                 FileHelper.WriteFile("新增完成=" + count);
                 if (count >= 1)
                 {
@@ -132,9 +139,21 @@ namespace prileVex.Wh
                     };
                     FileHelper.WriteFile("更新归还=" + backamount +" "+lendid);
                     cmdText = string.Format("update [WhLend] set BackAmount+=@BackAmount,BackDate=@BackDate,LendChk=@LendChk,idateMod=@idateMod where  LendID=@LendID and CorpID=@CorpID");
-                    int bamount = DbHelper.ExecuteNonQuery(Global.ConnStr, cmdText, parameters2);
-                    response.message = "";
-                    response.statusCode = "ok";
+                    SqlCommand cmd2 = new SqlCommand(cmdText, conn, tran);
+                    cmd2.Parameters.AddRange(parameters2);
+                    int bamount = cmd2.ExecuteNonQuery();
+                    if (bamount >= 1)
+                    {
+                        tran.Commit();
+                        response.message = "";
+                        response.statusCode = "ok";
+                    }
+                    else
+                    {
+                        tran.Rollback();
+                        response.message = "新增失败，没有找到对应数据";
+                        response.statusCode = "error";
+                    }
                     
                     
                     
@@ -143,6 +162,8 @@ namespace prileVex.Wh
                 {
                     response.message = "新增失败，没有找到对应数据";
                     response.statusCode = "error";
+                }
+                }
                 }
             }
             catch (Exception ex) {
