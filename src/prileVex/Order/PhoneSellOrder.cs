@@ -44,7 +44,7 @@ namespace prileVex.Order
                 pageResponse.message = "";
                 pageResponse.statusCode = "ok";
                 pageResponse.rowCount = Convert.ToInt32(parameters[5].Value);
-                pageResponse.columnCount = Convert.ToInt32(parameters[5].Value);
+                pageResponse.columnCount = Convert.ToInt32(parameters[6].Value);
             }
             catch (SqlException e)
             {
