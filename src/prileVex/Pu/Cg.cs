@@ -329,7 +329,7 @@ namespace prileVex.Pu
                     sqlCmd = "select OrderID from [PuOrder] where CorpId=@CorpId and OrderNum=@OrderNum";
                     Int32 OrderIDTemp = DbHelper.ExecuteScalar<Int32>(Global.ConnStr, sqlCmd, splineIDx);
                     JArray childListObj = (JArray)JsonConvert.DeserializeObject(OrderDetailJson);
-                    for (Int32 j = childListObj.Count, i = 0; i < j; i++)
+                    for (Int32 j = childListObj == null ? 0 : childListObj.Count, i = 0; i < j; i++)
                     {
                         float AmountIn = Convert.ToSingle(childListObj[i]["AmountIn"].ToString());
                         float DetailPrice = Convert.ToSingle(childListObj[i]["DetailPrice"].ToString());
