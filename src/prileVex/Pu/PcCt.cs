@@ -281,11 +281,8 @@ namespace prileVex.Pu
                 SqlParameter[] paraArray1 = new SqlParameter[]{
                new SqlParameter("@CorpID",corpId),
             };
-                string cmdText1 = "select AutoCT from [Corp] where CorpId=@CorpId";
+                string cmdText1 = "update [Corp] set AutoCT=AutoCT+1 output deleted.AutoCT where CorpId=@CorpId";
                 int AutoCT = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText1, paraArray1);
-
-                cmdText1 = string.Format("update [Corp] set AutoCT={0} where  CorpID=@CorpID", (AutoCT + 1));
-                DbHelper.ExecuteNonQuery(Global.ConnStr, cmdText1, paraArray1);
 
                 string xNO = System.Convert.ToString(AutoCT + 1);
                 for (int i = xNO.Length; i < 5; i++)
@@ -346,7 +343,7 @@ namespace prileVex.Pu
                     int OrderID = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText1, paraArray3);
                     //添加从表
                     JArray orderDetail = (JArray)JsonConvert.DeserializeObject(OrderDetailJson);
-                    int len = orderDetail.Count;
+                    int len = orderDetail == null ? 0 : orderDetail.Count;
                     for (int i = 0; i < len; i++)
                     {
                         //从T-SQL构造参数SqlParameterSqlParameter在System.Data.SqlCient空间下
