@@ -55,7 +55,7 @@ namespace prileVex.Sys
 
                 FileHelper.WriteFile("pic ...........");
 
-                string imagePath = Convert.ToString(whereDic["PicName"]);
+                string imagePath = Path.GetFileName(Convert.ToString(whereDic["PicName"]));
                 string path = System.Environment.CurrentDirectory;
                 path = path + "/" + Convert.ToString(corpId) + "/" + imagePath;
                 FileHelper.WriteFile("path:" + path);
