@@ -45,9 +45,10 @@ namespace prileVex.Sys
                 SqlParameter[] par ={
                                        new SqlParameter("@UserName",UserName),
                                        new SqlParameter("@HrID",iTemID),
-                                       new SqlParameter("@iDateMod",DateTime.Now) 
+                                       new SqlParameter("@iDateMod",DateTime.Now) ,
+                                       new SqlParameter("@CorpID",corpId) 
                                    };
-                string cmdText = "update [HrStaff] set UserName=@UserName,iDateMod=@iDateMod  where HrID=@HrID";
+                string cmdText = "update [HrStaff] set UserName=@UserName,iDateMod=@iDateMod  where HrID=@HrID and CorpID=@CorpID";
                 int i = DbHelper.ExecuteNonQuery(Global.ConnStr, cmdText, par);
                 FileHelper.WriteFile("新增完成=" + i);
                 if (i >= 1)
