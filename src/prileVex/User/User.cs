@@ -32,11 +32,12 @@ namespace prileVex.User
                 sqlParameters [0] = new  SqlParameter("@ParentID", corpOrUser );
                 sqlParameters[1] = new SqlParameter("@CorpID", CorpId );
 
-                SqlDataReader sqlDataReader = GetDataReader("select  UserID from [User] where   CorpID=@CorpID  ", sqlParameters);
-
-                while (sqlDataReader.Read())
+                using (SqlDataReader sqlDataReader = GetDataReader("select  UserID from [User] where   CorpID=@CorpID  ", sqlParameters))
                 {
-                    m_DefaultResponse.data = m_DefaultResponse.data  + sqlDataReader["UserID"].ToString ()  + "|";
+                    while (sqlDataReader.Read())
+                    {
+                        m_DefaultResponse.data = m_DefaultResponse.data  + sqlDataReader["UserID"].ToString ()  + "|";
+                    }
                 }
 
                 m_DefaultResponse.message = "读取正常 ";
