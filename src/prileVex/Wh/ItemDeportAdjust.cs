@@ -184,7 +184,7 @@ namespace prileVex.Wh
                         else
 
                         {
-                            editResponse.message = sqlComm.Parameters["Msg"].Value.ToString();
+                            editResponse.message = sqlComm.Parameters["@Msg"].Value.ToString();
                             if (editResponse.message == string.Empty)
                             {
                                 editResponse.message = "没有任何行受影响";
