@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Transactions;
 using System.Web;
 using Newtonsoft.Json;                     //需要载入JSON.NET类库，为专门用于处理JSON的类库
 using Newtonsoft.Json.Linq;
@@ -89,6 +90,7 @@ namespace prileVex.Wh {
                 }
 
 
+                using (TransactionScope scope = new TransactionScope()) {
                 //更新基本信息
                 SqlParameter[] parms1 =  {
                                     new SqlParameter("@WhsDate",WhsDate.Date),
@@ -171,6 +173,8 @@ namespace prileVex.Wh {
                         response.statusCode = "ok";
                     }
                 }
+                scope.Complete();
+                }
             } catch (Exception e) {
                 response.message = "新增异常 :  " + e.ToString();
                 response.statusCode = "error";
@@ -213,6 +217,7 @@ namespace prileVex.Wh {
                     response.statusCode = "error";
                     return response;
                 }
+                using (TransactionScope scope = new TransactionScope()) {
                 //更新基本信息
                 SqlParameter[] parms1 =  {
                                     new SqlParameter("@WhsDate",WhsDate.Date),
@@ -296,6 +301,8 @@ namespace prileVex.Wh {
                         response.statusCode = "ok";
                     }
                 }
+                scope.Complete();
+                }
             } catch (Exception e) {
                 response.message = "新增异常 :  " + e.ToString();
                 response.statusCode = "error";
@@ -345,6 +352,7 @@ namespace prileVex.Wh {
                 }
                 
                 FileHelper.WriteFile("进入新增状态");
+                using (TransactionScope scope = new TransactionScope()) {
 
                 //更新基本信息
                 SqlParameter[] parms1 =  {
@@ -422,6 +430,8 @@ namespace prileVex.Wh {
                         response.message = "";
                         response.statusCode = "ok";
                     }
+                }
+                scope.Complete();
                 }
             } catch (Exception e) {
                 response.message = "新增异常 :  " + e.ToString();
@@ -526,6 +536,7 @@ namespace prileVex.Wh {
                 }
                 
                 FileHelper.WriteFile("进入编辑状态");
+                using (TransactionScope scope = new TransactionScope()) {
                 //更新基本信息
                 SqlParameter[] parms1 =  {
                                     new SqlParameter("@WhsDate",WhsDate.Date),
@@ -601,6 +612,8 @@ namespace prileVex.Wh {
                         response.message = "";
                         response.statusCode = "ok";
                     }
+                }
+                scope.Complete();
                 }
             } catch (Exception e) {
                 response.message = "新增异常 :  " + e.ToString();
