@@ -119,7 +119,7 @@ namespace prileVex.Wh
                 else
                 {
                     rsp.message = "新增失败，没有找到对应数据";
-                    rsp.statusCode = "ok";
+                    rsp.statusCode = "error";
                 }
 
 
@@ -313,7 +313,7 @@ namespace prileVex.Wh
                 else
                 {
                     rsp.message = "新增失败，没有找到对应数据";
-                    rsp.statusCode = "ok";
+                    rsp.statusCode = "error";
                 }
 
 
