@@ -467,10 +467,8 @@ namespace prileVex.Wh
                     return response;
                 }
                 SqlParameter[] parameterCorpId = new SqlParameter[] { new SqlParameter("@CorpID", corpId) };
-                String cSql = "select AutoRK from [Corp] where CorpId=@CorpId";
+                String cSql = "update [Corp] set AutoRK=AutoRK+1 output deleted.AutoRK where CorpID=@CorpID";
                 int autoRk = DbHelper.ExecuteScalar<int>(Global.ConnStr, cSql, parameterCorpId); 
-                cSql = string.Format("update [Corp] set AutoRK={0} where  CorpID=@CorpID",autoRk+1);
-                DbHelper.ExecuteNonQuery(Global.ConnStr, cSql, parameterCorpId);
 
                 String no = Convert.ToString(autoRk + 1);
                 no = "000000" + no;
