@@ -61,7 +61,7 @@ namespace prileVex.Fa
                               new SqlParameter("@CorpID",corpId)
                             };
             string sql = "";
-            string orderType = orderNum.Substring(0, 2);
+            string orderType = orderNum.Length >= 2 ? orderNum.Substring(0, 2) : orderNum;
             if (orderType == "XS" || orderType == "XT")
             {
 
