@@ -91,7 +91,7 @@ namespace prileVex.Helper
             }
             catch (Exception ex)
             {
-                response.statusCode = "ok";
+                response.statusCode = "error";
                 response.message = "尝试同步时发生异常 异常信息。";
                 FileHelper.WriteFile("正在同步表:" + ex);
             }
@@ -124,12 +124,12 @@ namespace prileVex.Helper
                     dt = ds.Tables["table"];
                     dt.Columns.Add("PrimaryKey", Type.GetType("System.Boolean")).DefaultValue = false;
 
-                    using (SqlCommand mycommand = new SqlCommand("select COLUMN_NAME FROM INFORMATION_SCHEMA.KEY_COLUMN_USAGE WHERE TABLE_NAME=@TableName", myCon))
+                    using (SqlCommand mycommand = new SqlCommand("select k.COLUMN_NAME FROM INFORMATION_SCHEMA.KEY_COLUMN_USAGE k JOIN INFORMATION_SCHEMA.TABLE_CONSTRAINTS c ON k.CONSTRAINT_NAME=c.CONSTRAINT_NAME AND k.CONSTRAINT_SCHEMA=c.CONSTRAINT_SCHEMA WHERE k.TABLE_NAME=@TableName AND c.CONSTRAINT_TYPE='PRIMARY KEY'", myCon))
                     {
                         mycommand.Parameters.AddWithValue("@TableName", data.tableName ?? string.Empty);
                         using (SqlDataReader mydr = mycommand.ExecuteReader())
                         {
-                            if (mydr.Read())
+                            while (mydr.Read())
                             {
                                 string primarykey = mydr["COLUMN_NAME"].ToString();
                                 for (int i = 0; i < dt.Rows.Count; i++)
