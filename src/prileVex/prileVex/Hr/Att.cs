@@ -289,13 +289,14 @@ namespace prileVex.Hr
             SqlParameter[] spass = new SqlParameter[2];
             spass[0] = new SqlParameter("@AttID", AttID);
             spass[1] = new SqlParameter("@CorpID", corpId);
-            string isql = "select  iExtraIn,iExtraOut,iAbsent,iStart,iEnd from [HrAtt] where AttID=@AttID and CorpID=@CorpID";
+            string isql = "select  iExtraIn,iExtraOut,iAbsent,iStart,iEnd,AttDate from [HrAtt] where AttID=@AttID and CorpID=@CorpID";
             DataRow d= DbHelper.ExecuteDataRow(Global.ConnStr, isql, spass);
             float updateiExtraIn=Convert.ToSingle(d["iExtraIn"].ToString());
             float updateiExtraOut = Convert.ToSingle(d["iExtraOut"].ToString());
             int updateiAsent = Convert.ToInt32(d["iAbsent"].ToString());
             int updateiStart = Convert.ToInt32(d["iStart"].ToString());
             int updateiEnd = Convert.ToInt32(d["iEnd"].ToString());
+            DateTime updateAttDate = Convert.ToDateTime(d["AttDate"].ToString());
 
             SqlParameter[] spas = new SqlParameter[18];
             DateTime iDateMod=DateTime.Now;
@@ -349,6 +350,12 @@ namespace prileVex.Hr
                         }
                     }
 					//统计出勤天数
+					if (updateAttDate.Year != AttDate.Year || updateAttDate.Month != AttDate.Month)
+					{
+						stateHrStaff_hrWage(updateAttDate, HrID, DeptID, -1, -(updateiStart + updateiEnd), updateiStart + updateiEnd > 0 ? -1 : 0, -updateiExtraOut, -updateiExtraIn, -updateiAsent, corpId);
+						stateHrStaff_hrWage(AttDate, HrID, DeptID, 1, iStart + iEnd, iStart + iEnd > 0 ? 1 : 0, iExtraOut, iExtraIn, iAbsent, corpId);
+					}
+					else
 					 stateHrStaff_hrWage(AttDate, HrID, DeptID, 0, iStart + iEnd-(updateiStart+updateiEnd), isRecord, iExtraOut - updateiExtraOut, iExtraIn - updateiExtraIn,iAbsent-updateiAsent,corpId);
 					
 					response.message = "";
