@@ -29,10 +29,8 @@ namespace prileVex.Pu
         {
             FileHelper.WriteFile("PuOrder 采购、采退选择器  分页");
             PageResponse response = new PageResponse();
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("[CorpID]=", corpId);
-            }
+            whereDic.Remove("CorpID=");
+            whereDic["[CorpID]="] = corpId;
             string whereText = ParshHelper.CreateWhereText(whereDic);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
