@@ -247,10 +247,7 @@ namespace prileVex.Sys
             PageResponse response = new PageResponse();
 
             //CorpID
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
 
             //Deleted 为false
             if (!whereDic.Keys.Contains("Deleted="))
@@ -333,10 +330,7 @@ namespace prileVex.Sys
             try
             {
                 //CorpID
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
 
                 //Where自定义查询条件
                 string strWhere = ParshHelper.CreateWhereText(whereDic);
@@ -541,11 +535,12 @@ namespace prileVex.Sys
                     new SqlParameter("@AccountStart",AccountStart),
                     new SqlParameter("@Annul",Annul),
                     new SqlParameter("@pdClient",1),
-                    new SqlParameter("@iDateMod",now)
+                    new SqlParameter("@iDateMod",now),
+                    new SqlParameter("@CorpID",corpId)
                 };
 
                 //根据增加的内容改写sql
-                string sql = @"update sysAccount set AccountName=@AccountName,Annul=@Annul,iDateMod=@iDateMod,AccountStart=@AccountStart where AccountID=@AccountID ";
+                string sql = @"update sysAccount set AccountName=@AccountName,Annul=@Annul,iDateMod=@iDateMod,AccountStart=@AccountStart where AccountID=@AccountID and CorpID=@CorpID ";
 
 
                 //更新数据
