@@ -197,7 +197,7 @@ namespace prileVex.Wh
                     new SqlParameter("@ItemID", ItemID),
                     new SqlParameter("@WorkID", WorkID),
                 };
-                string cmd_text = "select BowID  from [WhItemBow] where CorpID=@CorpID and UnitID=@UnitID and DeptID=@DeptID and ItemID=@ItemID ";
+                string cmd_text = "select BowID  from [WhItemBow] where CorpID=@CorpID and WorkID=@WorkID and DeptID=@DeptID and ItemID=@ItemID ";
 
                 FileHelper.WriteFile("DeptID ADD开始　UnitID=" + UnitID + " DeptID=" + DeptID + " WorkID" + WorkID+"  ItemID="+ItemID);
                 //先检查是否存在相同的记录 如果存在就返回错误
