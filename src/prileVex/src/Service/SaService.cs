@@ -347,12 +347,8 @@ namespace prileVex.Sa
                 SqlParameter[] get = new SqlParameter[] { new SqlParameter("@CorpID", corpId) };
 
                 //更新XTID
-                string cmdText = "select AutoXT from [Corp] where CorpId=@CorpId";
+                string cmdText = "update [Corp] set AutoXT=AutoXT+1 output deleted.AutoXT where CorpID=@CorpID";
                 int re_AutoXT = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, get);
-
-
-                cmdText = string.Format("update [Corp] set AutoXT={0} where  CorpID=@CorpID", re_AutoXT + 1);
-                DbHelper.ExecuteNonQuery(Global.ConnStr, cmdText, get);
 
 
 
@@ -445,7 +441,7 @@ namespace prileVex.Sa
 
                     JArray jsonArr = JsonConvert.DeserializeObject(OrderDetail) as JArray;
 
-                    int arrLw = jsonArr.Count;
+                    int arrLw = jsonArr == null ? 0 : jsonArr.Count;
                     for (int i = 0; i < arrLw; i++)
                     {
 
