@@ -308,10 +308,7 @@ namespace prileVex.Fa
         {
             PageResponse pageResponse = new PageResponse();
 
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             string whereText = ParshHelper.CreateWhereText(whereDic);
 
             string orderText = ParshHelper.CreateOrderText(orderDic);
@@ -377,10 +374,7 @@ namespace prileVex.Fa
 
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
 
                 string whereText = ParshHelper.CreateWhereText(whereDic);
 

@@ -33,10 +33,7 @@ namespace prileVex.Wh
             int rowEnd = rowStart + pageSize - 1;
 
             //----------拼凑where条件
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
 
             if (!whereDic.Keys.Contains("Annul") && !whereDic.Keys.Contains("Annul="))
             {
@@ -251,10 +248,7 @@ namespace prileVex.Wh
 
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string whereText = ParshHelper.CreateWhereText(whereDic);
 
                 string sqlText = string.Format(@"select top(1) * from [WhItem] {0} ", whereText);

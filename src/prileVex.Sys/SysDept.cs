@@ -194,10 +194,7 @@ namespace prileVex.Sys
             PageResponse response = new PageResponse();
 
 
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             if (!whereDic.Keys.Contains("Deleted="))
             {
                 whereDic.Add("Deleted=", 0);
@@ -260,8 +257,7 @@ namespace prileVex.Sys
             try
             {
 
-                if (!whereDic.Keys.Contains("CorpID="))
-                    whereDic.Add("CorpID=", corpId);
+                whereDic["CorpID="] = corpId;
 
                 string whereText = whereDic.CreateWhereText();
 

@@ -220,10 +220,7 @@ namespace prileVex.Wh
             ViewResponse response = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string whereText = ParshHelper.CreateWhereText(whereDic);
                 string cmdText = string.Format("select top(1) * from [WhLend] {0} ",whereText);
                 FileHelper.WriteFile("进入VIEW状态"+" cmdText="+whereText);

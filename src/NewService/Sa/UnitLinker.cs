@@ -36,10 +36,7 @@ namespace prileVex.Sa
         protected override PageResponse Page(int pageIndex, int pageSize, int corpId, Dictionary<string, object> whereDic, Dictionary<string, object> orderDic)
         {
             PageResponse res = new PageResponse();
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             string whereText = ParshHelper.CreateWhereText(whereDic);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
@@ -267,10 +264,7 @@ namespace prileVex.Sa
             var res = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string whereText = ParshHelper.CreateWhereText(whereDic);
                 string sql = string.Format("select top(1) * from [SaUnitLinker] {0} ", whereText);
                 var dt= DbHelper.ExecuteDataTable(Global.ConnStr, sql);

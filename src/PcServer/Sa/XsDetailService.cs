@@ -74,10 +74,7 @@ namespace prileVex.Sa
         {
             PageResponse response = new PageResponse();
 
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
 
             string whereText = ParshHelper.CreateWhereText(whereDic);
             string orderText = ParshHelper.CreateOrderText(orderDic);
@@ -251,10 +248,7 @@ namespace prileVex.Sa
             try
             {
                 //Add CorpID Condition
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string whereText = ParshHelper.CreateWhereText(whereDic);
                 string cmdText = string.Format("select top(1) * from [SaOrderDetail] {0} ", whereText);
                 DataTable dt = prileVex.Helper.DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
@@ -280,10 +274,7 @@ namespace prileVex.Sa
         {
             PageResponse response = new PageResponse();
 
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
 
             string whereText = ParshHelper.CreateWhereText(whereDic);
             string orderText = ParshHelper.CreateOrderText(orderDic);
@@ -459,10 +450,7 @@ namespace prileVex.Sa
             try
             {
                 //Add CorpID Condition
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string whereText = ParshHelper.CreateWhereText(whereDic);
                 string cmdText = string.Format("select top(1) * from [SaOrderDetail] {0} ", whereText);
                 DataTable dt = prileVex.Helper.DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);

@@ -30,10 +30,7 @@ namespace prileVex.Unit
                 begin = 1;
             }
 
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
 
             string strWhere = ParshHelper.CreateWhereText(whereDic);
             string strOrder = ParshHelper.CreateOrderText(orderDic);
@@ -85,10 +82,7 @@ namespace prileVex.Unit
 
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
 
                 string strWhere = ParshHelper.CreateWhereText(whereDic);
                 string sqlSyntax = string.Format("select top(1) * from [Unit] {0} ", strWhere);

@@ -74,10 +74,7 @@ namespace prileVex.Pd
         protected override PageResponse Page(int pageIndex, int pageSize, int corpId, Dictionary<string, object> whereDic, Dictionary<string, object> orderDic)
         {
             PageResponse response = new PageResponse();
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);              //查询公司
-            }
+            whereDic["CorpID="] = corpId; //查询公司
             string whereText = ParshHelper.CreateWhereText(whereDic);                          //构建whereSQL
             string orderText = ParshHelper.CreateOrderText(orderDic);                          //构建orderSQL
             if (orderText == string.Empty )
@@ -430,10 +427,7 @@ namespace prileVex.Pd
             try
             {
 
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);              //查询公司
-                }
+                whereDic["CorpID="] = corpId; //查询公司
                 string wheresql = ParshHelper.CreateWhereText(whereDic);
                 string cmdText = string.Format(
                     "select  AcceptDate,ItemID,WorkID,PlanNum,ProcessNum,AcceptIn,AcceptBad,UserAdd,iDateMod ,AcceptAbout,AcceptID from [PdAccept] {0} ",

@@ -30,10 +30,7 @@ namespace prileVex.Sa
 
 
             //额外添加搜索参数
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             if (!whereDic.Keys.Contains("OrderType="))
             {
                 whereDic.Add("OrderType=", 1);
@@ -97,10 +94,7 @@ namespace prileVex.Sa
             try
             {
                 //额外添加搜索参数
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 //生成where text
                 string whereText = ParshHelper.CreateWhereText(whereDic);
                 string cmdText = string.Format("select top(1) *  from [SaOrder] {0} ", whereText);
@@ -581,10 +575,7 @@ namespace prileVex.Sa
 
 
             //额外添加搜索参数
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
 
             
             //生成where text

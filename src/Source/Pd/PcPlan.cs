@@ -37,10 +37,7 @@ namespace prileVex.Pd
             FileHelper.WriteFile("Plan 生产计划单号选择器 分页");
             PageResponse response = new PageResponse();
 
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("[CorpID]=", corpId);
-            }
+            whereDic["[CorpID]="] = corpId;
 
             string strWhere = ParshHelper.CreateWhereText(whereDic);
             string strOrder = ParshHelper.CreateOrderText(orderDic);

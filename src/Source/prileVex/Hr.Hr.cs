@@ -71,7 +71,7 @@ namespace prileVex.Hr
             var rowEnd = rowStart + pageSize - 1;
 
             //data condition filter
-            if (!whereDic.Keys.Contains("CorpID=")) whereDic.Add("CorpID=", corpId);
+            whereDic["CorpID="] = corpId;
             if (!whereDic.Keys.Contains("Deleted=")) whereDic.Add("Deleted=", 0);
             var strWhere = ParshHelper.CreateWhereText(whereDic);
             var strOrder = ParshHelper.CreateOrderText(orderDic);
@@ -550,7 +550,7 @@ namespace prileVex.Hr
             try
             {
                 //data condition filter
-                if (!whereDic.Keys.Contains("CorpID=")) whereDic.Add("CorpID=", corpId);
+                whereDic["CorpID="] = corpId;
                 var strWhere = ParshHelper.CreateWhereText(whereDic);
                 var strSql = String.Format("select top(1) * from [HrStaff] {0} ", strWhere);
                 var dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, strSql);

@@ -29,10 +29,7 @@ namespace prileVex.Wh
              protected override PageResponse Page(int pageIndex,int pageSize, int corpId, Dictionary<string, object> whereDic, Dictionary<string, object> orderDic)
              {
                  PageResponse res = new PageResponse();
-                 if(! whereDic.Keys.Contains("CorpID="))
-                 {
-                     whereDic.Add("CorpID=",corpId);
-                 }
+                 whereDic["CorpID="] = corpId;
                  string condition = ParshHelper.CreateWhereText(whereDic);
                  string sort = ParshHelper.CreateOrderText(orderDic);
                  if (sort == string.Empty)
@@ -248,10 +245,7 @@ namespace prileVex.Wh
                  ViewResponse res = new ViewResponse();
                  try
                  {
-                     if (!whereDic.Keys.Contains("CorpID="))
-                     {
-                         whereDic.Add("CorpID=", corpId);
-                     }
+                     whereDic["CorpID="] = corpId;
                      string condition = ParshHelper.CreateWhereText(whereDic);
                      string SqlText = string.Format("select top(1) * from [WhWhsDetail] {0} ",condition);
                      DataTable myDt = DbHelper.ExecuteDataTable(Global.ConnStr, SqlText);

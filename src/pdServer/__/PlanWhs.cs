@@ -67,10 +67,7 @@ namespace prileVex.Pd
         protected override PageResponse Page(int pageIndex, int pageSize, int corpId, Dictionary<string, object> whereDic, Dictionary<string, object> orderDic)
         {
             PageResponse res = new PageResponse();
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             string where = ParshHelper.CreateWhereText(whereDic);
             string orderBy = ParshHelper.CreateOrderText(orderDic);
             if(orderBy == string.Empty)

@@ -18,7 +18,7 @@ namespace prileVex.Order
         {
             PageResponse pageResponse = new PageResponse();
 
-            if (!whereDic.Keys.Contains("CorpID=")) { whereDic.Add("CorpID=", corpId); }
+            whereDic["CorpID="] = corpId;
             string strWhere = Helper.ParshHelper.CreateWhereText(whereDic);
             string strOrder = Helper.ParshHelper.CreateOrderText(orderDic);
 
@@ -63,7 +63,7 @@ namespace prileVex.Order
             try
             {
 
-                if (!whereDic.Keys.Contains("CorpID=")) { whereDic.Add("CorpID=", corpId); }
+                whereDic["CorpID="] = corpId;
                 string strWhere = Helper.ParshHelper.CreateWhereText(whereDic);
                 string strSql = string.Format("select top(1) * from [Orders] {0} ", strWhere);
                 DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, strSql);

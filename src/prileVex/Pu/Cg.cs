@@ -30,10 +30,7 @@ namespace prileVex.Pu
         {
             PageResponse response = new PageResponse();
             //SPLIT PAGE
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             if (!whereDic.Keys.Contains("OrderType="))
             {
                 whereDic.Add("OrderType=", 1);
@@ -91,10 +88,7 @@ namespace prileVex.Pu
             ViewResponse response = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 String whereText = ParshHelper.CreateWhereText(whereDic);
                 String sqlCmd = String.Format("select top(1) *   from [PuOrder] {0} ", whereText);
                 FileHelper.WriteFile("进入VIEW状态 cmdText=" + whereText);
@@ -550,10 +544,7 @@ namespace prileVex.Pu
         private PageResponse WhsInPage(Int32 pageIndex, Int32 pageSize, Int32 corpId, Dictionary<string, Object> whereDic, Dictionary<string, Object> orderDic)
         {
             PageResponse response = new PageResponse();
-            if(!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             String whereText = ParshHelper.CreateWhereText(whereDic);
             String orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == String.Empty)

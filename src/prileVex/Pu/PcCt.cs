@@ -19,10 +19,7 @@ namespace prileVex.Pu
         {
             PageResponse pr = new PageResponse();
 
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             if (!whereDic.Keys.Contains("OrderType="))
             {
                 whereDic.Add("OrderType=", 2);
@@ -96,10 +93,7 @@ namespace prileVex.Pu
             try
             {
                 //整理条件字典
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 //以post传来的参数做条件查询
                 string whereText = ParshHelper.CreateWhereText(whereDic);
 
@@ -576,10 +570,7 @@ namespace prileVex.Pu
             PageResponse pr = new PageResponse();
 
             //整理条件字典
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
 
             string whereText = ParshHelper.CreateWhereText(whereDic);
             string orderText = ParshHelper.CreateOrderText(orderDic);

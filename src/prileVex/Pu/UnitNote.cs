@@ -17,10 +17,7 @@ namespace prileVex.Pu
              Dictionary<string, object> orderDic)
         {
             PageResponse res = new PageResponse();
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             string whereText = ParshHelper.CreateWhereText(whereDic);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
@@ -238,10 +235,7 @@ namespace prileVex.Pu
             ViewResponse res = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string whereText = ParshHelper.CreateWhereText(whereDic);
                 string sql = string.Format("select top(1) * from [PuUnitNote] {0} ", whereText);
 

@@ -94,10 +94,7 @@ namespace prileVex.Sys
             ViewResponse response = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string strWhere = ParshHelper.CreateWhereText(whereDic);
                 string cmdText = string.Format("select top(1) * from [Corp] {0} ", strWhere);
                 FileHelper.WriteFile("cmdText=" + cmdText);

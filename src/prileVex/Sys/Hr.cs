@@ -81,10 +81,7 @@ namespace prileVex.Sys
             if (pageIndex <= 0)
                 rowStart = 1;
             int rowEnd = rowStart + pageSize - 1;
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             if (!whereDic.Keys.Contains("Annul="))
             {
                 whereDic.Add("Annul=", 0);
@@ -135,10 +132,7 @@ namespace prileVex.Sys
             ViewResponse response = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string strWhere = ParshHelper.CreateWhereText(whereDic);
                 string cmdText = string.Format("select top(1) * from [HrStaff] {0} ", strWhere);
                 DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);

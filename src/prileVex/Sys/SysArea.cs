@@ -466,10 +466,7 @@ namespace prileVex.Sys
         {
             var response = new PageResponse();
 
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             if (!whereDic.Keys.Contains("Deleted="))
             {
                 whereDic.Add("Deleted=", 0);
@@ -540,10 +537,7 @@ namespace prileVex.Sys
             var response = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
 
                 var whereText = ParshHelper.CreateWhereText(whereDic);
 
@@ -1046,10 +1040,7 @@ namespace prileVex.Sys
             var response = new ViewResponse();
 
 
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
 
             if (!whereDic.Keys.Contains("Deleted="))
             {

@@ -213,7 +213,7 @@ namespace prileVex.Sys
         {
             PageResponse response = new PageResponse();
             //“是否删除”
-            if (!whereDic.Keys.Contains("CorpID=")) { whereDic.Add("CorpID=", corpId); }
+            whereDic["CorpID="] = corpId;
             if (!whereDic.Keys.Contains("Deleted=")) { whereDic.Add("Deleted=", 0); }
             //生成sql语句的where字符串
             string whereText = ParshHelper.CreateWhereText(whereDic);
@@ -269,7 +269,7 @@ namespace prileVex.Sys
             ViewResponse response = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID=")) { whereDic.Add("CorpID=", corpId); }
+                whereDic["CorpID="] = corpId;
                 //生成sql语句的where字符串
                 string whereText = ParshHelper.CreateWhereText(whereDic);
                 //查询当前页的数据

@@ -16,7 +16,7 @@ namespace prileVex.Unit
         protected override PageResponse Page(int pageIndex, int pageSize, int corpId, Dictionary<string, object> whereDic, Dictionary<string, object> orderDic)
         {
             PageResponse pageResponse = new PageResponse();
-            if (!whereDic.Keys.Contains("CorpID=")) whereDic.Add("CorpID=", corpId);
+            whereDic["CorpID="] = corpId;
             string strWhere = ParshHelper.CreateWhereText(whereDic);
             string strOrder = ParshHelper.CreateOrderText(orderDic);
             if (strOrder == string.Empty) strOrder = "order by UnitID DESC";
@@ -57,7 +57,7 @@ namespace prileVex.Unit
             try
             {
                 //追加公司ID筛选
-                if (!whereDic.Keys.Contains("CorpID=")) whereDic.Add("CorpID=", corpId);
+                whereDic["CorpID="] = corpId;
 
                 string strWhere = ParshHelper.CreateWhereText(whereDic);
                 string sqlStr = string.Format(@"select top(1) * from [Unit] {0} ", strWhere);

@@ -23,10 +23,7 @@ namespace prileVex
         protected static QueryResponse Query(string cmdFormat, int corpId, Dictionary<string, object> whereDic, Dictionary<string, object> orderDic)
         {
             QueryResponse response = new QueryResponse();
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             string cmdText = string.Format(cmdFormat, ParshHelper.CreateWhereText(whereDic), ParshHelper.CreateOrderText(orderDic));
             FileHelper.WriteFile("SQL:" + cmdText);
             DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);

@@ -22,10 +22,7 @@ namespace prileVex.Pu
         {
             PageResponse r = new PageResponse();
 
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
 
             string whereStr = ParshHelper.CreateWhereText(whereDic);
             string orderStr = ParshHelper.CreateOrderText(orderDic);
@@ -295,10 +292,7 @@ namespace prileVex.Pu
             try
             {
 
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
 
 
                 string whereStr = ParshHelper.CreateWhereText(whereDic);

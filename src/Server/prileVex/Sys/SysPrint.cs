@@ -46,10 +46,7 @@ namespace prileVex.Sys
         protected override PageResponse Page(int pageIndex, int pageSize, int corpId, Dictionary<string, object> whereDic, Dictionary<string, object> orderDic)
         {
             PageResponse pageResponse = new PageResponse();
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             string strWhere = ParshHelper.CreateWhereText(whereDic);
             string strOrder = ParshHelper.CreateOrderText(orderDic);
             if (strOrder == string.Empty)
@@ -110,10 +107,7 @@ namespace prileVex.Sys
             ViewResponse viewResponse = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string strWhere = ParshHelper.CreateWhereText(whereDic);
                 string sql = string.Format(@"select top(1) * from [sysParameter] {0} ", strWhere);
                 DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql);

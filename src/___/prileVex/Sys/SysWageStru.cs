@@ -293,10 +293,7 @@ namespace prileVex.Sys
         {
             PageResponse pageResponse = new PageResponse();
 
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             if (!whereDic.Keys.Contains("Deleted="))
             {
                 whereDic.Add("Deleted=", 0);
@@ -358,10 +355,7 @@ namespace prileVex.Sys
             ViewResponse viewResponse = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string whereText = ParshHelper.CreateWhereText(whereDic);
 
                 string sql = string.Format("select top(1) * from [sysWageStru] {0} ", whereText);

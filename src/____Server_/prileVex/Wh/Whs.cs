@@ -281,10 +281,7 @@ namespace prileVex.Wh
             PageResponse response = new PageResponse();
            
             //where参数 条件:加入查询条件
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("[WhWhsDetail].CorpID=", corpId);
-            }
+            whereDic["[WhWhsDetail].CorpID="] = corpId;
             string whereString = ParshHelper.CreateWhereText(whereDic);
             //order by 子句
             string orderString = ParshHelper.CreateOrderText(orderDic);
@@ -360,10 +357,7 @@ namespace prileVex.Wh
             PageResponse response = new PageResponse();
            
             //where参数 条件:加入查询条件
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("[WhWhsDetail].CorpID=", corpId);
-            }
+            whereDic["[WhWhsDetail].CorpID="] = corpId;
             string whereString = ParshHelper.CreateWhereText(whereDic);
             //order by 子句
             string orderString = ParshHelper.CreateOrderText(orderDic);

@@ -27,10 +27,7 @@ namespace prileVex.Pd
             }
             int rowEnd = rowStart + pageSize - 1;
 
-            if (!(whereDic.Keys.Contains("CorpID=")))      //初始化的时候，都要加入CorpId 查询条件
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId; //初始化的时候，都要加入CorpId 查询条件
             string whereText = ParshHelper.CreateWhereText(whereDic);
 
             string orderText = ParshHelper.CreateOrderText(orderDic);
@@ -92,10 +89,7 @@ namespace prileVex.Pd
             ViewResponse serviceReponse = new ViewResponse();
             try
             {
-                if (!(whereDic.Keys.Contains("CorpID=")))      //初始化的时候，都要加入CorpId 查询条件
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId; //初始化的时候，都要加入CorpId 查询条件
 
                 string whereText = ParshHelper.CreateWhereText(whereDic);
 
@@ -461,10 +455,7 @@ namespace prileVex.Pd
             }
             int rowEnd = rowStart + pageSize - 1;
 
-            if (!(whereDic.Keys.Contains("CorpID=")))      //初始化的时候，都要加入CorpId 查询条件
-            {
-                whereDic.Add("[CorpID]=", corpId);
-            }
+            whereDic["[CorpID]="] = corpId; //初始化的时候，都要加入CorpId 查询条件
 
             if (!(whereDic.Keys.Contains("PlanChk=")))
             {

@@ -17,10 +17,7 @@ namespace prileVex.Pu
         {
             PageResponse pageResponse = new PageResponse();
 
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             if (!whereDic.Keys.Contains("Deleted="))
             {
                 whereDic.Add("Deleted=", 0);
@@ -85,10 +82,7 @@ namespace prileVex.Pu
             ViewResponse viewResponse = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
 
                 string whereText = ParshHelper.CreateWhereText(whereDic);
                 string cmdText = string.Format("select top(1) *  from [PuUnit] {0} ", whereText);

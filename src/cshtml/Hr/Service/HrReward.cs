@@ -31,10 +31,7 @@ namespace prileVex.Hr
         {
             PageResponse pr = new PageResponse();
             Console.WriteLine("读开始");
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("[HrReward].CorpID=", corpId);
-            }
+            whereDic["[HrReward].CorpID="] = corpId;
             string whereText = ParshHelper.CreateWhereText(whereDic);
             string orderText = ParshHelper.CreateOrderText(orderDic);
 
@@ -346,10 +343,7 @@ namespace prileVex.Hr
             ViewResponse vr = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string whereText = ParshHelper.CreateWhereText(whereDic);
 
                 string cmdText = string.Format("select top(1) * from [HrReward] {0} ", whereText);

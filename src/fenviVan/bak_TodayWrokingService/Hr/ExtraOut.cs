@@ -41,10 +41,7 @@ namespace prileVex.Hr
 
 
             //当whereDic中不包含CorpID时，添加corpId和加班记录状态过滤
-            if (!(whereDic.Keys.Contains("CorpID=")))
-            {
-                whereDic.Add("[HrExtra].CorpID=", corpId);
-            }
+            whereDic["[HrExtra].CorpID="] = corpId;
             if (!(whereDic.Keys.Contains("ExtraType=")))
             {
                 whereDic.Add("[HrExtra].ExtraType=", 2);
@@ -113,10 +110,7 @@ namespace prileVex.Hr
             ViewResponse response = new ViewResponse();
             try
             {
-                if (!(whereDic.Keys.Contains("CorpID=")))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string strWhereAnd = ParshHelper.CreateWhereText(whereDic);
                 string sqlSelect = string.Format(@"select top(1) * from [HrExtra] {0} ",
                     strWhereAnd);

@@ -25,10 +25,7 @@ namespace prileVex.Unit
             ///默认加工的必然条件
            
             //where
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             string strWhere = prileVex.Helper.ParshHelper.CreateWhereText(whereDic);
 
             //order
@@ -76,10 +73,7 @@ namespace prileVex.Unit
             try
             {
                 //where
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string strWhere = prileVex.Helper.ParshHelper.CreateWhereText(whereDic);
                 string strSql = string.Format("select top(1) * from [Unit] {0} ", strWhere);
                 DataTable dt= prileVex.Helper.DbHelper.ExecuteDataTable(Global.ConnStr,strSql, new SqlParameter[0]);

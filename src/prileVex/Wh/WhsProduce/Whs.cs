@@ -190,10 +190,7 @@ namespace prileVex.Wh
             }
             int rowEnd = rowStart + pageSize - 1;
 
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             String whereText = ParshHelper.CreateWhereText(whereDic);        
             String orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == String.Empty)
@@ -324,10 +321,7 @@ namespace prileVex.Wh
             ViewResponse response = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 String whereText = ParshHelper.CreateWhereText(whereDic);              
                 FileHelper.WriteFile(" viewWhs开始whereText =" + whereText);
                 String viewSql = String.Format("select top(1) * from [WhWhs] {0} ",

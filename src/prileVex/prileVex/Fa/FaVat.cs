@@ -88,10 +88,7 @@ namespace prileVex.Fa
         {
             //处理分页
             PageResponse response = new PageResponse();
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             String where = ParshHelper.CreateWhereText(whereDic);
             String orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
@@ -155,10 +152,7 @@ namespace prileVex.Fa
             ViewResponse response = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string where = ParshHelper.CreateWhereText(whereDic);
 
                 string sql = string.Format("select top(1) * from [FAVat] {0} ", where);

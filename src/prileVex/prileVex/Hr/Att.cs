@@ -34,10 +34,7 @@ namespace prileVex.Hr
             }
             int rowEnd = rowStart + pageSize - 1;
             //判断传过来的条件数组有没有附加CorpId条件，没有则附上
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("HrAtt.CorpID=", corpId);
-            }
+            whereDic["HrAtt.CorpID="] = corpId;
             string strWhere = ParshHelper.CreateWhereText(whereDic);
             string strOrder = ParshHelper.CreateOrderText(orderDic);
 
@@ -99,10 +96,7 @@ namespace prileVex.Hr
             ViewResponse response = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string whereSql = ParshHelper.CreateWhereText(whereDic);
                 string sql = string.Format(
                     @"select top(1) * from [HrAtt] {0} ", whereSql);

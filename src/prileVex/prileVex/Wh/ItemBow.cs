@@ -33,10 +33,7 @@ namespace prileVex.Wh
         {
             PageResponse basePageRes = new PageResponse();
             //如果过滤条件中没有 添加CorpID 防止某租户读取到其他租户的未授权数据
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             string dynamic_whereStr = ParshHelper.CreateWhereText(whereDic);
             string dynamic_orderStr = ParshHelper.CreateOrderText(orderDic);
             if (dynamic_orderStr == String.Empty)

@@ -27,10 +27,7 @@ namespace prileVex.Sa
         {
             PageResponse pageResponse = new PageResponse();
 
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
 
             if (!whereDic.Keys.Contains("OrderType="))
             {
@@ -102,10 +99,7 @@ namespace prileVex.Sa
             try
             {
 
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
 
                 string whereStr = ParshHelper.CreateWhereText(whereDic);
 
@@ -766,10 +760,7 @@ namespace prileVex.Sa
 
 
 
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
 
             string whereStr = ParshHelper.CreateWhereText(whereDic);
 

@@ -15,10 +15,7 @@ namespace prileVex.Order
         protected override Helper.PageResponse Page(int pageIndex, int pageSize, int corpId, Dictionary<string, object> whereDic, Dictionary<string, object> orderDic)
         {
             Helper.PageResponse pageResponse = new Helper.PageResponse();
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             String strWhere = Helper.ParshHelper.CreateWhereText(whereDic);
 
             String strOrder = Helper.ParshHelper.CreateOrderText(orderDic);
@@ -64,10 +61,7 @@ namespace prileVex.Order
             Helper.ViewResponse viewResponse = new Helper.ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 String strWhere = Helper.ParshHelper.CreateWhereText(whereDic);
 
 

@@ -16,10 +16,7 @@ namespace prileVex.Order
         {
             Helper.PageResponse pageResponse = new Helper.PageResponse();
 
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             String strWhere = Helper.ParshHelper.CreateWhereText(whereDic);
 
             String strOrder = Helper.ParshHelper.CreateOrderText(orderDic);
@@ -65,10 +62,7 @@ namespace prileVex.Order
             Helper.ViewResponse viewResponse = new Helper.ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 String strWhere = Helper.ParshHelper.CreateWhereText(whereDic);
 
 

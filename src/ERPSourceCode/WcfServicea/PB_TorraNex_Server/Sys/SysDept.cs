@@ -286,10 +286,7 @@ namespace prileVex.Sys
         protected override PageResponse Page(int pageIndex, int pageSize, int corpId, Dictionary<string, object> whereDic, Dictionary<string, object> orderDic)
         {
             PageResponse response = new PageResponse();
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             if (!whereDic.Keys.Contains("Deleted="))
             {
                 whereDic.Add("Deleted=", 0);
@@ -344,10 +341,7 @@ namespace prileVex.Sys
             ViewResponse response = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                string where = ParshHelper.CreateWhereText(whereDic);
                String sql = String.Format("select top(1) * from [sysDept] {0} ", where);
                 DataTable tb = DbHelper.ExecuteDataTable(Global.ConnStr, sql);

@@ -36,10 +36,7 @@ namespace prileVex.Hr
             try
             {
 
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("[HrStaffLinker].CorpID=", corpId);
-                }
+                whereDic["[HrStaffLinker].CorpID="] = corpId;
                 //生成where条件 ,以and开始
 
                 string where = ParshHelper.CreateWhereText(whereDic);
@@ -120,10 +117,7 @@ namespace prileVex.Hr
             try
             {
                 //生成where条件 ,以and开始 
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string where = ParshHelper.CreateWhereText(whereDic);
                 //生成sql
                 string sql = string.Format("select top(1) * from [HrStaffLinker] {0} ", where);

@@ -25,10 +25,7 @@ namespace prileVex.Sa
         {
             PageResponse pageRes = new PageResponse();
             //将系统变量加入到dic
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             if (!whereDic.Keys.Contains("Deleted="))
             {
                 whereDic.Add("Deleted=", 0);
@@ -102,10 +99,7 @@ namespace prileVex.Sa
             try
             {
                 //将系统变量加入到dic
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 if (!whereDic.Keys.Contains("Deleted="))
                 {
                     whereDic.Add("Deleted=", 0);

@@ -14,10 +14,7 @@ namespace prileVex.Pu
         protected override PageResponse Page(int pageIndex, int pageSize, int corpId, Dictionary<string, object> whereDic, Dictionary<string, object> orderDic)
         {
             PageResponse result = new PageResponse();
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             string whereText = ParshHelper.CreateWhereText(whereDic);
             string orderText = ParshHelper.CreateOrderText(orderDic);
 
@@ -231,10 +228,7 @@ namespace prileVex.Pu
             try
             {
                 //必须添加公司ID条件
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string whereText = ParshHelper.CreateWhereText(whereDic);
                 string sql = string.Format("select top(1) * from [PuUnitAddr] {0} ", whereText);
                 DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql);

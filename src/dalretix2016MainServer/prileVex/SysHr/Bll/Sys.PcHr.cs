@@ -21,10 +21,7 @@ namespace prileVex.Sys
             int startIndex = pageSize * (pageIndex - 1) + 1;
             if (pageIndex <= 0) startIndex = 1;
             int endIndex = startIndex + pageSize -1;
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             if (!whereDic.Keys.Contains("Annul="))
             {
                 whereDic.Add("Annul=", 0);
@@ -69,10 +66,7 @@ namespace prileVex.Sys
             ViewResponse response = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string where = ParshHelper.CreateWhereText(whereDic);
                 string sqlCmd = string.Format("select top(1) * from [HrStaff] {0} ", where);
                 DataTable data = DbHelper.ExecuteDataTable(Global.ConnStr, sqlCmd);

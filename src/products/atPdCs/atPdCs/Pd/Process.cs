@@ -30,10 +30,7 @@ namespace prileVex.Pd
             }
             int rowEnd = rowStart + pageSize - 1;
 
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             if (!whereDic.Keys.Contains("ProcessType="))
             {
                 whereDic.Add("[ProcessType]=", processType);
@@ -261,10 +258,7 @@ namespace prileVex.Pd
             try
             {
 
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string strWhere = ParshHelper.CreateWhereText(whereDic);
 
                 string countSql = string.Format("select top(1) * from [PdProcess] {0} ", strWhere);
@@ -363,10 +357,7 @@ namespace prileVex.Pd
 
 
 
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("[CorpID]=", corpId);
-            }
+            whereDic["[CorpID]="] = corpId;
             string strWhere = ParshHelper.CreateWhereText(whereDic);
             string strOrder = ParshHelper.CreateOrderText(orderDic);
             if (strOrder == string.Empty)

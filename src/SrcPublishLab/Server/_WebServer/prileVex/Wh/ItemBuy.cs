@@ -37,10 +37,7 @@ namespace prileVex.Wh
             if (pageIndex <= 0) startRow = 1;
             int endRow = startRow + pageSize - 1;
 
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             if (!whereDic.Keys.Contains("Annul") && !whereDic.Keys.Contains("Annul="))
             {
                 whereDic.Add("Annul=", 0);
@@ -228,10 +225,7 @@ namespace prileVex.Wh
             try
             {
 
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string whereText = ParshHelper.CreateWhereText(whereDic);
 
                 string cmdText = string.Format("select top(1) * from [WhItem] {0} ", whereText);

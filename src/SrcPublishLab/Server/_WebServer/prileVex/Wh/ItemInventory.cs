@@ -62,10 +62,7 @@ namespace prileVex.Wh
             PageResponse response = new PageResponse();
 
             //ROW_NUMBER() OVER
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
 
             string whereText = ParshHelper.CreateWhereText(whereDic);
             string orderText = ParshHelper.CreateOrderText(orderDic);
@@ -121,10 +118,7 @@ namespace prileVex.Wh
             ViewResponse result = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string whereText = ParshHelper.CreateWhereText(whereDic);
 
                 string cmdText = string.Format("select InventoryDate,InventoryNum,InventoryChk,InventoryAbout,DepotID,InventoryID  from [WhItemInventory] {0} ", whereText);

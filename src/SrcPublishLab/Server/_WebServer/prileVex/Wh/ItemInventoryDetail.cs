@@ -62,10 +62,7 @@ namespace prileVex.Wh
             if (pageIndex <= 0) startRow = 1;
             int endRow = startRow + pageSize - 1;
 
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
 
             string whereText = ParshHelper.CreateWhereText(whereDic);
             string orderText = ParshHelper.CreateOrderText(orderDic);
@@ -224,10 +221,7 @@ namespace prileVex.Wh
             ViewResponse result = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string whereText = ParshHelper.CreateWhereText(whereDic);
 
                 string cmdText = string.Format("select top(1) * from [WhItemInventoryDetail] {0} ", whereText);

@@ -270,10 +270,7 @@ namespace prileVex.Sys
             int end = pageSize <= 0 ? int.MaxValue : start + pageSize - 1;//结束记录数  
 
             //自动添加“CorpID=”和“Deleted=”查询条件
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
 
             if (!whereDic.Keys.Contains("Deleted="))
             {
@@ -345,10 +342,7 @@ namespace prileVex.Sys
             {
 
                 //自动添加 CorpID= 查询条件
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string whereText = ParshHelper.CreateWhereText(whereDic);
 
                 string commandText = String.Format("select top(1) * from [sysExtraTag] {0} ", whereText);

@@ -16,10 +16,7 @@ namespace prileVex.Wh
         {
             PageResponse pageResponse = new PageResponse();
 
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("[WhItemInventoryDetail].CorpID=", corpId);
-            }
+            whereDic["[WhItemInventoryDetail].CorpID="] = corpId;
             string whereText = ParshHelper.CreateWhereText(whereDic);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
@@ -203,10 +200,7 @@ namespace prileVex.Wh
             ViewResponse viewResponse = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string whereText = ParshHelper.CreateWhereText(whereDic);
                 string sql = string.Format("select top(1) * from [WhItemInventoryDetail] {0} ", whereText);
 

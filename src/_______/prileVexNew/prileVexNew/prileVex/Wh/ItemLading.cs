@@ -54,10 +54,7 @@ namespace prileVex.Wh
             }
 
             int end = start + pageSize - 1;
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             if (!whereDic.Keys.Contains("Annul="))
             {
                 whereDic.Add("Annul=", 0);
@@ -227,10 +224,7 @@ namespace prileVex.Wh
             ViewResponse viewResponse = new ViewResponse();
             try
             {
-                if (!whereDic.Keys.Contains("CorpID="))
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string whereText = ParshHelper.CreateWhereText(whereDic);
                 string sql = string.Format("select top(1) * from [WhItem] {0} ", whereText);
 

@@ -19,10 +19,7 @@ namespace prileVex.Hr
             try
             {
              
-                if (whereDic.Keys.Contains("CorpID=") == false)
-                {
-                    whereDic.Add("[HrStaffPost].CorpID=", corpId);
-                }
+                whereDic["[HrStaffPost].CorpID="] = corpId;
                 if (whereDic.Keys.Contains("[HrStaff].HrID=") == false)
                 {
                     whereDic.Add("[HrStaff].HrID=", "[HrStaffPost].HrID");
@@ -84,10 +81,7 @@ namespace prileVex.Hr
             ViewResponse viewResponse = new ViewResponse();
             try
             {
-                if (whereDic.Keys.Contains("CorpID=") == false)
-                {
-                    whereDic.Add("CorpID=", corpId);
-                }
+                whereDic["CorpID="] = corpId;
                 string where = ParshHelper.CreateWhereText(whereDic);
 
                 string sqlText = string.Format("select top(1) * from [HrStaffPost] {0} ", where);

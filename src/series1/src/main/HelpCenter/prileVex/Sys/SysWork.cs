@@ -231,10 +231,7 @@ namespace prileVex.Sys
             //结束行
             int rowEnd = rowStart + pageSize - 1;
 
-            if (!whereDic.Keys.Contains("CorpID="))
-            {
-                whereDic.Add("CorpID=", corpId);
-            }
+            whereDic["CorpID="] = corpId;
             if (!whereDic.Keys.Contains("Deleted="))
             {
                 whereDic.Add("Deleted=", 0);
