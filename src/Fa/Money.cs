@@ -654,10 +654,8 @@ namespace prileVex.Fa
                     }
                     
                     SqlParameter[] parms = new SqlParameter[] { new SqlParameter("@CorpID", corpId) };
-                    string sqlQuery = "select AutoFK from [Corp] where CorpId=@CorpId";
+                    string sqlQuery = "update [Corp] set AutoFK=AutoFK+1 output deleted.AutoFK where CorpId=@CorpId";
                     int AutoFK = 1 + DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlQuery, parms);
-                    sqlQuery = string.Format("update [Corp] set AutoFK={0} where  CorpID=@CorpID", AutoFK);
-                    DbHelper.ExecuteNonQuery(Global.ConnStr, sqlQuery, parms);
 
                     //////////////////////////////////
                     string AutoFKStr = Convert.ToString(AutoFK);
@@ -739,10 +737,8 @@ namespace prileVex.Fa
                 else
                 {
                     SqlParameter[] parms = new SqlParameter[] { new SqlParameter("@CorpID", corpId) };
-                    string sqlQuery = "select AutoSK from [Corp] where CorpId=@CorpId";
+                    string sqlQuery = "update [Corp] set AutoSK=AutoSK+1 output deleted.AutoSK where CorpId=@CorpId";
                     int AutoSK = 1 + DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlQuery, parms);
-                    sqlQuery = string.Format("update [Corp] set AutoSK={0} where  CorpID=@CorpID", AutoSK);
-                    DbHelper.ExecuteNonQuery(Global.ConnStr, sqlQuery, parms);
 
                     //////////////////////////////////
                     string AutoSKStr = Convert.ToString(AutoSK);
@@ -1359,10 +1355,8 @@ namespace prileVex.Fa
                 }
 
                 SqlParameter[] parms = new SqlParameter[] { new SqlParameter("@CorpID", corpId) };
-                string sqlQuery2 = "select AutoZZ from [Corp] where CorpId=@CorpId";
+                string sqlQuery2 = "update [Corp] set AutoZZ=AutoZZ+1 output deleted.AutoZZ where CorpId=@CorpId";
                 int AutoZZ = 1 + DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlQuery2, parms);
-                sqlQuery2 = string.Format("update [Corp] set AutoZZ={0} where  CorpID=@CorpID", AutoZZ);
-                DbHelper.ExecuteNonQuery(Global.ConnStr, sqlQuery2, parms);
 
                 //////////////////////////////////
                 string AutoZZStr = Convert.ToString(AutoZZ);
@@ -1731,10 +1725,8 @@ namespace prileVex.Fa
                     }
                     
                     SqlParameter[] parms = new SqlParameter[] { new SqlParameter("@CorpID", corpId) };
-                    string sqlQuery = "select AutoFK from [Corp] where CorpId=@CorpId";
+                    string sqlQuery = "update [Corp] set AutoFK=AutoFK+1 output deleted.AutoFK where CorpId=@CorpId";
                     int AutoFK = 1 + DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlQuery, parms);
-                    sqlQuery = string.Format("update [Corp] set AutoFK={0} where  CorpID=@CorpID", AutoFK);
-                    DbHelper.ExecuteNonQuery(Global.ConnStr, sqlQuery, parms);
 
                     //////////////////////////////////
                     string AutoFKStr = Convert.ToString(AutoFK);
@@ -1813,10 +1805,8 @@ namespace prileVex.Fa
                 else
                 {
                     SqlParameter[] parms = new SqlParameter[] { new SqlParameter("@CorpID", corpId) };
-                    string sqlQuery = "select AutoSK from [Corp] where CorpId=@CorpId";
+                    string sqlQuery = "update [Corp] set AutoSK=AutoSK+1 output deleted.AutoSK where CorpId=@CorpId";
                     int AutoSK = 1 + DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlQuery, parms);
-                    sqlQuery = string.Format("update [Corp] set AutoSK={0} where  CorpID=@CorpID", AutoSK);
-                    DbHelper.ExecuteNonQuery(Global.ConnStr, sqlQuery, parms);
 
                     //////////////////////////////////
                     string AutoSKStr = Convert.ToString(AutoSK);

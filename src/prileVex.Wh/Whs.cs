@@ -247,10 +247,8 @@ namespace prileVex.Wh
 
 				//获取单号
 				SqlParameter[] parameters = new SqlParameter[] { new SqlParameter("@CorpID", corpId) };
-				string stringSql = "select AutoCK from [Corp] where CorpId=@CorpId";
+				string stringSql = "update [Corp] set AutoCK=AutoCK+1 output deleted.AutoCK where CorpId=@CorpId";
 				int autoRK = DbHelper.ExecuteScalar<int>(Global.ConnStr, stringSql, parameters);
-				stringSql = string.Format("update [Corp] set AutoCK={0} where  CorpID=@CorpID", autoRK + 1);
-				DbHelper.ExecuteNonQuery(Global.ConnStr, stringSql, parameters);
 				string whsNum = Convert.ToString(autoRK + 1);
 				whsNum = "000000" + whsNum;
 				whsNum = whsNum.Substring(whsNum.Length - 6, 6);
@@ -391,10 +389,8 @@ namespace prileVex.Wh
 
 				//获取单号
 				SqlParameter[] parameters = new SqlParameter[] { new SqlParameter("@CorpID", corpId) };
-				string stringSql = "select AutoRK from [Corp] where CorpId=@CorpId";
+				string stringSql = "update [Corp] set AutoRK=AutoRK+1 output deleted.AutoRK where CorpId=@CorpId";
 				int autoRK = DbHelper.ExecuteScalar<int>(Global.ConnStr, stringSql, parameters);
-				stringSql = string.Format("update [Corp] set AutoRK={0} where  CorpID=@CorpID", autoRK + 1);
-				DbHelper.ExecuteNonQuery(Global.ConnStr, stringSql, parameters);
 				string whsNum = Convert.ToString(autoRK + 1);
 				whsNum = "000000" + whsNum;
 				whsNum = whsNum.Substring(whsNum.Length - 6, 6);

@@ -263,10 +263,8 @@ namespace prileVex.Pu
                 SqlParameter[] splineID ={
 			    new SqlParameter("@CorpID",corpId)			    		                               		   
 		        };
-                string sqlCmd = "select AutoCG from [Corp] where CorpId=@CorpId";
+                string sqlCmd = "update [Corp] set AutoCG=AutoCG+1 output deleted.AutoCG where CorpId=@CorpId";
                 Int32 OrderNumTemp = DbHelper.ExecuteScalar<Int32>(Global.ConnStr, sqlCmd, splineID);
-                sqlCmd = String.Format("update [Corp] set AutoCG={0} where  CorpID=@CorpID", OrderNumTemp + 1);
-                DbHelper.ExecuteNonQuery(Global.ConnStr, sqlCmd, splineID);
                 string ID;
                 ID = System.Convert.ToString(OrderNumTemp + 1);
                 int intcount;

@@ -283,12 +283,9 @@ namespace prileVex.Wh
                 {
                     new SqlParameter("@CorpID",corpId)
                 };
-                string sqlChk_ChkDictionary = "select AutoRK from [Corp] where CorpId=@CorpId";
+                string sqlChk_ChkDictionary = "update [Corp] set AutoRK=AutoRK+1 output deleted.AutoRK where CorpId=@CorpId";
                 int WhWhsXtRkId = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlChk_ChkDictionary, parameters_ChkDictionary);
 
-                sqlChk_ChkDictionary = string.Format(@"update [Corp] set AutoRK={0} where  CorpID=@CorpID",
-                           (WhWhsXtRkId + 1));
-                DbHelper.ExecuteNonQuery(Global.ConnStr, sqlChk_ChkDictionary, parameters_ChkDictionary);
 
                 string maxskey = Convert.ToString(WhWhsXtRkId + 1);
                 maxskey = "000000" + maxskey;
@@ -486,12 +483,9 @@ namespace prileVex.Wh
                 {
                     new SqlParameter("@CorpID",corpId)
                 };
-                string sqlChk_ChkDictionary = "select AutoRK from [Corp] where CorpId=@CorpId";
+                string sqlChk_ChkDictionary = "update [Corp] set AutoRK=AutoRK+1 output deleted.AutoRK where CorpId=@CorpId";
                 int WhWhsCgRkId = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlChk_ChkDictionary, parameters_ChkDictionary);
 
-                sqlChk_ChkDictionary = string.Format(@"update [Corp] set AutoRK={0} where  CorpID=@CorpID",
-                           (WhWhsCgRkId + 1));
-                DbHelper.ExecuteNonQuery(Global.ConnStr, sqlChk_ChkDictionary, parameters_ChkDictionary);
 
                 string maxskey = Convert.ToString(WhWhsCgRkId + 1);
                 maxskey = "000000" + maxskey;

@@ -277,10 +277,8 @@ namespace prileVex.Wh
                 //------------读取自动生成计划编码 ------------------------
                 SqlParameter[] cmdPa = new SqlParameter[]{
                   new SqlParameter("@CorpID", corpId)};
-                string cmdTextSyn = "select AutoPD from [Corp] where CorpId=@CorpId";
+                string cmdTextSyn = "update [Corp] set AutoPD=AutoPD+1 output deleted.AutoPD where CorpId=@CorpId";
                 int AutoPD = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdTextSyn, cmdPa);
-                cmdTextSyn = string.Format("update [Corp] set AutoPD={0} where  CorpID=@CorpID", AutoPD + 1);
-                DbHelper.ExecuteNonQuery(Global.ConnStr, cmdTextSyn, cmdPa);
                 string strAutoPD = Convert.ToString(AutoPD + 1);
                 for (int k = strAutoPD.Length; k < 5; k++)
                 {
