@@ -870,7 +870,6 @@ namespace prileVex.Fa
                 new SqlParameter("@CorpID",corpId)
                  };
                     strSql = "delete  from [FaMoney]   where MoneyID=@MoneyID and CorpID=@CorpID ";
-                    DbHelper.ExecuteScalar<int>(Global.ConnStr, strSql, parms);
                     if (DbHelper.ExecuteNonQuery(Global.ConnStr, strSql, parms) >= 0)
                     {
                         //更新状态
@@ -909,7 +908,6 @@ namespace prileVex.Fa
                 new SqlParameter("@CorpID",corpId)
                  };
                     strSql = "delete  from [FaMoney]   where MoneyID=@MoneyID and CorpID=@CorpID ";
-                    DbHelper.ExecuteScalar<int>(Global.ConnStr, strSql, parms);
                     if (DbHelper.ExecuteNonQuery(Global.ConnStr, strSql, parms) >= 0)
                     {
                         //更新状态
@@ -950,7 +948,6 @@ namespace prileVex.Fa
                 new SqlParameter("@CorpID",corpId)
                  };
                     strSql = "delete  from [FaMoney]   where MoneyID=@MoneyID and CorpID=@CorpID ";
-                    DbHelper.ExecuteScalar<int>(Global.ConnStr, strSql, parms);
                     if (DbHelper.ExecuteNonQuery(Global.ConnStr, strSql, parms) >= 0)
                     {
                         //更新状态
@@ -989,7 +986,6 @@ namespace prileVex.Fa
                 new SqlParameter("@CorpID",corpId)
                  };
                     strSql = "delete  from [FaMoney]   where MoneyID=@MoneyID and CorpID=@CorpID ";
-                    DbHelper.ExecuteScalar<int>(Global.ConnStr, strSql, parms);
                     if (DbHelper.ExecuteNonQuery(Global.ConnStr, strSql, parms) >= 0)
                     {
                         //更新状态
@@ -1052,7 +1048,6 @@ namespace prileVex.Fa
                     stateSysAccountValue(AnotherAccountID, -AnotherMoneyIn, -AnotherMoneyOut, corpId);
 
                     strSql = "delete  from [FaMoney]   where MoneyNum=@MoneyNum and CorpID=@CorpID ";
-                    DbHelper.ExecuteScalar<int>(Global.ConnStr, strSql, parms);
                     if (DbHelper.ExecuteNonQuery(Global.ConnStr, strSql, parms) >= 0)
                     {
 

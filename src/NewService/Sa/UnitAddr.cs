@@ -197,7 +197,6 @@ namespace prileVex.Sa
                 prams[1] = new SqlParameter("@CorpID", corpId);
 
                 string sql = " delete  from [SaUnitAddr]   where AddrID=@AddrID and CorpID=@CorpID ";
-                var x = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, prams);
                 int rowNum = DbHelper.ExecuteNonQuery(Global.ConnStr, sql, prams);
                 if (rowNum >= 0)
                 {

@@ -213,7 +213,6 @@ namespace prileVex.Wh
                          new SqlParameter("@DetailID",tmpID),new SqlParameter("@CorpID",corpId)
                      };
                      string SqlText = "delete  from [WhWhsDetail]   where DetailID=@DetailID and CorpID=@CorpID ";
-                     int count  = DbHelper.ExecuteScalar<int>(Global.ConnStr, SqlText, parms);
                      if (DbHelper.ExecuteNonQuery(Global.ConnStr, SqlText, parms) >= 0)
                      {
                          res.message = "已执行删除操作。";

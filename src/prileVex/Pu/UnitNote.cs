@@ -209,7 +209,6 @@ namespace prileVex.Pu
                 param[0] = new SqlParameter("@NoteID", NoteID);
                 param[1] = new SqlParameter("@CorpID", corpId);
                 string sql = "delete  from [PuUnitNote]   where NoteID=@NoteID and CorpID=@CorpID ";
-                DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, param);
                 if (DbHelper.ExecuteNonQuery(Global.ConnStr, sql, param) >= 0)
                 {
                     res.message = "已执行删除操作。";

@@ -246,7 +246,6 @@ namespace prileVex.Pu
 
                 string strSql = @"delete  from [PuUnitLinker]   where LinkerID=@LinkerID and CorpID=@CorpID ";
 
-                int obj2 = DbHelper.ExecuteScalar<int>(Global.ConnStr, strSql, arPara);
                 int row = DbHelper.ExecuteNonQuery(Global.ConnStr, strSql, arPara);
                 if (row >= 0)
                 {

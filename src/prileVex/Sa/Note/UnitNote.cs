@@ -196,7 +196,6 @@ namespace prileVex.Sa
 
                 string sql = @"delete  from [SaUnitNote]   where NoteID=@NoteID and CorpID=@CorpID ";
                 int excuteRowCount = 0;
-                DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, parameters);
                 excuteRowCount = DbHelper.ExecuteNonQuery(Global.ConnStr, sql, parameters);
                 if (excuteRowCount >= 0)
                 {

@@ -342,7 +342,6 @@ namespace prileVex.Fa
                                 new SqlParameter("@CorpID",corpId)
                                 };
               sql = "delete  from [FaVat]   where VatID=@VatID and CorpID=@CorpID ";
-              DbHelper.ExecuteScalar<Int32>(Global.ConnStr, sql, p);
               if (DbHelper.ExecuteNonQuery(Global.ConnStr, sql, p) >= 0)
               {
                   stateSaPuOrder_Vat(linkNum, -vatOut, -vatIn, corpId);

@@ -189,7 +189,6 @@ namespace prileVex.Pu
                             new SqlParameter("@CorpID",corpId)
                         };
                 string sql = "delete  from [PuUnitAddr]   where AddrID=@AddrID and CorpID=@CorpID ";
-                DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, parameters);
                 if (DbHelper.ExecuteNonQuery(Global.ConnStr, sql, parameters) >= 0)
                 {
                     result.message = "已执行删除操作。";

@@ -173,7 +173,6 @@ namespace prileVex.Wh
                  string sql = "delete  from [WhItemInventoryDetail]   " +
                      "where DetailID=@DetailID and CorpID=@CorpID ";
 
-                 DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, paras);
                  if (DbHelper.ExecuteNonQuery(Global.ConnStr, sql, paras) >= 0)
                  {
                      response.message = "已执行删除操作。";
