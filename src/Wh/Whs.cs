@@ -77,7 +77,7 @@ namespace prileVex.Wh
                 else
                 {
                     editResponse.message = "新增失败，没有找到对应数据";
-                    editResponse.statusCode = "ok";
+                    editResponse.statusCode = "error";
                 }
             }
             catch (Exception ee)

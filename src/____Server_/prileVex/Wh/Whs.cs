@@ -597,7 +597,7 @@ namespace prileVex.Wh
                 else 
                 {
                     response.message = "新增失败，没有找到对应数据";
-                    response.statusCode = "ok";
+                    response.statusCode = "error";
                 
                 }
                

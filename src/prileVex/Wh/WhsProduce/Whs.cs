@@ -561,7 +561,7 @@ namespace prileVex.Wh
                 else
                 {                   
                     response.message = "新增失败，没有找到对应数据";
-                    response.statusCode = "ok";
+                    response.statusCode = "error";
                 }
             }
             catch (Exception ex)
