@@ -380,6 +380,11 @@ namespace Server.Tests
             // within the balance it passes; a receipt is never checked
             Ok(Edit("FA_MONEY_ADD", HrMoney(HrFk, book, from, 50), corp));
             Ok(Edit("FA_MONEY_ADD", HrMoney(HrSk, book, to, 500), corp));
+            // a transfer's edit is checked by what it adds, not by its whole amount
+            int third = Account(0, corp);
+            Ok(Edit("FA_MONEY_ADDZZ", new { AccountOutID = to, AccountInID = third, MoneyDate = "2026-12-03", MoneyAbout = tag, MoneyIn = 400, MoneyType = Zz, UserAdd = "t" }, corp));
+            string[] zz = Fx.Sql($"select MoneyID,MoneyNum from FaMoney where AccountID={to} and MoneyOut>0").Split('\t');
+            Ok(Edit("FA_MONEY_EDITZZ", new { MoneyID = int.Parse(zz[0]), MoneyNum = zz[1], AccountOutID = to, AccountInID = third, MoneyDate = "2026-12-04", MoneyAbout = tag, MoneyIn = 0, MoneyOut = 400 }, corp));
 
             // allowed: the same payment goes through and the balance goes below zero
             Corp(corp, negative: 1);

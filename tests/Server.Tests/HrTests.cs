@@ -184,6 +184,10 @@ namespace Server.Tests
 
             Assert.Equal("ok", (string)Edit("HR_ATT_EDIT", Att(hr, 0, new { AttID = attId, iExtraIn = 2 }))["statusCode"]);
             Assert.Equal("1.0000\t0\t0\t2.0000", Wage(hr, "WageDay,WageLateTime,WageLateNum,WageExtraInHour"));
+            // moved to April, the record leaves March's wage and joins April's
+            Assert.Equal("ok", (string)Edit("HR_ATT_EDIT", Att(hr, 0, new { AttID = attId, iExtraIn = 2, AttDate = "2026-04-02 00:00:00" }))["statusCode"]);
+            Assert.Equal("0.0000\t0\t0\t0.0000", Wage(hr, "WageDay,WageLateTime,WageLateNum,WageExtraInHour"));
+            Assert.Equal("1.0000\t2.0000", Fx.Sql($"select WageDay,WageExtraInHour from HrWage where HrID={hr} and iYear=2026 and iMonth=4"));
             Assert.Equal("ok", (string)Edit("HR_ATT_DELETE", new { AttID = attId })["statusCode"]);
             Assert.Equal("0.0000\t0\t0\t0.0000", Wage(hr, "WageDay,WageLateTime,WageLateNum,WageExtraInHour"));
             Assert.Empty(Page("HR_ATT_PAGE", new Dictionary<string, string> { ["HrID="] = hr.ToString() }));
@@ -219,6 +223,18 @@ namespace Server.Tests
             Assert.Equal("ok", (string)Edit("HR_EXTRAIN_DELETE", new { ExtraID = id })["statusCode"]);
             Assert.Equal("0.0000\t0.0000", Wage(hr, "WageExtraIn,WageExtraInHour"));
             Assert.Empty(Page("HR_EXTRAIN_PAGE", new Dictionary<string, string> { ["HrID="] = hr.ToString() }));
+
+            // overtime without money, then with money, then taken as time off: the wage takes each change once
+            Edit("HR_EXTRAIN_ADD", ExtraIn(hr, 3, 0, 0));
+            edit = JObject.FromObject(ExtraIn(hr, 4, 0, 0)); edit["ExtraID"] = int.Parse(Fx.Sql($"select ExtraID from HrExtra where HrID={hr}"));
+            Assert.Equal("ok", (string)Edit("HR_EXTRAIN_EDIT", edit)["statusCode"]);
+            Assert.Equal("0.0000\t4.0000", Wage(hr, "WageExtraIn,WageExtraInHour"));
+            edit["ExtraMoneyIn"] = 120;
+            Assert.Equal("ok", (string)Edit("HR_EXTRAIN_EDIT", edit)["statusCode"]);
+            edit["ExtraHolsIn"] = 4;
+            Assert.Equal("ok", (string)Edit("HR_EXTRAIN_EDIT", edit)["statusCode"]);
+            Assert.Equal("0.0000\t0.0000", Wage(hr, "WageExtraIn,WageExtraInHour"));
+            Assert.Equal("4.0000", Fx.Sql($"select HrExtraIn from HrStaff where HrID={hr}"));
         }
 
         [Fact]
@@ -238,6 +254,13 @@ namespace Server.Tests
             Assert.Equal("ok", (string)Edit("HR_EXTRAOUT_DELETE", new { ExtraID = id })["statusCode"]);
             Assert.Equal("0.0000", Fx.Sql($"select HrExtraOut from HrStaff where HrID={hr}"));
             Assert.Empty(Page("HR_EXTRAOUT_PAGE", new Dictionary<string, string> { ["HrID="] = hr.ToString() }));
+
+            // a leave taken off the wage, then taken as time off: its money leaves the wage
+            Edit("HR_EXTRAOUT_ADD", ExtraOut(hr, 2, 0, 30));
+            Assert.Equal("30.0000\t2.0000", Wage(hr, "WageExtraOut,WageExtraOutHour"));
+            edit = JObject.FromObject(ExtraOut(hr, 2, 2, 30)); edit["ExtraID"] = int.Parse(Fx.Sql($"select ExtraID from HrExtra where HrID={hr}"));
+            Assert.Equal("ok", (string)Edit("HR_EXTRAOUT_EDIT", edit)["statusCode"]);
+            Assert.Equal("0.0000\t0.0000", Wage(hr, "WageExtraOut,WageExtraOutHour"));
         }
 
         [Fact]

@@ -64,6 +64,9 @@ namespace Server.Tests
             Assert.Equal(3, (int)row["WorkID"]);
             Ok(Edit("WH_ITEMBOW_EDIT", new { BowID = (int)row["BowID"], ItemID = item, WorkID = 5, UnitID = 0, DeptID = 4, BowPriceIn = 2, BowPriceBad = 0 }));
             Assert.Equal("5", Col($"select WorkID from WhItemBow where BowID={row["BowID"]}"));
+            // another work step of the item and department is a record of its own; the same step is refused
+            Ok(Edit("WH_ITEMBOW_ADD", new { ItemID = item, WorkID = 6, UnitID = 0, DeptID = 4, BowPriceIn = 1, BowPriceBad = 0 }));
+            Assert.Equal("error", (string)Edit("WH_ITEMBOW_ADD", new { ItemID = item, WorkID = 6, UnitID = 0, DeptID = 4, BowPriceIn = 1, BowPriceBad = 0 })["statusCode"]);
         }
 
         [Fact]
@@ -80,6 +83,10 @@ namespace Server.Tests
             Assert.Equal(9, (int)Assert.Single(Rows(Page("WH_ITEMPRODUCE_PAGE", where)))["ProduceTagID"]);
             Ok(Edit("WH_ITEMLADING_ADD", new { ItemID = item, LadingTagID = 10 }));
             Assert.Equal(10, (int)Assert.Single(Rows(Page("WH_ITEMLADING_PAGE", where)))["LadingTagID"]);
+            // a client's own Annul=/Deleted= conditions take the place of the defaults
+            string own = $"{{\"ItemName=\":\"'{name}'\",\"Annul=\":\"0\",\"isBuy=\":\"1\",\"Deleted=\":\"0\"}}";
+            Assert.Single(Rows(Page("WH_ITEMBUY_PAGE", own)));
+            Assert.Single(Rows(Page("WH_ITEMLADING_PAGE", own)));
             Ok(Edit("WH_ITEMPRODUCE_EDIT", new { ItemID = item, ProduceTagID = 11 }));
             Assert.Equal(11, (int)Assert.Single(Rows(View("WH_ITEMPRODUCE_VIEW", $"{{\"ItemID=\":\"{item}\"}}")))["ProduceTagID"]);
             Assert.Equal("1\t1\t1\t1\t0", Col($"select isBuy,isMaterial,isProduce,isLading,isSell from WhItem where ItemID={item}"));

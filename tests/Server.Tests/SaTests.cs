@@ -252,6 +252,9 @@ namespace Server.Tests
             Assert.Equal(num, (string)rows[1]["OrderNum"]);
             Assert.Empty(Rows(Client.Call("SA_XS_SELECTORDERNUM", "PageRequest", ("pstId", 3), ("loginCode", "LC-0003"), ("corpId", 2),
                 ("pageIndex", 1), ("pageSize", 10), ("strWhere", Where("UnitID=", unit)))));
+            // nor when it names the other company in its own conditions
+            Assert.Empty(Rows(Client.Call("SA_XS_SELECTORDERNUM", "PageRequest", ("pstId", 3), ("loginCode", "LC-0003"), ("corpId", 2),
+                ("pageIndex", 1), ("pageSize", 10), ("strWhere", $"{{\"UnitID=\":\"{unit}\",\"CorpID=\":\"1\"}}"))));
         }
 
         [Fact]

@@ -162,6 +162,7 @@ namespace Server.Tests
         {
             int id = Id(Add("SYSEXTRATAG", new { TagType = 1, TagName = "SysT-Tag", TagRatio = 1.5 }));
             Assert.Equal(1.5m, (decimal)Page("SYSEXTRATAG", new Dictionary<string, string> { ["TagID="] = id.ToString() })[0]["TagRatio"]);
+            Assert.Single(Rows(Client.Call("SYS_SYSEXTRATAG_PAGE", "PageRequest", ("pageIndex", 1), ("pageSize", 0), ("strWhere", $"{{\"TagID=\":\"{id}\"}}")))); // pageSize 0: the whole list
             Ok(Edit("SYSEXTRATAG", new { TagID = id, TagType = 1, TagName = "SysT-Tag2", TagRatio = 2, Annul = false }));
             JObject row = (JObject)Rows(View("SYSEXTRATAG", new Dictionary<string, string> { ["TagID="] = id.ToString() }))[0];
             Assert.Equal("SysT-Tag2", (string)row["TagName"]);
@@ -391,6 +392,10 @@ namespace Server.Tests
             Assert.Single(rows);
             Assert.Equal("111", (string)rows[0]["HrMobile"]);
             int hrId = (int)rows[0]["HrID"];
+            JObject namesake = JObject.FromObject(User(num + "-Name", "444"));
+            namesake["hrNum"] = num + "-2";
+            string namesakeId = (string)Call("ADD", "EditRequest", ("data", namesake.ToString()))["message"];
+            if (client == "PC") Assert.Equal(Fx.Sql($"select HrID from HrStaff where hrNum='{num}-2'"), namesakeId); // a namesake gets its own id back
 
             Ok(Call("ADD", "EditRequest", ("data", Json(User(num + "-Name", "222"))))); // the same number again updates that user
             Ok(Call("EDIT", "EditRequest", ("data", Json(User(num + "-Name2", "333")))));

@@ -477,6 +477,7 @@ namespace Server.Tests
             Assert.Equal(2, (int)page["rowCount"]);
             JObject first = (JObject)Rows(page).Single(r => (int)r["ItemID"] == 881301);
             Assert.Equal(3, (decimal)first["AmountIn"]);
+            Assert.Equal(2, Rows(Client.Call("WH_WHSDETAIL_PAGE", "PageRequest", ("pageIndex", 0), ("pageSize", 1), ("strWhere", $"{{\"WhsID=\":\"{whsId}\"}}"))).Count); // page 0: every line
 
             var view = Client.Call("WH_WHSDETAIL_VIEW", "ViewRequest", ("strWhere", $"{{\"DetailID=\":\"{first["DetailID"]}\"}}"));
             Ok(view);
