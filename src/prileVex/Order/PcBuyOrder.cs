@@ -30,7 +30,7 @@ namespace prileVex.Order
 					new SqlParameter("@pageSize", pageSize),
 					new SqlParameter("@strWhere", strWhere), 
 					new SqlParameter("@StrOrder",strOrder),
-					new SqlParameter("@pdClient",2),
+					new SqlParameter("@pdClient",(int)PdClientEnum.PC),
 					new SqlParameter("@rowCount",SqlDbType.BigInt),
 					new SqlParameter("@columnCount",SqlDbType.BigInt)
 			        };
