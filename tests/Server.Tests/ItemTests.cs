@@ -207,6 +207,9 @@ namespace Server.Tests
             Assert.Equal(4m, (decimal)Assert.Single(Rows(View("WH_ITEMLEND_VIEW", $"{{\"LendID=\":\"{id}\"}}")))["LendAmount"]);
             Ok(Edit("WH_ITEMLEND_DELETE", new { LendID = id }));
             Assert.Empty(Rows(Page("WH_ITEMLEND_PAGE", $"{{\"ItemID=\":\"{tool}\"}}")));
+            // a return of a loan that is gone is refused and leaves no return behind
+            Assert.Equal("error", (string)Edit("WH_ITEMLENDBACK_ADD", new { LendID = id, ItemID = tool, LendChk = 4, BackDate = "2026-04-07", BackType = 1, BackAmount = 1 })["statusCode"]);
+            Assert.Equal("0", Col($"select count(0) from WhLendBack where LendID={id}"));
         }
 
         [Fact]
