@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using System.Linq;
 
 namespace prileVex
@@ -24,9 +25,9 @@ namespace prileVex
         {
             QueryResponse response = new QueryResponse();
             whereDic["CorpID="] = corpId;
-            string cmdText = string.Format(cmdFormat, ParshHelper.CreateWhereText(whereDic), ParshHelper.CreateOrderText(orderDic));
+            string cmdText = string.Format(cmdFormat, ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas), ParshHelper.CreateOrderText(orderDic));
             FileHelper.WriteFile("SQL:" + cmdText);
-            DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
+            DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, whereParas);
             response.data = JsonConvert.SerializeObject(dt, new Newtonsoft.Json.Converters.DataTableConverter());
             response.rowCount = dt.Rows.Count;
             response.columnCount = dt.Columns.Count;

@@ -16,7 +16,7 @@ namespace prileVex.Wh
             PageResponse response = new PageResponse();
 
             whereDic["CorpID="] = corpId;
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText==string.Empty) {
                 orderText = "order by  LendID DESC";
@@ -24,7 +24,7 @@ namespace prileVex.Wh
             string cmdText = string.Format("select count(0)  from [WhLend] {0}", whereText);
             int rowCount = 0;
             FileHelper.WriteFile("SQL:" + cmdText);
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, whereParas);
             
             if (rowCount <= 0)
             {
@@ -51,7 +51,7 @@ namespace prileVex.Wh
                 , orderText, whereText);
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, parameters);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, parameters.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";
@@ -221,10 +221,10 @@ namespace prileVex.Wh
             try
             {
                 whereDic["CorpID="] = corpId;
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string cmdText = string.Format("select top(1) * from [WhLend] {0} ",whereText);
                 FileHelper.WriteFile("进入VIEW状态"+" cmdText="+whereText);
-                DataTable dt= DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
+                DataTable dt= DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, whereParas);
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter()); 
                 response.message = "";
                 response.statusCode = "ok";

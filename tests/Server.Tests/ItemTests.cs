@@ -205,6 +205,9 @@ namespace Server.Tests
             Assert.Equal("0.0000\t2", Col($"select BackAmount,LendChk from WhLend where LendID={id}"));
 
             Assert.Equal(4m, (decimal)Assert.Single(Rows(View("WH_ITEMLEND_VIEW", $"{{\"LendID=\":\"{id}\"}}")))["LendAmount"]);
+            // a condition's value is data, not SQL
+            Assert.Single(Rows(Page("WH_ITEMLEND_PAGE", $"{{\"ItemID=\":\"{tool}\",\"LendAbout=\":\"drill\"}}")));
+            Assert.Single(Rows(View("WH_ITEMLEND_VIEW", $"{{\"LendID=\":\"{id}\",\"LendAbout=\":\"drill\"}}")));
             Ok(Edit("WH_ITEMLEND_DELETE", new { LendID = id }));
             Assert.Empty(Rows(Page("WH_ITEMLEND_PAGE", $"{{\"ItemID=\":\"{tool}\"}}")));
             // a return of a loan that is gone is refused and leaves no return behind

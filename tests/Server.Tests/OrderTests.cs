@@ -46,6 +46,9 @@ namespace Server.Tests
             Assert.Equal("OT-B1", (string)Assert.Single(Rows(reply))["OrderNum"]);
             reply = Client.Call(type + "_VIEW", "ViewRequest", ("strWhere", Where("OT-X9")));
             Assert.Empty(Rows(reply));
+            // a condition's value is data, not SQL: the number as plain text finds its order too
+            reply = Client.Call(type + "_VIEW", "ViewRequest", ("strWhere", "{\"OrderNum=\":\"OT-B1\"}"));
+            Assert.Equal("OT-B1", (string)Assert.Single(Rows(reply))["OrderNum"]);
         }
 
         [Fact]

@@ -80,6 +80,7 @@ namespace Server.Tests
             Assert.Equal(id, (int)row["PlanID"]);
             Assert.Equal(970200, (int)row["ItemID"]);
             Assert.Equal(100m, (decimal)row["PlanOrder"]);
+            Assert.Single(Page("PD_PLAN_PLANNUM", new Dictionary<string, object> { ["PlanNum="] = num })); // the value is data, not SQL
         }
 
         [Fact]

@@ -250,6 +250,7 @@ namespace Server.Tests
             var rows = Page("SA_XS_SELECTORDERNUM", "UnitID=", unit);
             Assert.Equal(new[] { xt, id }, rows.Select(r => (int)r["OrderID"]));
             Assert.Equal(num, (string)rows[1]["OrderNum"]);
+            Assert.Equal(id, (int)Assert.Single(Page("SA_XS_SELECTORDERNUM", "OrderNum=", num))["OrderID"]); // the value is data, not SQL
             Assert.Empty(Rows(Client.Call("SA_XS_SELECTORDERNUM", "PageRequest", ("pstId", 3), ("loginCode", "LC-0003"), ("corpId", 2),
                 ("pageIndex", 1), ("pageSize", 10), ("strWhere", Where("UnitID=", unit)))));
             // nor when it names the other company in its own conditions

@@ -364,6 +364,7 @@ namespace Server.Tests
             JObject corp = (JObject)Rows(Client.Call("SYS_CORP_VIEW", "ViewRequest", ("strWhere", "{}")))[0];
             Assert.Equal("SysT Road", (string)corp["CorpAddress"]);
             Assert.Equal("0571-2", (string)corp["CorpFax"]);
+            Assert.Single(Rows(Client.Call("SYS_CORP_VIEW", "ViewRequest", ("strWhere", "{\"CorpFax=\":\"0571-2\"}")))); // the value is data, not SQL
 
             JObject picture = Client.Call("SYS_CORP_PICTURE", "ViewRequest", ("strWhere", JObject.FromObject(new { PicName = "1.png" }).ToString()));
             Ok(picture);

@@ -33,7 +33,7 @@ namespace prileVex.Sa
             whereDic.Remove("CorpID=");
             whereDic["[CorpID]="] = corpId;
 
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
             {
@@ -46,7 +46,7 @@ namespace prileVex.Sa
 
             //get the result total count
             int totalCount = 0;
-            totalCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText);
+            totalCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, whereParas);
             if (totalCount <= 0)
             {
                 response.rowCount = 0;
@@ -75,7 +75,7 @@ namespace prileVex.Sa
             FileHelper.WriteFile("cmdText=" + cmdText);
             try
             {
-                DataTable dt = prileVex.Helper.DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, paras);
+                DataTable dt = prileVex.Helper.DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, paras.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = string.Empty;
                 response.statusCode = "ok";

@@ -39,7 +39,7 @@ namespace prileVex.Pd
 
             whereDic["[CorpID]="] = corpId;
 
-            string strWhere = ParshHelper.CreateWhereText(whereDic);
+            string strWhere = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string strOrder = ParshHelper.CreateOrderText(orderDic);
             if (strOrder == string.Empty)
             {
@@ -49,7 +49,7 @@ namespace prileVex.Pd
 
             string countSql = string.Format("select count(0)  from [PdPlan] {0}", strWhere);
             int rowCount = 0;
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, countSql);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, countSql, whereParas);
             if (rowCount <= 0)
             {
                 response.rowCount = 0;
@@ -75,7 +75,7 @@ namespace prileVex.Pd
 
             try
             {
-                DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, countSql, paras);
+                DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, countSql, paras.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(dataTable, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";

@@ -18,7 +18,8 @@ namespace prileVex.Helper
                 {
                     cmd.CommandType = commandType;
                     cmd.Parameters.AddRange(parameters);
-                    return action(cmd);
+                    try { return action(cmd); }
+                    finally { cmd.Parameters.Clear(); }
                 }
             }
         }

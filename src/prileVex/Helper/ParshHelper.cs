@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 
 namespace prileVex.Helper
@@ -49,6 +51,29 @@ namespace prileVex.Helper
             return whereText;
         }
         /// <summary>
+        /// 生成where条件：键为列名加比较符，值作为参数（'文本'去掉引号）
+        /// </summary>
+        public static string CreateWhereText(this Dictionary<string, object> whereDic, out SqlParameter[] parameters)
+        {
+            Dictionary<string, object> paramDic = new Dictionary<string, object>();
+            List<SqlParameter> paramList = new List<SqlParameter>();
+            foreach (var kv in whereDic)
+            {
+                if (!Regex.IsMatch(kv.Key, @"^\s*(\[?\w+\]?\.)?\[?\w+\]?\s*(=|<>|!=|<=|>=|<|>|\s(not\s+)?like)\s*$", RegexOptions.IgnoreCase))
+                {
+                    throw new ArgumentException("where: " + kv.Key);
+                }
+                string text = kv.Value as string;
+                object value = text != null && text.Length >= 2 && text.StartsWith("'") && text.EndsWith("'")
+                    ? text.Substring(1, text.Length - 2).Replace("''", "'") : kv.Value;
+                paramList.Add(new SqlParameter("@Where" + paramList.Count, value));
+                paramDic[kv.Key] = " @Where" + (paramList.Count - 1);
+            }
+            whereDic.Clear();
+            parameters = paramList.ToArray();
+            return CreateWhereText(paramDic);
+        }
+        /// <summary>
         /// 生成order条件
         /// </summary>
         public static string CreateOrderText(this Dictionary<string, object> orderDic)
@@ -57,6 +82,10 @@ namespace prileVex.Helper
             while (orderDic.Any())
             {
                 var kv = orderDic.First();
+                if (!Regex.IsMatch(kv.Key, @"^\s*(\[?\w+\]?\.)?\[?\w+\]?\s*$") || !Regex.IsMatch(Convert.ToString(kv.Value), @"^\s*(asc|desc)?\s*$", RegexOptions.IgnoreCase))
+                {
+                    throw new ArgumentException("order: " + kv.Key);
+                }
                 OrderText = OrderText + kv.Key + " " + kv.Value + ",";
                 orderDic.Remove(kv.Key);
             }

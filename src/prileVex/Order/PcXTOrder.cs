@@ -64,12 +64,12 @@ namespace prileVex.Order
             try
             {
                 whereDic["CorpID="] = corpId;
-                String strWhere = Helper.ParshHelper.CreateWhereText(whereDic);
+                String strWhere = Helper.ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
 
                 string sql = string.Format(@"select top(1) * from [Orders] {0} ", strWhere);
 
-                DataTable tb = Helper.DbHelper.ExecuteDataTable(Global.ConnStr, sql);
+                DataTable tb = Helper.DbHelper.ExecuteDataTable(Global.ConnStr, sql, whereParas);
 
                 viewResponse.data = JsonConvert.SerializeObject(tb, new DataTableConverter());
                 viewResponse.message = "";

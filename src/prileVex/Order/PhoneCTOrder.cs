@@ -64,9 +64,9 @@ namespace prileVex.Order
             {
 
                 whereDic["CorpID="] = corpId;
-                string strWhere = Helper.ParshHelper.CreateWhereText(whereDic);
+                string strWhere = Helper.ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string strSql = string.Format("select top(1) * from [Orders] {0} ", strWhere);
-                DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, strSql);
+                DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, strSql, whereParas);
                 viewResponse.data = Newtonsoft.Json.JsonConvert.SerializeObject(dataTable, new Newtonsoft.Json.Converters.DataTableConverter());
                 viewResponse.message = "";
                 viewResponse.statusCode = "ok";

@@ -95,10 +95,10 @@ namespace prileVex.Sys
             try
             {
                 whereDic["CorpID="] = corpId;
-                string strWhere = ParshHelper.CreateWhereText(whereDic);
+                string strWhere = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string cmdText = string.Format("select top(1) * from [Corp] {0} ", strWhere);
                 FileHelper.WriteFile("cmdText=" + cmdText);
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, whereParas);
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";
