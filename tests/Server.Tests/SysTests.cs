@@ -322,18 +322,26 @@ namespace Server.Tests
         }
 
         [Fact]
-        public void PrintPageAndParameterViewEdit()
+        public void PrintPageAndViewThenParameterEdit()
         {
             Fx.Sql("insert into SysPrint (PrintName,PrintCode,PrintHeader,PrintFooter,iDateAdd,CorpID) values ('SysT-Print','SysTP','head','foot',now(),1)");
             JObject row = (JObject)Page("SYSPRINT", new Dictionary<string, string> { ["PrintCode="] = "'SysTP'" })[0];
             Assert.Equal("SysT-Print", (string)row["PrintName"]);
             Assert.Equal("foot", (string)row["PrintFooter"]);
 
-            // the print screen's View and Edit work on the company's parameters (as the code writes them)
+            // View shows the print record itself, not a row of another table
+            int printId = (int)row["PrintID"];
+            JObject viewed = (JObject)Assert.Single(Rows(View("SYSPRINT", new Dictionary<string, string> { ["PrintID="] = printId.ToString() })));
+            Assert.Equal("SysT-Print", (string)viewed["PrintName"]);
+            Assert.Equal("SysTP", (string)viewed["PrintCode"]);
+            Assert.Equal("head", (string)viewed["PrintHeader"]);
+            Assert.Empty(Rows(View("SYSPRINT", new Dictionary<string, string> { ["PrintID="] = printId.ToString() }, corpId: 2))); // not another company's
+
+            // the print screen's Edit works on the company's parameters (as the code writes it)
             Fx.Sql("insert into sysParameter (ParameterName,ParameterTitle,ParameterValue,iDateAdd,iDateMod,CorpID) values ('SysTPrintParam','t',0,now(),now(),1)");
             int id = int.Parse(Fx.Sql("select ParameterID from sysParameter where ParameterName='SysTPrintParam'"));
             Ok(Client.Call("SYS_SYSPRINT_EDIT", "EditRequest", ("data", JObject.FromObject(new { ParameterID = id, ParameterValue = 3 }).ToString())));
-            Assert.Equal(3, (int)Rows(View("SYSPRINT", new Dictionary<string, string> { ["ParameterID="] = id.ToString() }))[0]["ParameterValue"]);
+            Assert.Equal("3", Fx.Sql($"select ParameterValue from sysParameter where ParameterID={id}"));
         }
 
         [Fact]

@@ -109,7 +109,7 @@ namespace prileVex.Sys
             {
                 whereDic["CorpID="] = corpId;
                 string strWhere = ParshHelper.CreateWhereText(whereDic);
-                string sql = string.Format(@"select top(1) * from [sysParameter] {0} ", strWhere);
+                string sql = string.Format(@"select top(1) * from [SysPrint] {0} ", strWhere);
                 DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql);
                 viewResponse.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 viewResponse.message = "";
