@@ -397,5 +397,60 @@ namespace Server.Tests
             Assert.Single(Page("PU_CTDETAIL_PAGE", $"{{\"OrderID=\":\"{orderId}\"}}"));
             Assert.Equal(8m, Dec($"select OrderIn from PuOrder where OrderID={orderId}"));
         }
+
+        [Fact]
+        public void AmountsOfMoreThanSevenDigitsKeepTheirCents()
+        {
+            int unitId = AddUnit(Name("PU-BIG-"));
+
+            // purchase order: its total, its lines and the supplier's total
+            int cgId = (int)AddCg(unitId, 12345678.91m, new { ItemID = 7, DetailPrice = 1234567.89m, AmountIn = 1 })["OrderID"];
+            Assert.Equal(12345678.91m, Dec($"select OrderOut from PuOrder where OrderID={cgId}"));
+            Assert.Equal(1234567.89m, Dec($"select DetailPrice from PuOrderDetail where OrderID={cgId}"));
+            Assert.Equal(12345678.91m, Dec($"select TotalOrderOut from PuUnit where UnitID={unitId}"));
+            int cgLine = int.Parse(Fx.Sql($"select DetailID from PuOrderDetail where OrderID={cgId}"));
+            Ok(Edit("PU_CG_EDIT", new
+            {
+                OrderID = cgId, UnitID = unitId, OrderIn = 0, OrderOut = 23456789.12m, OrderDate = "2026-03-05", OrderAbout = "", OrderChk = 1,
+                OrderDetail = new object[] { new { ItemID = 7, DetailID = cgLine, DetailPrice = 2345678.91m, AmountIn = 1 } }
+            }));
+            Assert.Equal(23456789.12m, Dec($"select OrderOut from PuOrder where OrderID={cgId}"));
+            Assert.Equal(2345678.91m, Dec($"select DetailPrice from PuOrderDetail where DetailID={cgLine}"));
+            Assert.Equal(23456789.12m, Dec($"select TotalOrderOut from PuUnit where UnitID={unitId}"));
+            Ok(Edit("PU_CGDETAIL_ADD", new { UnitID = unitId, ItemID = 8, OrderID = cgId, DetailPrice = 1234567.89m, AmountIn = 1 }));
+            Assert.Equal(24691357.01m, Dec($"select OrderOut from PuOrder where OrderID={cgId}"));
+            int cgLine2 = int.Parse(Fx.Sql($"select DetailID from PuOrderDetail where OrderID={cgId} and ItemID=8"));
+            Ok(Edit("PU_CGDETAIL_EDIT", new { DetailID = cgLine2, DetailPrice = 1234567.88m, AmountIn = 1 }));
+            Assert.Equal(24691357.00m, Dec($"select OrderOut from PuOrder where OrderID={cgId}"));
+            Assert.Equal(24691357.00m, Dec($"select TotalOrderOut from PuUnit where UnitID={unitId}"));
+
+            // purchase return: the same
+            Ok(Edit("PU_CT_ADD", new { UnitID = unitId, OrderIn = 12345678.91m, OrderOut = 0, OrderDate = "2026-03-04", UserAdd = "t", OrderAbout = "", OrderDetailJson = new[] { new { ItemID = 7, DetailPrice = 1234567.89m, AmountOut = 1 } } }));
+            int ctId = int.Parse(Fx.Sql($"select OrderID from PuOrder where UnitID={unitId} and OrderType=2"));
+            Assert.Equal(12345678.91m, Dec($"select OrderIn from PuOrder where OrderID={ctId}"));
+            Assert.Equal(1234567.89m, Dec($"select DetailPrice from PuOrderDetail where OrderID={ctId}"));
+            Assert.Equal(12345678.91m, Dec($"select TotalOrderIn from PuUnit where UnitID={unitId}"));
+            int ctLine = int.Parse(Fx.Sql($"select DetailID from PuOrderDetail where OrderID={ctId}"));
+            Ok(Edit("PU_CT_EDIT", new
+            {
+                OrderID = ctId, UnitID = unitId, OrderIn = 23456789.12m, OrderOut = 0, OrderDate = "2026-03-05", OrderAbout = "", OrderChk = 1,
+                OrderDetail = new[] { new { ItemID = 7, DetailID = ctLine, DetailPrice = 2345678.91m, AmountOut = 1 } }
+            }));
+            Assert.Equal(23456789.12m, Dec($"select OrderIn from PuOrder where OrderID={ctId}"));
+            Assert.Equal(2345678.91m, Dec($"select DetailPrice from PuOrderDetail where DetailID={ctLine}"));
+            Assert.Equal(23456789.12m, Dec($"select TotalOrderIn from PuUnit where UnitID={unitId}"));
+            Ok(Edit("PU_CTDETAIL_ADD", new { UnitID = unitId, ItemID = 9, OrderID = ctId, DetailPrice = 1234567.89m, AmountOut = 1 }));
+            Assert.Equal(24691357.01m, Dec($"select OrderIn from PuOrder where OrderID={ctId}"));
+            int ctLine2 = int.Parse(Fx.Sql($"select DetailID from PuOrderDetail where OrderID={ctId} and ItemID=9"));
+            Ok(Edit("PU_CTDETAIL_EDIT", new { DetailID = ctLine2, DetailPrice = 1234567.88m, AmountOut = 1 }));
+            Assert.Equal(24691357.00m, Dec($"select OrderIn from PuOrder where OrderID={ctId}"));
+            Assert.Equal(24691357.00m, Dec($"select TotalOrderIn from PuUnit where UnitID={unitId}"));
+
+            // deleting the orders takes their whole totals off the supplier's
+            Ok(Edit("PU_CT_DELETE", new { OrderID = ctId, UnitID = unitId, OrderNum = Fx.Sql($"select OrderNum from PuOrder where OrderID={ctId}") }));
+            Ok(Edit("PU_CG_DELETE", new { OrderID = cgId, UnitID = unitId, OrderNum = Fx.Sql($"select OrderNum from PuOrder where OrderID={cgId}") }));
+            Assert.Equal(0m, Dec($"select TotalOrderIn from PuUnit where UnitID={unitId}"));
+            Assert.Equal(0m, Dec($"select TotalOrderOut from PuUnit where UnitID={unitId}"));
+        }
     }
 }

@@ -453,6 +453,61 @@ namespace Server.Tests
         }
 
         [Fact]
+        public void AmountsOfMoreThanSevenDigitsKeepTheirCents()
+        {
+            int unit = NewUnit();
+
+            // sales order: its total, its lines and the customer's total
+            var (xs, _) = NewXs(unit, 12345678.91m);
+            Assert.Equal((12345678.91m, 0m), UnitTotals(unit));
+            Assert.Equal("ok", (string)Edit("SA_XS_EDIT", new
+            {
+                OrderID = xs, UnitID = unit, OrderIn = 23456789.12m, OrderOut = 0, OrderDate = "2026-12-01", OrderAbout = "", OrderChk = 1,
+                OrderDetail = new[] { new { ItemID = 13, DetailID = 0, DetailPrice = 1234567.89m, AmountOut = 1 } }
+            })["statusCode"]);
+            Assert.Equal(23456789.12m, Sql1($"select OrderIn from SaOrder where OrderID={xs}"));
+            Assert.Equal(1234567.89m, Sql1($"select DetailPrice from SaOrderDetail where OrderID={xs} and ItemID=13"));
+            Assert.Equal((23456789.12m, 0m), UnitTotals(unit));
+            decimal expected = 23456789.12m;
+            foreach (string kind in new[] { "PC", "Phone" })
+            {
+                Assert.Equal("ok", (string)Edit("SA_XSDETAIL_ADD", new { UnitID = unit, ItemID = 14, OrderID = xs, DetailPrice = 1234567.89m, AmountOut = 1 }, ("pdClient", kind))["statusCode"]);
+                Assert.Equal(expected += 1234567.89m, Sql1($"select OrderIn from SaOrder where OrderID={xs}"));
+                int line = (int)Page("SA_XSDETAIL_PAGE", "OrderID=", xs).First(r => (int)r["ItemID"] == 14)["DetailID"];
+                Assert.Equal("ok", (string)Edit("SA_XSDETAIL_EDIT", new { DetailID = line, DetailPrice = 1234567.88m, AmountOut = 1 }, ("pdClient", kind))["statusCode"]);
+                Assert.Equal(expected -= 0.01m, Sql1($"select OrderIn from SaOrder where OrderID={xs}"));
+                Assert.Equal("ok", (string)Edit("SA_XSDETAIL_DELETE", new { DetailID = line }, ("pdClient", kind))["statusCode"]);
+                Assert.Equal(expected -= 1234567.88m, Sql1($"select OrderIn from SaOrder where OrderID={xs}"));
+            }
+            Assert.Equal((23456789.12m, 0m), UnitTotals(unit));
+
+            // sales return: the same
+            int xt = NewXt(unit, 12345678.91m);
+            Assert.Equal((23456789.12m, 12345678.91m), UnitTotals(unit));
+            Assert.Equal("ok", (string)Edit("SA_XT_EDIT", new
+            {
+                OrderID = xt, UnitID = unit, OrderIn = 0, OrderOut = 23456789.13m, OrderDate = "2026-12-02", OrderAbout = "", OrderChk = 1,
+                OrderDetail = new[] { new { ItemID = 15, DetailID = 0, DetailPrice = 1234567.89m, AmountIn = 1 } }
+            })["statusCode"]);
+            Assert.Equal(23456789.13m, Sql1($"select OrderOut from SaOrder where OrderID={xt}"));
+            Assert.Equal(1234567.89m, Sql1($"select DetailPrice from SaOrderDetail where OrderID={xt} and ItemID=15"));
+            Assert.Equal((23456789.12m, 23456789.13m), UnitTotals(unit));
+            Assert.Equal("ok", (string)Edit("SA_XTDETAIL_ADD", new { UnitID = unit, ItemID = 16, OrderID = xt, DetailPrice = 1234567.89m, AmountIn = 1 })["statusCode"]);
+            Assert.Equal(24691357.02m, Sql1($"select OrderOut from SaOrder where OrderID={xt}"));
+            int xtLine = (int)Page("SA_XTDETAIL_PAGE", "OrderID=", xt).First(r => (int)r["ItemID"] == 16)["DetailID"];
+            Assert.Equal("ok", (string)Edit("SA_XTDETAIL_EDIT", new { DetailID = xtLine, DetailPrice = 1234567.88m, AmountIn = 1 })["statusCode"]);
+            Assert.Equal(24691357.01m, Sql1($"select OrderOut from SaOrder where OrderID={xt}"));
+            Assert.Equal("ok", (string)Edit("SA_XTDETAIL_DELETE", new { DetailID = xtLine })["statusCode"]);
+            Assert.Equal(23456789.13m, Sql1($"select OrderOut from SaOrder where OrderID={xt}"));
+            Assert.Equal((23456789.12m, 23456789.13m), UnitTotals(unit));
+
+            // deleting the orders takes their whole totals off the customer's
+            Assert.Equal("ok", (string)Edit("SA_XT_DELETE", new { OrderID = xt })["statusCode"]);
+            Assert.Equal("ok", (string)Edit("SA_XS_DELETE", new { OrderID = xs })["statusCode"]);
+            Assert.Equal((0m, 0m), UnitTotals(unit));
+        }
+
+        [Fact]
         public void CustomerTotalsMoveWithOrdersAndReturns()
         {
             int unit = NewUnit();

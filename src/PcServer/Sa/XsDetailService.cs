@@ -25,8 +25,8 @@ namespace prileVex.Sa
                 DataRow dr = DbHelper.ExecuteDataRow(Global.ConnStr, cmdText);
                 int orderID = Convert.ToInt32(dr["OrderID"].ToString());
                 int unitID = Convert.ToInt32(dr["UnitID"].ToString());
-                float detailPrice = Convert.ToSingle(dr["DetailPrice"].ToString());
-                float amountOut = Convert.ToSingle(dr["AmountOut"].ToString());
+                double detailPrice = Convert.ToDouble(dr["DetailPrice"].ToString());
+                double amountOut = Convert.ToDouble(dr["AmountOut"].ToString());
                 cmdText = string.Format("select COUNT(0) from [SaOrderDetail] where OrderID={0} and CorpID={1}",
                     orderID, corpId);
                 if (DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, new SqlParameter()) <= 1)
@@ -169,7 +169,7 @@ namespace prileVex.Sa
                 FileHelper.WriteFile("新增完成=" + i_effRows);
                 if (i_effRows >= 1)
                 {
-                    SaState.stateSaOrder(orderID, unitID, Convert.ToSingle(detailPrice) * Convert.ToSingle(amountOut), 0, corpId);
+                    SaState.stateSaOrder(orderID, unitID, Convert.ToDouble(detailPrice) * Convert.ToDouble(amountOut), 0, corpId);
                     response.message = string.Empty;
                     response.statusCode = "ok";
 
@@ -214,7 +214,7 @@ namespace prileVex.Sa
                 FileHelper.WriteFile("更新完成=" + i_effRows);
                 if (i_effRows >= 1)
                 {   //执行更新
-                    SaState.stateSaOrder(Convert.ToInt32(dr["OrderID"]), Convert.ToInt32(dr["UnitID"]), Convert.ToSingle(detailPrice) * Convert.ToSingle(amountOut) - Convert.ToSingle(dr["DetailPrice"]) * Convert.ToSingle(dr["AmountOut"]), 0, corpId);
+                    SaState.stateSaOrder(Convert.ToInt32(dr["OrderID"]), Convert.ToInt32(dr["UnitID"]), Convert.ToDouble(detailPrice) * Convert.ToDouble(amountOut) - Convert.ToDouble(dr["DetailPrice"]) * Convert.ToDouble(dr["AmountOut"]), 0, corpId);
                     paras = new SqlParameter[]
                     {
                         new SqlParameter("@DetailID", detailID),
@@ -343,8 +343,8 @@ namespace prileVex.Sa
                 int unitID = Convert.ToInt32(recordDic["UnitID"]);
                 int itemID = Convert.ToInt32(recordDic["ItemID"]);
                 int orderID = Convert.ToInt32(recordDic["OrderID"]);
-                float detailPrice = Convert.ToSingle(recordDic["DetailPrice"]);
-                float amountOut = Convert.ToSingle(recordDic["AmountOut"]);
+                double detailPrice = Convert.ToDouble(recordDic["DetailPrice"]);
+                double amountOut = Convert.ToDouble(recordDic["AmountOut"]);
 
                 DateTime currTime = DateTime.Now;
                 int initNum = 0;
@@ -396,15 +396,15 @@ namespace prileVex.Sa
             {
                 // 1. Edit record
                 int detailID = Convert.ToInt32(recordDic["DetailID"]);
-                float detailPrice = Convert.ToSingle(recordDic["DetailPrice"]);
-                float amountOut = Convert.ToSingle(recordDic["AmountOut"]);
+                double detailPrice = Convert.ToDouble(recordDic["DetailPrice"]);
+                double amountOut = Convert.ToDouble(recordDic["AmountOut"]);
 
                 string cmdText = string.Format(
                     "select DetailPrice, AmountOut,OrderID,UnitID from [SaOrderDetail] where DetailID={0} and CorpID={1}",
                     detailID, corpId);
                 DataRow dr = DbHelper.ExecuteDataRow(Global.ConnStr, cmdText);
-                float priceBefore = Convert.ToSingle(dr["DetailPrice"].ToString());
-                float amountOutBefore = Convert.ToSingle(dr["AmountOut"].ToString());
+                double priceBefore = Convert.ToDouble(dr["DetailPrice"].ToString());
+                double amountOutBefore = Convert.ToDouble(dr["AmountOut"].ToString());
 
                 int orderID = Convert.ToInt32(dr["OrderID"].ToString());
                 int unitID = Convert.ToInt32(dr["UnitID"].ToString());

@@ -124,8 +124,8 @@ namespace prileVex.Sa
             {
                 int OrderID = Convert.ToInt32(record["OrderID"]);
                 int UnitID = Convert.ToInt32(record["UnitID"]);
-                float OrderIn = Convert.ToSingle(record["OrderIn"]);
-                float OrderOut = Convert.ToSingle(record["OrderOut"]);
+                double OrderIn = Convert.ToDouble(record["OrderIn"]);
+                double OrderOut = Convert.ToDouble(record["OrderOut"]);
                 DateTime OrderDate = Convert.ToDateTime(record["OrderDate"]);
                 String OrderAbout = Convert.ToString(record["OrderAbout"]);
                 int OrderChk=Convert.ToInt32(record["OrderChk"]);
@@ -149,8 +149,8 @@ namespace prileVex.Sa
 
                 String cmdText = string.Format("select OrderIn,OrderOut from [SaOrder] where OrderID={0} and CorpID={1}", OrderID, corpId);
                 DataRow dr = DbHelper.ExecuteDataRow(Global.ConnStr, cmdText);
-                float OrderInOld = Convert.ToSingle(dr["OrderIn"].ToString());
-                float OrderOutOld = Convert.ToSingle(dr["OrderOut"].ToString());
+                double OrderInOld = Convert.ToDouble(dr["OrderIn"].ToString());
+                double OrderOutOld = Convert.ToDouble(dr["OrderOut"].ToString());
 
                 DateTime iDateMod = DateTime.Now;
 
@@ -180,8 +180,8 @@ namespace prileVex.Sa
                         {
                             int ItemID = Convert.ToInt32(array[i]["ItemID"].ToString());
                             int DetailID = Convert.ToInt32(array[i]["DetailID"].ToString());
-                            float DetailPrice = Convert.ToSingle(array[i]["DetailPrice"].ToString());
-                            float AmountOut = Convert.ToSingle(array[i]["AmountOut"].ToString())  ;
+                            double DetailPrice = Convert.ToDouble(array[i]["DetailPrice"].ToString());
+                            double AmountOut = Convert.ToDouble(array[i]["AmountOut"].ToString())  ;
                             //insert
                             if (DetailID == 0)
                             {
@@ -253,8 +253,8 @@ namespace prileVex.Sa
             try
             {
                 int UnitID = Convert.ToInt32(record["UnitID"]);
-                float OrderIn = Convert.ToSingle(record["OrderIn"]);
-                float OrderOut = Convert.ToSingle(record["OrderOut"]);
+                double OrderIn = Convert.ToDouble(record["OrderIn"]);
+                double OrderOut = Convert.ToDouble(record["OrderOut"]);
                 DateTime OrderDate = Convert.ToDateTime(record["OrderDate"]);
                 string UserAdd = Convert.ToString(record["UserAdd"]);
                 string OrderAbout = Convert.ToString(record["OrderAbout"]);
@@ -348,8 +348,8 @@ namespace prileVex.Sa
                    for(int i=0;i<recordLength;i++)
                    {
                        //多个商品
-                       float AmountOut=Convert.ToSingle(array[i]["AmountOut"].ToString());
-                       float DetailPrice=Convert.ToSingle(array[i]["DetailPrice"].ToString());
+                       double AmountOut=Convert.ToDouble(array[i]["AmountOut"].ToString());
+                       double DetailPrice=Convert.ToDouble(array[i]["DetailPrice"].ToString());
                        int ItemID=Convert.ToInt32(array[i]["ItemID"].ToString());
                        DateTime iDateAdd1 = DateTime.Now;
                        float AmountIn = 0;
@@ -405,8 +405,8 @@ namespace prileVex.Sa
                 int OrderID = Convert.ToInt32(record["OrderID"]);
                 string cmdText = string.Format("select OrderIn,OrderOut,OrderNum,UnitID from [SaOrder] where OrderID={0} and CorpID={1}", OrderID, corpId);
                 DataRow dr = DbHelper.ExecuteDataRow(Global.ConnStr, cmdText);
-                float OrderIn = Convert.ToSingle(dr["OrderIn"].ToString());
-                float OrderOut = Convert.ToSingle(dr["OrderOut"].ToString());
+                double OrderIn = Convert.ToDouble(dr["OrderIn"].ToString());
+                double OrderOut = Convert.ToDouble(dr["OrderOut"].ToString());
                 string OrderNum = Convert.ToString(dr["OrderNum"].ToString());
                 int UnitID = Convert.ToInt32(dr["UnitID"].ToString());
                 //检查数据是否越界

@@ -118,8 +118,8 @@ namespace prileVex.Pu
             {
                 int OrderID = Convert.ToInt32(jObj["OrderID"]);
                 int UnitID = Convert.ToInt32(jObj["UnitID"]);
-                float OrderIn = Convert.ToSingle(jObj["OrderIn"]);
-                float OrderOut = Convert.ToSingle(jObj["OrderOut"]);
+                double OrderIn = Convert.ToDouble(jObj["OrderIn"]);
+                double OrderOut = Convert.ToDouble(jObj["OrderOut"]);
                 DateTime OrderDate = Convert.ToDateTime(jObj["OrderDate"]);
                 String OrderAbout = Convert.ToString(jObj["OrderAbout"]);
                 Int32 OrderChk = Convert.ToInt32(jObj["OrderChk"]);
@@ -140,8 +140,8 @@ namespace prileVex.Pu
                 //首先查询旧数据的金额
                 String sqlCmd = String.Format("select OrderIn,OrderOut from [PuOrder] where OrderID={0} and CorpID={1}", OrderID, corpId);
                 DataRow drOld = DbHelper.ExecuteDataRow(Global.ConnStr, sqlCmd);
-                float amountInOld = Convert.ToSingle(drOld["OrderIn"].ToString());
-                float amountOutOld = Convert.ToSingle(drOld["OrderOut"].ToString());
+                double amountInOld = Convert.ToDouble(drOld["OrderIn"].ToString());
+                double amountOutOld = Convert.ToDouble(drOld["OrderOut"].ToString());
 
                 DateTime datemod;
                 datemod = System.DateTime.Now;
@@ -171,8 +171,8 @@ namespace prileVex.Pu
                         {
                             Int32 ItemID = Convert.ToInt32(childListObj[j]["ItemID"].ToString());
                             Int32 DetailID = Convert.ToInt32(childListObj[j]["DetailID"].ToString());
-                            float DetailPrice = Convert.ToSingle(childListObj[j]["DetailPrice"].ToString());
-                            float AmountIn = Convert.ToSingle(childListObj[j]["AmountIn"].ToString());
+                            double DetailPrice = Convert.ToDouble(childListObj[j]["DetailPrice"].ToString());
+                            double AmountIn = Convert.ToDouble(childListObj[j]["AmountIn"].ToString());
 
                             if (DetailID == 0)
                             {
@@ -240,8 +240,8 @@ namespace prileVex.Pu
             {
 
                 int UnitID = Convert.ToInt32(jObj["UnitID"]);
-                float OrderIn = Convert.ToSingle(jObj["OrderIn"]);
-                float OrderOut = Convert.ToSingle(jObj["OrderOut"]);
+                double OrderIn = Convert.ToDouble(jObj["OrderIn"]);
+                double OrderOut = Convert.ToDouble(jObj["OrderOut"]);
                 DateTime OrderDate = Convert.ToDateTime(jObj["OrderDate"]);
                 String UserAdd = Convert.ToString(jObj["UserAdd"]);
                 String OrderAbout = Convert.ToString(jObj["OrderAbout"]);
@@ -323,8 +323,8 @@ namespace prileVex.Pu
                     JArray childListObj = (JArray)JsonConvert.DeserializeObject(OrderDetailJson);
                     for (Int32 j = childListObj == null ? 0 : childListObj.Count, i = 0; i < j; i++)
                     {
-                        float AmountIn = Convert.ToSingle(childListObj[i]["AmountIn"].ToString());
-                        float DetailPrice = Convert.ToSingle(childListObj[i]["DetailPrice"].ToString());
+                        double AmountIn = Convert.ToDouble(childListObj[i]["AmountIn"].ToString());
+                        double DetailPrice = Convert.ToDouble(childListObj[i]["DetailPrice"].ToString());
                         Int32 ItemID = Convert.ToInt32(childListObj[i]["ItemID"].ToString());
 
                         DateTime iDateAdd1 = System.DateTime.Now;
@@ -406,8 +406,8 @@ namespace prileVex.Pu
                 //首先查询旧数据的金额
                 sqlCmd = String.Format("select OrderIn,OrderOut from [PuOrder] where OrderID={0} and CorpID={1}", OrderID, corpId);
                 DataRow drOld = DbHelper.ExecuteDataRow(Global.ConnStr, sqlCmd);
-                float amountInOld = Convert.ToSingle(drOld["OrderIn"].ToString());
-                float amountOutOld = Convert.ToSingle(drOld["OrderOut"].ToString());
+                double amountInOld = Convert.ToDouble(drOld["OrderIn"].ToString());
+                double amountOutOld = Convert.ToDouble(drOld["OrderOut"].ToString());
 
                 sqlCmd = String.Format("delete from [PuOrderDetail] where OrderID={0} and CorpID={1}", OrderID,corpId);
                 DbHelper.ExecuteNonQuery(Global.ConnStr, sqlCmd);

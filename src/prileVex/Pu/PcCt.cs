@@ -127,8 +127,8 @@ namespace prileVex.Pu
             {
                 int OrderID = Convert.ToInt32(recordDic["OrderID"]);
                 int UnitID = Convert.ToInt32(recordDic["UnitID"]);
-                float OrderIn = Convert.ToSingle(recordDic["OrderIn"]);
-                float OrderOut = Convert.ToSingle(recordDic["OrderOut"]);
+                double OrderIn = Convert.ToDouble(recordDic["OrderIn"]);
+                double OrderOut = Convert.ToDouble(recordDic["OrderOut"]);
                 DateTime OrderDate = Convert.ToDateTime(recordDic["OrderDate"]);
                 string OrderAbout = Convert.ToString(recordDic["OrderAbout"]);
                 int OrderChk= Convert.ToInt32(recordDic["OrderChk"]);
@@ -148,8 +148,8 @@ namespace prileVex.Pu
                 //得到原先应收应付金额
                 string cmdText = string.Format("select OrderIn,OrderOut from [PuOrder] where OrderID={0} and CorpID={1}", OrderID, corpId);
                 DataRow dr = DbHelper.ExecuteDataRow(Global.ConnStr, cmdText);
-                float OldOrderIn = Convert.ToSingle(dr["OrderIn"].ToString());
-                float OldOrderOut = Convert.ToSingle(dr["OrderOut"].ToString());
+                double OldOrderIn = Convert.ToDouble(dr["OrderIn"].ToString());
+                double OldOrderOut = Convert.ToDouble(dr["OrderOut"].ToString());
                 DateTime Date = DateTime.Now;
 
                 SqlParameter[] paraArray = new SqlParameter[]{
@@ -178,8 +178,8 @@ namespace prileVex.Pu
                         {
                             int ItemID = Convert.ToInt32(orderDetail[i]["ItemID"].ToString());
                             int DetailID = Convert.ToInt32(orderDetail[i]["DetailID"].ToString());
-                            float DetailPrice = Convert.ToSingle(orderDetail[i]["DetailPrice"].ToString());
-                            float AmountOut = Convert.ToSingle(orderDetail[i]["AmountOut"].ToString());
+                            double DetailPrice = Convert.ToDouble(orderDetail[i]["DetailPrice"].ToString());
+                            double AmountOut = Convert.ToDouble(orderDetail[i]["AmountOut"].ToString());
                             if (DetailID == 0)
                             {
                                 DateTime Now = DateTime.Now;
@@ -254,8 +254,8 @@ namespace prileVex.Pu
             try
             {
                 int UnitID = Convert.ToInt32(recordDic["UnitID"]);
-                float OrderIn = Convert.ToSingle(recordDic["OrderIn"]);
-                float OrderOut = Convert.ToSingle(recordDic["OrderOut"]);
+                double OrderIn = Convert.ToDouble(recordDic["OrderIn"]);
+                double OrderOut = Convert.ToDouble(recordDic["OrderOut"]);
                 DateTime OrderDate = Convert.ToDateTime(recordDic["OrderDate"]);
                 string OrderAbout = Convert.ToString(recordDic["OrderAbout"]);
                 string UserAdd = Convert.ToString(recordDic["UserAdd"]);
@@ -341,8 +341,8 @@ namespace prileVex.Pu
                     for (int i = 0; i < len; i++)
                     {
                         //从T-SQL构造参数SqlParameterSqlParameter在System.Data.SqlCient空间下
-                        float AmountOut = Convert.ToSingle(orderDetail[i]["AmountOut"].ToString());
-                        float DetailPrice = Convert.ToSingle(orderDetail[i]["DetailPrice"].ToString());
+                        double AmountOut = Convert.ToDouble(orderDetail[i]["AmountOut"].ToString());
+                        double DetailPrice = Convert.ToDouble(orderDetail[i]["DetailPrice"].ToString());
                         int ItemID = Convert.ToInt32(orderDetail[i]["ItemID"].ToString());
                         DateTime Now = DateTime.Now;
                         float AmountIn = 0;
@@ -434,8 +434,8 @@ namespace prileVex.Pu
                 //得到原先应收应付金额
                 cmdText = string.Format("select OrderIn,OrderOut from [PuOrder] where OrderID={0} and CorpID={1}", OrderID, corpId);
                 DataRow dr = DbHelper.ExecuteDataRow(Global.ConnStr, cmdText);
-                float OldOrderIn = Convert.ToSingle(dr["OrderIn"].ToString());
-                float OldOrderOut = Convert.ToSingle(dr["OrderOut"].ToString());
+                double OldOrderIn = Convert.ToDouble(dr["OrderIn"].ToString());
+                double OldOrderOut = Convert.ToDouble(dr["OrderOut"].ToString());
                 //先删从表 在删主表
                 cmdText = string.Format("delete from [PuOrderDetail] where OrderID={0} and CorpID={1}", OrderID, corpId);
                 DbHelper.ExecuteNonQuery(Global.ConnStr, cmdText);

@@ -98,8 +98,8 @@ namespace prileVex.Sa
                 int UnitID = Convert.ToInt32(record["UnitID"]);
                 int ItemID = Convert.ToInt32(record["ItemID"]);
                 int OrderID = Convert.ToInt32(record["OrderID"]);
-                float DetailPrice = Convert.ToSingle(record["DetailPrice"]);
-                float AmountIn = Convert.ToSingle(record["AmountIn"]);
+                double DetailPrice = Convert.ToDouble(record["DetailPrice"]);
+                double AmountIn = Convert.ToDouble(record["AmountIn"]);
                 
                 DateTime now = DateTime.Now;
 
@@ -159,14 +159,14 @@ namespace prileVex.Sa
             try
             {
                 int DetailID = Convert.ToInt32(record["DetailID"]);
-               float DetailPrice = Convert.ToSingle(record["DetailPrice"]);
-               float AmountIn = Convert.ToSingle(record["AmountIn"]);
+               double DetailPrice = Convert.ToDouble(record["DetailPrice"]);
+               double AmountIn = Convert.ToDouble(record["AmountIn"]);
 
                string sql = "select DetailPrice, AmountIn,OrderID,UnitID from [SaOrderDetail] where DetailID=" + DetailID + " and CorpID=" + corpId + "";
                DataRow dr = DbHelper.ExecuteDataRow(Global.ConnStr, sql);
 
-               float oldDetailPrice = Convert.ToSingle(dr["DetailPrice"].ToString());
-               float oldAmountIn = Convert.ToSingle(dr["AmountIn"].ToString());
+               double oldDetailPrice = Convert.ToDouble(dr["DetailPrice"].ToString());
+               double oldAmountIn = Convert.ToDouble(dr["AmountIn"].ToString());
 
 
                int OrderID = Convert.ToInt32(dr["OrderID"].ToString());
@@ -237,8 +237,8 @@ namespace prileVex.Sa
 
                 int OrderID = Convert.ToInt32(dr["OrderID"].ToString());
                 int UnitID = Convert.ToInt32(dr["UnitID"].ToString());
-                float DetailPrice = Convert.ToSingle(dr["DetailPrice"].ToString());
-                float AmountIn = Convert.ToSingle(dr["AmountIn"].ToString());
+                double DetailPrice = Convert.ToDouble(dr["DetailPrice"].ToString());
+                double AmountIn = Convert.ToDouble(dr["AmountIn"].ToString());
 
 
                 sql = "select COUNT(0) from [SaOrderDetail] where OrderID=" + OrderID + " and CorpID=" + corpId + "";

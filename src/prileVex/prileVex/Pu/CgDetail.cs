@@ -72,8 +72,8 @@ namespace prileVex.Pu
                 int UnitID = Convert.ToInt32(items["UnitID"]);
                 int ItemID = Convert.ToInt32(items["ItemID"]);
                 int OrderID = Convert.ToInt32(items["OrderID"]);
-                float DetailPrice = Convert.ToSingle(items["DetailPrice"]);
-                float AmountIn = Convert.ToSingle(items["AmountIn"]);
+                double DetailPrice = Convert.ToDouble(items["DetailPrice"]);
+                double AmountIn = Convert.ToDouble(items["AmountIn"]);
                 DateTime iDateAdd = System.DateTime.Now;
                 int AmountOut = 0;
 
@@ -121,13 +121,13 @@ namespace prileVex.Pu
             try
             {
                 int DetailID = Convert.ToInt32(items["DetailID"]);
-                float DetailPrice = Convert.ToSingle(items["DetailPrice"]);
-                float AmountIn = Convert.ToSingle(items["AmountIn"]);
+                double DetailPrice = Convert.ToDouble(items["DetailPrice"]);
+                double AmountIn = Convert.ToDouble(items["AmountIn"]);
                 //需要的参数
                 var strWhere = String.Format("select DetailPrice, AmountIn,OrderID,UnitID from [PuOrderDetail] where DetailID={0} and CorpID={1}",DetailID,corpId);
                 var dr = DbHelper.ExecuteDataRow(Global.ConnStr, strWhere);
-                var DetailPriceO = Convert.ToSingle(dr["DetailPrice"].ToString());
-                var AmountInO = Convert.ToSingle(dr["AmountIn"].ToString());
+                var DetailPriceO = Convert.ToDouble(dr["DetailPrice"].ToString());
+                var AmountInO = Convert.ToDouble(dr["AmountIn"].ToString());
                 var OrderID = Convert.ToInt32(dr["OrderID"].ToString());
                 var UnitID = Convert.ToInt32(dr["UnitID"].ToString());
 
@@ -177,8 +177,8 @@ namespace prileVex.Pu
                 var dr = DbHelper.ExecuteDataRow(Global.ConnStr, strWhere);
                 var OrderID = Convert.ToInt32(dr["OrderID"].ToString());
                 var UnitID = Convert.ToInt32(dr["UnitID"].ToString());
-                var DetailPrice = Convert.ToSingle(dr["DetailPrice"].ToString());
-                var AmountIn = Convert.ToSingle(dr["AmountIn"].ToString());
+                var DetailPrice = Convert.ToDouble(dr["DetailPrice"].ToString());
+                var AmountIn = Convert.ToDouble(dr["AmountIn"].ToString());
 
                 //1、如果是最后一个，则不删除！
                 strWhere = String.Format("select COUNT(0) from [PuOrderDetail] where OrderID={0} and CorpID={1}", OrderID, corpId);

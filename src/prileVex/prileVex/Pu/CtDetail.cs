@@ -73,8 +73,8 @@ namespace prileVex.Pu
                 int UnitID = Convert.ToInt32(items["UnitID"]);
                 int ItemID = Convert.ToInt32(items["ItemID"]);
                 int OrderID = Convert.ToInt32(items["OrderID"]);
-                float DetailPrice = Convert.ToSingle(items["DetailPrice"]);
-                float AmountOut = Convert.ToSingle(items["AmountOut"]);
+                double DetailPrice = Convert.ToDouble(items["DetailPrice"]);
+                double AmountOut = Convert.ToDouble(items["AmountOut"]);
                 DateTime iDateAdd = System.DateTime.Now;
                 int AmountIn = 0;
 
@@ -123,13 +123,13 @@ namespace prileVex.Pu
             try
             {
                 int DetailID = Convert.ToInt32(items["DetailID"]);
-                float DetailPrice = Convert.ToSingle(items["DetailPrice"]);
-                float AmountOut = Convert.ToSingle(items["AmountOut"]);
+                double DetailPrice = Convert.ToDouble(items["DetailPrice"]);
+                double AmountOut = Convert.ToDouble(items["AmountOut"]);
                 //需要的参数
                 var strWhere = String.Format("select DetailPrice, AmountOut,OrderID,UnitID from [PuOrderDetail] where DetailID={0} and CorpID={1}", DetailID, corpId);
                 var dr = DbHelper.ExecuteDataRow(Global.ConnStr, strWhere);
-                var DetailPriceO = Convert.ToSingle(dr["DetailPrice"].ToString());
-                var AmountOutO = Convert.ToSingle(dr["AmountOut"].ToString());
+                var DetailPriceO = Convert.ToDouble(dr["DetailPrice"].ToString());
+                var AmountOutO = Convert.ToDouble(dr["AmountOut"].ToString());
                 var OrderID = Convert.ToInt32(dr["OrderID"].ToString());
                 var UnitID = Convert.ToInt32(dr["UnitID"].ToString());
 
@@ -179,8 +179,8 @@ namespace prileVex.Pu
                 var dr = DbHelper.ExecuteDataRow(Global.ConnStr, strWhere);
                 var OrderID = Convert.ToInt32(dr["OrderID"].ToString());
                 var UnitID = Convert.ToInt32(dr["UnitID"].ToString());
-                var DetailPrice = Convert.ToSingle(dr["DetailPrice"].ToString());
-                var AmountOut = Convert.ToSingle(dr["AmountOut"].ToString());
+                var DetailPrice = Convert.ToDouble(dr["DetailPrice"].ToString());
+                var AmountOut = Convert.ToDouble(dr["AmountOut"].ToString());
 
                 //1、如果是最后一个，则不删除！
                 strWhere = String.Format("select COUNT(0) from [PuOrderDetail] where OrderID={0} and CorpID={1}", OrderID, corpId);

@@ -140,8 +140,8 @@ namespace prileVex.Sa
                 int UnitID = Convert.ToInt32(jsonField["UnitID"]);
 
 
-                float OrderIn = Convert.ToSingle(jsonField["OrderIn"]);
-                float OrderOut = Convert.ToSingle(jsonField["OrderOut"]);
+                double OrderIn = Convert.ToDouble(jsonField["OrderIn"]);
+                double OrderOut = Convert.ToDouble(jsonField["OrderOut"]);
                 DateTime OrderDate = Convert.ToDateTime(jsonField["OrderDate"]);
 
                 string OrderAbout = Convert.ToString(jsonField["OrderAbout"]);
@@ -173,8 +173,8 @@ namespace prileVex.Sa
                 string cmdText = string.Format("select OrderIn,OrderOut from [SaOrder] where OrderID={0} and CorpID={1}", OrderID, corpId);
 
                 DataRow dr = DbHelper.ExecuteDataRow(Global.ConnStr, cmdText);
-                float olderOrderIn = Convert.ToSingle(dr["OrderIn"].ToString());
-                float olderOrderOut = Convert.ToSingle(dr["OrderOut"].ToString());
+                double olderOrderIn = Convert.ToDouble(dr["OrderIn"].ToString());
+                double olderOrderOut = Convert.ToDouble(dr["OrderOut"].ToString());
 
 
 
@@ -211,8 +211,8 @@ namespace prileVex.Sa
                         {
                             int ItemID = Convert.ToInt32(jsonArr[i]["ItemID"].ToString());
                             int DetailID = Convert.ToInt32(jsonArr[i]["DetailID"].ToString());
-                            float DetailPrice = Convert.ToSingle(jsonArr[i]["DetailPrice"].ToString());
-                            float AmountIn = Convert.ToSingle(jsonArr[i]["AmountIn"].ToString());
+                            double DetailPrice = Convert.ToDouble(jsonArr[i]["DetailPrice"].ToString());
+                            double AmountIn = Convert.ToDouble(jsonArr[i]["AmountIn"].ToString());
 
                             if (DetailID == 0)
                             {
@@ -307,8 +307,8 @@ namespace prileVex.Sa
                 int UnitID = Convert.ToInt32(jsonField["UnitID"]);
 
 
-                float OrderIn = Convert.ToSingle(jsonField["OrderIn"]);
-                float OrderOut = Convert.ToSingle(jsonField["OrderOut"]);
+                double OrderIn = Convert.ToDouble(jsonField["OrderIn"]);
+                double OrderOut = Convert.ToDouble(jsonField["OrderOut"]);
                 DateTime OrderDate = Convert.ToDateTime(jsonField["OrderDate"]);
 
 
@@ -440,8 +440,8 @@ namespace prileVex.Sa
                     {
 
 
-                        float AmountIn = Convert.ToSingle(jsonArr[i]["AmountIn"].ToString());
-                        float DetailPrice = Convert.ToSingle(jsonArr[i]["DetailPrice"].ToString());
+                        double AmountIn = Convert.ToDouble(jsonArr[i]["AmountIn"].ToString());
+                        double DetailPrice = Convert.ToDouble(jsonArr[i]["DetailPrice"].ToString());
                         int ItemID = Convert.ToInt32(jsonArr[i]["ItemID"].ToString());
 
                         dtNow = DateTime.Now;
@@ -512,8 +512,8 @@ namespace prileVex.Sa
 
 
 
-                float OrderIn = Convert.ToSingle(dr["OrderIn"].ToString());
-                float OrderOut = Convert.ToSingle(dr["OrderOut"].ToString());
+                double OrderIn = Convert.ToDouble(dr["OrderIn"].ToString());
+                double OrderOut = Convert.ToDouble(dr["OrderOut"].ToString());
                 string OrderNum = Convert.ToString(dr["OrderNum"].ToString());
 
 
