@@ -309,7 +309,7 @@ namespace prileVex.Fa
             PageResponse pageResponse = new PageResponse();
 
             whereDic["CorpID="] = corpId;
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
@@ -324,7 +324,7 @@ namespace prileVex.Fa
                 Console.WriteLine("sql:" + sqlCount);
 
                 int rowCount = 0;
-                rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlCount);
+                rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlCount, whereParas);
 
                 if (rowCount <= 0)
                 {
@@ -351,7 +351,7 @@ namespace prileVex.Fa
 
                 try
                 {
-                    DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, sqlCount, RowStart, RowEnd);
+                    DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, sqlCount, new[] { RowStart, RowEnd }.Concat(whereParas).ToArray());
                     pageResponse.data = JsonConvert.SerializeObject(dataTable, new DataTableConverter());           
                     pageResponse.message = "";
                     pageResponse.statusCode = "ok";
@@ -376,11 +376,11 @@ namespace prileVex.Fa
             {
                 whereDic["CorpID="] = corpId;
 
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
                 string sqlQuery = string.Format("select top(1) * from [FAMoney] {0} ", whereText);
 
-                DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, sqlQuery);
+                DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, sqlQuery, whereParas);
 
                 viewResponse.data = JsonConvert.SerializeObject(dataTable, new DataTableConverter());
 

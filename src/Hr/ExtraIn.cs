@@ -24,7 +24,7 @@ namespace prileVex.Hr
             {
                 whereDic.Add("[HrExtra].ExtraType=", 1);
             }
-            string whereStr = ParshHelper.CreateWhereText(whereDic);
+            string whereStr = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderStr = ParshHelper.CreateOrderText(orderDic);
             if (orderStr == string.Empty)
             {
@@ -34,7 +34,7 @@ namespace prileVex.Hr
             sqlTxt.AppendFormat("select count(0)  from  [HrExtra]  {0}", whereStr);
             string sqlTxtStr = sqlTxt.ToString();
             int rowCount = 0;
-            rowCount = DbHelper.ExecuteScalar<Int32>(Global.ConnStr, sqlTxtStr);
+            rowCount = DbHelper.ExecuteScalar<Int32>(Global.ConnStr, sqlTxtStr, whereParas);
             FileHelper.WriteFile("读取页面开始");
             if (rowCount <= 0)
             {
@@ -61,7 +61,7 @@ namespace prileVex.Hr
 
             try
             {
-                DataTable tb = DbHelper.ExecuteDataTable(Global.ConnStr, sqlTxtStr, parms);
+                DataTable tb = DbHelper.ExecuteDataTable(Global.ConnStr, sqlTxtStr, parms.Concat(whereParas).ToArray());
                 pageResponse.data = JsonConvert.SerializeObject(tb, new DataTableConverter());
                 pageResponse.message = "";
                 pageResponse.statusCode = "ok";
@@ -85,9 +85,9 @@ namespace prileVex.Hr
             {
                 //设置数据权限
                 whereDic["CorpID="] = corpId;
-                string whereStr = ParshHelper.CreateWhereText(whereDic);
+                string whereStr = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string sqlTxt = string.Format("select top(1) * from [HrExtra] {0} ", whereStr);
-                DataTable calogeryTb = DbHelper.ExecuteDataTable(Global.ConnStr, sqlTxt);
+                DataTable calogeryTb = DbHelper.ExecuteDataTable(Global.ConnStr, sqlTxt, whereParas);
                 viewResponse.data = JsonConvert.SerializeObject(calogeryTb, new DataTableConverter());
                 viewResponse.message = "";
                 viewResponse.statusCode = "ok";

@@ -53,7 +53,7 @@ namespace prileVex.Wh
                 whereDic.Add("Deleted=", 0); //没有删除的
             }
 
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             //Order跟默认的不一样
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
@@ -66,7 +66,7 @@ namespace prileVex.Wh
             string sqlText = string.Format("select count(0)  from [WhItem] {0}", whereText);
             //总行数
             int total = 0;
-            total = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlText);
+            total = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlText, whereParas);
             if (total <= 0)
             {
                 result.rowCount = 0;
@@ -90,7 +90,7 @@ namespace prileVex.Wh
 
             try
             {
-                DataTable table = DbHelper.ExecuteDataTable(Global.ConnStr, sqlText, parameters);
+                DataTable table = DbHelper.ExecuteDataTable(Global.ConnStr, sqlText, parameters.Concat(whereParas).ToArray());
 
                 result.data = JsonConvert.SerializeObject(table, new Newtonsoft.Json.Converters.DataTableConverter());
                 result.message = "";
@@ -249,11 +249,11 @@ namespace prileVex.Wh
             try
             {
                 whereDic["CorpID="] = corpId;
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
                 string sqlText = string.Format(@"select top(1) * from [WhItem] {0} ", whereText);
 
-                DataTable table = DbHelper.ExecuteDataTable(Global.ConnStr, sqlText);
+                DataTable table = DbHelper.ExecuteDataTable(Global.ConnStr, sqlText, whereParas);
                 result.data = JsonConvert.SerializeObject(table, new Newtonsoft.Json.Converters.DataTableConverter());
 
 

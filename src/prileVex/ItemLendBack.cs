@@ -37,7 +37,7 @@ namespace prileVex.Wh
             PageResponse response = new PageResponse();
 
             whereDic["CorpID="] = corpId;
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText==string.Empty) {
                 orderText = "order by  BackID DESC";
@@ -45,7 +45,7 @@ namespace prileVex.Wh
             string cmdText = string.Format("select count(0)  from [WhLendBack] {0}", whereText);
             int rowCount = 0;
             FileHelper.WriteFile("SQL:" + cmdText);
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, whereParas);
 
             if (rowCount <= 0)
             {
@@ -72,7 +72,7 @@ namespace prileVex.Wh
                 , orderText, whereText);
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, parameters);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, parameters.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";

@@ -37,7 +37,7 @@ namespace prileVex.Sa
         {
             PageResponse res = new PageResponse();
             whereDic["CorpID="] = corpId;
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
             {
@@ -47,7 +47,7 @@ namespace prileVex.Sa
             string sql = string.Format("select count(0)  from [SaUnitLinker] {0}", whereText);
             int count = 0;
             FileHelper.WriteFile("SQL:" + sql);
-            count = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql);
+            count = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, whereParas);
             if (count <= 0)
             {
                 res.rowCount = 0;
@@ -67,7 +67,7 @@ namespace prileVex.Sa
             sql = string.Format("select UnitID,LinkerName,LinkerSex,LinkerJob,LinkerTel,LinkerMobile,LinkerFax,LinkerEmail,LinkerQQ,LinkerAbout,LinkerID from (select row_number() over ({0}) as row_num,* from [SaUnitLinker] {1}  ) t where row_num  between @RowStart and  @RowEnd", orderText, whereText);
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, prams);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, prams.Concat(whereParas).ToArray());
                 res.data = JsonConvert.SerializeObject(dt,
                     new Newtonsoft.Json.Converters.DataTableConverter()
                 );
@@ -265,9 +265,9 @@ namespace prileVex.Sa
             try
             {
                 whereDic["CorpID="] = corpId;
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string sql = string.Format("select top(1) * from [SaUnitLinker] {0} ", whereText);
-                var dt= DbHelper.ExecuteDataTable(Global.ConnStr, sql);
+                var dt= DbHelper.ExecuteDataTable(Global.ConnStr, sql, whereParas);
                 res.data = JsonConvert.SerializeObject(dt, new Newtonsoft.Json.Converters.DataTableConverter());
                 res.message = "";
                 res.statusCode = "ok";

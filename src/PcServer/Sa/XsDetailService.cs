@@ -76,7 +76,7 @@ namespace prileVex.Sa
 
             whereDic["CorpID="] = corpId;
 
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
             {
@@ -88,7 +88,7 @@ namespace prileVex.Sa
                 "select count(0)  from [SaOrderDetail] {0}", whereText);
             int totalCount = 0;
             FileHelper.WriteFile("SQL:" + cmdText);
-            totalCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText);
+            totalCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, whereParas);
             if (totalCount <= 0)
             {
                 response.rowCount = 0;
@@ -117,7 +117,7 @@ namespace prileVex.Sa
 
             try
             {
-                DataTable dt = prileVex.Helper.DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, paras);
+                DataTable dt = prileVex.Helper.DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, paras.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = string.Empty;
                 response.statusCode = "ok";
@@ -249,9 +249,9 @@ namespace prileVex.Sa
             {
                 //Add CorpID Condition
                 whereDic["CorpID="] = corpId;
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string cmdText = string.Format("select top(1) * from [SaOrderDetail] {0} ", whereText);
-                DataTable dt = prileVex.Helper.DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
+                DataTable dt = prileVex.Helper.DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, whereParas);
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = string.Empty;
                 response.statusCode = "ok";
@@ -276,7 +276,7 @@ namespace prileVex.Sa
 
             whereDic["CorpID="] = corpId;
 
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
             {
@@ -288,7 +288,7 @@ namespace prileVex.Sa
                 "select count(0)  from [SaOrderDetail] {0}", whereText);
             int totalCount = 0;
             FileHelper.WriteFile("SQL:" + cmdText);
-            totalCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText);
+            totalCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, whereParas);
             if (totalCount <= 0)
             {
                 response.rowCount = 0;
@@ -317,7 +317,7 @@ namespace prileVex.Sa
 
             try
             {
-                DataTable dt = prileVex.Helper.DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, paras);
+                DataTable dt = prileVex.Helper.DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, paras.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = string.Empty;
                 response.statusCode = "ok";
@@ -451,9 +451,9 @@ namespace prileVex.Sa
             {
                 //Add CorpID Condition
                 whereDic["CorpID="] = corpId;
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string cmdText = string.Format("select top(1) * from [SaOrderDetail] {0} ", whereText);
-                DataTable dt = prileVex.Helper.DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
+                DataTable dt = prileVex.Helper.DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, whereParas);
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = string.Empty;
                 response.statusCode = "ok";

@@ -84,10 +84,10 @@ namespace prileVex.Unit
             {
                 whereDic["CorpID="] = corpId;
 
-                string strWhere = ParshHelper.CreateWhereText(whereDic);
+                string strWhere = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string sqlSyntax = string.Format("select top(1) * from [Unit] {0} ", strWhere);
 
-                DataTable dt = Helper.DbHelper.ExecuteDataTable(Global.ConnStr, sqlSyntax);
+                DataTable dt = Helper.DbHelper.ExecuteDataTable(Global.ConnStr, sqlSyntax, whereParas);
 
                 resp.data = JsonConvert.SerializeObject(dt,new DataTableConverter());
                 resp.message = "";

@@ -75,7 +75,7 @@ namespace prileVex.Pd
         {
             PageResponse response = new PageResponse();
             whereDic["CorpID="] = corpId; //查询公司
-            string whereText = ParshHelper.CreateWhereText(whereDic);                          //构建whereSQL
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);                          //构建whereSQL
             string orderText = ParshHelper.CreateOrderText(orderDic);                          //构建orderSQL
             if (orderText == string.Empty )
             {
@@ -87,7 +87,7 @@ namespace prileVex.Pd
            
             string cmdCount = string.Format("select count(0)  from [PdAccept] {0}", whereText);
             FileHelper.WriteFile("SQL:" + cmdCount);
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdCount, new SqlParameter[0]);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdCount, whereParas);
             if (rowCount <= 0)
             {
                 response.rowCount = 0;
@@ -113,7 +113,7 @@ namespace prileVex.Pd
                 orderText, whereText);
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, parameters);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, parameters.Concat(whereParas).ToArray());
                 response.data = Newtonsoft.Json.JsonConvert.SerializeObject(dt, new DataTableConverter());		//序列化Json
                 response.message = "";
                 response.statusCode = "ok";
@@ -428,12 +428,12 @@ namespace prileVex.Pd
             {
 
                 whereDic["CorpID="] = corpId; //查询公司
-                string wheresql = ParshHelper.CreateWhereText(whereDic);
+                string wheresql = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string cmdText = string.Format(
                     "select  AcceptDate,ItemID,WorkID,PlanNum,ProcessNum,AcceptIn,AcceptBad,UserAdd,iDateMod ,AcceptAbout,AcceptID from [PdAccept] {0} ",
                     wheresql);
                 FileHelper.WriteFile("进入VIEW状态 cmdText=" + wheresql);
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, new SqlParameter[0]);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, whereParas);
 
                 response.data = Newtonsoft.Json.JsonConvert.SerializeObject(dt, new DataTableConverter());		//序列化Json
                 response.message = "";

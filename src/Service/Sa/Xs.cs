@@ -37,7 +37,7 @@ namespace prileVex.Sa
             }
 
             //生成where text
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string strOrder = ParshHelper.CreateOrderText(orderDic);
             //默认排序
             if (strOrder == string.Empty)
@@ -48,7 +48,7 @@ namespace prileVex.Sa
             string cmdText = string.Format("select count(0)  from [SaOrder] {0}", whereText);
             int count = 0;
             FileHelper.WriteFile("SQL:"+cmdText);
-            count = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText);
+            count = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, whereParas);
             if (count <= 0)
             {
                 response.rowCount = 0;
@@ -72,7 +72,7 @@ namespace prileVex.Sa
             cmdText = string.Format("select OrderDate,OrderNum,OrderType,UnitID,OrderIn,OrderOut,PayIn,PayOut,VatIn,VatOut,WhsIn,WhsOut,OrderChk,UserAdd,iDateMod,OrderAbout,OrderID  from (select row_number() over ({0}) as row_num,* from [SaOrder] {1}  ) t where row_num  between @RowStart and  @RowEnd", strOrder, whereText);
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, pamras);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, pamras.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";
@@ -96,10 +96,10 @@ namespace prileVex.Sa
                 //额外添加搜索参数
                 whereDic["CorpID="] = corpId;
                 //生成where text
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string cmdText = string.Format("select top(1) *  from [SaOrder] {0} ", whereText);
                 FileHelper.WriteFile("进入VIEW状态 cmdText="+whereText);
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, whereParas);
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";
@@ -579,7 +579,7 @@ namespace prileVex.Sa
 
             
             //生成where text
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string strOrder = ParshHelper.CreateOrderText(orderDic);
             //默认排序
             if (strOrder == string.Empty)
@@ -590,7 +590,7 @@ namespace prileVex.Sa
             string cmdText = string.Format("select count(0)  from [SaOrderDetail]  {0}", whereText);
             int count = 0;
             FileHelper.WriteFile("SQL:" + cmdText);
-            count = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText);
+            count = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, whereParas);
             if (count <= 0)
             {
                 response.rowCount = 0;
@@ -615,7 +615,7 @@ namespace prileVex.Sa
             cmdText = string.Format("select ItemID,AmountOut,WhsIn,WhsOut,DetailID,DetailPrice  from (select row_number() over ({0}) as RowIndex,* from [SaOrderDetail] {1}   ) as t where t.RowIndex between @RowStart and @RowEnd", strOrder, whereText);
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, pamras);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, pamras.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";

@@ -73,7 +73,7 @@ namespace prileVex.Hr
             //data condition filter
             whereDic["CorpID="] = corpId;
             if (!whereDic.Keys.Contains("Deleted=")) whereDic.Add("Deleted=", 0);
-            var strWhere = ParshHelper.CreateWhereText(whereDic);
+            var strWhere = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             var strOrder = ParshHelper.CreateOrderText(orderDic);
             //	当应用程序没有写排序时 默认按主键倒序排列  
             if (strOrder == string.Empty) strOrder = "order by HrID DESC";
@@ -81,7 +81,7 @@ namespace prileVex.Hr
             var strSql = string.Format("select count(0) from [HrStaff] {0}", strWhere);
             //总记录数
             var rowCount = 0;
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, strSql);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, strSql, whereParas);
             if (rowCount <= 0)
             {
                 pageResponse.rowCount = 0;
@@ -103,7 +103,7 @@ namespace prileVex.Hr
 
             try
             {
-                var dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, strSql, sqlParams);
+                var dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, strSql, sqlParams.Concat(whereParas).ToArray());
                 pageResponse.data = JsonConvert.SerializeObject(dataTable, new DataTableConverter());
                 pageResponse.message = "";
                 pageResponse.statusCode = "ok";
@@ -551,9 +551,9 @@ namespace prileVex.Hr
             {
                 //data condition filter
                 whereDic["CorpID="] = corpId;
-                var strWhere = ParshHelper.CreateWhereText(whereDic);
+                var strWhere = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 var strSql = String.Format("select top(1) * from [HrStaff] {0} ", strWhere);
-                var dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, strSql);
+                var dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, strSql, whereParas);
                 viewResponse.data = JsonConvert.SerializeObject(dataTable, new DataTableConverter());
                 viewResponse.message = "";
                 viewResponse.statusCode = "ok";

@@ -28,7 +28,7 @@ namespace prileVex.Pd
             int rowEnd = rowStart + pageSize - 1;
 
             whereDic["CorpID="] = corpId; //初始化的时候，都要加入CorpId 查询条件
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
@@ -38,7 +38,7 @@ namespace prileVex.Pd
 
             String cmdText = string.Format(@"select count(0)  from [PdPlan] {0}", whereText);
             int row_count = 0;
-            row_count = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText);
+            row_count = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, whereParas);
 
             if (row_count <= 0)
             {
@@ -63,7 +63,7 @@ namespace prileVex.Pd
             {
 
 
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, sqlparameters);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, sqlparameters.Concat(whereParas).ToArray());
 
                 serviceReponse.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 serviceReponse.message = "";
@@ -91,14 +91,14 @@ namespace prileVex.Pd
             {
                 whereDic["CorpID="] = corpId; //初始化的时候，都要加入CorpId 查询条件
 
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
 
                 string cmdText = string.Format(@"select top(1)* from [PdPlan] {0} ", whereText);
 
                 FileHelper.WriteFile("进入VIEW状态 cmdText=" + whereText);
 
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, whereParas);
                 serviceReponse.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 serviceReponse.message = "";
                 serviceReponse.statusCode = "ok";
@@ -462,7 +462,7 @@ namespace prileVex.Pd
                 whereDic.Add("[PlanChk]=", 3);
             }
 
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
             FileHelper.WriteFile("whereText=" + whereText);
 
@@ -472,7 +472,7 @@ namespace prileVex.Pd
             String cmdText = string.Format(@"select count(0)  from [PdPlan]    {0} ", whereText);
 
             Console.WriteLine("SQL:" + cmdText);
-            int row_count = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, sqlparameters);
+            int row_count = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, sqlparameters.Concat(whereParas).ToArray());
 
             FileHelper.WriteFile("row_count====" + row_count);
             if (row_count > 0)
@@ -497,7 +497,7 @@ namespace prileVex.Pd
                             cmd.CommandText = cmdText;
                             cmd.Connection = conn;
                             FileHelper.WriteFile("open 正确");
-                            cmd.Parameters.AddRange(sqlparameters1);
+                            cmd.Parameters.AddRange(sqlparameters1.Concat(whereParas).ToArray());
                             using (SqlDataAdapter sda = new SqlDataAdapter(cmd))
                             {
                                 using (DataSet ds = new DataSet())

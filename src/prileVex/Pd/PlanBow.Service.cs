@@ -18,7 +18,7 @@ namespace prileVex.Pd
         {
             PageResponse response = new PageResponse();
             whereDic["CorpID="] = corpId;
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
             {
@@ -26,7 +26,7 @@ namespace prileVex.Pd
             }
 
             string cmdText = string.Format("select count(0) from [PdPlanBow] {0}", whereText);
-            int rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText);
+            int rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, whereParas);
             if (rowCount <= 0)
             {
                 response.rowCount = 0;
@@ -46,7 +46,7 @@ namespace prileVex.Pd
             cmdText = string.Format("select BowID,PlanID,WorkID,DeptID,UnitID,BowPriceIn,BowPriceBad,BowAmount,BowIn,BowBad from (select row_number() over ({0}) as RowIndex,* from [PdPlanBow] {1} ) t where RowIndex between @RowStart and @RowEnd", orderText, whereText);
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, paras);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, paras.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";
@@ -66,8 +66,8 @@ namespace prileVex.Pd
             try
             {
                 whereDic["CorpID="] = corpId;
-                string cmdText = string.Format("select top(1) * from [PdPlanBow] {0} ", ParshHelper.CreateWhereText(whereDic));
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
+                string cmdText = string.Format("select top(1) * from [PdPlanBow] {0} ", ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas));
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, whereParas);
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";

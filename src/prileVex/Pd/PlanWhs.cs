@@ -68,7 +68,7 @@ namespace prileVex.Pd
         {
             PageResponse res = new PageResponse();
             whereDic["CorpID="] = corpId;
-            string where = ParshHelper.CreateWhereText(whereDic);
+            string where = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderBy = ParshHelper.CreateOrderText(orderDic);
             if(orderBy == string.Empty)
             {
@@ -78,7 +78,7 @@ namespace prileVex.Pd
 
             FileHelper.WriteFile("CMD_TEXT=" + sql);
             int count = 0;
-            count = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql);
+            count = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, whereParas);
             if (count <= 0)
             { 
                 res.rowCount = 0;
@@ -104,7 +104,7 @@ namespace prileVex.Pd
                 orderBy, where); 
             try
             {
-                DataTable table = DbHelper.ExecuteDataTable(Global.ConnStr, sql, psPage); 
+                DataTable table = DbHelper.ExecuteDataTable(Global.ConnStr, sql, psPage.Concat(whereParas).ToArray()); 
                 res.data = JsonConvert.SerializeObject(table, new Newtonsoft.Json.Converters.DataTableConverter());
                 res.message = "";
                 res.statusCode = "ok";

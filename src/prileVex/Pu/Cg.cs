@@ -35,7 +35,7 @@ namespace prileVex.Pu
             {
                 whereDic.Add("OrderType=", 1);
             }
-            String whereText = ParshHelper.CreateWhereText(whereDic);
+            String whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             String orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText==String.Empty)
             {
@@ -44,7 +44,7 @@ namespace prileVex.Pu
             String sqlCmd = String.Format("select count(0)  from [PuOrder] {0}", whereText);
             Int32 recordCount = 0;
             FileHelper.WriteFile("SQL:" + sqlCmd);
-            recordCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlCmd);
+            recordCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlCmd, whereParas);
             if (recordCount <= 0)
             {
                 response.rowCount = 0;
@@ -66,7 +66,7 @@ namespace prileVex.Pu
             sqlCmd = String.Format("select OrderDate,OrderNum,OrderType,UnitID,OrderIn,OrderOut,PayIn,PayOut,VatOut,VatIn,WhsOut,WhsIn,OrderChk,UserAdd,iDateMod,OrderAbout,OrderID  from (select row_number() over ({0}) as row_num,* from [PuOrder] {1}  ) t where row_num  between @RowStart and  @RowEnd", orderText, whereText);
             try
             {
-                DataTable queryResult = DbHelper.ExecuteDataTable(Global.ConnStr, sqlCmd, spistions);
+                DataTable queryResult = DbHelper.ExecuteDataTable(Global.ConnStr, sqlCmd, spistions.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(queryResult, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";
@@ -89,10 +89,10 @@ namespace prileVex.Pu
             try
             {
                 whereDic["CorpID="] = corpId;
-                String whereText = ParshHelper.CreateWhereText(whereDic);
+                String whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 String sqlCmd = String.Format("select top(1) *   from [PuOrder] {0} ", whereText);
                 FileHelper.WriteFile("进入VIEW状态 cmdText=" + whereText);
-                DataTable queryResult = DbHelper.ExecuteDataTable(Global.ConnStr, sqlCmd);
+                DataTable queryResult = DbHelper.ExecuteDataTable(Global.ConnStr, sqlCmd, whereParas);
                 response.data = JsonConvert.SerializeObject(queryResult, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";
@@ -543,7 +543,7 @@ namespace prileVex.Pu
         {
             PageResponse response = new PageResponse();
             whereDic["CorpID="] = corpId;
-            String whereText = ParshHelper.CreateWhereText(whereDic);
+            String whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             String orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == String.Empty)
             {
@@ -552,7 +552,7 @@ namespace prileVex.Pu
             String sqlCmd = String.Format("select count(0)  from [PuOrderDetail] {0}", whereText);
             Int32 recordCount = 0;
             FileHelper.WriteFile("SQL:" + sqlCmd);
-            recordCount = DbHelper.ExecuteScalar<Int32>(Global.ConnStr, sqlCmd);
+            recordCount = DbHelper.ExecuteScalar<Int32>(Global.ConnStr, sqlCmd, whereParas);
             if (recordCount <= 0)
             {
                 response.rowCount = 0;
@@ -574,7 +574,7 @@ namespace prileVex.Pu
             sqlCmd = String.Format("select ItemID,AmountIn,WhsOut,WhsIn,DetailID,DetailPrice  from (select row_number() over ({0}) as RowIndex,* from [PuOrderDetail] {1}   ) as t where t.RowIndex between @RowStart and @RowEnd", orderText, whereText);
             try
             {
-                DataTable queryResult = DbHelper.ExecuteDataTable(Global.ConnStr, sqlCmd, spistions);
+                DataTable queryResult = DbHelper.ExecuteDataTable(Global.ConnStr, sqlCmd, spistions.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(queryResult, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";

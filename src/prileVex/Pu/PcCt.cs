@@ -25,7 +25,7 @@ namespace prileVex.Pu
                 whereDic.Add("OrderType=", 2);
             }
 
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == String.Empty)
             {
@@ -36,7 +36,7 @@ namespace prileVex.Pu
             cmdText = string.Format("select count(0)  from [PuOrder] {0}", whereText);
             int TotalRows = 0;
             FileHelper.WriteFile("SQL:" + cmdText);
-            TotalRows = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, new SqlParameter[] { });
+            TotalRows = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, whereParas);
             if (TotalRows <= 0)
             {
                 pr.rowCount = 0;
@@ -67,7 +67,7 @@ namespace prileVex.Pu
             try
             {
                 //取分页数据
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, paraArray);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, paraArray.Concat(whereParas).ToArray());
                 //序列化为 json字符串
                 pr.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 pr.message = "";
@@ -95,13 +95,13 @@ namespace prileVex.Pu
                 //整理条件字典
                 whereDic["CorpID="] = corpId;
                 //以post传来的参数做条件查询
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
                 string cmdText;
                 cmdText = string.Format("select top(1) *   from [PuOrder] {0} ", whereText);
                 FileHelper.WriteFile("进入VIEW状态 cmdText=" + whereText);
                 //取数据
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, whereParas);
                 //序列化为 json字符串
                 er.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 er.message = "";
@@ -572,7 +572,7 @@ namespace prileVex.Pu
             //整理条件字典
             whereDic["CorpID="] = corpId;
 
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
 
             if (orderText == String.Empty)
@@ -584,7 +584,7 @@ namespace prileVex.Pu
             cmdText = string.Format("select count(0)  from [PuOrderDetail]  {0}", whereText);
             int TotalRows = 0;
             FileHelper.WriteFile("SQL:" + cmdText);
-            TotalRows = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, new SqlParameter[] { });
+            TotalRows = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, whereParas);
             if (TotalRows <= 0)
             {
                 pr.rowCount = 0;
@@ -609,7 +609,7 @@ namespace prileVex.Pu
             try
             {
                 //取分页数据
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, paraArray);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, paraArray.Concat(whereParas).ToArray());
                 //序列化为 json字符串
                 pr.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 pr.message = "";

@@ -15,7 +15,7 @@ namespace prileVex.Pu
         {
             PageResponse result = new PageResponse();
             whereDic["CorpID="] = corpId;
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
 
             if (orderText == string.Empty)
@@ -26,7 +26,7 @@ namespace prileVex.Pu
             string sql = string.Format("select count(0)  from [PuUnitAddr] {0}", whereText);
             int count = 0;
             FileHelper.WriteFile("SQL:" + sql);
-            count = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql);
+            count = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, whereParas);
             if (count <= 0)
             {
                 result.rowCount = 0;
@@ -50,7 +50,7 @@ namespace prileVex.Pu
             sql = string.Format("select UnitID,AddrLinker,AddrTel,Address,AddrTitle,AddrAbout,AddrID from (select row_number() over ({0}) as row_num,* from [PuUnitAddr] {1}  ) t where row_num  between @RowStart and  @RowEnd", orderText, whereText);
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, parameters);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, parameters.Concat(whereParas).ToArray());
 
                 result.data = JsonConvert.SerializeObject(dt, Formatting.None, new DataTableConverter());
                 result.message = "";
@@ -216,9 +216,9 @@ namespace prileVex.Pu
             {
                 //必须添加公司ID条件
                 whereDic["CorpID="] = corpId;
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string sql = string.Format("select top(1) * from [PuUnitAddr] {0} ", whereText);
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, whereParas);
                 resp.data = JsonConvert.SerializeObject(dt, Formatting.None, new DataTableConverter());
                 resp.message = "";
                 resp.statusCode = "ok";

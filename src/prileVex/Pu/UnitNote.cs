@@ -235,10 +235,10 @@ namespace prileVex.Pu
             try
             {
                 whereDic["CorpID="] = corpId;
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string sql = string.Format("select top(1) * from [PuUnitNote] {0} ", whereText);
 
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, whereParas);
 
                 res.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 res.message = "";

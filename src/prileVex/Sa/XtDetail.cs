@@ -27,7 +27,7 @@ namespace prileVex.Sa
             PageResponse response = new PageResponse();
            
             whereDic["CorpID="] = corpId;
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
 
             if (orderText == string.Empty)
@@ -39,7 +39,7 @@ namespace prileVex.Sa
             int rowCount = 0;
             FileHelper.WriteFile("SQL:"+sqlText);
             
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlText);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlText, whereParas);
             
             if (rowCount <= 0)
             {
@@ -66,7 +66,7 @@ namespace prileVex.Sa
                                   orderText, whereText);
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sqlText, parameters);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sqlText, parameters.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";
@@ -290,12 +290,12 @@ namespace prileVex.Sa
             try
             {
                 whereDic["CorpID="] = corpId;
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
 
                 string sql = string.Format("select top(1) * from [SaOrderDetail] {0} ", whereText);
 
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, whereParas);
 
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";

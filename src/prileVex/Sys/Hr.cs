@@ -86,7 +86,7 @@ namespace prileVex.Sys
             {
                 whereDic.Add("Annul=", 0);
             }
-            string strWhere = ParshHelper.CreateWhereText(whereDic);
+            string strWhere = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string strOrder = ParshHelper.CreateOrderText(orderDic);
             if (strOrder == string.Empty)
             {
@@ -96,7 +96,7 @@ namespace prileVex.Sys
 
             int rowCount = 0;
 
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, whereParas);
             if (rowCount <=0)
             {
                 response.rowCount = 0;
@@ -113,7 +113,7 @@ namespace prileVex.Sys
             cmdText = string.Format("select * from (select row_number() over ({0}) as RowIndex, hrNum,DeptID, HrDuty,HrName,HrSex ,HrMobile,HrAtt,ShiftID,HrAddress,HrPhoto,HrStart,HrFormat ,HrEnd,PstID,HrID  from [HrStaff]  {1}) as t where t.RowIndex between @RowStart and @RowEnd", strOrder, strWhere);
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, parameter);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, parameter.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";
@@ -133,9 +133,9 @@ namespace prileVex.Sys
             try
             {
                 whereDic["CorpID="] = corpId;
-                string strWhere = ParshHelper.CreateWhereText(whereDic);
+                string strWhere = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string cmdText = string.Format("select top(1) * from [HrStaff] {0} ", strWhere);
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, whereParas);
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";

@@ -471,7 +471,7 @@ namespace prileVex.Sys
             {
                 whereDic.Add("Deleted=", 0);
             }
-            var whereText = ParshHelper.CreateWhereText(whereDic);
+            var whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             var orderText = ParshHelper.CreateOrderText(orderDic);
 
             if (orderText == string.Empty)
@@ -482,7 +482,7 @@ namespace prileVex.Sys
             var cmdText = string.Format(@"select count(0)  from [sysArea] {0}", whereText);
             var rowCount = 0;
             FileHelper.WriteFile("SQL:" + cmdText);
-            rowCount = DbHelper.ExecuteScalar<Int32>(Global.ConnStr, cmdText);
+            rowCount = DbHelper.ExecuteScalar<Int32>(Global.ConnStr, cmdText, whereParas);
 
 
             if (rowCount <= 0)
@@ -509,7 +509,7 @@ namespace prileVex.Sys
 
             try
             {
-                var dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, param);
+                var dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, param.Concat(whereParas).ToArray());
 
                 response.data = JsonConvert.SerializeObject(dataTable, new DataTableConverter());
                 response.message = "";
@@ -539,10 +539,10 @@ namespace prileVex.Sys
             {
                 whereDic["CorpID="] = corpId;
 
-                var whereText = ParshHelper.CreateWhereText(whereDic);
+                var whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
                 var cmdText = string.Format(@"select top(1) * from [sysArea] {0} ", whereText);
-                var dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText); //定义DataTable
+                var dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, whereParas); //定义DataTable
 
 
                 response.data = JsonConvert.SerializeObject(dataTable, new DataTableConverter());
@@ -1053,13 +1053,13 @@ namespace prileVex.Sys
 
             try
             {
-                var whereText = ParshHelper.CreateWhereText(whereDic);
+                var whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 var cmdText =
                     string.Format(
                         "select ParentPath+' '+AreaName as AreaName from [sysArea] {0} Order by OrderIDA Asc,OrderIDB Asc,OrderIDC Asc ",
                         whereText);
                 FileHelper.WriteFile("进入VIEW状态 cmdText=" + whereText);
-                var dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText); //定义DataTable
+                var dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, whereParas); //定义DataTable
 
 
                 response.data = JsonConvert.SerializeObject(dataTable, new DataTableConverter());

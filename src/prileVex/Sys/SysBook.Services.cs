@@ -224,7 +224,7 @@ namespace prileVex.Sys
             {
                 whereDic.Add("Deleted=", 0);
             }
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
             {
@@ -235,7 +235,7 @@ namespace prileVex.Sys
 
             int rowCount = 0;
             FileHelper.WriteFile("SQL:" + countSql);
-            rowCount = DbHelper.ExecuteScalar<Int32>(Global.ConnStr, countSql);
+            rowCount = DbHelper.ExecuteScalar<Int32>(Global.ConnStr, countSql, whereParas);
             if (rowCount <= 0)
             {
                 response.rowCount = 0;
@@ -265,7 +265,7 @@ namespace prileVex.Sys
                                          orderText, whereText);
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, selectSql, parameters);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, selectSql, parameters.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";
                 response.statusCode = StatusCode.ok.GetStringValue();
@@ -509,10 +509,10 @@ namespace prileVex.Sys
             try
             {
                 whereDic["CorpID="] = corpId;
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string searchSql = string.Format(@"select top(1) * from [sysBook] {0} ", whereText);
 
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, searchSql);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, searchSql, whereParas);
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";
                 response.statusCode = StatusCode.ok.GetStringValue();

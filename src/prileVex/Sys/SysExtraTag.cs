@@ -277,7 +277,7 @@ namespace prileVex.Sys
                 whereDic.Add("Deleted=", 0);
             }
 
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
@@ -291,7 +291,7 @@ namespace prileVex.Sys
 
             int recordCount = 0;
             
-            recordCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, commandText);
+            recordCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, commandText, whereParas);
             FileHelper.WriteFile("读取页面开始");
             //如果查询不到数据时
             if (recordCount <= 0)
@@ -313,7 +313,7 @@ namespace prileVex.Sys
 
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, commandText, sqlParams);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, commandText, sqlParams.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(dt, new Newtonsoft.Json.Converters.DataTableConverter());
 
                 response.message = "";
@@ -343,11 +343,11 @@ namespace prileVex.Sys
 
                 //自动添加 CorpID= 查询条件
                 whereDic["CorpID="] = corpId;
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
                 string commandText = String.Format("select top(1) * from [sysExtraTag] {0} ", whereText);
 
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, commandText);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, commandText, whereParas);
 
                 response.data = JsonConvert.SerializeObject(dt, new Newtonsoft.Json.Converters.DataTableConverter());
 

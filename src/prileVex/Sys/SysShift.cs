@@ -216,7 +216,7 @@ namespace prileVex.Sys
             whereDic["CorpID="] = corpId;
             if (!whereDic.Keys.Contains("Deleted=")) { whereDic.Add("Deleted=", 0); }
             //生成sql语句的where字符串
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty) { orderText = "Order by iOrderID Asc"; }
 
@@ -224,7 +224,7 @@ namespace prileVex.Sys
             string sql = string.Format("select count(0)  from [sysShift] {0}", whereText);
             int rowCount = 0;
             FileHelper.WriteFile("SQL:" + sql);
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, whereParas);
             if (rowCount <= 0)
             {
                 response.rowCount = 0;
@@ -248,7 +248,7 @@ namespace prileVex.Sys
             , orderText, whereText);
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, spArr);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, spArr.Concat(whereParas).ToArray());
 
                 response.data = JsonConvert.SerializeObject(dt, new Newtonsoft.Json.JsonConverter[] { new DataTableConverter() });
                 response.message = "";
@@ -271,10 +271,10 @@ namespace prileVex.Sys
             {
                 whereDic["CorpID="] = corpId;
                 //生成sql语句的where字符串
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 //查询当前页的数据
                 string sql = string.Format("select top(1) * from [sysShift] {0} ", whereText);
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, whereParas);
 
                 response.data = JsonConvert.SerializeObject(dt, new Newtonsoft.Json.JsonConverter[] { new DataTableConverter() });
                 response.message = "";

@@ -299,7 +299,7 @@ namespace prileVex.Sys
                 whereDic.Add("Deleted=", 0);
             }
 
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
             {
@@ -308,7 +308,7 @@ namespace prileVex.Sys
 
             string sql = string.Format("select count(0) from [sysWageStru] {0}", whereText);
             int rowCount = 0;
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, whereParas);
             if (rowCount <= 0)
             {
                 pageResponse.rowCount = 0;
@@ -334,7 +334,7 @@ namespace prileVex.Sys
                     orderText, whereText);
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, prams);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, prams.Concat(whereParas).ToArray());
                 pageResponse.data = JsonConvert.SerializeObject(dt, Newtonsoft.Json.Formatting.None, new DataTableConverter());
                 pageResponse.message = "";
                 pageResponse.statusCode = "ok";
@@ -356,11 +356,11 @@ namespace prileVex.Sys
             try
             {
                 whereDic["CorpID="] = corpId;
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
                 string sql = string.Format("select top(1) * from [sysWageStru] {0} ", whereText);
 
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, whereParas);
                 viewResponse.data = JsonConvert.SerializeObject(dt, Newtonsoft.Json.Formatting.None, new DataTableConverter());
                 viewResponse.message = "";
                 viewResponse.statusCode = "ok";

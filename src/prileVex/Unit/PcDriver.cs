@@ -59,10 +59,10 @@ namespace prileVex.Unit
                 //追加公司ID筛选
                 whereDic["CorpID="] = corpId;
 
-                string strWhere = ParshHelper.CreateWhereText(whereDic);
+                string strWhere = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string sqlStr = string.Format(@"select top(1) * from [Unit] {0} ", strWhere);
 
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sqlStr);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sqlStr, whereParas);
 
                 viewResult.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 viewResult.message = "";

@@ -17,7 +17,7 @@ namespace prileVex.Wh
             PageResponse pageResponse = new PageResponse();
 
             whereDic["[WhItemInventoryDetail].CorpID="] = corpId;
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
             {
@@ -26,7 +26,7 @@ namespace prileVex.Wh
             string sql = string.Format("select count(0)  from  [WhItemInventoryDetail] inner join [WhItem] on [WhItemInventoryDetail].ItemID=[WhItem].ItemID  {0}", whereText);
             int count = 0;
             FileHelper.WriteFile("SQL:" + sql);
-            count = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, new SqlParameter[0]);
+            count = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, whereParas);
 
             if (count <= 0)
             {
@@ -58,7 +58,7 @@ namespace prileVex.Wh
 
             try
             {
-                DataTable dtResult = DbHelper.ExecuteDataTable(Global.ConnStr, sql, paras);
+                DataTable dtResult = DbHelper.ExecuteDataTable(Global.ConnStr, sql, paras.Concat(whereParas).ToArray());
                 pageResponse.data = JsonConvert.SerializeObject(dtResult, new DataTableConverter());
                 pageResponse.message = "";
                 pageResponse.statusCode = "ok";
@@ -200,10 +200,10 @@ namespace prileVex.Wh
             try
             {
                 whereDic["CorpID="] = corpId;
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string sql = string.Format("select top(1) * from [WhItemInventoryDetail] {0} ", whereText);
 
-                DataTable dtResult = DbHelper.ExecuteDataTable(Global.ConnStr, sql, new SqlParameter[0]);
+                DataTable dtResult = DbHelper.ExecuteDataTable(Global.ConnStr, sql, whereParas);
                 viewResponse.data = JsonConvert.SerializeObject(dtResult, new DataTableConverter());
                 viewResponse.message = "";
                 viewResponse.statusCode = "ok";

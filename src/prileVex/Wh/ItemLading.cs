@@ -72,7 +72,7 @@ namespace prileVex.Wh
                 whereDic.Add("Deleted=", 0);
             }
 
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
             {
@@ -81,7 +81,7 @@ namespace prileVex.Wh
 
             string sql = string.Format("select count(0)  from [WhItem] {0}", whereText);
             int count = 0;
-            count = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, new SqlParameter[0]);
+            count = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, whereParas);
 
             if (count <= 0)
             {
@@ -103,7 +103,7 @@ namespace prileVex.Wh
             try
             {
 
-                DataTable dtResult = DbHelper.ExecuteDataTable(Global.ConnStr, sql, paras);
+                DataTable dtResult = DbHelper.ExecuteDataTable(Global.ConnStr, sql, paras.Concat(whereParas).ToArray());
 
                 pageResponse.data = JsonConvert.SerializeObject(dtResult, new DataTableConverter());
                 pageResponse.message = "";
@@ -225,10 +225,10 @@ namespace prileVex.Wh
             try
             {
                 whereDic["CorpID="] = corpId;
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string sql = string.Format("select top(1) * from [WhItem] {0} ", whereText);
 
-                DataTable dtResult = DbHelper.ExecuteDataTable(Global.ConnStr, sql, new SqlParameter[0]);
+                DataTable dtResult = DbHelper.ExecuteDataTable(Global.ConnStr, sql, whereParas);
                 viewResponse.data = JsonConvert.SerializeObject(dtResult, new DataTableConverter());
                 viewResponse.message = "";
                 viewResponse.statusCode = "ok";

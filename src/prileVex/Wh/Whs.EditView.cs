@@ -282,7 +282,7 @@ namespace prileVex.Wh
            
             //where参数 条件:加入查询条件
             whereDic["[WhWhsDetail].CorpID="] = corpId;
-            string whereString = ParshHelper.CreateWhereText(whereDic);
+            string whereString = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             //order by 子句
             string orderString = ParshHelper.CreateOrderText(orderDic);
             if (orderString == string.Empty)
@@ -294,7 +294,7 @@ namespace prileVex.Wh
             string strSql = string.Format( "select count(0)  from [WhWhsDetail] {0}", whereString);
             int count = 0;
             FileHelper.WriteFile("SQL:"+strSql);
-            count = DbHelper.ExecuteScalar<int>(Global.ConnStr, strSql);
+            count = DbHelper.ExecuteScalar<int>(Global.ConnStr, strSql, whereParas);
             //----------------如果totalCount小于等于零，则返回空
             if (count <= 0)
             {
@@ -325,7 +325,7 @@ namespace prileVex.Wh
 
             try
             {
-                DataTable infoTable = DbHelper.ExecuteDataTable(Global.ConnStr, strSql, paras);
+                DataTable infoTable = DbHelper.ExecuteDataTable(Global.ConnStr, strSql, paras.Concat(whereParas).ToArray());
 
                 response.data = JsonConvert.SerializeObject(infoTable, new DataTableConverter());
                 response.message = "";
@@ -358,7 +358,7 @@ namespace prileVex.Wh
            
             //where参数 条件:加入查询条件
             whereDic["[WhWhsDetail].CorpID="] = corpId;
-            string whereString = ParshHelper.CreateWhereText(whereDic);
+            string whereString = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             //order by 子句
             string orderString = ParshHelper.CreateOrderText(orderDic);
             if (orderString == string.Empty)
@@ -370,7 +370,7 @@ namespace prileVex.Wh
             string strSql = string.Format( "select count(0)  from [WhWhsDetail] {0}", whereString);
             int count = 0;
             FileHelper.WriteFile("SQL:" + strSql);
-            count = DbHelper.ExecuteScalar<int>(Global.ConnStr, strSql);
+            count = DbHelper.ExecuteScalar<int>(Global.ConnStr, strSql, whereParas);
             //----------------如果totalCount小于等于零，则返回空
             if (count <= 0)
             {
@@ -401,7 +401,7 @@ namespace prileVex.Wh
 
             try
             {
-                DataTable infoTable = DbHelper.ExecuteDataTable(Global.ConnStr, strSql, paras);
+                DataTable infoTable = DbHelper.ExecuteDataTable(Global.ConnStr, strSql, paras.Concat(whereParas).ToArray());
 
                 response.data = JsonConvert.SerializeObject(infoTable, new DataTableConverter());
                 response.message = "";

@@ -24,7 +24,7 @@ namespace prileVex.Pu
 
             whereDic["CorpID="] = corpId;
 
-            string whereStr = ParshHelper.CreateWhereText(whereDic);
+            string whereStr = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderStr = ParshHelper.CreateOrderText(orderDic);
 
             //没有传入排序字段时，按默认顺序
@@ -39,7 +39,7 @@ namespace prileVex.Pu
 
             FileHelper.WriteFile("SQL:" + strSql);
 
-                rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, strSql);
+                rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, strSql, whereParas);
 
            
             //没有结果，直接返回
@@ -66,7 +66,7 @@ namespace prileVex.Pu
             strSql = string.Format("select UnitID,LinkerName,LinkerSex,LinkerJob,LinkerTel,LinkerMobile,LinkerFax,LinkerEmail,LinkerQQ,LinkerAbout,LinkerID from (select row_number() over ({0}) as row_num,* from [PuUnitLinker] {1}  ) t where row_num  between @RowStart and  @RowEnd", orderStr, whereStr);
             try
             {
-                DataTable table = DbHelper.ExecuteDataTable(Global.ConnStr, strSql, arPara);
+                DataTable table = DbHelper.ExecuteDataTable(Global.ConnStr, strSql, arPara.Concat(whereParas).ToArray());
 
                 r.data = JsonConvert.SerializeObject(table, new DataTableConverter());
 
@@ -278,10 +278,10 @@ namespace prileVex.Pu
                 whereDic["CorpID="] = corpId;
 
 
-                string whereStr = ParshHelper.CreateWhereText(whereDic);
+                string whereStr = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string strSql = string.Format(@"select top(1) * from [PuUnitLinker] {0} ", whereStr);
 
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, strSql);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, strSql, whereParas);
                 vr.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 vr.message = "";
                 vr.statusCode = "ok";

@@ -23,7 +23,7 @@ namespace prileVex.Hr
             int endIndex = beginIndex + pageSize - 1;
             whereDic["[HrWage].CorpID="] = corpId;
 
-            string strWhere = ParshHelper.CreateWhereText(whereDic);
+            string strWhere = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string strOrder = ParshHelper.CreateOrderText(orderDic);
 
             if (strOrder == string.Empty)
@@ -32,7 +32,7 @@ namespace prileVex.Hr
             }
             string strSqlCount = string.Format(@"select count(0)  from [HrWage] {0}", strWhere);
             int totalCount = 0;
-            totalCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, strSqlCount);
+            totalCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, strSqlCount, whereParas);
             if (totalCount <= 0)
             {
                 pageResponse.rowCount = 0;
@@ -54,7 +54,7 @@ namespace prileVex.Hr
                         {1}) as t where t.RowIndex between @RowStart and @RowEnd", strOrder, strWhere);
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, strSqlCount, para);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, strSqlCount, para.Concat(whereParas).ToArray());
                 pageResponse.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 pageResponse.message = "";
                 pageResponse.statusCode = "ok";
@@ -75,9 +75,9 @@ namespace prileVex.Hr
             try
             {
                 whereDic["CorpID="] = corpId;
-                string strWhere = ParshHelper.CreateWhereText(whereDic);
+                string strWhere = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string sql = string.Format(@"select top(1) * from [HrWage] {0} ", strWhere);
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, whereParas);
                 viewResponse.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 viewResponse.message = "";
                 viewResponse.statusCode = "ok";

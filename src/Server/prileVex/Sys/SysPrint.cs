@@ -47,7 +47,7 @@ namespace prileVex.Sys
         {
             PageResponse pageResponse = new PageResponse();
             whereDic["CorpID="] = corpId;
-            string strWhere = ParshHelper.CreateWhereText(whereDic);
+            string strWhere = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string strOrder = ParshHelper.CreateOrderText(orderDic);
             if (strOrder == string.Empty)
             {
@@ -57,7 +57,7 @@ namespace prileVex.Sys
             string strSqlCount = string.Format(@"select count(0)  from [SysPrint] {0}", strWhere);
             int totalCount = 0;
             FileHelper.WriteFile("SQL:" + strSqlCount);
-            totalCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, strSqlCount);
+            totalCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, strSqlCount, whereParas);
             if (totalCount <= 0)
             {
                 pageResponse.rowCount = 0;
@@ -82,7 +82,7 @@ namespace prileVex.Sys
                                             from (select row_number() over ({0}) as row_num,* from [SysPrint] {1}  ) t where row_num  between @RowStart and  @RowEnd", strOrder, strWhere);
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, strSqlCount, para);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, strSqlCount, para.Concat(whereParas).ToArray());
                 pageResponse.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 pageResponse.message = "";
                 pageResponse.statusCode = "ok";
@@ -108,9 +108,9 @@ namespace prileVex.Sys
             try
             {
                 whereDic["CorpID="] = corpId;
-                string strWhere = ParshHelper.CreateWhereText(whereDic);
+                string strWhere = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string sql = string.Format(@"select top(1) * from [SysPrint] {0} ", strWhere);
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, whereParas);
                 viewResponse.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 viewResponse.message = "";
                 viewResponse.statusCode = "ok";

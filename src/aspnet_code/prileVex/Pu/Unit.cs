@@ -23,7 +23,7 @@ namespace prileVex.Pu
                 whereDic.Add("Deleted=", 0);
             }
 
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
 
             if (orderText == string.Empty)
@@ -35,7 +35,7 @@ namespace prileVex.Pu
 
             int rowCount = 0;
             FileHelper.WriteFile("SQL:" + cmdText);
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, whereParas);
 
             if (rowCount <= 0)
             {
@@ -62,7 +62,7 @@ namespace prileVex.Pu
 
             try
             {
-                DataTable dtPage = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, cmdParams);
+                DataTable dtPage = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, cmdParams.Concat(whereParas).ToArray());
                 pageResponse.data = JsonConvert.SerializeObject(dtPage, new DataTableConverter());
                 pageResponse.message = "";
                 pageResponse.statusCode = "ok";
@@ -84,11 +84,11 @@ namespace prileVex.Pu
             {
                 whereDic["CorpID="] = corpId;
 
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string cmdText = string.Format("select top(1) *  from [PuUnit] {0} ", whereText);
                 FileHelper.WriteFile("进入VIEW状态 cmdText=" + whereText);
 
-                DataTable dtView = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
+                DataTable dtView = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, whereParas);
 
                 viewResponse.data = JsonConvert.SerializeObject(dtView, new DataTableConverter());
                 viewResponse.message = "";

@@ -32,7 +32,7 @@ namespace prileVex.Hr
             PageResponse pr = new PageResponse();
             Console.WriteLine("读开始");
             whereDic["[HrReward].CorpID="] = corpId;
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
 
 
@@ -46,7 +46,7 @@ namespace prileVex.Hr
 
             int rowCount = 0;
             FileHelper.WriteFile("SQL:" + cmdText);
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, whereParas);
             if (rowCount <= 0)
             {
                 pr.rowCount = 0;
@@ -70,7 +70,7 @@ namespace prileVex.Hr
             cmdText = string.Format("select RewardDate,HrID,DeptID,StruType,StruID,MoneyIn,MoneyOut,HrMentC,HrFaultC,HrMentB,HrFaultB,HrMentA,HrFaultA,iDateAdd,UserAdd,RewardID,RewardAbout from (select row_number() over ({0}) as RowIndex,[HrReward].RewardDate as RewardDate,  HrID,  DeptID,[HrReward].StruType as StruType,[HrReward].StruID as StruID,[HrReward].MoneyIn as MoneyIn,[HrReward].MoneyOut as MoneyOut,[HrReward].HrMentA as HrMentA,[HrReward].HrFaultA as HrFaultA,[HrReward].HrMentB as HrMentB,[HrReward].HrFaultB as HrFaultB,[HrReward].HrMentC as HrMentC,[HrReward].HrFaultC as HrFaultC,[HrReward].iDateAdd as iDateAdd,[HrReward].UserAdd as UserAdd,RewardID,RewardAbout   from [HrReward]   {1}) as t where t.RowIndex between @RowStart and @RowEnd", orderText, whereText);
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, sps);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, sps.Concat(whereParas).ToArray());
                 pr.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 pr.message = "";
                 pr.statusCode = "ok";
@@ -344,11 +344,11 @@ namespace prileVex.Hr
             try
             {
                 whereDic["CorpID="] = corpId;
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
                 string cmdText = string.Format("select top(1) * from [HrReward] {0} ", whereText);
                 FileHelper.WriteFile("进入VIEW状态 cmdText=" + cmdText);
-                DataTable dt =DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
+                DataTable dt =DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, whereParas);
                 vr.data =JsonConvert.SerializeObject(dt, new DataTableConverter());
                 vr.message = "";
                 vr.statusCode = "ok";  

@@ -48,7 +48,7 @@ namespace prileVex.Hr
             }
 
             //1.转换筛选条件 
-            string strWhereAnd = ParshHelper.CreateWhereText(whereDic);
+            string strWhereAnd = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
             //2.转换排序条件
             string strOrderText = ParshHelper.CreateOrderText(orderDic);
@@ -62,7 +62,7 @@ namespace prileVex.Hr
            strWhereAnd);
 
             int iCount = 0;
-            iCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlCount);
+            iCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlCount, whereParas);
             FileHelper.WriteFile("读取页面开始" + sqlCount);
             if (iCount <= 0)
             {
@@ -81,7 +81,7 @@ namespace prileVex.Hr
              strOrderText, strWhereAnd);
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, parms);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, parms.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";
@@ -111,10 +111,10 @@ namespace prileVex.Hr
             try
             {
                 whereDic["CorpID="] = corpId;
-                string strWhereAnd = ParshHelper.CreateWhereText(whereDic);
+                string strWhereAnd = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string sqlSelect = string.Format(@"select top(1) * from [HrExtra] {0} ",
                     strWhereAnd);
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sqlSelect);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sqlSelect, whereParas);
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";

@@ -18,7 +18,7 @@ namespace prileVex.Sa
         {
             PageResponse response = new PageResponse();
             whereDic["CorpID="] = corpId;
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
             {
@@ -28,7 +28,7 @@ namespace prileVex.Sa
             string sql = string.Format("select count(0)  from [SaUnitNote] {0}", whereText);
             int rowCount = 0;
             FileHelper.WriteFile("SQL:" + sql);
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, whereParas);
             if (rowCount <= 0)
             {
                 response.rowCount = 0;
@@ -49,7 +49,7 @@ namespace prileVex.Sa
             sql = String.Format("select UnitID,NoteDate,NoteTitle,NoteChk,NoteAbout,NoteID from (select row_number() over ({0}) as row_num,* from [SaUnitNote] {1}  ) t where row_num  between @RowStart and  @RowEnd", orderText, whereText);
             try
             {
-                DataTable table = DbHelper.ExecuteDataTable(Global.ConnStr, sql, parameters);
+                DataTable table = DbHelper.ExecuteDataTable(Global.ConnStr, sql, parameters.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(table, new Newtonsoft.Json.JsonConverter[] { new DataTableConverter() });
                 response.message = "";
                 response.statusCode = StatusCode.ok.ToString();
@@ -222,9 +222,9 @@ namespace prileVex.Sa
             try
             {
                 whereDic["CorpID="] = corpId;
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string sql = string.Format("select top(1) * from [SaUnitNote] {0} ", whereText);
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, whereParas);
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";
                 response.statusCode = StatusCode.ok.ToString();

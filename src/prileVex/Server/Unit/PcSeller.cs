@@ -74,9 +74,9 @@ namespace prileVex.Unit
             {
                 //where
                 whereDic["CorpID="] = corpId;
-                string strWhere = prileVex.Helper.ParshHelper.CreateWhereText(whereDic);
+                string strWhere = prileVex.Helper.ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string strSql = string.Format("select top(1) * from [Unit] {0} ", strWhere);
-                DataTable dt= prileVex.Helper.DbHelper.ExecuteDataTable(Global.ConnStr,strSql, new SqlParameter[0]);
+                DataTable dt= prileVex.Helper.DbHelper.ExecuteDataTable(Global.ConnStr,strSql, whereParas);
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";

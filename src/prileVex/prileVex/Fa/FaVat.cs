@@ -89,7 +89,7 @@ namespace prileVex.Fa
             //处理分页
             PageResponse response = new PageResponse();
             whereDic["CorpID="] = corpId;
-            String where = ParshHelper.CreateWhereText(whereDic);
+            String where = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             String orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
             {
@@ -99,7 +99,7 @@ namespace prileVex.Fa
             string getCountSql = string.Format("select count(0)  from [FaVat] {0}", where);
             int r = 0;
             FileHelper.WriteFile("SQL:" + getCountSql);
-            r = DbHelper.ExecuteScalar<Int32>(Global.ConnStr, getCountSql);
+            r = DbHelper.ExecuteScalar<Int32>(Global.ConnStr, getCountSql, whereParas);
             if (r <= 0)
             {
                 //没找到记录
@@ -123,7 +123,7 @@ namespace prileVex.Fa
 
             try
             {
-                DataTable dtPage = DbHelper.ExecuteDataTable(Global.ConnStr, getCountSql, _params);
+                DataTable dtPage = DbHelper.ExecuteDataTable(Global.ConnStr, getCountSql, _params.Concat(whereParas).ToArray());
                 //把系统的datatable序列化json数据
                 response.data = JsonConvert.SerializeObject(dtPage, new DataTableConverter());
                 response.message = "";
@@ -153,10 +153,10 @@ namespace prileVex.Fa
             try
             {
                 whereDic["CorpID="] = corpId;
-                string where = ParshHelper.CreateWhereText(whereDic);
+                string where = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
                 string sql = string.Format("select top(1) * from [FAVat] {0} ", where);
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, whereParas);
 
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
 

@@ -35,7 +35,7 @@ namespace prileVex.Hr
             int rowEnd = rowStart + pageSize - 1;
             //判断传过来的条件数组有没有附加CorpId条件，没有则附上
             whereDic["HrAtt.CorpID="] = corpId;
-            string strWhere = ParshHelper.CreateWhereText(whereDic);
+            string strWhere = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string strOrder = ParshHelper.CreateOrderText(orderDic);
 
             //设置默认的排序字段，排序规则必须使用主键
@@ -45,7 +45,7 @@ namespace prileVex.Hr
                 @"select count(0)  from  [HrAtt] {0}", strWhere);
             int rowCount = 0;
             //查询总数
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlCount);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlCount, whereParas);
             FileHelper.WriteFile("读取页面开始");
             if (rowCount <= 0)
             {
@@ -67,7 +67,7 @@ namespace prileVex.Hr
             DataTable dt;
             try
             {
-                dt = DbHelper.ExecuteDataTable(Global.ConnStr, sqlCount, spas);
+                dt = DbHelper.ExecuteDataTable(Global.ConnStr, sqlCount, spas.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(dt, new Newtonsoft.Json.Converters.DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";
@@ -97,10 +97,10 @@ namespace prileVex.Hr
             try
             {
                 whereDic["CorpID="] = corpId;
-                string whereSql = ParshHelper.CreateWhereText(whereDic);
+                string whereSql = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string sql = string.Format(
                     @"select top(1) * from [HrAtt] {0} ", whereSql);
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, whereParas);
                 response.data = JsonConvert.SerializeObject(dt, new Newtonsoft.Json.Converters.DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";

@@ -31,7 +31,7 @@ namespace prileVex.Pu
             PageResponse response = new PageResponse();
             whereDic.Remove("CorpID=");
             whereDic["[CorpID]="] = corpId;
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
             {
@@ -40,7 +40,7 @@ namespace prileVex.Pu
             //Sql文本调整
             string cmdText = string.Format("select count(0)  from [PuOrder] {0}", whereText);
             int rowCount = 0;
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, whereParas);
             if (rowCount <= 0)
             {
                 response.rowCount = 0;
@@ -63,7 +63,7 @@ namespace prileVex.Pu
             FileHelper.WriteFile("cmdText="+cmdText);
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, paras);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, paras.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";

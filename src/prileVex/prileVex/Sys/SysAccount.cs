@@ -256,7 +256,7 @@ namespace prileVex.Sys
             }
 
             //Where自定义查询条件
-            string strWhere = ParshHelper.CreateWhereText(whereDic);
+            string strWhere = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
             //Order自定义排序条件
             string orderText = ParshHelper.CreateOrderText(orderDic);
@@ -271,7 +271,7 @@ namespace prileVex.Sys
             string sql = string.Format("select count(0)  from [sysAccount] {0}", strWhere);
             int rowCount = 0;
             FileHelper.WriteFile("SQL:"+sql);
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, whereParas);
             if (rowCount <= 0)
             {
                 response.rowCount = 0;
@@ -301,7 +301,7 @@ namespace prileVex.Sys
 
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, parameters);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, parameters.Concat(whereParas).ToArray());
                 
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());//返回所有数据
                 response.message = "";
@@ -333,12 +333,12 @@ namespace prileVex.Sys
                 whereDic["CorpID="] = corpId;
 
                 //Where自定义查询条件
-                string strWhere = ParshHelper.CreateWhereText(whereDic);
+                string strWhere = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
               
                 string sql = string.Format("select top(1) * from [sysAccount] {0} ", strWhere);
 
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, whereParas);
                
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());//返回所有数据
                 response.message = "";

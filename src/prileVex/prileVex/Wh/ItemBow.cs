@@ -34,7 +34,7 @@ namespace prileVex.Wh
             PageResponse basePageRes = new PageResponse();
             //如果过滤条件中没有 添加CorpID 防止某租户读取到其他租户的未授权数据
             whereDic["CorpID="] = corpId;
-            string dynamic_whereStr = ParshHelper.CreateWhereText(whereDic);
+            string dynamic_whereStr = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string dynamic_orderStr = ParshHelper.CreateOrderText(orderDic);
             if (dynamic_orderStr == String.Empty)
             {
@@ -45,7 +45,7 @@ namespace prileVex.Wh
             //查询满足条件的行数
             int rowCount = 0;
             SqlParameter[] ParaArray = new SqlParameter[] { };
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmd_text, ParaArray);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmd_text, ParaArray.Concat(whereParas).ToArray());
             if (rowCount <= 0)
             {
                 basePageRes.rowCount = 0;
@@ -72,7 +72,7 @@ namespace prileVex.Wh
             {
                 //执行分页操作 得到要返回客户端的数据dt
 
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmd_text, ParaArray);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmd_text, ParaArray.Concat(whereParas).ToArray());
                 basePageRes.data = Newtonsoft.Json.JsonConvert.SerializeObject(dt, new DataTableConverter());
                
                 basePageRes.message = String.Empty;

@@ -34,7 +34,7 @@ namespace prileVex.Sa
                 whereDic.Add("OrderType=", 2);//销售
             }
 
-            string whereStr = ParshHelper.CreateWhereText(whereDic);
+            string whereStr = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
             string orderStr = ParshHelper.CreateOrderText(orderDic);
 
@@ -47,7 +47,7 @@ namespace prileVex.Sa
             int rowCount = 0;
             FileHelper.WriteFile("SQL:" + cmdText);
             //计算总行数
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, whereParas);
 
             if (rowCount <= 0)
             {
@@ -72,7 +72,7 @@ namespace prileVex.Sa
             cmdText = string.Format(@"select OrderDate,OrderNum,OrderType,UnitID,OrderIn,OrderOut,PayIn,PayOut,VatIn,VatOut,WhsIn,WhsOut,OrderChk,UserAdd,iDateMod,OrderAbout,OrderID  from (select row_number() over ({0}) as row_num,* from [SaOrder] {1}  ) t where row_num  between @RowStart and  @RowEnd", orderStr, whereStr);
             try
             {
-                DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, cmdParams);
+                DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, cmdParams.Concat(whereParas).ToArray());
                 pageResponse.data = JsonConvert.SerializeObject(dataTable, new DataTableConverter());
                 pageResponse.message = "";
                 pageResponse.statusCode = "ok";
@@ -101,7 +101,7 @@ namespace prileVex.Sa
 
                 whereDic["CorpID="] = corpId;
 
-                string whereStr = ParshHelper.CreateWhereText(whereDic);
+                string whereStr = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
 
 
@@ -109,7 +109,7 @@ namespace prileVex.Sa
 
                 string cmdText = string.Format("select  top(1) *  from [SaOrder] {0} ", whereStr);
                 FileHelper.WriteFile("进入VIEW状态 cmdText=" + whereStr);
-                DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
+                DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, whereParas);
 
                 viewResponse.data = JsonConvert.SerializeObject(dataTable, new DataTableConverter());
                 viewResponse.message = "";
@@ -762,7 +762,7 @@ namespace prileVex.Sa
 
             whereDic["CorpID="] = corpId;
 
-            string whereStr = ParshHelper.CreateWhereText(whereDic);
+            string whereStr = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
             string orderStr = ParshHelper.CreateOrderText(orderDic);
 
@@ -775,7 +775,7 @@ namespace prileVex.Sa
             int rowCount = 0;
             FileHelper.WriteFile("SQL:" + cmdText);
             //计算总行数
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, whereParas);
 
             if (rowCount <= 0)
             {
@@ -800,7 +800,7 @@ namespace prileVex.Sa
             cmdText = string.Format(@"select ItemID,AmountIn,WhsOut,WhsIn,DetailID,DetailPrice  from (select row_number() over ({0}) as RowIndex,* from [SaOrderDetail] {1}   ) as t where t.RowIndex between @RowStart and @RowEnd", orderStr, whereStr);
             try
             {
-                DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, cmdParams);
+                DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, cmdParams.Concat(whereParas).ToArray());
                 pageResponse.data = JsonConvert.SerializeObject(dataTable, new DataTableConverter());
                 pageResponse.message = "";
                 pageResponse.statusCode = "ok";

@@ -291,7 +291,7 @@ namespace prileVex.Sys
             {
                 whereDic.Add("Deleted=", 0);
             }
-            string where = ParshHelper.CreateWhereText(whereDic);
+            string where = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             String orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText.Equals(string.Empty))
             {
@@ -300,7 +300,7 @@ namespace prileVex.Sys
             string sql = string.Format("select count(0)  from [sysDept] {0}", where);
             int rows = 0;
             FileHelper.WriteFile("SQL:" + sql);
-            rows = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql);
+            rows = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, whereParas);
 
             if (rows <= 0)
             {
@@ -321,7 +321,7 @@ namespace prileVex.Sys
                     (select row_number() over ({0}) as row_num,* from [sysDept] {1}  ) t where row_num  between @RowStart and  @RowEnd", orderText, where);
             try
             {
-                DataTable tb = DbHelper.ExecuteDataTable(Global.ConnStr, sql, sqlpas);
+                DataTable tb = DbHelper.ExecuteDataTable(Global.ConnStr, sql, sqlpas.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(tb, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";
@@ -342,9 +342,9 @@ namespace prileVex.Sys
             try
             {
                 whereDic["CorpID="] = corpId;
-               string where = ParshHelper.CreateWhereText(whereDic);
+               string where = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                String sql = String.Format("select top(1) * from [sysDept] {0} ", where);
-                DataTable tb = DbHelper.ExecuteDataTable(Global.ConnStr, sql);
+                DataTable tb = DbHelper.ExecuteDataTable(Global.ConnStr, sql, whereParas);
                 response.data = JsonConvert.SerializeObject(tb, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";

@@ -39,7 +39,7 @@ namespace prileVex.Hr
                 whereDic["[HrStaffLab].CorpID="] = corpId;
                 //生成where条件 ,以and开始
 
-                string where = ParshHelper.CreateWhereText(whereDic);
+                string where = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string order = ParshHelper.CreateOrderText(orderDic);
                 if (order == string.Empty)
                 {
@@ -53,7 +53,7 @@ namespace prileVex.Hr
 
                 FileHelper.WriteFile("SQL:" + sql);
 
-                rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql);
+                rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, whereParas);
                 if (rowCount <= 0)
                 {
 
@@ -85,7 +85,7 @@ namespace prileVex.Hr
                 };
 
                 sql = string.Format("select  LabID,DeptID,HrID,LabTagID,LabNum,LabStart,LabEnd,LabAbout from (select row_number() over ({0}) as RowIndex,HrID , DeptID,LabID,LabTagID,LabNum,LabStart,LabEnd,LabAbout    from [HrStaffLab]   {1}) as t where t.RowIndex between @RowStart and @RowEnd", order, where);
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, parameters);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, parameters.Concat(whereParas).ToArray());
 
                 //序列化处理: 数据表转换为json，时间格式的转换
                 pageRespond.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
@@ -117,11 +117,11 @@ namespace prileVex.Hr
             {
                 //生成where条件 ,以and开始 
                 whereDic["CorpID="] = corpId;
-                string where = ParshHelper.CreateWhereText(whereDic);
+                string where = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 //生成sql
                 string sql = string.Format("select top(1) * from [HrStaffLab] {0} ", where);
                 //查询返回data set
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, whereParas);
 
                 //相应反馈给客户端的包
                 //序列化处理: 数据表转换为json，时间格式的转换

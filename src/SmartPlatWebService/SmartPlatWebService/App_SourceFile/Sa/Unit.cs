@@ -31,7 +31,7 @@ namespace prileVex.Sa
                 whereDic.Add("Deleted=", 0);
             }
             
-            string wherestrext = ParshHelper.CreateWhereText(whereDic);
+            string wherestrext = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderstrext = ParshHelper.CreateOrderText(orderDic);
             if (orderstrext == string.Empty)
             {
@@ -41,7 +41,7 @@ namespace prileVex.Sa
             string rowCountSql = string.Format("select count(0) from [SaUnit] {0}", wherestrext);
            
             int rowCount = 0;
-                rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, rowCountSql);
+                rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, rowCountSql, whereParas);
                 FileHelper.WriteFile("页面:" + rowCountSql + rowCount);
                 if (rowCount <= 0)
                 {
@@ -77,7 +77,7 @@ namespace prileVex.Sa
                  );
             try
             {
-                DataTable dataJObject = DbHelper.ExecuteDataTable(Global.ConnStr, rowCountSql, parameters);
+                DataTable dataJObject = DbHelper.ExecuteDataTable(Global.ConnStr, rowCountSql, parameters.Concat(whereParas).ToArray());
                 pageRes.data = Newtonsoft.Json.JsonConvert.SerializeObject(dataJObject, Newtonsoft.Json.Formatting.None, new DataTableConverter());
                 pageRes.message = "";
                 pageRes.statusCode = "ok";
@@ -104,12 +104,12 @@ namespace prileVex.Sa
                 {
                     whereDic.Add("Deleted=", 0);
                 }
-                string wherestrext = ParshHelper.CreateWhereText(whereDic);
+                string wherestrext = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
                 string viewSql = string.Format("select top(1) *  from [SaUnit] {0} "
                      , wherestrext
                      );
-                DataTable dataJObject = DbHelper.ExecuteDataTable(Global.ConnStr, viewSql);
+                DataTable dataJObject = DbHelper.ExecuteDataTable(Global.ConnStr, viewSql, whereParas);
                 viewRes.data = Newtonsoft.Json.JsonConvert.SerializeObject(dataJObject, Newtonsoft.Json.Formatting.None, new DataTableConverter());
                 viewRes.message = "";
                 viewRes.statusCode = "ok";

@@ -26,12 +26,12 @@ namespace prileVex.Sys
             {
                 whereDic.Add("Annul=", 0);
             }
-            string where = ParshHelper.CreateWhereText(whereDic);
+            string where = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string order = ParshHelper.CreateOrderText(orderDic);
             if (order == string.Empty) order = "order by HrID DESC";
             string sqlRowCount = string.Format("select count(0)  from [HrStaff] {0}", where);
             int rowCount = 0;
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlRowCount);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlRowCount, whereParas);
             if (rowCount <= 0)
             {
                 response.rowCount = 0;
@@ -46,7 +46,7 @@ namespace prileVex.Sys
             sqlRowCount = string.Format("select * from (select row_number() over ({0}) as RowIndex, hrNum,DeptID, HrDuty,HrName,HrSex ,HrMobile,HrAtt,ShiftID,HrAddress,HrPhoto,HrStart,HrFormat ,HrEnd,PstID,HrID  from [HrStaff]  {1}) as t where t.RowIndex between @RowStart and @RowEnd", order, where);
             try
             {
-                DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, sqlRowCount, parameters);
+                DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, sqlRowCount, parameters.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(dataTable, new DataTableConverter());
                 response.message = "";
                 response.statusCode = RouteHelper.ApiStatusCode.ok;
@@ -67,9 +67,9 @@ namespace prileVex.Sys
             try
             {
                 whereDic["CorpID="] = corpId;
-                string where = ParshHelper.CreateWhereText(whereDic);
+                string where = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string sqlCmd = string.Format("select top(1) * from [HrStaff] {0} ", where);
-                DataTable data = DbHelper.ExecuteDataTable(Global.ConnStr, sqlCmd);
+                DataTable data = DbHelper.ExecuteDataTable(Global.ConnStr, sqlCmd, whereParas);
                 response.data = JsonConvert.SerializeObject(data, new DataTableConverter());
                 response.message = "";
                 response.statusCode = RouteHelper.ApiStatusCode.ok;

@@ -35,7 +35,7 @@ namespace prileVex.Pd
             {
                 whereDic.Add("[ProcessType]=", processType);
             }
-            string strWhere = ParshHelper.CreateWhereText(whereDic);
+            string strWhere = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string strOrder = ParshHelper.CreateOrderText(orderDic);
             if (strOrder == string.Empty)
             {
@@ -45,7 +45,7 @@ namespace prileVex.Pd
 
             string countSql = string.Format("select count(0)  from [PdProcess] {0}", strWhere);
             int rowCount = 0;
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, countSql);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, countSql, whereParas);
             if (rowCount <= 0)
             {
                 response.rowCount = 0;
@@ -64,7 +64,7 @@ namespace prileVex.Pd
                     try
                     {
 
-                        DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, countSql, paras);
+                        DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, countSql, paras.Concat(whereParas).ToArray());
                                         response.data = JsonConvert.SerializeObject(dataTable, new DataTableConverter());
                                         response.message = "";
                                         response.statusCode = "ok";
@@ -259,11 +259,11 @@ namespace prileVex.Pd
             {
 
                 whereDic["CorpID="] = corpId;
-                string strWhere = ParshHelper.CreateWhereText(whereDic);
+                string strWhere = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
                 string countSql = string.Format("select top(1) * from [PdProcess] {0} ", strWhere);
 
-                DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, countSql);
+                DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, countSql, whereParas);
                 response.data = JsonConvert.SerializeObject(dataTable, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";
@@ -358,7 +358,7 @@ namespace prileVex.Pd
 
 
             whereDic["[CorpID]="] = corpId;
-            string strWhere = ParshHelper.CreateWhereText(whereDic);
+            string strWhere = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string strOrder = ParshHelper.CreateOrderText(orderDic);
             if (strOrder == string.Empty)
             {
@@ -368,7 +368,7 @@ namespace prileVex.Pd
 
             string countSql = string.Format("select count(0)  from [PdProcess] {0}", strWhere);
             int rowCount = 0;
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, countSql);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, countSql, whereParas);
             if (rowCount <= 0)
             {
                 response.rowCount = 0;
@@ -395,7 +395,7 @@ namespace prileVex.Pd
 
             try
             {
-                DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, countSql, paras);
+                DataTable dataTable = DbHelper.ExecuteDataTable(Global.ConnStr, countSql, paras.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(dataTable, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";

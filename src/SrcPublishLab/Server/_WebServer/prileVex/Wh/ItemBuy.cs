@@ -54,7 +54,7 @@ namespace prileVex.Wh
             {
                 whereDic.Add("Deleted=", 0);
             }
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
             {
@@ -66,7 +66,7 @@ namespace prileVex.Wh
 
             int totalCount = 0;
 
-            totalCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText);
+            totalCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, whereParas);
 
             if (totalCount <= 0)
             {
@@ -84,7 +84,7 @@ namespace prileVex.Wh
 
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, cmdParams);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, cmdParams.Concat(whereParas).ToArray());
                 //数据转JSON //转成Newtonsoft的json对象
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());//将数据填充到json的data中
                 response.message = "";
@@ -226,10 +226,10 @@ namespace prileVex.Wh
             {
 
                 whereDic["CorpID="] = corpId;
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
                 string cmdText = string.Format("select top(1) * from [WhItem] {0} ", whereText);
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, whereParas);
                 //数据转JSON //转成Newtonsoft的json对象
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());//将数据填充到json的data中
                 response.message = "";

@@ -64,7 +64,7 @@ namespace prileVex.Wh
             //ROW_NUMBER() OVER
             whereDic["CorpID="] = corpId;
 
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
             {
@@ -76,7 +76,7 @@ namespace prileVex.Wh
             FileHelper.WriteFile("SQL:" + cmdText);
 
             int totalCount = 0;
-            totalCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText);
+            totalCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, whereParas);
 
             if (totalCount <= 0)
             {
@@ -97,7 +97,7 @@ namespace prileVex.Wh
 
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, cmdParams);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, cmdParams.Concat(whereParas).ToArray());
                 //数据转JSON //转成Newtonsoft的json对象
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());//将数据填充到json的data中
                 response.message = "";
@@ -119,13 +119,13 @@ namespace prileVex.Wh
             try
             {
                 whereDic["CorpID="] = corpId;
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
                 string cmdText = string.Format("select InventoryDate,InventoryNum,InventoryChk,InventoryAbout,DepotID,InventoryID  from [WhItemInventory] {0} ", whereText);
 
                 FileHelper.WriteFile("进入VIEW状态 cmdText=" + whereText);
 
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, whereParas);
 
                 //数据转JSON //转成Newtonsoft的json对象
                 result.data = JsonConvert.SerializeObject(dt, new DataTableConverter());//将数据填充到json的data中

@@ -64,7 +64,7 @@ namespace prileVex.Wh
 
             whereDic["CorpID="] = corpId;
 
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
             {
@@ -77,7 +77,7 @@ namespace prileVex.Wh
             System.Diagnostics.Debug.WriteLine(cmdText);
 
             int totalCount = 0;
-            totalCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText);
+            totalCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, cmdText, whereParas);
             if (totalCount <= 0)
             {
                 response.rowCount = 0;
@@ -96,7 +96,7 @@ namespace prileVex.Wh
             System.Diagnostics.Debug.WriteLine(cmdText);
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, cmdParams);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, cmdParams.Concat(whereParas).ToArray());
 
                 //数据转JSON //转成Newtonsoft的json对象
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());//将数据填充到json的data中
@@ -222,10 +222,10 @@ namespace prileVex.Wh
             try
             {
                 whereDic["CorpID="] = corpId;
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
                 string cmdText = string.Format("select top(1) * from [WhItemInventoryDetail] {0} ", whereText);
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, cmdText, whereParas);
                 //数据转JSON //转成Newtonsoft的json对象
                 result.data = JsonConvert.SerializeObject(dt, new DataTableConverter());//将数据填充到json的data中
                 result.message = "";

@@ -23,7 +23,7 @@ namespace prileVex.Hr
                 
                 whereDic.Remove("CorpID=");
                 whereDic["[HrStaffSos].CorpID="] = corpId;
-                string where = ParshHelper.CreateWhereText(whereDic);
+                string where = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string order = ParshHelper.CreateOrderText(orderDic);
                 if (order == string.Empty)
                 {
@@ -33,7 +33,7 @@ namespace prileVex.Hr
                 //行数 
                 int rowCount = 0;
 
-                rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlText);
+                rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlText, whereParas);
 
                 if (rowCount <=0)//没有数据
                 {
@@ -56,7 +56,7 @@ namespace prileVex.Hr
 
                 sqlText = string.Format("select  DeptID,HrID,SosTagID,SosNum,SosStart,SosEnd,SosAbout,SosID from (select row_number() over ({0}) as RowIndex,DeptID, HrID, SosTagID,SosNum,SosStart,SosEnd,SosAbout,SosID  from [HrStaffSos]  {1}) as t where t.RowIndex between @RowStart and @RowEnd", order, where);
 
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sqlText, sqlParameters);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sqlText, sqlParameters.Concat(whereParas).ToArray());
                 pageResponse.data = JsonConvert.SerializeObject(dt, new Newtonsoft.Json.JsonConverter[] { new DataTableConverter() });
                 pageResponse.message = "";
                 pageResponse.statusCode = "ok";
@@ -85,10 +85,10 @@ namespace prileVex.Hr
             {
                
                 whereDic["CorpID="] = corpId;
-                string where = ParshHelper.CreateWhereText(whereDic);
+                string where = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
 
                 string sqlText = string.Format("select top(1) * from [HrStaffSos] {0} ", where);
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sqlText);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sqlText, whereParas);
                 viewResponse.data = JsonConvert.SerializeObject(dt, new Newtonsoft.Json.JsonConverter[] { new DataTableConverter() });
 
 

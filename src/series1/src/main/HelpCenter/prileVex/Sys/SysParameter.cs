@@ -13,7 +13,7 @@ namespace prileVex.Sys
         protected override PageResponse Page(int pageIndex, int pageSize, int corpId, Dictionary<string, object> whereDic, Dictionary<string, object> orderDic) {
             PageResponse response = new PageResponse();
             whereDic["CorpID="] = corpId;
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
             {
@@ -36,7 +36,7 @@ namespace prileVex.Sys
                 string countSql = string.Format(@"select count(0)  from [sysParameter] {0}", whereText);
                 int rowCount = 0;
                 FileHelper.WriteFile("SQL:"+countSql);
-                rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, countSql);
+                rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, countSql, whereParas);
                 //没有记录
                 if (rowCount <= 0)
                 {
@@ -60,7 +60,7 @@ namespace prileVex.Sys
                             new SqlParameter("@RowEnd",rowEnd)
                           };
                 string sql = string.Format(@"select  ParameterID,ParameterTitle,ParameterValue,ParameterName  from (select row_number() over ({0}) as row_num,* from [sysParameter] {1}  ) t where row_num  between @RowStart and  @RowEnd", orderText, whereText);
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, paras);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, paras.Concat(whereParas).ToArray());
 
 
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
@@ -83,9 +83,9 @@ namespace prileVex.Sys
             try
             {
                 whereDic["CorpID="] = corpId;
-                string whereText = ParshHelper.CreateWhereText(whereDic);
+                string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                 string sql = string.Format(@"select top(1) * from [sysParameter] {0} ", whereText);
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, whereParas);
 
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";

@@ -236,7 +236,7 @@ namespace prileVex.Sys
             {
                 whereDic.Add("Deleted=", 0);
             }
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
             {
@@ -246,7 +246,7 @@ namespace prileVex.Sys
 
             //计算总记录数
             string countSql = string.Format(@"select count(0) from [sysWork] {0}", whereText);
-            int rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, countSql);
+            int rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, countSql, whereParas);
             //没有记录
             if (rowCount <= 0)
             {
@@ -264,7 +264,7 @@ namespace prileVex.Sys
             string sql = string.Format(@"select  WorkID, WorkName,WorkPriceIn,WorkPriceBad,UnitID,DeptID,Annul,iOrderID  from (select row_number() over ({0}) as RowIndex,* from [sysWork] {1}  ) t where RowIndex  between @RowStart and  @RowEnd", orderText, whereText);
             try
             {
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, paras);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, paras.Concat(whereParas).ToArray());
 
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";
