@@ -486,6 +486,20 @@ namespace Server.Tests
             Ok(Client.Call("WH_WHSDETAIL_DELETE", "EditRequest", ("data", $"{{\"DetailID\":\"{first["DetailID"]}\"}}")));
             Assert.Equal("1", Fx.Sql($"select count(*) from WhWhsDetail where WhsID={whsId}"));
 
+            // the record jobs add and edit a line of the document (cash = amount × price), not a customer note
+            string notes = Fx.Sql("select count(*) from SaUnitNote");
+            Ok(Edit("WH_WHSDETAIL_ADD", new { WhsID = whsId, ItemID = 881303, AmountIn = 2, AmountOut = 0, Price = 1.5 }));
+            string added = Fx.Sql($"select DetailID from WhWhsDetail where WhsID={whsId} and ItemID=881303");
+            string Line() => Fx.Sql($"select ItemID,AmountIn,AmountOut,Price,CashIn,CashOut,CorpID from WhWhsDetail where DetailID={added}");
+            Assert.Equal("881303\t2.0000\t0.0000\t1.5000\t3.0000\t0.0000\t1", Line());
+            Ok(Edit("WH_WHSDETAIL_EDIT", new { DetailID = added, ItemID = 881302, AmountIn = 4, AmountOut = 1, Price = 2 }));
+            Assert.Equal("881302\t4.0000\t1.0000\t2.0000\t8.0000\t2.0000\t1", Line());
+            Assert.Equal(whsId.ToString(), Fx.Sql($"select WhsID from WhWhsDetail where DetailID={added}"));
+            Assert.Equal("error", (string)Edit("WH_WHSDETAIL_EDIT", new { DetailID = 99999999, ItemID = 881302, AmountIn = 1, AmountOut = 0, Price = 0 })["statusCode"]);
+            Assert.Equal("error", (string)Edit("WH_WHSDETAIL_ADD", new { WhsID = whsId, ItemID = 881303, AmountIn = "x", AmountOut = 0, Price = 0 })["statusCode"]);
+            Assert.Equal("2", Fx.Sql($"select count(*) from WhWhsDetail where WhsID={whsId}"));
+            Assert.Equal(notes, Fx.Sql("select count(*) from SaUnitNote"));
+
             Ok(Edit("WH_WHS_DELETE", new { WhsID = whsId }));
             Assert.Equal("0", Fx.Sql($"select count(*) from WhWhs where WhsID={whsId}"));
             Assert.Equal("0", Fx.Sql($"select count(*) from WhWhsDetail where WhsID={whsId}"));

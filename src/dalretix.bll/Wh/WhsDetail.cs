@@ -96,27 +96,29 @@ namespace prileVex.Wh
                  {
                      FileHelper.WriteFile("新增开始");
 
-                	int UnitID=Convert.ToInt32(dict["UnitID"]);
-                	string NoteDate=Convert.ToString(dict["NoteDate"]);
-                	string NoteTitle=Convert.ToString(dict["NoteTitle"]);
-                	int NoteChk=Convert.ToInt32(dict["NoteChk"]);
-                	string NoteAbout=Convert.ToString(dict["NoteAbout"]);
+                	int WhsID=Convert.ToInt32(dict["WhsID"]);
+                	int ItemID=Convert.ToInt32(dict["ItemID"]);
+                	decimal AmountIn=Convert.ToDecimal(dict["AmountIn"]);
+                	decimal AmountOut=Convert.ToDecimal(dict["AmountOut"]);
+                	decimal Price=Convert.ToDecimal(dict["Price"]);
 
                      DateTime iDateTime = DateTime.Now;
                         
                      SqlParameter[] parms = new SqlParameter[]{ 
-                                            new SqlParameter("@UnitID",UnitID),
-                                            new SqlParameter("@NoteDate",NoteDate),
-                                            new SqlParameter("@NoteTitle",NoteTitle),
-                                            new SqlParameter("@NoteChk",NoteChk),
-                                            new SqlParameter("@NoteAbout",NoteAbout),
+                                            new SqlParameter("@WhsID",WhsID),
+                                            new SqlParameter("@ItemID",ItemID),
+                                            new SqlParameter("@AmountIn",AmountIn),
+                                            new SqlParameter("@AmountOut",AmountOut),
+                                            new SqlParameter("@Price",Price),
+                                            new SqlParameter("@CashIn",AmountIn*Price),
+                                            new SqlParameter("@CashOut",AmountOut*Price),
                                             new SqlParameter("@iDateAdd",iDateTime),
                                             new SqlParameter("@iDateMod",iDateTime),
                                             new SqlParameter("@CorpID",corpId)
                                          };
 
-                     string SqlText = "insert into [SaUnitNote] (UnitID,NoteDate, NoteTitle,NoteChk,NoteAbout,iDateAdd,iDateMod,CorpID)";
-                     SqlText +=" values (@UnitID,@NoteDate, @NoteTitle,@NoteChk,@NoteAbout,@iDateAdd,@iDateMod,@CorpID) select @@identity";
+                     string SqlText = "insert into [WhWhsDetail] (WhsID,ItemID,AmountIn,AmountOut,Price,CashIn,CashOut,iDateAdd,iDateMod,CorpID)";
+                     SqlText +=" values (@WhsID,@ItemID,@AmountIn,@AmountOut,@Price,@CashIn,@CashOut,@iDateAdd,@iDateMod,@CorpID) select @@identity";
 
                      
                      int count = DbHelper.ExecuteScalar<int>(Global.ConnStr, SqlText, parms);
@@ -153,25 +155,27 @@ namespace prileVex.Wh
                  var dict = ParshHelper.JObjectToDictionaty(recordJson);
                  try
                  {
-                	int NoteID=Convert.ToInt32(dict["NoteID"]);
-                	string NoteDate=Convert.ToString(dict["NoteDate"]);
-                	string NoteTitle=Convert.ToString(dict["NoteTitle"]);
-                	int NoteChk=Convert.ToInt32(dict["NoteChk"]);
-                	string NoteAbout=Convert.ToString(dict["NoteAbout"]);
+                	int DetailID=Convert.ToInt32(dict["DetailID"]);
+                	int ItemID=Convert.ToInt32(dict["ItemID"]);
+                	decimal AmountIn=Convert.ToDecimal(dict["AmountIn"]);
+                	decimal AmountOut=Convert.ToDecimal(dict["AmountOut"]);
+                	decimal Price=Convert.ToDecimal(dict["Price"]);
 
                      DateTime iDateTime = DateTime.Now;
 
                      SqlParameter[] parms = new SqlParameter[]{
-                                            new SqlParameter("@NoteID",NoteID),
-                                            new SqlParameter("@NoteDate",NoteDate),
-                                            new SqlParameter("@NoteTitle",NoteTitle),
-                                            new SqlParameter("@NoteChk",NoteChk),
-                                            new SqlParameter("@NoteAbout",NoteAbout),
+                                            new SqlParameter("@DetailID",DetailID),
+                                            new SqlParameter("@ItemID",ItemID),
+                                            new SqlParameter("@AmountIn",AmountIn),
+                                            new SqlParameter("@AmountOut",AmountOut),
+                                            new SqlParameter("@Price",Price),
+                                            new SqlParameter("@CashIn",AmountIn*Price),
+                                            new SqlParameter("@CashOut",AmountOut*Price),
                                             new SqlParameter("@iDateMod",iDateTime),
                                             new SqlParameter("@CorpID",corpId)
                                                              };
 
-                     string SqlText = "update [SaUnitNote]  set NoteDate=@NoteDate,NoteTitle=@NoteTitle,NoteChk=@NoteChk,NoteAbout=@NoteAbout,iDateMod=@iDateMod where  NoteID=@NoteID and CorpID=@CorpID ";
+                     string SqlText = "update [WhWhsDetail]  set ItemID=@ItemID,AmountIn=@AmountIn,AmountOut=@AmountOut,Price=@Price,CashIn=@CashIn,CashOut=@CashOut,iDateMod=@iDateMod where  DetailID=@DetailID and CorpID=@CorpID ";
 
                      int count = DbHelper.ExecuteNonQuery(Global.ConnStr, SqlText, parms);
 
