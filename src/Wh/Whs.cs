@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.SqlClient;
+using System.Transactions;
 using prileVex.Helper;
 
 namespace prileVex.Wh
@@ -24,6 +25,7 @@ namespace prileVex.Wh
             {
                 string LinkNum = Convert.ToString(objJson["LinkNum"]);    //计划编号
                 int WhsID = Convert.ToInt32(objJson["WhsID"]);  //出入库ID
+                using (TransactionScope scope = new TransactionScope()) {
                 FileHelper.WriteFile("开始删除........ ");
                 string strSql = string.Format("delete [WhWhs] where WhsID={0} and CorpID={1}", WhsID, corpId);
                 int iState = DbHelper.ExecuteNonQuery(Global.ConnStr, strSql);
@@ -79,6 +81,8 @@ namespace prileVex.Wh
                     editResponse.message = "新增失败，没有找到对应数据";
                     editResponse.statusCode = "error";
                 }
+                scope.Complete();
+                }
             }
             catch (Exception ee)
             {
@@ -104,6 +108,7 @@ namespace prileVex.Wh
             {
                 string LinkNum = Convert.ToString(objJson["LinkNum"]);    //计划编号
                 int WhsID = Convert.ToInt32(objJson["WhsID"]);  //出入库ID
+                using (TransactionScope scope = new TransactionScope()) {
                 FileHelper.WriteFile("开始删除........ ");
                 string strSql = string.Format("delete [WhWhs] where WhsID={0} and CorpID={1}", WhsID, corpId);
                 int iState = DbHelper.ExecuteNonQuery(Global.ConnStr, strSql);
@@ -154,6 +159,8 @@ namespace prileVex.Wh
                     editResponse.message = "";
                     editResponse.statusCode = "ok";
                 }
+                scope.Complete();
+                }
             }
             catch (Exception ee)
             {
@@ -179,6 +186,7 @@ namespace prileVex.Wh
             {
                 string LinkNum = Convert.ToString(objJson["LinkNum"]);    //计划编号
                 int WhsID = Convert.ToInt32(objJson["WhsID"]);  //出入库ID
+                using (TransactionScope scope = new TransactionScope()) {
                 FileHelper.WriteFile("开始删除........ ");
                 string strSql = string.Format("delete [WhWhs] where WhsID={0} and CorpID={1}", WhsID, corpId);
                 int iState = DbHelper.ExecuteNonQuery(Global.ConnStr, strSql);
@@ -229,6 +237,8 @@ namespace prileVex.Wh
                     editResponse.message = "";
                     editResponse.statusCode = "ok";
                 }
+                scope.Complete();
+                }
             }
             catch (Exception ee)
             {
@@ -254,6 +264,7 @@ namespace prileVex.Wh
             {
                 string LinkNum = Convert.ToString(objJson["LinkNum"]);    //订单编号
                 int WhsID = Convert.ToInt32(objJson["WhsID"]);  //出入库ID
+                using (TransactionScope scope = new TransactionScope()) {
                 FileHelper.WriteFile("开始删除........ ");
                 string strSql = string.Format("delete [WhWhs] where WhsID={0} and CorpID={1}", WhsID, corpId);
                 int iState = DbHelper.ExecuteNonQuery(Global.ConnStr, strSql);
@@ -310,6 +321,8 @@ namespace prileVex.Wh
                     editResponse.message = "";
                     editResponse.statusCode = "ok";
                 }
+                scope.Complete();
+                }
             }
             catch (Exception ee)
             {
@@ -335,6 +348,7 @@ namespace prileVex.Wh
             {
                 string LinkNum = Convert.ToString(objJson["LinkNum"]);    //订单编号
                 int WhsID = Convert.ToInt32(objJson["WhsID"]);  //出入库ID
+                using (TransactionScope scope = new TransactionScope()) {
                 FileHelper.WriteFile("开始删除........ ");
                 string strSql = string.Format("delete [WhWhs] where WhsID={0} and CorpID={1}", WhsID, corpId);
                 int iState = DbHelper.ExecuteNonQuery(Global.ConnStr, strSql);
@@ -393,6 +407,8 @@ namespace prileVex.Wh
                     editResponse.message = "";
                     editResponse.statusCode = "ok";
                 }
+                scope.Complete();
+                }
             }
             catch (Exception ee)
             {
@@ -418,6 +434,7 @@ namespace prileVex.Wh
             {
                 string LinkNum = Convert.ToString(objJson["LinkNum"]);    //订单编号
                 int WhsID = Convert.ToInt32(objJson["WhsID"]);  //出入库ID
+                using (TransactionScope scope = new TransactionScope()) {
                 FileHelper.WriteFile("开始删除........ ");
                 string strSql = string.Format("delete [WhWhs] where WhsID={0} and CorpID={1}", WhsID, corpId);
                 int iState = DbHelper.ExecuteNonQuery(Global.ConnStr, strSql);
@@ -475,6 +492,8 @@ namespace prileVex.Wh
 
                     editResponse.message = "";
                     editResponse.statusCode = "ok";
+                }
+                scope.Complete();
                 }
             }
             catch (Exception ee)

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Transactions;
 using System.Linq;
 
 namespace prileVex.Wh
@@ -71,6 +72,7 @@ namespace prileVex.Wh
 						}
 					}
 				}
+				using (TransactionScope scope = new TransactionScope()) {
 				//获取单号
 				SqlParameter[] parameters = new SqlParameter[] { new SqlParameter("@CorpID", corpId) };
 				string stringSql = "update [Corp] set AutoCK=AutoCK+1 output deleted.AutoCK where CorpId=@CorpId";
@@ -159,6 +161,8 @@ namespace prileVex.Wh
 					response.message = "新增失败，没有找到对应数据";
 					response.statusCode = "error";
 				}
+				scope.Complete();
+				}
 			}
 			catch (Exception ex)
 			{
@@ -245,6 +249,7 @@ namespace prileVex.Wh
 					}
 				}
 
+				using (TransactionScope scope = new TransactionScope()) {
 				//获取单号
 				SqlParameter[] parameters = new SqlParameter[] { new SqlParameter("@CorpID", corpId) };
 				string stringSql = "update [Corp] set AutoCK=AutoCK+1 output deleted.AutoCK where CorpId=@CorpId";
@@ -341,6 +346,8 @@ namespace prileVex.Wh
 					}
 				}
 
+				scope.Complete();
+				}
 			}
 			catch (Exception ex)
 			{
@@ -387,6 +394,7 @@ namespace prileVex.Wh
 					return response;
 				}
 
+				using (TransactionScope scope = new TransactionScope()) {
 				//获取单号
 				SqlParameter[] parameters = new SqlParameter[] { new SqlParameter("@CorpID", corpId) };
 				string stringSql = "update [Corp] set AutoRK=AutoRK+1 output deleted.AutoRK where CorpId=@CorpId";
@@ -491,6 +499,8 @@ namespace prileVex.Wh
 					}
 				}
 
+				scope.Complete();
+				}
 			}
 			catch (Exception ex)
 			{

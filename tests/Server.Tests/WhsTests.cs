@@ -28,6 +28,17 @@ namespace Server.Tests
 
         private static void Ok(JObject reply) => Assert.True((string)reply["statusCode"] == "ok", (string)reply["message"]);
 
+        /// <summary>A job that fails partway (a line that does not parse, an order that is gone) answers an error and leaves
+        /// nothing it wrote before the failure: documents, lines, number counters and what the given queries read are as they were.</summary>
+        private void FailsLeavingNothing(string type, object data, params string[] queries)
+        {
+            string sql = string.Join(";", new[] { "select count(*) from WhWhs", "select count(*) from WhWhsDetail", "select AutoRK,AutoCK from Corp where CorpID=1" }.Concat(queries));
+            string before = Fx.Sql(sql);
+            var reply = Edit(type, data);
+            Assert.Equal("error", (string)reply["statusCode"]);
+            Assert.Equal(before, Fx.Sql(sql));
+        }
+
         /// <summary>The one document whose column matches, read back through WH_WHS_PAGE.</summary>
         private JObject Doc(string value, string column = "LinkNum")
         {
@@ -91,6 +102,8 @@ namespace Server.Tests
             Param("WhWhsCgRkChk", 4);
             Item(880101, 5);
             PuOrder(880101, "WHD-CG-1", 880101, 2.5m);
+            string[] sums = { "select StockNow from WhItem where ItemID=880101", "select WhsIn from PuOrderDetail where DetailID=880101", "select WhsIn from PuOrder where OrderID=880101", "select TotalWhsIn from PuUnit where UnitID=880101" };
+            FailsLeavingNothing("WH_WHS_ADDBUYRK", Head("WHD-CG-1", "BuyMessage", "[{DetailID:880101,ItemID:880101,DetailPrice:2.5,AmountIn:10},{DetailID:880101,ItemID:880101,DetailPrice:'x',AmountIn:1}]"), sums);
 
             Ok(Edit("WH_WHS_ADDBUYRK", Head("WHD-CG-1", "BuyMessage", "[{DetailID:880101,ItemID:880101,DetailPrice:2.5,AmountIn:10}]")));
             JObject doc = Doc("WHD-CG-1");
@@ -112,6 +125,7 @@ namespace Server.Tests
             Assert.Equal(6, Num("select WhsIn from PuOrderDetail where DetailID=880101"));
             Assert.Equal(15, Num("select WhsIn from PuOrder where OrderID=880101"));
 
+            FailsLeavingNothing("WH_WHS_DELETEBUYRK", new { WhsID = whsId, LinkNum = "WHD-CG-GONE" }, sums);
             Ok(Edit("WH_WHS_DELETEBUYRK", new { WhsID = whsId, LinkNum = "WHD-CG-1" }));
             Assert.Equal(5, Stock(880101));
             Assert.Equal(0, Num("select WhsIn from PuOrderDetail where DetailID=880101"));
@@ -125,6 +139,8 @@ namespace Server.Tests
             Param("WhWhsCtCkChk", 4);
             Item(880201, 20);
             PuOrder(880201, "WHD-CT-1", 880201, 2m);
+            string[] sums = { "select StockNow from WhItem where ItemID=880201", "select WhsOut from PuOrderDetail where DetailID=880201", "select WhsOut from PuOrder where OrderID=880201", "select TotalWhsOut from PuUnit where UnitID=880201" };
+            FailsLeavingNothing("WH_WHS_ADDBUYCK", Head("WHD-CT-1", "BuyMessage", "[{DetailID:880201,ItemID:880201,DetailPrice:2,AmountOut:4},{DetailID:880201,ItemID:880201,DetailPrice:'x',AmountOut:1}]"), sums);
 
             Ok(Edit("WH_WHS_ADDBUYCK", Head("WHD-CT-1", "BuyMessage", "[{DetailID:880201,ItemID:880201,DetailPrice:2,AmountOut:4}]")));
             JObject doc = Doc("WHD-CT-1");
@@ -145,6 +161,7 @@ namespace Server.Tests
             Assert.Equal(10, Num("select WhsOut from PuOrder where OrderID=880201"));
             Assert.Equal(10, Num($"select CashOut from WhWhsDetail where WhsID={whsId}"));
 
+            FailsLeavingNothing("WH_WHS_DELETEBUYCK", new { WhsID = whsId, LinkNum = "WHD-CT-GONE" }, sums);
             Ok(Edit("WH_WHS_DELETEBUYCK", new { WhsID = whsId, LinkNum = "WHD-CT-1" }));
             Assert.Equal(20, Stock(880201));
             Assert.Equal(0, Num("select WhsOut from PuOrderDetail where DetailID=880201"));
@@ -158,6 +175,8 @@ namespace Server.Tests
             Param("WhWhsXsCkChk", 4);
             Item(880301, 20);
             SaOrder(880301, "WHD-XS-1", 880301, 3m);
+            string[] sums = { "select StockNow from WhItem where ItemID=880301", "select WhsOut from SaOrderDetail where DetailID=880301", "select WhsOut from SaOrder where OrderID=880301", "select TotalWhsOut from SaUnit where UnitID=880301" };
+            FailsLeavingNothing("WH_WHS_ADDSELLCK", Head("WHD-XS-1", "SellMessage", "[{DetailID:880301,ItemID:880301,DetailPrice:3,AmountOut:5},{DetailID:880301,ItemID:880301,DetailPrice:'x',AmountOut:1}]"), sums);
 
             Ok(Edit("WH_WHS_ADDSELLCK", Head("WHD-XS-1", "SellMessage", "[{DetailID:880301,ItemID:880301,DetailPrice:3,AmountOut:5}]")));
             JObject doc = Doc("WHD-XS-1");
@@ -178,6 +197,7 @@ namespace Server.Tests
             Assert.Equal(2, Num("select WhsOut from SaOrderDetail where DetailID=880301"));
             Assert.Equal(6, Num("select WhsOut from SaOrder where OrderID=880301"));
 
+            FailsLeavingNothing("WH_WHS_DELETESELLCK", new { WhsID = whsId, LinkNum = "WHD-XS-GONE" }, sums);
             Ok(Edit("WH_WHS_DELETESELLCK", new { WhsID = whsId, LinkNum = "WHD-XS-1" }));
             Assert.Equal(20, Stock(880301));
             Assert.Equal(0, Num("select WhsOut from SaOrderDetail where DetailID=880301"));
@@ -191,6 +211,8 @@ namespace Server.Tests
             Param("WhWhsXtRkChk", 4);
             Item(880401, 0);
             SaOrder(880401, "WHD-XT-1", 880401, 4m);
+            string[] sums = { "select StockNow from WhItem where ItemID=880401", "select WhsIn from SaOrderDetail where DetailID=880401", "select WhsIn from SaOrder where OrderID=880401", "select TotalWhsIn from SaUnit where UnitID=880401" };
+            FailsLeavingNothing("WH_WHS_ADDSELLRK", Head("WHD-XT-1", "SellMessage", "[{DetailID:880401,ItemID:880401,DetailPrice:4,AmountIn:3},{DetailID:880401,ItemID:880401,DetailPrice:'x',AmountIn:1}]"), sums);
 
             Ok(Edit("WH_WHS_ADDSELLRK", Head("WHD-XT-1", "SellMessage", "[{DetailID:880401,ItemID:880401,DetailPrice:4,AmountIn:3}]")));
             JObject doc = Doc("WHD-XT-1");
@@ -209,6 +231,7 @@ namespace Server.Tests
             Assert.Equal(1, Num("select WhsIn from SaOrderDetail where DetailID=880401"));
             Assert.Equal(4, Num("select WhsIn from SaOrder where OrderID=880401"));
 
+            FailsLeavingNothing("WH_WHS_DELETESELLRK", new { WhsID = whsId, LinkNum = "WHD-XT-GONE" }, sums);
             Ok(Edit("WH_WHS_DELETESELLRK", new { WhsID = whsId, LinkNum = "WHD-XT-1" }));
             Assert.Equal(0, Stock(880401));
             Assert.Equal(0, Num("select WhsIn from SaOrderDetail where DetailID=880401"));
@@ -271,6 +294,8 @@ namespace Server.Tests
             Param("WhWhsMaterialCkChk", 4);
             Item(880702, 10);
             Plan(880701, "WHD-PLAN-MCK", 880701, 880702);
+            FailsLeavingNothing("WH_WHS_ADDMATERIALCK", Head("WHD-PLAN-MCK", "BomMessage", "[{PlanBomID:880701,ItemID:880702,AmountOut:3},{PlanBomID:'x',ItemID:880702,AmountOut:1}]"),
+                "select StockNow from WhItem where ItemID=880702", "select BomOut from PdPlanBom where DetailID=880701");
 
             Ok(Edit("WH_WHS_ADDMATERIALCK", Head("WHD-PLAN-MCK", "BomMessage", "[{PlanBomID:880701,ItemID:880702,AmountOut:3}]")));
             JObject doc = Doc("WHD-PLAN-MCK");
@@ -298,6 +323,8 @@ namespace Server.Tests
             Param("WhWhsMaterialRkChk", 4);
             Item(880802, 0);
             Plan(880801, "WHD-PLAN-MRK", 880801, 880802);
+            FailsLeavingNothing("WH_WHS_ADDMATERIALRK", Head("WHD-PLAN-MRK", "BomMessage", "[{PlanBomID:880801,ItemID:880802,AmountIn:2},{PlanBomID:'x',ItemID:880802,AmountIn:1}]"),
+                "select StockNow from WhItem where ItemID=880802", "select BomIn from PdPlanBom where DetailID=880801");
 
             Ok(Edit("WH_WHS_ADDMATERIALRK", Head("WHD-PLAN-MRK", "BomMessage", "[{PlanBomID:880801,ItemID:880802,AmountIn:2}]")));
             JObject doc = Doc("WHD-PLAN-MRK");
@@ -324,6 +351,8 @@ namespace Server.Tests
             Param("WhWhsLadingCkChk", 4);
             Item(880901, 10);
             Item(880902, 10);
+            FailsLeavingNothing("WH_WHS_ADDLADINGCK", Head("", "LadingMessage", "[{ItemID:880901,AmountOut:3},{ItemID:880902,AmountOut:'x'}]"),
+                "select StockNow from WhItem where ItemID in (880901,880902)");
 
             Ok(Edit("WH_WHS_ADDLADINGCK", Head("", "LadingMessage", "[{ItemID:880901,AmountOut:3},{ItemID:880902,AmountOut:1}]").With("WhsAbout", "whdoc lading ck")));
             JObject doc = Doc("whdoc lading ck", "WhsAbout");
@@ -356,6 +385,8 @@ namespace Server.Tests
             Param("WhWhsLadingRkChk", 4);
             Item(881001, 0);
             Item(881002, 0);
+            FailsLeavingNothing("WH_WHS_ADDLADINGRK", Head("", "LadingMessage", "[{ItemID:881001,AmountIn:3},{ItemID:881002,AmountIn:'x'}]"),
+                "select StockNow from WhItem where ItemID in (881001,881002)");
 
             Ok(Edit("WH_WHS_ADDLADINGRK", Head("", "LadingMessage", "[{ItemID:881001,AmountIn:3},{ItemID:881002,AmountIn:2}]").With("WhsAbout", "whdoc lading rk")));
             JObject doc = Doc("whdoc lading rk", "WhsAbout");

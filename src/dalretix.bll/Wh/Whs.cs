@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Data.SqlClient;
+using System.Transactions;
 using prileVex.Helper;
 using Newtonsoft.Json.Converters;   //因为用到了JsonConvert.SerializeObject
 using Newtonsoft.Json;
@@ -20,6 +21,7 @@ namespace prileVex.Wh
             {
                 string linkNum = Convert.ToString(dict["LinkNum"]);
                 int whsId = Convert.ToInt32(dict["WhsID"]);
+                using (TransactionScope scope = new TransactionScope()) {
                 FileHelper.WriteFile("开始删除........ ");
                 string SqlText = string.Format("delete [WhWhs] where WhsID={0} and CorpID={1}",whsId,corpId);
                 int count  = DbHelper.ExecuteNonQuery(Global.ConnStr, SqlText);
@@ -62,6 +64,8 @@ namespace prileVex.Wh
                     res.message = "";
                     res.statusCode = "ok";
                 }
+                scope.Complete();
+                }
             }
             catch (Exception ex) 
             {
@@ -87,6 +91,7 @@ namespace prileVex.Wh
             try
             {
                 int whsId = Convert.ToInt32(dict["WhsID"]);
+                using (TransactionScope scope = new TransactionScope()) {
                 string SqlText = string.Format("delete [WhWhs] where WhsID={0} and CorpID={1}", whsId, corpId);
                 int count = DbHelper.ExecuteNonQuery(Global.ConnStr, SqlText);
                 FileHelper.WriteFile("删除完成,返回状态=" + count);
@@ -108,6 +113,8 @@ namespace prileVex.Wh
                     res.statusCode = "ok";
                     res.message = "";
                     res.statusCode = "ok";
+                }
+                scope.Complete();
                 }
             }
             catch (Exception ex)
@@ -137,6 +144,7 @@ namespace prileVex.Wh
                 FileHelper.WriteFile("开始  ");
 
                 int whsId = Convert.ToInt32(dict["WhsID"]);
+                using (TransactionScope scope = new TransactionScope()) {
                 string SqlText = string.Format("delete [WhWhs] where WhsID={0} and CorpID={1}", whsId, corpId);
                 int count = DbHelper.ExecuteNonQuery(Global.ConnStr, SqlText);
                 FileHelper.WriteFile("删除完成,返回状态=" + count);
@@ -156,6 +164,8 @@ namespace prileVex.Wh
 
                     res.message = "";
                     res.statusCode = "ok";
+                }
+                scope.Complete();
                 }
             }
             catch (Exception ex)

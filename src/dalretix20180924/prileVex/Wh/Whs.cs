@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Web;
 
 using System.Data.SqlClient;
+using System.Transactions;
 using System.Data;
 using prileVex.Helper;
 using Newtonsoft.Json;
@@ -86,6 +87,7 @@ namespace prileVex.Wh
                 }
 
                 
+                using (TransactionScope scope = new TransactionScope()) {
                 SqlParameter[] parameters1 = { new SqlParameter("@CorpID",corpId) };
                 string sqlStr1 = "update [Corp] set AutoCK=AutoCK+1 output deleted.AutoCK where CorpId=@CorpId";
                 int AutoCK = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlStr1, parameters1);
@@ -202,6 +204,8 @@ namespace prileVex.Wh
                         }
                     }
                 }
+                scope.Complete();
+                }
             }
             catch (Exception ex)
             {
@@ -292,6 +296,7 @@ namespace prileVex.Wh
                     }
                 }
 
+                using (TransactionScope scope = new TransactionScope()) {
                 SqlParameter[] parameters1 = { new SqlParameter("@CorpID",corpId) };
                 string sqlStr1 = "update [Corp] set AutoCK=AutoCK+1 output deleted.AutoCK where CorpId=@CorpId";
                 int AutoCK = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlStr1, parameters1);
@@ -382,6 +387,8 @@ namespace prileVex.Wh
                         }
                     }
                 }
+                scope.Complete();
+                }
             }
             catch (Exception ex)
             {
@@ -431,6 +438,7 @@ namespace prileVex.Wh
                 }
 
 
+                using (TransactionScope scope = new TransactionScope()) {
                 SqlParameter[] parameters1 = { new SqlParameter("@CorpID", corpId) };
                 string sqlStr1 = "update [Corp] set AutoRK=AutoRK+1 output deleted.AutoRK where CorpId=@CorpId";
                 int AutoCK = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlStr1, parameters1);
@@ -529,6 +537,8 @@ namespace prileVex.Wh
                             editResponse.statusCode = "ok";
                         }
                     }
+                }
+                scope.Complete();
                 }
             }
             catch (Exception ex)

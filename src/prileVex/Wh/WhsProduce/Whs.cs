@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Transactions;
 using System.Linq;
 
 namespace prileVex.Wh
@@ -239,6 +240,7 @@ namespace prileVex.Wh
             try
             {
                 int whsID = Convert.ToInt32(dictionary["WhsID"]);
+                using (TransactionScope scope = new TransactionScope()) {
                 SqlParameter[] deleteParameters = new SqlParameter[]{new SqlParameter("@WhsID",whsID),
                                              new SqlParameter("@CorpID",corpId)};                
                 String deleteSql = "delete [WhWhsDetail] where WhsID=@WhsID and CorpID=@CorpID ";         
@@ -250,6 +252,8 @@ namespace prileVex.Wh
                  FileHelper.WriteFile("删除WhWhsDetail");
                 response.message = "已执行删除操作";
                 response.statusCode = "ok"; 
+                scope.Complete();
+                }
             }
             catch (Exception ex)
             {
@@ -460,6 +464,7 @@ namespace prileVex.Wh
                     response.statusCode = "error";               
                     return response;
                 }
+                using (TransactionScope scope = new TransactionScope()) {
                 SqlParameter[] parameterCorpId = new SqlParameter[] { new SqlParameter("@CorpID", corpId) };
                 String cSql = "update [Corp] set AutoRK=AutoRK+1 output deleted.AutoRK where CorpID=@CorpID";
                 int autoRk = DbHelper.ExecuteScalar<int>(Global.ConnStr, cSql, parameterCorpId); 
@@ -562,6 +567,8 @@ namespace prileVex.Wh
                 {                   
                     response.message = "新增失败，没有找到对应数据";
                     response.statusCode = "error";
+                }
+                scope.Complete();
                 }
             }
             catch (Exception ex)

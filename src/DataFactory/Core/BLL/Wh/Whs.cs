@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Data;
 using System.Data.SqlClient;
+using System.Transactions;
 using Newtonsoft.Json.Converters;
 using prileVex.Helper;
 
@@ -93,6 +94,7 @@ namespace prileVex.Wh
                    
                 }
 
+                using (TransactionScope scope = new TransactionScope()) {
                 SqlParameter[] parameters_ChkDictionary = new SqlParameter[]
                 {
                     new SqlParameter("@CorpID",corpId)
@@ -215,6 +217,8 @@ namespace prileVex.Wh
                         }
                     }
                      
+                scope.Complete();
+                }
             }
             catch (Exception ex)
             {
@@ -279,6 +283,7 @@ namespace prileVex.Wh
                     return recordView;
                 }
 
+                using (TransactionScope scope = new TransactionScope()) {
                 SqlParameter[] parameters_ChkDictionary = new SqlParameter[]
                 {
                     new SqlParameter("@CorpID",corpId)
@@ -414,6 +419,8 @@ namespace prileVex.Wh
                         }
                    
                 }
+                scope.Complete();
+                }
             }
             catch (Exception ex)
             {
@@ -479,6 +486,7 @@ namespace prileVex.Wh
                     return recordView;
                 }
 
+                using (TransactionScope scope = new TransactionScope()) {
                 SqlParameter[] parameters_ChkDictionary = new SqlParameter[]
                 {
                     new SqlParameter("@CorpID",corpId)
@@ -613,6 +621,8 @@ namespace prileVex.Wh
 
                     }
                     
+                }
+                scope.Complete();
                 }
             }
             catch (Exception ex)
