@@ -200,7 +200,7 @@ namespace prileVex.Sys
                 whereDic.Add("Deleted=", 0);
             }
 
-            string whereText = whereDic.CreateWhereText();
+            string whereText = whereDic.CreateWhereText(out SqlParameter[] whereParas);
             string orderText = orderDic.CreateOrderText();
 
             if (orderText == string.Empty)
@@ -212,7 +212,7 @@ namespace prileVex.Sys
 
             int rowCount = 0;
             FileHelper.WriteFile("SQL:" + sqlStr);
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlStr);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlStr, whereParas);
             if (rowCount <= 0)
             {
                 response.rowCount = 0;
@@ -236,7 +236,7 @@ namespace prileVex.Sys
                 " from (select row_number() over ({0}) as row_num,* from [sysDepot] {1}  ) t where row_num  between @RowStart and  @RowEnd", orderText, whereText);
             try
             {
-                var dt = DbHelper.ExecuteDataTable(Global.ConnStr, sqlStr, pms);
+                var dt = DbHelper.ExecuteDataTable(Global.ConnStr, sqlStr, pms.Concat(whereParas).ToArray());
                 response.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";
@@ -259,11 +259,11 @@ namespace prileVex.Sys
 
                 whereDic["CorpID="] = corpId;
 
-                string whereText = whereDic.CreateWhereText();
+                string whereText = whereDic.CreateWhereText(out SqlParameter[] whereParas);
 
                 string strSql = string.Format("select top(1) * from [sysDepot] {0} ", whereText);
 
-                var tb = DbHelper.ExecuteDataTable(Global.ConnStr, strSql);
+                var tb = DbHelper.ExecuteDataTable(Global.ConnStr, strSql, whereParas);
                 response.data = JsonConvert.SerializeObject(tb, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";

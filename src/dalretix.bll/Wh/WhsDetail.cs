@@ -30,7 +30,7 @@ namespace prileVex.Wh
              {
                  PageResponse res = new PageResponse();
                  whereDic["CorpID="] = corpId;
-                 string condition = ParshHelper.CreateWhereText(whereDic);
+                 string condition = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                  string sort = ParshHelper.CreateOrderText(orderDic);
                  if (sort == string.Empty)
                  {
@@ -42,7 +42,7 @@ namespace prileVex.Wh
                  //获取记录总数
                  FileHelper.WriteFile("SQL:" + SqlText);
                 
-                 totalCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, SqlText);
+                 totalCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, SqlText, whereParas);
                  if(totalCount<=0)
                  {
                      res.rowCount = 0;
@@ -67,7 +67,7 @@ namespace prileVex.Wh
 
                 try
                 {
-                    DataTable myDt = DbHelper.ExecuteDataTable(Global.ConnStr, SqlText, parms);
+                    DataTable myDt = DbHelper.ExecuteDataTable(Global.ConnStr, SqlText, parms.Concat(whereParas).ToArray());
 
                     res.data = JsonConvert.SerializeObject(myDt, new DataTableConverter());
                     res.message = "";
@@ -249,9 +249,9 @@ namespace prileVex.Wh
                  try
                  {
                      whereDic["CorpID="] = corpId;
-                     string condition = ParshHelper.CreateWhereText(whereDic);
+                     string condition = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
                      string SqlText = string.Format("select top(1) * from [WhWhsDetail] {0} ",condition);
-                     DataTable myDt = DbHelper.ExecuteDataTable(Global.ConnStr, SqlText);
+                     DataTable myDt = DbHelper.ExecuteDataTable(Global.ConnStr, SqlText, whereParas);
                         res.data = JsonConvert.SerializeObject(myDt, new DataTableConverter());
                         res.message = "";
                         res.statusCode = "ok";

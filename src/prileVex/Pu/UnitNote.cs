@@ -18,7 +18,7 @@ namespace prileVex.Pu
         {
             PageResponse res = new PageResponse();
             whereDic["CorpID="] = corpId;
-            string whereText = ParshHelper.CreateWhereText(whereDic);
+            string whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);
             string orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == string.Empty)
             {
@@ -31,7 +31,7 @@ namespace prileVex.Pu
 
             FileHelper.WriteFile("SQL:" + sql);
 
-            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql);
+            rowCount = DbHelper.ExecuteScalar<int>(Global.ConnStr, sql, whereParas);
             if (rowCount <= 0)
             {
                 res.rowCount = 0;
@@ -60,7 +60,7 @@ namespace prileVex.Pu
             {
 
                 //获取所需数据表。
-                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, param);
+                DataTable dt = DbHelper.ExecuteDataTable(Global.ConnStr, sql, param.Concat(whereParas).ToArray());
                 res.data = JsonConvert.SerializeObject(dt, new DataTableConverter());
                 res.message = "";
                 res.statusCode = "ok";

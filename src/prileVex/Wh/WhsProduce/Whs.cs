@@ -192,7 +192,7 @@ namespace prileVex.Wh
             int rowEnd = rowStart + pageSize - 1;
 
             whereDic["CorpID="] = corpId;
-            String whereText = ParshHelper.CreateWhereText(whereDic);        
+            String whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);        
             String orderText = ParshHelper.CreateOrderText(orderDic);
             if (orderText == String.Empty)
             {
@@ -201,7 +201,7 @@ namespace prileVex.Wh
             String sqlCount = string.Format("select count(0)  from [WhWhs] {0}", whereText);
             FileHelper.WriteFile("出入库:"+sqlCount);
             int count = 0;
-            count = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlCount);
+            count = DbHelper.ExecuteScalar<int>(Global.ConnStr, sqlCount, whereParas);
             if (count <= 0)
             {
                 response.rowCount = 0;
@@ -219,7 +219,7 @@ namespace prileVex.Wh
                                           orderText, whereText);
             try
             {
-                DataTable dtData = DbHelper.ExecuteDataTable(Global.ConnStr, sqlCount, parameters);  
+                DataTable dtData = DbHelper.ExecuteDataTable(Global.ConnStr, sqlCount, parameters.Concat(whereParas).ToArray());  
                 response.data = JsonConvert.SerializeObject(dtData, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";
@@ -326,12 +326,12 @@ namespace prileVex.Wh
             try
             {
                 whereDic["CorpID="] = corpId;
-                String whereText = ParshHelper.CreateWhereText(whereDic);              
+                String whereText = ParshHelper.CreateWhereText(whereDic, out SqlParameter[] whereParas);              
                 FileHelper.WriteFile(" viewWhs开始whereText =" + whereText);
                 String viewSql = String.Format("select top(1) * from [WhWhs] {0} ",
                                               whereText);
 
-                DataTable dtData = DbHelper.ExecuteDataTable(Global.ConnStr, viewSql);     
+                DataTable dtData = DbHelper.ExecuteDataTable(Global.ConnStr, viewSql, whereParas);     
                 response.data = JsonConvert.SerializeObject(dtData, new DataTableConverter());
                 response.message = "";
                 response.statusCode = "ok";
