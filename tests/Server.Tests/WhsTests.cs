@@ -226,6 +226,8 @@ namespace Server.Tests
             JObject line = (JObject)Assert.Single(EditView("WH_WHS_EDITVIEWSELLRK", $"{{\"OrderNum\":\"WHD-XT-1\",\"WhsID\":\"{whsId}\"}}"));
             Assert.Equal(3, (decimal)line["CurAmount"]);
 
+            FailsLeavingNothing("WH_WHS_EDITSELLRK", With(Head("WHD-XT-1", "SellMessage", $"[{{DetailID:880401,ItemID:880401,WhsDetailID:{line["WhsDetailID"]},AmountIn:1}},{{DetailID:880401,ItemID:880401,WhsDetailID:{line["WhsDetailID"]},AmountIn:'x'}}]"), ("WhsID", whsId), ("WhsAbout", "edited")),
+                sums.Append($"select WhsAbout,AmountIn from WhWhs join WhWhsDetail using (WhsID) where WhsID={whsId}").ToArray());
             Ok(Edit("WH_WHS_EDITSELLRK", With(Head("WHD-XT-1", "SellMessage", $"[{{DetailID:880401,ItemID:880401,WhsDetailID:{line["WhsDetailID"]},AmountIn:1}}]"), ("WhsID", whsId))));
             Assert.Equal(1, Stock(880401));
             Assert.Equal(1, Num("select WhsIn from SaOrderDetail where DetailID=880401"));

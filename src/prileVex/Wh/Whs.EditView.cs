@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Xml.Serialization;
+using System.Transactions;
 using prileVex.Helper;
 
 using Newtonsoft.Json;
@@ -438,6 +439,7 @@ namespace prileVex.Wh
                 string strSql = string.Format("select AmountOut from [WhWhsDetail] where DetailID={0} and CorpID={1}", detailId, corpId);
                 float stockCount = DbHelper.ExecuteScalar<float>(Global.ConnStr, strSql);               
                 //------------删除操作
+                using (TransactionScope scope = new TransactionScope()) {
                 SqlParameter[] paras = new SqlParameter[] { 
                             new SqlParameter("@DetailID",detailId),new SqlParameter("@CorpID",corpId)
    
@@ -462,6 +464,8 @@ namespace prileVex.Wh
                     response.statusCode = "error";
                 }
                
+                scope.Complete();
+                }
             }
             catch (Exception ex)
             {
@@ -492,6 +496,7 @@ namespace prileVex.Wh
                 string strSql = string.Format("select AmountIn from [WhWhsDetail] where DetailID={0} and CorpID={1}", detailId, corpId);
                 float stockCount = DbHelper.ExecuteScalar<float>(Global.ConnStr, strSql);               
                 //------------删除操作
+                using (TransactionScope scope = new TransactionScope()) {
                 SqlParameter[] paras = new SqlParameter[] { 
                             new SqlParameter("@DetailID",detailId),new SqlParameter("@CorpID",corpId)
    
@@ -516,6 +521,8 @@ namespace prileVex.Wh
                     response.statusCode = "error";
                 }
                
+                scope.Complete();
+                }
             }
             catch (Exception ex)
             {
@@ -554,6 +561,7 @@ namespace prileVex.Wh
                 int whsId =Convert.ToInt32(dic["WhsID"]);
                 FileHelper.WriteFile("开始删除........ ");
 
+                using (TransactionScope scope = new TransactionScope()) {
                 string strSql = string.Format("delete [WhWhs] where WhsID={0} and CorpID={1}", whsId, corpId);
                 int row = DbHelper.ExecuteNonQuery(Global.ConnStr, strSql);
                 FileHelper.WriteFile("删除完成,返回状态="+row);
@@ -601,6 +609,8 @@ namespace prileVex.Wh
                 
                 }
                
+                scope.Complete();
+                }
             }
             catch (Exception ex)
             {

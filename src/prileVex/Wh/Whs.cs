@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Transactions;
 
 namespace prileVex.Wh
 {
@@ -55,6 +56,7 @@ namespace prileVex.Wh
                 FileHelper.WriteFile("进入编辑状态");
 
                 // 入库单
+                using (TransactionScope scope = new TransactionScope()) {
                 SqlParameter[] eParams = new SqlParameter[]{
 							new SqlParameter("@WhsID", WhsID),
                             new SqlParameter("@WhsDate", WhsDate.Date),
@@ -124,6 +126,8 @@ namespace prileVex.Wh
 
 
 
+                scope.Complete();
+                }
             }
             catch (Exception ex)
             {
@@ -244,6 +248,7 @@ namespace prileVex.Wh
                 FileHelper.WriteFile("进入编辑状态");
                 // 出库单
                 DateTime dateTime = DateTime.Now;
+                using (TransactionScope scope = new TransactionScope()) {
                 SqlParameter[] eParams = new SqlParameter[]{
 							new SqlParameter("@WhsID", WhsID),
                             new SqlParameter("@WhsDate", WhsDate.Date),
@@ -318,6 +323,8 @@ namespace prileVex.Wh
 
 
 
+                scope.Complete();
+                }
             }
             catch (Exception ex)
             {
@@ -455,6 +462,7 @@ namespace prileVex.Wh
 
 
                 }
+                using (TransactionScope scope = new TransactionScope()) {
                 SqlParameter[] xsIParams = new SqlParameter[]{
 							new SqlParameter("@WhsID", WhsID),
                             new SqlParameter("@WhsDate", WhsDate.Date),
@@ -537,6 +545,8 @@ namespace prileVex.Wh
                 }
 
 
+                scope.Complete();
+                }
             }
             catch (Exception ex)
             {
@@ -614,6 +624,7 @@ namespace prileVex.Wh
 
                 FileHelper.WriteFile("进入编辑状态");
 
+                using (TransactionScope scope = new TransactionScope()) {
                 SqlParameter[] xsIParams = new SqlParameter[]{
 							new SqlParameter("@WhsID", WhsID),
                             new SqlParameter("@WhsDate", WhsDate.Date),
@@ -705,6 +716,8 @@ namespace prileVex.Wh
                 }
 
 
+                scope.Complete();
+                }
             }
             catch (Exception ex)
             {
